@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DestroyObjectAnimation : AnimationBase
+{
+    public override bool isFinished => true;
+
+    public override void Play()
+    {
+        Object.Destroy(base.gameObject);
+    }
+}

@@ -1,0 +1,11 @@
+public class EffectConditionalAnimation : ConditionalAnimation
+{
+    public CreatureStackEffectBuilder effect;
+
+    public bool invertCondition;
+
+    protected override bool ResolveCondition()
+    {
+        return invertCondition ^ ((bool)target.creature && !target.creature.isDead && effect.CanAffect(target.creature));
+    }
+}

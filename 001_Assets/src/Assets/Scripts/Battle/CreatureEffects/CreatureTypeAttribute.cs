@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CreatureTypeAttribute : PropertyAttribute {
+
+	public CreatureTypeAttribute()
+	{
+		// empty
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace BravelandOnline
+{
+    public class WorldMapScriptTriggers: MonoBehaviour
+    {
+        public ScriptTrigger[] triggers;
+    }
+}

@@ -1,0 +1,7 @@
+using System.Collections;
+
+public abstract class BattleStateBase
+{
+    public BattleScene scene;
+    public abstract IEnumerator Logic(bool newCreature);
+}

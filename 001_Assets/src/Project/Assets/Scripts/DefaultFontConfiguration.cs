@@ -1,0 +1,8 @@
+using RalteNex;
+
+namespace BravelandOnline
+{
+    public class DefaultFontConfiguration : PPDefaultFontConfiguration
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace RalteNex.GA
+{
+    public class GoogleAnalyticsHelper : GoogleAnalytics.Behaviour
+    {
+    }
+}

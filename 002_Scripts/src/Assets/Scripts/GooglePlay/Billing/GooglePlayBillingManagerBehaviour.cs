@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace RalteNex.GooglePlay.Billing
+{
+    public class GooglePlayBillingManagerBehaviour : GooglePlayBillingManager.Behaviour
+    {
+    }
+}

@@ -1,0 +1,5 @@
+namespace RalteNex.StoreKit {
+    public class StoreKitManager : GlobalSingletonBehaviour<StoreKitManager>
+    {
+    }
+}

@@ -1,0 +1,5 @@
+namespace RalteNex.Tapjoy {
+    public class TapjoyManagerHelper : TapjoyManager.Behaviour
+    {
+    }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public enum PPRectSide {
+    Right, Top, Left, Bottom
+}

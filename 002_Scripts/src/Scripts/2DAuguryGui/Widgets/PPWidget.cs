@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum PPButtonState {
+	Unknown,
+	Normal,
+	Pressed,
+	Disabled,
+	Hover
+}

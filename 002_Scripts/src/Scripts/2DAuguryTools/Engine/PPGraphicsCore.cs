@@ -1,0 +1,6 @@
+using RalteNex;
+using UnityEngine;
+
+public interface IPPGraphicsCoreConfigurable {
+    void OnCoreConfigured(PPGraphicsCore core);
+}

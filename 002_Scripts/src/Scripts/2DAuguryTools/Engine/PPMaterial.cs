@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public interface IPPMaterialFactory {
+    void FreeMaterial(PPMaterial material);
+}

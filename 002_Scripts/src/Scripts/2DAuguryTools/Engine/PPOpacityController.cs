@@ -1,0 +1,7 @@
+using UnityEngine;
+using RalteNex;
+
+public interface IPPOpacityControllable {
+
+    void ControllerOpacityChanged(float value);
+}

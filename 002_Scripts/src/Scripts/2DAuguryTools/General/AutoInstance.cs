@@ -1,0 +1,7 @@
+using UnityEngine;
+using RalteNex;
+
+public interface ISingletonRecovery {
+    void Save();
+    void Load();
+}

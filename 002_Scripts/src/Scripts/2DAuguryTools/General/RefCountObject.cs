@@ -1,0 +1,7 @@
+namespace RalteNex
+{
+    public interface IRefCountObject {
+        IRefCountObject Retain();
+        void Release();
+    }
+}

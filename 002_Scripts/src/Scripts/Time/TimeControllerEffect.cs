@@ -1,0 +1,4 @@
+public class TimeControllerEffect
+{
+	public float TimeScale;
+}
