@@ -2,13 +2,6 @@ using UnityEngine;
 using SimpleJSON;
 
 namespace RalteNex {
-	public enum PlayerPlatform {
-		Unknown,
-		IOS,
-		Android,
-		Steam
-    }
-
 	public enum PlatformConfigurationFps {
 		Default,
 		Normal,

@@ -17,7 +17,7 @@ public class PPAutoHorizontalLayout : PPHorizontalLayout
 			}
 			case TextAlignment.Right:
 			{
-				LayoutLeft(snapshot ?? this.snapshot);
+				LayoutRight(snapshot ?? this.snapshot);
 				break;
 			}
 			default:

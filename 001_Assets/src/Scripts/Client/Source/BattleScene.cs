@@ -1068,7 +1068,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
     {
         Screen.sleepTimeout = SleepTimeout.SystemSetting;
         Time.timeScale = 1f;
-        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
+        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
 
 		if (_preloadedSounds != null)
 		{
@@ -1813,7 +1813,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
                     if (this.ui.speedButton.isSelected)
                         Time.timeScale = 2;
 
-                    RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
+                    RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
 
                     yield return null;
 
@@ -1824,7 +1824,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
                         yield return null;
 
                     Time.timeScale = 1f;
-                    RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
+                    RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
                 }
                 yield break;
             }
@@ -1847,14 +1847,14 @@ public class BattleScene : SingletonBehaviour<BattleScene>
             if (this.ui.speedButton.isSelected)
                 Time.timeScale = 2;
 
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
 
             yield return null;
 
             yield return StartCoroutine(action.Logic(this.currentStack.tile));
 
             Time.timeScale = 1f;
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
 
             defenseSpell.actionAnimation = old;
 
@@ -1869,7 +1869,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
             if (this.ui.speedButton.isSelected)
                 Time.timeScale = 2;
 
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
 
             yield return null;
 
@@ -1890,7 +1890,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
             }
 
             Time.timeScale = 1f;
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
             yield break;
         }
 
@@ -1916,7 +1916,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
             if (this.ui.speedButton.isSelected)
                 Time.timeScale = 2;
 
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
 
             yield return null;
 
@@ -1942,7 +1942,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
 			}
 
             Time.timeScale = 1f;
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
 
             _logicEndTurn = true;
             yield break;
@@ -1969,7 +1969,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
             if (this.ui.speedButton.isSelected)
                 Time.timeScale = 2;
 
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
 
             yield return null;
 
@@ -1988,7 +1988,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
 			}
 
             Time.timeScale = 1f;
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
 
             UpdateInitiativeLine();
             yield break;
@@ -2845,7 +2845,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         if (this.ui.speedButton.isSelected)
             Time.timeScale = 2;
 
-        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
+        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
 
         yield return null;
 
@@ -2870,7 +2870,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         s.Release();
 
         Time.timeScale = 1f;
-        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
+        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
     }
 
     private System.Collections.IEnumerator Kill(CreatureStack stack)
@@ -2878,7 +2878,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         if (this.ui.speedButton.isSelected)
             Time.timeScale = 2;
 
-        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
+        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
 
         yield return null;
 
@@ -2901,7 +2901,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         s.Release();
 
         Time.timeScale = 1f;
-        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
+        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
     }
 
     private BattlePlayerBase CheckWinConditions()

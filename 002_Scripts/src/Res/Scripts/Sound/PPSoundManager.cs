@@ -369,7 +369,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
     }), (System.Action<ValueAnimation>) (fade =>
     {
       this._currentFadeIn = (ValueAnimation) null;
-    }), AutoSingletonBehaviour<TimeManager>.current.GetController(TimeManager.GlobalType.Unscaled));
+    }), AutoSingletonBehaviour<TimeManager>.current.GetController(TimeGroup.Master));
   }
 
   public void StopMusic()

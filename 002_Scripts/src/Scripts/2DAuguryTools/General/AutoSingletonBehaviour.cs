@@ -1,0 +1,33 @@
+using UnityEngine;
+
+/// <summary>
+/// A scene singleton that may be placed in the scene; when it is asked for and none is there,
+/// it creates itself on a GameObject of its own, which goes away with the scene.
+/// </summary>
+public class AutoSingletonBehaviour<T> : SingletonBehaviour<T> where T : AutoSingletonBehaviour<T>
+{
+	public static new T current
+	{
+		get
+		{
+			if (!s_current)
+				Initialize();
+			return s_current;
+		}
+	}
+
+	public static void Initialize()
+	{
+		if (s_current)
+			return;
+		var placed = FindObjectOfType<T>();
+		if (placed)
+		{
+			s_current = placed;
+			return;
+		}
+		var obj = new GameObject(typeof(T).Name);
+		var instance = obj.AddComponent<T>();
+		obj.name = instance.ResolveGameObjectName();
+	}
+}

@@ -1,0 +1,77 @@
+// Stand-in for UnityEngine.SceneManagement: scenes are the host's build list; a load replaces the scene's objects
+// (DontDestroyOnLoad ones stay) with those of the view Resources/Scenes/<name>.json at the end of the frame.
+using UnityEngine.StandIn;
+
+namespace UnityEngine.SceneManagement
+{
+	public enum LoadSceneMode
+	{
+		Single = 0,
+		Additive = 1,
+	}
+
+	public struct Scene
+	{
+		readonly string m_Name;
+		readonly int m_BuildIndex;
+		readonly bool m_Loaded;
+
+		internal Scene(string name, int buildIndex, bool loaded)
+		{
+			m_Name = name;
+			m_BuildIndex = buildIndex;
+			m_Loaded = loaded;
+		}
+
+		public string name { get { return m_Name; } }
+
+		public int buildIndex { get { return m_BuildIndex; } }
+
+		public bool isLoaded { get { return m_Loaded; } }
+
+		public bool IsValid() { return m_Name != null; }
+	}
+
+	public static class SceneManager
+	{
+		static string s_Active;
+
+		internal static void Reset() { s_Active = null; }
+
+		internal static void SetActive(string name) { s_Active = name; }
+
+		static Scene Make(string name, bool loaded)
+		{
+			return new Scene(name, EngineLoop.Settings.Scenes.IndexOf(name), loaded);
+		}
+
+		public static Scene GetActiveScene() { return s_Active == null ? new Scene() : Make(s_Active, true); }
+
+		public static Scene GetSceneByName(string name) { return name == s_Active ? Make(name, true) : new Scene(); }
+
+		public static int sceneCountInBuildSettings { get { return EngineLoop.Settings.Scenes.Count; } }
+
+		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
+
+		public static void LoadScene(string sceneName, LoadSceneMode mode)
+		{
+			if (!EngineLoop.Settings.Scenes.Contains(sceneName))
+			{
+				Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
+				return;
+			}
+			EngineLoop.RequestScene(sceneName);
+		}
+
+		public static void LoadScene(int sceneBuildIndex)
+		{
+			var scenes = EngineLoop.Settings.Scenes;
+			if (sceneBuildIndex < 0 || sceneBuildIndex >= scenes.Count)
+			{
+				Debug.LogError("Cannot load scene: Invalid scene index " + sceneBuildIndex);
+				return;
+			}
+			EngineLoop.RequestScene(scenes[sceneBuildIndex]);
+		}
+	}
+}
