@@ -95,6 +95,8 @@ namespace UnityEngine.StandIn
 					return Notify("PPGooglePlayLicensingManager", "_PPGooglePlay_Callback_LicensingCheck", Obj("LicenseCheckResult", ("status", -1)));
 				case "com.belsafen.tech.googleplay.GooglePlayLicensing.getCheckLicenseResult":
 					return Result(args);
+				case "com.belsafen.tech.googleplay.BillingManager.getInstance":
+					return Obj("com.belsafen.tech.googleplay.BillingManager");
 			}
 			if (returnType == typeof(void) || !returnType.IsValueType) return null;
 			return Activator.CreateInstance(returnType);

@@ -10,8 +10,6 @@ using LitJson;
 using UnityEngine;
 using RalteNex;
 using BravelandOnline.Battle;
-using BravelandOnline.Auction;
-using BravelandOnline.Exchange;
 using com.adjust.sdk;
 
 namespace BravelandOnline.Core
@@ -194,7 +192,7 @@ namespace BravelandOnline.Core
 					{
 						using (var enc = des.CreateEncryptor())
 						using (var crypto = new CryptoStream(m, enc, CryptoStreamMode.Write))
-						using (var w = new StreamWriter(crypto, RalteNex.Utilities.UTF8Encoding))
+						using (var w = new StreamWriter(crypto, Utilities.UTF8Encoding))
 						{
 							JValue.WriteJson(save, new JsonWriter(w));
 							w.Flush();
@@ -209,7 +207,7 @@ namespace BravelandOnline.Core
 						{
 							using (var enc = des.CreateEncryptor())
 							using (var crypto = new CryptoStream(m, enc, CryptoStreamMode.Write))
-							using (var w = new StreamWriter(crypto, RalteNex.Utilities.UTF8Encoding))
+							using (var w = new StreamWriter(crypto, Utilities.UTF8Encoding))
 							{
 								w.Write(log);
 								w.Flush();
@@ -225,7 +223,7 @@ namespace BravelandOnline.Core
 						{
 							using (var enc = des.CreateEncryptor())
 							using (var crypto = new CryptoStream(m, enc, CryptoStreamMode.Write))
-							using (var w = new StreamWriter(crypto, RalteNex.Utilities.UTF8Encoding))
+							using (var w = new StreamWriter(crypto, Utilities.UTF8Encoding))
 							{
 								JValue.WriteJson(secureExtras, new JsonWriter(w));
 								w.Flush();
@@ -269,7 +267,7 @@ namespace BravelandOnline.Core
 			return MakeUnsecureAuth("authenticate", form);
 		}
 
-		public RemoteRequestAuth AuthenticateVK(string token, string oldSession)
+		public RemoteRequestAuth AuthenticateVK(string token, string oldSession = null)
 		{
 			var form = new WWWForm();
 			form.AddField("VKtoken", token);
@@ -302,7 +300,7 @@ namespace BravelandOnline.Core
 			return MakeSecureRequest("getFriendsVK", form, false);
 		}
 
-		public RemoteRequestAuth AuthenticateFB(string token, string oldSession)
+		public RemoteRequestAuth AuthenticateFB(string token, string oldSession = null)
 		{
 			var form = new WWWForm();
 			form.AddField("FBtoken", token);
@@ -439,7 +437,7 @@ namespace BravelandOnline.Core
 					{
 						using (var enc = des.CreateEncryptor())
 							using (var crypto = new CryptoStream(m, enc, CryptoStreamMode.Write))
-							using (var w = new StreamWriter(crypto, RalteNex.Utilities.UTF8Encoding))
+							using (var w = new StreamWriter(crypto, Utilities.UTF8Encoding))
 						{
 							JValue.WriteJson(playerArmy, new JsonWriter(w));
 							w.Flush();
@@ -701,7 +699,7 @@ namespace BravelandOnline.Core
 					{
 						using (var enc = des.CreateEncryptor())
 							using (var crypto = new CryptoStream(m, enc, CryptoStreamMode.Write))
-							using (var w = new StreamWriter(crypto, RalteNex.Utilities.UTF8Encoding))
+							using (var w = new StreamWriter(crypto, Utilities.UTF8Encoding))
 						{
 							JValue.WriteJson(exchangeJson, new JsonWriter(w));
 							w.Flush();

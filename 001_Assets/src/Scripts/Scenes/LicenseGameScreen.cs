@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using BravelandOnline.Remote.Objects;
 using BravelandOnline.Core;
 using RalteNex;
 using RalteNex.Extras;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using BravelandOnline.Remote.Objects;
 using BravelandOnline.Core;
 using RalteNex;
 using RalteNex.Extras;

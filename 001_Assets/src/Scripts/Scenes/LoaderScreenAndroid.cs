@@ -39,7 +39,7 @@ public class LoaderScreenAndroid : MonoBehaviour
             case GooglePlayObbDownloaderState.Idle:
                 _message = "Waiting...";
                 break;
-            case GooglePlayObbDownloaderState.FetchingURL:
+            case GooglePlayObbDownloaderState.FetchingUrl:
                 _message = "Fetching URL...";
                 break;
             case GooglePlayObbDownloaderState.Connecting:
@@ -54,31 +54,31 @@ public class LoaderScreenAndroid : MonoBehaviour
             case GooglePlayObbDownloaderState.PausedByRequest:
                 _message = "Paused";
                 break;
-            case GooglePlayObbDownloaderState.PausedWiFiDisabled:
+            case GooglePlayObbDownloaderState.PausedWifiDisabled:
                 _message = "Wi-Fi is disabled. Waiting for cellular...";
                 break;
             case GooglePlayObbDownloaderState.PausedNeedCellularPermission:
                 _message = "Waiting for cellular...";
                 break;
-            case GooglePlayObbDownloaderState.PausedWiFiDisabledNeedCellularPermission:
+            case GooglePlayObbDownloaderState.PausedWifiDisabledNeedCellularPermission:
                 _message = "Wi-Fi is disabled. Waiting...";
                 break;
-            case GooglePlayObbDownloaderState.PausedNeedWiFi:
+            case GooglePlayObbDownloaderState.PausedNeedWifi:
                 _message = "Waiting for Wi-Fi...";
                 break;
             case GooglePlayObbDownloaderState.PausedRoaming:
                 _message = "Roaming mode. Waiting...";
                 break;
-            case GooglePlayObbDownloaderState.PausedSDCardUnavailable:
+            case GooglePlayObbDownloaderState.PausedSdcardUnavailable:
                 _message = "Waiting for SD card...";
                 break;
-            case GooglePlayObbDownloaderState.FailedLicenseCheck:
+            case GooglePlayObbDownloaderState.FailedUnlicensed:
                 _message = "Application is not licensed on Google Play";
                 break;
-            case GooglePlayObbDownloaderState.FailedFetchingURL:
+            case GooglePlayObbDownloaderState.FailedFetchingUrl:
                 _message = "Failed fetching URL";
                 break;
-            case GooglePlayObbDownloaderState.FailedSDCardFull:
+            case GooglePlayObbDownloaderState.FailedSdcardFull:
                 _message = "SD card is full";
                 break;
             case GooglePlayObbDownloaderState.FailedCanceled:

@@ -1,5 +1,6 @@
 using RalteNex;
 using UnityEngine;
+using BravelandOnline.Core;
 
 namespace BravelandOnline
 {

@@ -1,0 +1,9 @@
+/// <summary>
+/// An animation that an AnimationSequence plays and waits for.
+/// </summary>
+public interface IAnimation
+{
+	bool isFinished { get; }
+
+	void ReleaseAnimationSequence(AnimationSequence animationSequence);
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// The description of a creature kind, with the creature it makes.
+/// </summary>
+public class CreatureMetadata : MonoBehaviour
+{
+	public Creature creature;
+}

@@ -1,0 +1,32 @@
+using BravelandOnline.Core;
+using LitJson;
+
+namespace BravelandOnline.Battle
+{
+	/// <summary>Duel rules on the client side.</summary>
+	public static class DuelsConfiguration
+	{
+		/// <summary>
+		/// The player's army for a duel, as the server hands it to the opponent: the units picked in the preset
+		/// (the current one when preset is negative) and the player's level; with extra, the duel settings
+		/// (a friendly duel never trims leadership).
+		/// </summary>
+		public static JObject MakePlayerArmyJson(int preset, bool extra, bool friendlyPvp)
+		{
+			var player = Player.current;
+			if (preset < 0)
+				preset = player.currentPreset;
+			var army = new JArray(Player.PresetSlots);
+			for (int i = 0; i < Player.PresetSlots; i++)
+			{
+				var unit = player.GetPickedUnit(i, preset);
+				if (unit != null && unit.amount > 0)
+					army.Add(new JObject { { "type", unit.name }, { "count", unit.amount } });
+			}
+			var result = new JObject { { "army", army }, { "level", player.level } };
+			if (extra)
+				result.Add("extra", new JObject { { "trimLeadership", player.duelSettings.pvpTrimLeadership && !friendlyPvp } });
+			return result;
+		}
+	}
+}

@@ -1,0 +1,296 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Text;
+using LitJson;
+using RalteNex;
+using UnityEngine;
+
+namespace BravelandOnline.Core
+{
+	/// <summary>
+	/// The player: the game state that is saved (faction, level), the device cache (account, tokens), whether the
+	/// player is online, and the operations that start, load, log in, log out and save a game.
+	/// </summary>
+	public class Player : GlobalSingleton<Player>
+	{
+		/// <summary>The version of the save data this client writes; newer data needs a newer client.</summary>
+		public const int DataVersion = 1;
+
+		/// <summary>Units a preset can hold.</summary>
+		public const int PresetSlots = 5;
+
+		/// <summary>Presets the player can keep.</summary>
+		public const int PresetCount = 10;
+
+		private readonly StringBuilder _log = new StringBuilder();
+		private int _logCookie;
+
+		public bool isLoaded { get; private set; }
+
+		public bool isOnline { get; private set; }
+
+		public PlayerCache cache { get; private set; }
+
+		public int userId { get; private set; }
+
+		public int level { get; private set; }
+
+		public CreatureFaction faction { get; private set; }
+
+		public DateTime lastTimeSaveUtc { get; private set; }
+
+		/// <summary>The creatures the player has.</summary>
+		public List<PlayerUnitData> unitsAvailable { get; private set; }
+
+		/// <summary>For each preset, the names of the units picked in its slots.</summary>
+		private string[][] _presets;
+
+		public int currentPreset { get; set; }
+
+		public PlayerDuelSettings duelSettings { get; private set; }
+
+		protected override void DoAwake()
+		{
+			cache = SaveManager.current.LoadCache();
+			Reset();
+			isLoaded = true;
+		}
+
+		private void Reset()
+		{
+			isOnline = false;
+			userId = 0;
+			level = 0;
+			faction = CreatureFaction.Unknown;
+			lastTimeSaveUtc = DateTime.MinValue;
+			unitsAvailable = new List<PlayerUnitData>();
+			_presets = new string[PresetCount][];
+			for (int i = 0; i < PresetCount; i++)
+				_presets[i] = new string[PresetSlots];
+			currentPreset = 0;
+			duelSettings = new PlayerDuelSettings();
+		}
+
+		public PlayerUnitData GetAvaliableUnit(string name)
+		{
+			return unitsAvailable.Find(u => u.name == name);
+		}
+
+		public PlayerUnitData GetPickedUnit(int slot)
+		{
+			return GetPickedUnit(slot, currentPreset);
+		}
+
+		public PlayerUnitData GetPickedUnit(int slot, int preset)
+		{
+			var name = _presets[preset][slot];
+			return name == null ? null : GetAvaliableUnit(name);
+		}
+
+		/// <summary>Starts a new game of the faction, on this device only until the server knows it.</summary>
+		public IEnumerator StartNewGame(CreatureFaction faction)
+		{
+			Reset();
+			this.faction = faction;
+			level = 1;
+			LogAction("game.new", new JObject { { "faction", faction.ToString() } });
+			yield break;
+		}
+
+		/// <summary>Continues the local save; online when the server accepted its session.</summary>
+		public IPlayerLoginOperation Login(ISaveManagerLoadResult saveData, RemoteRequest request)
+		{
+			return new LoginOperation(LoginSaved(saveData, request));
+		}
+
+		/// <summary>Takes the game the server signed the player in to.</summary>
+		public IPlayerLoginOperation Login(RemoteRequestAuth request)
+		{
+			return new LoginOperation(LoginRemote(request));
+		}
+
+		private IEnumerator LoginSaved(ISaveManagerLoadResult saveData, RemoteRequest request)
+		{
+			while (request.status == RemoteRequestStatus.Working)
+				yield return null;
+
+			var data = saveData.Data;
+			if (data.Int("version") > DataVersion)
+			{
+				yield return PlayerLoginResult.UpdateRequired;
+				yield break;
+			}
+
+			ReadJson(data);
+			lastTimeSaveUtc = saveData.SavedUtc;
+			if (request.status == RemoteRequestStatus.Success)
+			{
+				Remote.current.SetRemoteSession(saveData.SessionToken);
+				userId = request.result.Int("userId", userId);
+				isOnline = true;
+			}
+			yield return PlayerLoginResult.Success;
+		}
+
+		private IEnumerator LoginRemote(RemoteRequestAuth request)
+		{
+			while (request.status == RemoteRequestStatus.Working)
+				yield return null;
+
+			if (request.status != RemoteRequestStatus.Success)
+			{
+				yield return request.error.code == Remote.ErrorInvalidVersion ? PlayerLoginResult.UpdateRequired : PlayerLoginResult.Failed;
+				yield break;
+			}
+
+			var data = request.result.Object("data");
+			if (data != null)
+			{
+				if (data.Int("version") > DataVersion)
+				{
+					yield return PlayerLoginResult.UpdateRequired;
+					yield break;
+				}
+				ReadJson(data);
+			}
+			userId = request.result.Int("userId");
+			cache.userId = userId.ToString();
+			isOnline = true;
+			yield return PlayerLoginResult.Success;
+		}
+
+		/// <summary>Ends the session; with SaveDelete the local save is removed too.</summary>
+		public IEnumerator Logout(RemoveMode mode)
+		{
+			Remote.current.ClearRemoteSession();
+			Reset();
+			if (mode == RemoveMode.SaveDelete)
+				SaveManager.current.Delete();
+			yield break;
+		}
+
+		/// <summary>Drops the game in memory, as when the game is started again.</summary>
+		public IEnumerator Restart()
+		{
+			isLoaded = false;
+			var logout = Logout(RemoveMode.None);
+			while (logout.MoveNext())
+				yield return logout.Current;
+			cache = SaveManager.current.LoadCache();
+			isLoaded = true;
+		}
+
+		public void Save(bool wait)
+		{
+			lastTimeSaveUtc = DateTime.UtcNow;
+			SaveManager.current.Save(this, wait);
+		}
+
+		public JObject WriteJson()
+		{
+			var units = new JArray(unitsAvailable.Count);
+			foreach (var unit in unitsAvailable)
+				units.Add(new JObject { { "name", unit.name }, { "amount", unit.amount } });
+			var presets = new JArray(PresetCount);
+			foreach (var preset in _presets)
+			{
+				var slots = new JArray(PresetSlots);
+				foreach (var name in preset)
+					slots.Add(name);
+				presets.Add(slots);
+			}
+			return new JObject
+			{
+				{ "version", DataVersion },
+				{ "faction", faction.ToString() },
+				{ "level", level },
+				{ "units", units },
+				{ "presets", presets },
+				{ "currentPreset", currentPreset },
+				{ "pvpTrimLeadership", duelSettings.pvpTrimLeadership },
+			};
+		}
+
+		private void ReadJson(JValue json)
+		{
+			Reset();
+			faction = (CreatureFaction)Enum.Parse(typeof(CreatureFaction), json.String("faction", CreatureFaction.Unknown.ToString()));
+			level = json.Int("level");
+			var units = json.Array("units");
+			if (units != null)
+				foreach (var unit in units)
+					unitsAvailable.Add(new PlayerUnitData(unit.String("name"), unit.Int("amount")));
+			var presets = json.Array("presets");
+			for (int i = 0; presets != null && i < presets.Count && i < PresetCount; i++)
+			{
+				var slots = presets[i].Array();
+				for (int j = 0; slots != null && j < slots.Count && j < PresetSlots; j++)
+					_presets[i][j] = slots[j].String();
+			}
+			currentPreset = Mathf.Clamp(json.Int("currentPreset"), 0, PresetCount - 1);
+			duelSettings.pvpTrimLeadership = json.Bool("pvpTrimLeadership");
+		}
+
+		/// <summary>Notes something the player did, for the server's log.</summary>
+		public void LogAction(string action, JObject data)
+		{
+			var entry = new JObject { { "a", action }, { "t", DateTime.UtcNow } };
+			if (data != null)
+				entry.Add("d", data);
+			_log.Append(entry.ToJson()).Append('\n');
+		}
+
+		/// <summary>The log so far; the cookie lets LogDumpClear drop just this part once the server has it.</summary>
+		public string LogDump(out int cookie)
+		{
+			cookie = ++_logCookie;
+			_dumpedLength = _log.Length;
+			return _log.ToString();
+		}
+
+		private int _dumpedLength;
+
+		public void LogDumpClear(int cookie)
+		{
+			if (cookie != _logCookie)
+				return;
+			_log.Remove(0, Math.Min(_dumpedLength, _log.Length));
+			_dumpedLength = 0;
+		}
+
+		private sealed class LoginOperation : IPlayerLoginOperation
+		{
+			private readonly IEnumerator _routine;
+
+			public LoginOperation(IEnumerator routine)
+			{
+				_routine = routine;
+				Result = PlayerLoginResult.Failed;
+			}
+
+			public PlayerLoginResult Result { get; private set; }
+
+			public object Current { get; private set; }
+
+			public bool MoveNext()
+			{
+				while (_routine.MoveNext())
+				{
+					if (_routine.Current is PlayerLoginResult)
+					{
+						Result = (PlayerLoginResult)_routine.Current;
+						continue;
+					}
+					Current = _routine.Current;
+					return true;
+				}
+				return false;
+			}
+
+			public void Reset()
+			{
+			}
+		}
+	}
+}

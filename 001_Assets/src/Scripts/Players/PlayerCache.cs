@@ -1,0 +1,63 @@
+using LitJson;
+
+namespace BravelandOnline.Core
+{
+	/// <summary>
+	/// What the device keeps about the player between sessions, apart from the game save: the account and its tokens,
+	/// and the install attribution.
+	/// </summary>
+	public class PlayerCache
+	{
+		public RegisterProviderType registerType;
+		public string remoteToken;
+		public string remoteEmail;
+		public string userId;
+		public string name;
+
+		public TrackingValue trackingStore;
+		public TrackingValue trackingSource;
+		public TrackingValue trackingFriend;
+		public TrackingValue trackingExtra;
+		public TrackingValue trackingChannel;
+		public TrackingValue trackingUrl;
+		public TrackingValue trackingRawReferrer;
+		public string trackingInstallationId;
+
+		public JObject WriteJson()
+		{
+			return new JObject
+			{
+				{ "registerType", (int)registerType },
+				{ "remoteToken", remoteToken },
+				{ "remoteEmail", remoteEmail },
+				{ "userId", userId },
+				{ "name", name },
+				{ "trackingStore", trackingStore },
+				{ "trackingSource", trackingSource },
+				{ "trackingFriend", trackingFriend },
+				{ "trackingExtra", trackingExtra },
+				{ "trackingChannel", trackingChannel },
+				{ "trackingUrl", trackingUrl },
+				{ "trackingRawReferrer", trackingRawReferrer },
+				{ "trackingInstallationId", trackingInstallationId },
+			};
+		}
+
+		public void ReadJson(JValue json)
+		{
+			registerType = (RegisterProviderType)json.Int("registerType");
+			remoteToken = json.String("remoteToken");
+			remoteEmail = json.String("remoteEmail");
+			userId = json.String("userId");
+			name = json.String("name");
+			trackingStore = json.Value("trackingStore");
+			trackingSource = json.Value("trackingSource");
+			trackingFriend = json.Value("trackingFriend");
+			trackingExtra = json.Value("trackingExtra");
+			trackingChannel = json.Value("trackingChannel");
+			trackingUrl = json.Value("trackingUrl");
+			trackingRawReferrer = json.Value("trackingRawReferrer");
+			trackingInstallationId = json.String("trackingInstallationId");
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace BravelandOnline.Core
+{
+	public enum PlayerLoginResult
+	{
+		Success,
+		UpdateRequired,
+		Failed,
+	}
+}

@@ -1,0 +1,15 @@
+namespace BravelandOnline.Core
+{
+	/// <summary>Creatures of one kind that the player has.</summary>
+	public class PlayerUnitData
+	{
+		public string name;
+		public int amount;
+
+		public PlayerUnitData(string name, int amount)
+		{
+			this.name = name;
+			this.amount = amount;
+		}
+	}
+}

@@ -1,0 +1,109 @@
+using System;
+using LitJson;
+using RalteNex;
+using UnityEngine;
+
+namespace BravelandOnline.Core
+{
+	/// <summary>
+	/// The client's build facts and what the server's configuration answer says about it.
+	/// </summary>
+	public static class GameConfig
+	{
+		/// <summary>The server API version this client speaks.</summary>
+		public const int CLIENT_API_VERSION = 7;
+
+		private const string InstallationIdKey = "InstallationId";
+
+		private static GameServerConfiguration _server;
+		private static int[] _serverApiVersions = new int[0];
+
+		public static GameServerConfiguration server
+		{
+			get
+			{
+				if (_server == null)
+				{
+					_server = Resources.Load<GameServerConfiguration>("Configuration/GameServer");
+					if (_server == null)
+						_server = ScriptableObject.CreateInstance<GameServerConfiguration>();
+				}
+				return _server;
+			}
+		}
+
+		public static int[] serverApiVersions
+		{
+			get { return _serverApiVersions; }
+		}
+
+		public static int serverMinClientVersion { get; private set; }
+
+		public static string appId
+		{
+			get { return PlatformUtilities.GetAppId(); }
+		}
+
+		/// <summary>The build number: major * 10000 + minor * 100 + patch of the version.</summary>
+		public static int clientVersion
+		{
+			get
+			{
+				var parts = PlatformUtilities.GetVersion().Split('.');
+				int result = 0;
+				for (int i = 0; i < 3; i++)
+				{
+					int part = 0;
+					if (i < parts.Length)
+						int.TryParse(parts[i], out part);
+					result = result * 100 + part;
+				}
+				return result;
+			}
+		}
+
+		public static string installationId
+		{
+			get
+			{
+				var id = PlayerPrefs.GetString(InstallationIdKey, null);
+				if (string.IsNullOrEmpty(id))
+				{
+					id = Guid.NewGuid().ToString("N");
+					PlayerPrefs.SetString(InstallationIdKey, id);
+					PlayerPrefs.Save();
+				}
+				return id;
+			}
+		}
+
+		/// <summary>Google Play builds check the licence before a new game.</summary>
+		public static bool needCheckLicense
+		{
+			get { return PlatformUtilities.GetPlatform() == PlayerPlatform.Android; }
+		}
+
+		public static string GetVersionString()
+		{
+			return "v" + PlatformUtilities.GetVersion();
+		}
+
+		/// <summary>Takes the server's configuration answer.</summary>
+		public static void Load(JObject config)
+		{
+			var versions = config.Array("apiVersions");
+			_serverApiVersions = new int[versions != null ? versions.Count : 0];
+			for (int i = 0; i < _serverApiVersions.Length; i++)
+				_serverApiVersions[i] = versions[i].Int();
+			serverMinClientVersion = config.Int("minClientVersion");
+		}
+
+		/// <summary>Forgets the server's answer, before the configuration is asked for again.</summary>
+		public static void Restart()
+		{
+			_serverApiVersions = new int[0];
+			serverMinClientVersion = 0;
+			_server = null;
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+namespace BravelandOnline.Core
+{
+	/// <summary>
+	/// A request made within the player's session; with fullStatus the server answers with the player's whole status.
+	/// </summary>
+	public class RemoteRequestSecure : RemoteRequest
+	{
+		public string sessionToken { get; private set; }
+
+		public RemoteRequestSecure(string sessionToken, string[] hosts, string action, WWWForm form, bool fullStatus)
+			: base(hosts, action, form)
+		{
+			this.sessionToken = sessionToken;
+			this.form.AddField("session", sessionToken ?? string.Empty);
+			if (fullStatus)
+				this.form.AddField("fullStatus", string.Empty);
+		}
+	}
+}

@@ -1,0 +1,49 @@
+using System.Collections;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// The loading screen between scenes: LoadLevel darkens the screen and then loads the scene; the new scene's screen
+/// takes it with FinishLoading and hides it once its content is ready.
+/// </summary>
+public class Loader : MonoBehaviour
+{
+	private static Loader s_current;
+
+	private PPBlackScreen _screen;
+
+	public static void LoadLevel(string sceneName)
+	{
+		var loader = s_current ? s_current : Show(false);
+		loader.StartCoroutine(loader.Load(sceneName));
+	}
+
+	/// <summary>The loading screen of the scene that is starting (shown at once if none is up).</summary>
+	public static Loader FinishLoading()
+	{
+		return s_current ? s_current : Show(true);
+	}
+
+	private static Loader Show(bool instant)
+	{
+		var screen = PPBlackScreen.Create(instant);
+		var loader = screen.gameObject.AddComponent<Loader>();
+		loader._screen = screen;
+		s_current = loader;
+		return loader;
+	}
+
+	private IEnumerator Load(string sceneName)
+	{
+		yield return new WaitForSeconds(0.3f);
+		SceneManager.LoadScene(sceneName);
+	}
+
+	public void Hide()
+	{
+		if (s_current == this)
+			s_current = null;
+		if (_screen)
+			_screen.Hide();
+	}
+}
