@@ -24,7 +24,7 @@ public class SpriteBounce : MonoBehaviour, IPPOpacityControllable
 
     public void StartAnimate()
     {
-        StartCoroutine(AnimateCoroutine());
+        StartCoroutine(_animation = AnimateCoroutine());
     }
 
     IEnumerator AnimateCoroutine()

@@ -76,7 +76,9 @@ namespace UnityEngine
 		{
 			var c = EngineLoop.CreateComponent(this, componentType);
 			if (activeInHierarchy)
-				EngineLoop.AwakeComponent(c);
+				foreach (var added in m_Components.ToArray())
+					if (added is MonoBehaviour && !((MonoBehaviour)added).m_Awoken)
+						EngineLoop.AwakeComponent(added);
 			return c;
 		}
 

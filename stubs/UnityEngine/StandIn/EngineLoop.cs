@@ -38,6 +38,9 @@ namespace UnityEngine.StandIn
 
 		public static bool QuitRequested { get; internal set; }
 
+		/// <summary>Raised at the end of a frame in which a scene load was asked for, before the old scene's objects go.</summary>
+		public static event Action<string> SceneChanging;
+
 		/// <summary>Clears every object, time and input, and starts a new session with these settings.</summary>
 		public static void Start(EngineSettings settings)
 		{
@@ -333,6 +336,7 @@ namespace UnityEngine.StandIn
 			if (s_PendingScene == null) return;
 			var name = s_PendingScene;
 			s_PendingScene = null;
+			if (SceneChanging != null) SceneChanging(name);
 			foreach (var root in s_Roots.ToArray())
 				if (root && !root.m_DontDestroyOnLoad) DestroyNow(root);
 			SceneManager.SetActive(name);

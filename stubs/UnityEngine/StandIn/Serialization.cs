@@ -12,6 +12,22 @@ namespace UnityEngine.StandIn
 	{
 		static readonly Dictionary<string, Type> s_Cache = new Dictionary<string, Type>();
 
+		static bool s_ReferencesLoaded;
+
+		/// <summary>Loads the assemblies that the loaded ones reference (the game's, before any of its types was touched).</summary>
+		static void LoadReferences()
+		{
+			if (s_ReferencesLoaded) return;
+			s_ReferencesLoaded = true;
+			foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+				foreach (var reference in asm.GetReferencedAssemblies())
+				{
+					if (reference.Name.StartsWith("System") || reference.Name.StartsWith("Microsoft")) continue;
+					try { Assembly.Load(reference); }
+					catch (Exception) { }
+				}
+		}
+
 		/// <summary>A type by full name, or by simple name if that is unique ("Outer.Inner" or "Outer+Inner" for nested types).</summary>
 		public static Type Find(string name)
 		{
@@ -19,6 +35,7 @@ namespace UnityEngine.StandIn
 			if (s_Cache.TryGetValue(name, out found)) return found;
 			var plus = name.Replace('.', '+');
 			var candidates = new List<Type>();
+			LoadReferences();
 			foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
 			{
 				var an = asm.GetName().Name;

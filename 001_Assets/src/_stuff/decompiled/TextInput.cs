@@ -142,11 +142,11 @@ public class TextInput : MonoBehaviour, IPPOpacityControllable
 		{
 			switch (_currentTouch.State)
 			{
-			case PPTouchState.Released:
+			case PPTouchState.Canceled:
 				_currentTouch.Release();
 				_currentTouch = null;
 				break;
-			case PPTouchState.Canceled:
+			case PPTouchState.Ended:
 				try
 				{
 					if (CheckPosition(_currentTouch.Position))

@@ -1,0 +1,6 @@
+public enum TextInputState
+{
+	Normal,
+	Focused,
+	Disabled
+}
