@@ -28,7 +28,17 @@ namespace BravelandOnline.Core
 
 		public bool isLoaded { get; private set; }
 
-		public bool isOnline { get; private set; }
+		private bool _isOnline;
+
+		public bool isOnline
+		{
+			get { return _isOnline; }
+			private set
+			{
+				_isOnline = value;
+				Remote.current.isOnline = value;
+			}
+		}
 
 		public PlayerCache cache { get; private set; }
 
@@ -124,9 +134,9 @@ namespace BravelandOnline.Core
 
 			ReadJson(data);
 			lastTimeSaveUtc = saveData.SavedUtc;
+			Remote.current.SetRemoteSession(saveData.SessionToken);
 			if (request.status == RemoteRequestStatus.Success)
 			{
-				Remote.current.SetRemoteSession(saveData.SessionToken);
 				userId = request.result.Int("userId", userId);
 				isOnline = true;
 			}

@@ -1,0 +1,77 @@
+// Stand-in for the game server: the program's start, the web app with its settings, and the route POST /api/{action}.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+internal static class Program
+{
+	public static void Main(string[] args) => GameServerApp.Build(args).Run();
+}
+
+/// <summary>The settings of section "GameServer", read again for each request.</summary>
+public sealed class GameServerSettings
+{
+	public int[] ApiVersions = { 7 };
+	public int MinClientVersion, ServerId = 1;
+	public bool Maintenance;
+
+	public static GameServerSettings Read(IConfiguration configuration)
+	{
+		var section = configuration.GetSection("GameServer");
+		return new GameServerSettings
+		{
+			ApiVersions = section.GetSection("ApiVersions").Get<int[]>() ?? new[] { 7 },
+			MinClientVersion = section.GetValue("MinClientVersion", 0),
+			ServerId = section.GetValue("ServerId", 1),
+			Maintenance = section.GetValue("Maintenance", false),
+		};
+	}
+}
+
+/// <summary>Builds the server: settings from appsettings.json (next to the program) and the command line, the address
+/// from "Urls" (or --urls), one GameServerStore singleton, and POST /api/{action} answered by that store.</summary>
+public static class GameServerApp
+{
+	public static WebApplication Build(string[] args)
+	{
+		var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
+		builder.Services.AddSingleton<GameServerStore>();
+		var app = builder.Build();
+		app.MapPost("/api/{action}", (Func<HttpContext, string, Task<IResult>>)AnswerAsync);
+		return app;
+	}
+
+	private static async Task<IResult> AnswerAsync(HttpContext context, string action)
+	{
+		var fields = new Dictionary<string, string>();
+		var files = new Dictionary<string, byte[]>();
+		JsonObject answer;
+		try
+		{
+			var form = context.Request.HasFormContentType ? await context.Request.ReadFormAsync() : FormCollection.Empty;
+			foreach (var pair in form)
+				fields[pair.Key] = pair.Value.ToString();
+			foreach (var file in form.Files)
+			{
+				using var m = new MemoryStream();
+				await file.CopyToAsync(m);
+				files[file.Name] = m.ToArray();
+			}
+			var settings = GameServerSettings.Read(context.RequestServices.GetRequiredService<IConfiguration>());
+			var store = context.RequestServices.GetRequiredService<GameServerStore>();
+			lock (store.Sync)
+				answer = store.Handle(action, settings, fields, files);
+		}
+		catch (Exception e) when (e is InvalidDataException || e is IOException || e is BadHttpRequestException)
+		{
+			answer = GameServerStore.Error("invalid_input"); // a form that cannot be read
+		}
+		return Results.Text(answer.ToJsonString(), "application/json; charset=utf-8");
+	}
+}
