@@ -385,6 +385,7 @@ public class PPSprite : MonoBehaviour, IPPOpacityControllable, IPPOpaque {
         }
 
         _materialStack.Pop();
+        this.UpdateMaterial(true);
     }
 
     public void ChangeMaterial(Material material, bool shared) {

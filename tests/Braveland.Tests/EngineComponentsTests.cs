@@ -19,6 +19,7 @@ namespace Braveland.Tests
 			TestEngine.Start();
 			var camera = new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 			camera.orthographicSize = 400f;
+			camera.gameObject.AddComponent<PPCamera>().retainOrthographicSize = true;
 			return camera;
 		}
 

@@ -48,6 +48,7 @@ namespace UnityEngine.StandIn
 			Settings = settings;
 			System.IO.Directory.CreateDirectory(settings.DataPath);
 			Time.Reset();
+			Application.targetFrameRate = -1;
 			Input.Reset();
 			Resources.ClearCache();
 			PlayerPrefs.Load();

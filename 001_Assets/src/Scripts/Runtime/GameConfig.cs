@@ -15,20 +15,14 @@ namespace BravelandOnline.Core
 
 		private const string InstallationIdKey = "InstallationId";
 
-		private static GameServerConfiguration _server;
 		private static int[] _serverApiVersions = new int[0];
 
 		public static GameServerConfiguration server
 		{
 			get
 			{
-				if (_server == null)
-				{
-					_server = Resources.Load<GameServerConfiguration>("Configuration/GameServer");
-					if (_server == null)
-						_server = ScriptableObject.CreateInstance<GameServerConfiguration>();
-				}
-				return _server;
+				var server = Resources.Load<GameServerConfiguration>("Configuration/GameServer");
+				return server != null ? server : ScriptableObject.CreateInstance<GameServerConfiguration>();
 			}
 		}
 
@@ -103,7 +97,6 @@ namespace BravelandOnline.Core
 		{
 			_serverApiVersions = new int[0];
 			serverMinClientVersion = 0;
-			_server = null;
 		}
 	}
 }

@@ -156,8 +156,8 @@ public class PPSpriteMesh : IDisposable
 		}
 		else
 		{
-			vertices = (this._smallVertices = ((!flag) ? this._smallVertices : new Vector3[4]));
-			array = (this._smallUVs = ((!flag) ? this._smallUVs : new Vector2[4]));
+			vertices = (this._smallVertices = ((!flag && this._smallVertices != null) ? this._smallVertices : new Vector3[4]));
+			array = (this._smallUVs = ((!flag && this._smallUVs != null) ? this._smallUVs : new Vector2[4]));
 			Rect spriteArea2 = sprite.spriteArea;
 			vertices[0].Set(scale.x * spriteArea2.xMin + shift.x, scale.y * spriteArea2.yMin + shift.y, 0f);
 			vertices[1].Set(scale.x * spriteArea2.xMin + shift.x, scale.y * spriteArea2.yMax + shift.y, 0f);

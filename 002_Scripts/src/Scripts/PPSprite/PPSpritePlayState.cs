@@ -219,14 +219,14 @@ public struct PPSpritePlayState
 		// Add a slot handler
 		if(slotHandlers == null) {
 			slotHandlers = new List<SlotHandler>(1) {
-				new SlotHandler { index = index, callback = callback }
+				new SlotHandler { index = index, status = activate ? 1 : 0, callback = callback }
 			};
 		}
 		else {
 			int where = BinarySearchFirst(slotHandlers, index + 1);
 			if(where < 0)
 				where = ~where;
-			slotHandlers.Insert(where, new SlotHandler { index = index, callback = callback });
+			slotHandlers.Insert(where, new SlotHandler { index = index, status = activate ? 1 : 0, callback = callback });
 		}
 		
 		// Should activate the event now?

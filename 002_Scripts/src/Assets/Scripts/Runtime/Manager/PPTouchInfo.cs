@@ -37,7 +37,7 @@ public class PPTouchInfo
             return null;
 
         var touch = Init(this);
-        touch.Data.Exclusive = this;
+        touch.Data.Exclusive = touch;
 
         return touch;
     }

@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Gives its object and everything below it a touch layer of their own: touches inside the area
-/// (the whole screen when the area is empty) go to this layer before the layers below it.
+/// (the whole screen when the area is empty) go to this layer before the layers below it. With cancelOutside the layer
+/// takes every touch, and one outside the area cancels it (a tap beside a popup).
 /// </summary>
 public class TouchLayerArea : MonoBehaviour
 {
@@ -23,9 +24,10 @@ public class TouchLayerArea : MonoBehaviour
 				_layer = PPTouchManager.current.CreateLayer(zIndex, ResolveCamera());
 				_layer.ReceiveCancel = receiveCancel;
 				_layer.IsEnabled = isActiveAndEnabled;
-				_layer.AreaCheckDelegate = Contains;
 				if (cancelOutside)
 					_layer.CancelCheckDelegate = p => !Contains(p);
+				else
+					_layer.AreaCheckDelegate = Contains;
 			}
 			return _layer;
 		}

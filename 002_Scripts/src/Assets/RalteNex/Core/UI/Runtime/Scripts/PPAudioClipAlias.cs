@@ -15,7 +15,7 @@ public class PPAudioClipAlias : ScriptableObject
 		}
 		var sound = GetSound ();
 		if (sound != null) {
-			PPSoundManager.current.PlaySound (sound);
+			PPSoundManager.current.PlaySound (this);
 		}
 	}
 
