@@ -114,12 +114,12 @@ namespace BravelandOnline
             PPTouchManager.current.RefreshTouches();
             if(_currentTouch != null)
             {
-                if(!_map.mapViewEnabled || _currentTouch.State == PPTouchState.Cancelled || _currentTouch.State == PPTouchState.Released)
+                if(!_map.mapViewEnabled || _currentTouch.State == PPTouchState.Canceled || _currentTouch.State == PPTouchState.Ended)
                 {
                     _currentTouch.Release();
                     _currentTouch = null;
                 }
-                else if(_currentTouch.State == PPTouchState.OnGround)
+                else if(_currentTouch.State == PPTouchState.Moved)
                 {
                     if(!_currentTouch.IsExclusive)
                     {

@@ -187,7 +187,7 @@ public class UnitInfoShortPopup : Popup {
             if (_tooltip) {
                 PPTouchLayer.TouchesCollection collection = touchLayer.Touches;
                 for (int i = 0; i < collection.Count; ++i) {
-                    if (collection[i].State == PPTouchState.Release) {
+                    if (collection[i].State == PPTouchState.Ended) {
                         _tooltip.Close();
                         _tooltip = null;
                         break;
