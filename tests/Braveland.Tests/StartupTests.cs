@@ -136,6 +136,20 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
+		public void SavedGameTheServerDoesNotKnowEndsInTheLobbyWithItsError()
+		{
+			using (var server = new TestServer())
+			{
+				TestEngine.StartGame(server.Api);
+				File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + GameServerCrypto.NewSession()
+					+ "\",\"important\":true,\"data\":{\"version\":1}}");
+				EngineLoop.LoadFirstScene("loader_android");
+				TestEngine.RunTo("lobby");
+				Assert.Equal(RalteNex.Localization.GetMessage("LobbyScreen.not_authenticated"), TestEngine.Text("message"));
+			}
+		}
+
+		[Fact]
 		public void RecentSaveIsPlayedOfflineWhenTheServerIsDown()
 		{
 			TestEngine.StartGame(DeadServer());

@@ -36,7 +36,7 @@ namespace BravelandOnline
 
 		public static void ShowError(string code, Action onClose = null)
 		{
-			AlertPopup.Create(Localization.GetMessage("LobbyScreen.Error." + code)).onClose = p =>
+			AlertPopup.Create(Localization.GetMessage("LobbyScreen." + code)).onClose = p =>
 			{
 				if (onClose != null)
 					onClose();

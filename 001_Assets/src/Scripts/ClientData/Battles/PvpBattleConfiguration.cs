@@ -188,7 +188,7 @@ namespace BravelandOnline
 				this.scene = Tables.Leagues[arenaLeague].Arena;
 
 			var arenaObstacles = message.Value("arenaObstacles");
-			if (arenaObstacles != null && arenaObstacles.ValueType == JValueType.Integer)
+			if (arenaObstacles != null && arenaObstacles.ValueType == JValueType.Int)
 				this._arenaObstaclesRandom = arenaObstacles.Int();
 
 			if (_log != null)
