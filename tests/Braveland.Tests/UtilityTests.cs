@@ -86,5 +86,22 @@ namespace Braveland.Tests
 			cookie.Release();
 			Assert.Throws<InvalidOperationException>(() => cookie.Release());
 		}
+
+		[Fact]
+		public void DivideTextWidthBreaksTheTextIntoLinesAndLowersATextOfManyLines()
+		{
+			TestEngine.Start();
+			var go = new GameObject("Description");
+			var text = go.AddComponent<PPTextMesh>();
+			var mesh = go.GetComponent<TextMesh>();
+			mesh.fontSize = 20;
+			mesh.characterSize = 1f;
+			text.text = "abcdefghijklmnopqrst";
+
+			Utilities.DivideTextWidth(text, 5);
+
+			Assert.Equal("abcdef\nghijkl\nmnopqr\nst", mesh.text);
+			Assert.Equal(new Vector3(0, -10, 0), go.transform.localPosition);
+		}
 	}
 }

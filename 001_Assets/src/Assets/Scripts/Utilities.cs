@@ -322,6 +322,7 @@ public static class Utilities {
     if (textStrings.Count > 3) {
       Vector3 pos = text.transform.localPosition;
       pos = new Vector3(pos.x, pos.y - 10, pos.z);
+      text.transform.localPosition = pos;
     }
     
     text.text = string.Join("\n", textStrings.ToArray());
