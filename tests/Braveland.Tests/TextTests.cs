@@ -39,6 +39,21 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
+		public void DefaultFontTakesOverATextItsFontCannotShow()
+		{
+			TestEngine.Start();
+			var text = TextMesh("Gold", font: "Fonts/TestSans+24");
+			text.gameObject.AddComponent<PPTextDefaultFont>();
+			EngineLoop.Frame();
+			Assert.Equal("TestSans+24", text.textMesh.font.name);
+
+			text.text = "\u91d1";
+			Assert.Equal("Helvetica", text.textMesh.font.name);
+			Assert.Equal(32, text.textMesh.fontSize);
+			Assert.Same(text.textMesh.font.material, text.GetComponent<MeshRenderer>().sharedMaterial);
+		}
+
+		[Fact]
 		public void TextMeshTakesTheDoubleSizeFontOnRetina()
 		{
 			var settings = TestEngine.Start();
