@@ -1,6 +1,6 @@
 // Stand-in for the device's Java plug-ins (com.belsafen.tech.*, the Unity player activity, java.util):
 // the utilities answer from the settings (version, package name, data folder), the licence check always refuses,
-// billing answers unpaid (only a test's own call, AndroidPlugins.ApprovePurchases, lets a purchase through),
+// billing answers unpaid (billing unavailable: no products, every purchase fails),
 // and every other call returns its type's default.
 using System;
 using System.Collections.Generic;
@@ -13,9 +13,6 @@ namespace UnityEngine.StandIn
 		static readonly Dictionary<string, AndroidJavaObject> s_Results = new Dictionary<string, AndroidJavaObject>();
 		static int s_NextId;
 
-		/// <summary>Test hook: when set, the billing plug-in completes purchases instead of answering unpaid.</summary>
-		public static bool ApprovePurchases { get; set; }
-
 		/// <summary>Every URL the game asked the device to open.</summary>
 		public static readonly List<string> OpenedUrls = new List<string>();
 
@@ -24,7 +21,6 @@ namespace UnityEngine.StandIn
 			s_Statics.Clear();
 			s_Results.Clear();
 			OpenedUrls.Clear();
-			ApprovePurchases = false;
 		}
 
 		static AndroidJavaObject Obj(string className, params (string, object)[] fields)
@@ -97,6 +93,13 @@ namespace UnityEngine.StandIn
 					return Result(args);
 				case "com.belsafen.tech.googleplay.BillingManager.getInstance":
 					return Obj("com.belsafen.tech.googleplay.BillingManager");
+				case "com.belsafen.tech.googleplay.BillingManager.requestProducts":
+					return Notify("PPGoogleBillingManager", "_PPGoogleBilling_Callback_RequestProductsError", null);
+				case "com.belsafen.tech.googleplay.BillingManager.purchaseProduct":
+					Notify("PPGoogleBillingManager", "_PPGoogleBilling_Callback_PurchaseProductError", Obj("BillingError", ("errorCode", 3)));
+					return null;
+				case "com.belsafen.tech.googleplay.BillingManager.getResult":
+					return Result(args);
 			}
 			if (returnType == typeof(void) || !returnType.IsValueType) return null;
 			return Activator.CreateInstance(returnType);
