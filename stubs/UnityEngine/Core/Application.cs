@@ -4,17 +4,6 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform
-	{
-		OSXEditor = 0,
-		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
-		IPhonePlayer = 8,
-		Android = 11,
-		LinuxPlayer = 13,
-	}
-
 	public enum NetworkReachability
 	{
 		NotReachable = 0,
@@ -55,15 +44,7 @@ namespace UnityEngine
 
 		public static bool isPlaying { get; internal set; }
 
-		public static bool isEditor { get { return false; } }
-
-		public static bool isMobilePlatform { get { return true; } }
-
-		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-
 		public static int targetFrameRate { get; set; } = -1;
-
-		public static bool runInBackground { get; set; }
 
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
@@ -75,26 +56,13 @@ namespace UnityEngine
 
 		public static SystemLanguage systemLanguage { get { return EngineLoop.Settings.Language; } }
 
-		public static string version { get { return EngineLoop.Settings.Version; } }
-
-		public static string identifier { get { return EngineLoop.Settings.AppId; } }
-
 		public static string persistentDataPath { get { return EngineLoop.Settings.DataPath; } }
 
-		public static string temporaryCachePath { get { return Path.Combine(EngineLoop.Settings.DataPath, "Cache"); } }
-
 		public static string streamingAssetsPath { get { return Path.Combine(EngineLoop.Settings.DataPath, "StreamingAssets"); } }
-
-		public static string dataPath { get { return EngineLoop.Settings.DataPath; } }
 
 		public static void Quit()
 		{
 			EngineLoop.QuitRequested = true;
-		}
-
-		public static void OpenURL(string url)
-		{
-			Debug.Log("OpenURL: " + url);
 		}
 
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)

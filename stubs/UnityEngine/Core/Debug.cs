@@ -29,8 +29,6 @@ namespace UnityEngine
 
 		public static void Log(object message, Object context) { Write(LogType.Log, message, null); }
 
-		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
-
 		public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
 
 		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, null); }
@@ -40,8 +38,6 @@ namespace UnityEngine
 		public static void LogError(object message) { Write(LogType.Error, message, null); }
 
 		public static void LogError(object message, Object context) { Write(LogType.Error, message, null); }
-
-		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
 
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace); }
 

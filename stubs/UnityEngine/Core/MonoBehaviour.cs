@@ -11,8 +11,6 @@ namespace UnityEngine
 		internal bool m_Started;
 		internal bool m_OnEnableCalled;
 
-		public bool useGUILayout { get; set; } = true;
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			return Coroutines.Start(this, routine, null);
@@ -39,7 +37,5 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName) { Coroutines.Stop(this, methodName); }
 
 		public void StopAllCoroutines() { Coroutines.StopAll(this); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

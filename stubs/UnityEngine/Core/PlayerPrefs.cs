@@ -50,8 +50,6 @@ namespace UnityEngine
 
 		public static void DeleteKey(string key) { s_Values.Remove(key); }
 
-		public static void DeleteAll() { s_Values.Clear(); }
-
 		public static void Save()
 		{
 			Directory.CreateDirectory(EngineLoop.Settings.DataPath);

@@ -15,8 +15,6 @@ namespace UnityEngine
 
 		public static int height { get { return EngineLoop.Settings.ScreenHeight; } }
 
-		public static float dpi { get { return 320f; } }
-
 		public static bool fullScreen { get; set; } = true;
 
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
@@ -25,8 +23,6 @@ namespace UnityEngine
 	public static class SystemInfo
 	{
 		public static string deviceModel { get { return "Stand-in device"; } }
-
-		public static string deviceUniqueIdentifier { get { return "standin-device"; } }
 
 		public static string operatingSystem { get { return System.Runtime.InteropServices.RuntimeInformation.OSDescription; } }
 

@@ -92,8 +92,6 @@ namespace UnityEngine
 
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? string.Empty).Replace("%20", "+"); }
 
-		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString((s ?? string.Empty).Replace('+', ' ')); }
-
 		public void Dispose()
 		{
 			if (m_Task != null && !m_Task.IsCompleted) WebRequests.Abandon(m_Task);

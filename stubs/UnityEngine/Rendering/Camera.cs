@@ -50,12 +50,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static int allCamerasCount { get { return allCameras.Length; } }
-
-		public int pixelWidth { get { return Screen.width; } }
-
-		public int pixelHeight { get { return Screen.height; } }
-
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 
 		float UnitsPerPixel { get { return 2f * orthographicSize / Screen.height; } }
@@ -72,17 +66,6 @@ namespace UnityEngine
 			var p = transform.position;
 			var u = UnitsPerPixel;
 			return new Vector3((position.x - p.x) / u + Screen.width * 0.5f, (position.y - p.y) / u + Screen.height * 0.5f, position.z - p.z);
-		}
-
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			return ScreenToWorldPoint(new Vector3(position.x * Screen.width, position.y * Screen.height, position.z));
-		}
-
-		public Vector3 WorldToViewportPoint(Vector3 position)
-		{
-			var s = WorldToScreenPoint(position);
-			return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
 		}
 	}
 }

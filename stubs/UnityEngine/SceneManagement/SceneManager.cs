@@ -49,8 +49,6 @@ namespace UnityEngine.SceneManagement
 
 		public static Scene GetSceneByName(string name) { return name == s_Active ? Make(name, true) : new Scene(); }
 
-		public static int sceneCountInBuildSettings { get { return EngineLoop.Settings.Scenes.Count; } }
-
 		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 
 		public static void LoadScene(string sceneName, LoadSceneMode mode)

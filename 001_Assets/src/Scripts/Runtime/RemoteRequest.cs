@@ -28,11 +28,6 @@ namespace BravelandOnline.Core
 			_form = form ?? new WWWForm();
 		}
 
-		public string action
-		{
-			get { return _action; }
-		}
-
 		public RemoteRequestStatus status
 		{
 			get
