@@ -58,6 +58,17 @@ namespace Braveland.Tests
 		/// </summary>
 		public static EngineSettings StartGame(params string[] apiServers)
 		{
+			return StartGame(true, apiServers);
+		}
+
+		/// <summary>The game started again on the same device: the data folder stays as the last session left it.</summary>
+		public static EngineSettings RestartGame(params string[] apiServers)
+		{
+			return StartGame(false, apiServers);
+		}
+
+		static EngineSettings StartGame(bool freshData, string[] apiServers)
+		{
 			var hostSettings = JsonDocument.Parse(File.ReadAllText(Path.Combine(Root, "host", "settings.json"))).RootElement;
 			var scenes = hostSettings.GetProperty("scenes").EnumerateArray().Select(e => e.GetString()).ToArray();
 			var resources = Path.Combine(Path.GetTempPath(), "braveland-tests", Guid.NewGuid().ToString("N"), "Resources");
@@ -66,7 +77,7 @@ namespace Braveland.Tests
 				JsonSerializer.Serialize(new { apiServers }).Replace("{", "{\"$type\":\"GameServerConfiguration\","));
 			var settings = new EngineSettings
 			{
-				DataPath = FreshDataPath(),
+				DataPath = freshData ? FreshDataPath() : DataPath,
 				NetworkGraceMilliseconds = 2000,
 			};
 			settings.ResourcesPaths.Add(resources);

@@ -236,7 +236,7 @@ namespace BravelandOnline.Core
 			{
 				var slots = presets[i].Array();
 				for (int j = 0; slots != null && j < slots.Count && j < PresetSlots; j++)
-					_presets[i][j] = slots[j].String();
+					_presets[i][j] = slots[j] == null ? null : slots[j].String();
 			}
 			currentPreset = Mathf.Clamp(json.Int("currentPreset"), 0, PresetCount - 1);
 			duelSettings.pvpTrimLeadership = json.Bool("pvpTrimLeadership");
