@@ -21,7 +21,13 @@ namespace Braveland.Host
 		public static int Main(string[] args)
 		{
 			var root = FindRoot();
-			var settings = HostSettings.Load(Path.Combine(AppContext.BaseDirectory, "settings.json")).ToEngineSettings(root);
+			var hostSettings = HostSettings.Load(Path.Combine(AppContext.BaseDirectory, "settings.json"));
+			foreach (var a in args)
+			{
+				if (a.StartsWith("--data=")) hostSettings.dataPath = a.Substring(7);
+				if (a.StartsWith("--server=")) hostSettings.server = a.Substring(9);
+			}
+			var settings = hostSettings.ToEngineSettings(root);
 			bool fast = Array.IndexOf(args, "--fast") >= 0;
 			string scene = null;
 			foreach (var a in args)

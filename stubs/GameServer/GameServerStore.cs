@@ -18,7 +18,7 @@ public sealed class GameServerPlayer
 }
 
 /// <summary>The app's singleton: players, sessions and error reports. Lock Sync to read it while the server runs.</summary>
-public sealed class GameServerStore
+public sealed partial class GameServerStore
 {
 	public readonly object Sync = new object();
 	public readonly List<GameServerPlayer> Players = new List<GameServerPlayer>();
@@ -92,9 +92,22 @@ public sealed class GameServerStore
 				var player = BySession(form);
 				return player == null ? Error("not_authenticated") : Secure(action, player, form, files);
 			default:
-				return Error("unknown_action");
+				JsonObject answer = null;
+				HandleBattle(action, settings, form, files, ref answer);
+				HandleDuels(action, settings, form, files, ref answer);
+				HandleMap(action, settings, form, files, ref answer);
+				HandleMeta(action, settings, form, files, ref answer);
+				HandlePlatform(action, settings, form, files, ref answer);
+				return answer ?? Error("unknown_action");
 		}
 	}
+
+	// The actions of each part of the game, in GameServerStore.<Part>.cs: each sets answer when it knows the action.
+	partial void HandleBattle(string action, GameServerSettings settings, IDictionary<string, string> form, IDictionary<string, byte[]> files, ref JsonObject answer);
+	partial void HandleDuels(string action, GameServerSettings settings, IDictionary<string, string> form, IDictionary<string, byte[]> files, ref JsonObject answer);
+	partial void HandleMap(string action, GameServerSettings settings, IDictionary<string, string> form, IDictionary<string, byte[]> files, ref JsonObject answer);
+	partial void HandleMeta(string action, GameServerSettings settings, IDictionary<string, string> form, IDictionary<string, byte[]> files, ref JsonObject answer);
+	partial void HandlePlatform(string action, GameServerSettings settings, IDictionary<string, string> form, IDictionary<string, byte[]> files, ref JsonObject answer);
 
 	private GameServerPlayer BySession(IDictionary<string, string> form)
 	{

@@ -12,7 +12,7 @@ namespace BravelandOnline.Core
 	/// The player: the game state that is saved (faction, level), the device cache (account, tokens), whether the
 	/// player is online, and the operations that start, load, log in, log out and save a game.
 	/// </summary>
-	public class Player : GlobalSingleton<Player>
+	public partial class Player : GlobalSingleton<Player>
 	{
 		/// <summary>The version of the save data this client writes; newer data needs a newer client.</summary>
 		public const int DataVersion = 1;
