@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.StandIn;
 
@@ -19,6 +20,23 @@ namespace Braveland.Host
 		public string language { get; set; } = "English";
 		public string version { get; set; } = "1.0.0";
 		public string appId { get; set; } = "com.braveland.game";
+		public SocialUser socialUser { get; set; }
+		public List<SocialUser> socialFriends { get; set; } = new List<SocialUser>();
+
+		/// <summary>An account of the sign-in stand-ins (Facebook, VK): the user they sign in, or one of the user's friends.</summary>
+		public sealed class SocialUser
+		{
+			public string id { get; set; }
+			public string name { get; set; }
+			public string photo { get; set; }
+			public bool female { get; set; }
+			public bool hasApp { get; set; }
+
+			public SocialAccount ToAccount()
+			{
+				return new SocialAccount { Id = id, Name = name, Photo = photo, Female = female, HasApp = hasApp };
+			}
+		}
 
 		public static HostSettings Load(string path)
 		{
@@ -27,7 +45,8 @@ namespace Braveland.Host
 
 		/// <summary>
 		/// The engine's settings, paths taken from the repository root. The server address reaches the game as its
-		/// configuration resource (Configuration/GameServer), written into a Resources folder of the data folder.
+		/// configuration resource (Configuration/GameServer: the shipped one with this address), written into a Resources
+		/// folder of the data folder.
 		/// </summary>
 		public EngineSettings ToEngineSettings(string root)
 		{
@@ -41,12 +60,25 @@ namespace Braveland.Host
 				AppId = appId,
 			};
 			settings.Scenes.AddRange(scenes);
+			settings.SocialUser = socialUser != null ? socialUser.ToAccount() : null;
+			foreach (var friend in socialFriends)
+				settings.SocialFriends.Add(friend.ToAccount());
 			if (!string.IsNullOrEmpty(server))
 			{
 				var own = Path.Combine(settings.DataPath, "Resources");
 				Directory.CreateDirectory(Path.Combine(own, "Configuration"));
-				File.WriteAllText(Path.Combine(own, "Configuration", "GameServer.json"),
-					JsonSerializer.Serialize(new Dictionary<string, object> { { "$type", "GameServerConfiguration" }, { "apiServers", new[] { server } } }));
+				var config = new JsonObject { ["$type"] = "GameServerConfiguration" };
+				foreach (var p in resourcesPaths)
+				{
+					var shipped = Path.Combine(root, p, "Configuration", "GameServer.json");
+					if (File.Exists(shipped))
+					{
+						config = JsonNode.Parse(File.ReadAllText(shipped)).AsObject();
+						break;
+					}
+				}
+				config["apiServers"] = new JsonArray(server);
+				File.WriteAllText(Path.Combine(own, "Configuration", "GameServer.json"), config.ToJsonString());
 				settings.ResourcesPaths.Add(own);
 			}
 			foreach (var p in resourcesPaths)

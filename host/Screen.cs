@@ -38,6 +38,9 @@ namespace Braveland.Host
 			var text = go.GetComponent<TextMesh>();
 			if (text != null && !string.IsNullOrEmpty(text.text))
 				sb.Append(": \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+			var input = go.GetComponent<UnityEngine.UI.InputField>();
+			if (input != null)
+				sb.Append(": [").Append(input.text).Append(']');
 			var label = go.GetComponent<PPTextLabel>();
 			if (label != null && !string.IsNullOrEmpty(label.text))
 				sb.Append(": \"").Append(label.text).Append('"');
@@ -46,7 +49,7 @@ namespace Braveland.Host
 				Write(sb, child, depth + 1);
 		}
 
-		/// <summary>The first active object of that name (or path "A/B").</summary>
+		/// <summary>The first active object of that name (or path "A/B"); else the first that shows that text.</summary>
 		public static GameObject Find(string name)
 		{
 			var parts = name.Split('/');
@@ -56,6 +59,10 @@ namespace Braveland.Host
 				if (found != null)
 					return found;
 			}
+			foreach (var root in EngineLoop.Roots)
+				foreach (var text in root.GetComponentsInChildren<TextMesh>())
+					if (text.gameObject.activeInHierarchy && text.text == name)
+						return text.gameObject;
 			return null;
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for FTRuntime.SwfClipAsset (Flash Tools): a converted swf clip, its sequences of frames and its frame rate; the frames carry no meshes.
+// Stand-in for FTRuntime.SwfClipAsset (Flash Tools): a converted swf clip, its sequences of frames and its frame rate; the frames carry their labels and no meshes.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -10,6 +10,7 @@ namespace FTRuntime
 		[Serializable]
 		public class Frame
 		{
+			public string[] Labels = new string[0];
 		}
 
 		[Serializable]

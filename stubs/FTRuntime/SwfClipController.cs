@@ -18,6 +18,11 @@ namespace FTRuntime
 		float _tick;
 		bool _playing;
 
+		public bool isPlaying
+		{
+			get { return _playing; }
+		}
+
 		public SwfClip clip
 		{
 			get { return GetComponent<SwfClip>(); }

@@ -14,6 +14,7 @@ public sealed class GameServerPlayer
 	public JsonObject Data, Extra;
 	public string Faction, Language, Timezone, InstallationId, SystemLanguage, SystemCountry, IngameLang;
 	public string Name, Email, Password, FbId, VkId;
+	public int RegisterType; // the account the player last registered or signed in with: 0 none, 1 e-mail, 2 VK, 3 Facebook
 	public readonly StringBuilder Log = new StringBuilder();
 }
 
@@ -55,6 +56,8 @@ public sealed partial class GameServerStore
 					["apiVersions"] = new JsonArray(settings.ApiVersions.Select(v => (JsonNode)v).ToArray()),
 					["minClientVersion"] = settings.MinClientVersion,
 					["serverId"] = settings.ServerId,
+					["minNameLength"] = settings.MinNameLength,
+					["minPasswordLength"] = settings.MinPasswordLength,
 				};
 			case "newGame":
 				return NewGame(form, files);
@@ -64,20 +67,17 @@ public sealed partial class GameServerStore
 			case "authenticateEmail":
 				var email = Email(form);
 				var password = Field(form, "password");
-				return SignIn(email == null ? null : Players.Find(p => p.Email == email && p.Password == password), form);
+				return SignIn(email == null ? null : Players.Find(p => p.Email == email && p.Password == password), form, 1);
 			case "authenticateFB":
 			case "authenticateVK":
 				var fb = action == "authenticateFB";
 				var id = AccountId(form, fb);
-				return id == null ? Error("invalid_token") : SignIn(Players.Find(p => (fb ? p.FbId : p.VkId) == id), form);
+				return id == null ? Error("invalid_token") : SignIn(Players.Find(p => (fb ? p.FbId : p.VkId) == id), form, fb ? 3 : 2);
 			case "continueGame":
 				var known = BySession(form);
 				return known == null ? Error("not_authenticated") : new JsonObject { ["userId"] = known.UserId };
 			case "checkEmail":
-				var checkedEmail = Email(form);
-				if (checkedEmail == null)
-					return Error("invalid_input");
-				return Players.Any(p => p.Email == checkedEmail) ? Error("email_in_use") : Success();
+				return Email(form) == null || string.IsNullOrEmpty(Field(form, "password")) ? Error("invalid_input") : RefuseAccount(settings, form, null) ?? Success();
 			case "reportErrors":
 				var errors = files.TryGetValue("errors", out var bytes) ? Encoding.UTF8.GetString(bytes) : Field(form, "errors");
 				if (errors == null)
@@ -90,12 +90,10 @@ public sealed partial class GameServerStore
 			case "registerFB":
 			case "registerVK":
 				var player = BySession(form);
-				return player == null ? Error("not_authenticated") : Secure(action, player, form, files);
+				return player == null ? Error("not_authenticated") : Secure(action, settings, player, form, files);
 			default:
 				JsonObject answer = null;
-				HandleBattle(action, settings, form, files, ref answer);
 				HandleDuels(action, settings, form, files, ref answer);
-				HandleMap(action, settings, form, files, ref answer);
 				HandleMeta(action, settings, form, files, ref answer);
 				HandlePlatform(action, settings, form, files, ref answer);
 				return answer ?? Error("unknown_action");
@@ -103,11 +101,11 @@ public sealed partial class GameServerStore
 	}
 
 	// The actions of each part of the game, in GameServerStore.<Part>.cs: each sets answer when it knows the action.
-	partial void HandleBattle(string action, GameServerSettings settings, IDictionary<string, string> form, IDictionary<string, byte[]> files, ref JsonObject answer);
 	partial void HandleDuels(string action, GameServerSettings settings, IDictionary<string, string> form, IDictionary<string, byte[]> files, ref JsonObject answer);
-	partial void HandleMap(string action, GameServerSettings settings, IDictionary<string, string> form, IDictionary<string, byte[]> files, ref JsonObject answer);
 	partial void HandleMeta(string action, GameServerSettings settings, IDictionary<string, string> form, IDictionary<string, byte[]> files, ref JsonObject answer);
 	partial void HandlePlatform(string action, GameServerSettings settings, IDictionary<string, string> form, IDictionary<string, byte[]> files, ref JsonObject answer);
+	// A save's part for the metagame: confirms its exchange operations and drops its consumed parcels (GameServerStore.Meta.cs).
+	partial void SavedMeta(GameServerPlayer player, IDictionary<string, string> form, JsonObject answer);
 
 	private GameServerPlayer BySession(IDictionary<string, string> form)
 	{
@@ -147,20 +145,23 @@ public sealed partial class GameServerStore
 		Sessions[player.Session] = player;
 	}
 
-	private JsonObject SignIn(GameServerPlayer player, IDictionary<string, string> form)
+	private JsonObject SignIn(GameServerPlayer player, IDictionary<string, string> form, int registerType = 0)
 	{
 		if (player == null)
 			return Error("invalid_credentials");
+		if (registerType != 0)
+			player.RegisterType = registerType;
 		var oldSession = Field(form, "oldSession");
 		if (!string.IsNullOrEmpty(oldSession))
 			Sessions.Remove(oldSession);
 		player.SystemLanguage = Field(form, "systemLanguage") ?? player.SystemLanguage;
 		player.SystemCountry = Field(form, "systemCountry") ?? player.SystemCountry;
 		OpenSession(player);
-		return new JsonObject { ["session"] = player.Session, ["userId"] = player.UserId, ["data"] = player.Data.DeepClone() };
+		return new JsonObject { ["session"] = player.Session, ["userId"] = player.UserId, ["data"] = player.Data.DeepClone(),
+			["token"] = player.Token, ["registerType"] = player.RegisterType };
 	}
 
-	private JsonObject Secure(string action, GameServerPlayer player, IDictionary<string, string> form, IDictionary<string, byte[]> files)
+	private JsonObject Secure(string action, GameServerSettings settings, GameServerPlayer player, IDictionary<string, string> form, IDictionary<string, byte[]> files)
 	{
 		switch (action)
 		{
@@ -172,7 +173,9 @@ public sealed partial class GameServerStore
 				player.Faction = StringOf(data["faction"]) ?? player.Faction;
 				player.IngameLang = Field(form, "ingameLang") ?? player.IngameLang;
 				player.Log.Append(log);
-				return Success();
+				var saved = Success();
+				SavedMeta(player, form, saved);
+				return saved;
 			case "getStatus":
 				var status = new JsonObject
 				{
@@ -188,12 +191,14 @@ public sealed partial class GameServerStore
 				var password = Field(form, "password");
 				if (email == null || string.IsNullOrEmpty(password))
 					return Error("invalid_input");
-				if (Players.Any(p => p != player && p.Email == email))
-					return Error("email_in_use");
+				var refusal = RefuseAccount(settings, form, player);
+				if (refusal != null)
+					return refusal;
 				player.Email = email;
 				player.Password = password;
 				player.Name = Field(form, "name") ?? player.Name;
-				return Success();
+				player.RegisterType = 1;
+				return new JsonObject { ["success"] = true, ["registerType"] = player.RegisterType };
 			default: // registerFB, registerVK
 				var fb = action == "registerFB";
 				var id = AccountId(form, fb);
@@ -205,8 +210,25 @@ public sealed partial class GameServerStore
 					player.FbId = id;
 				else
 					player.VkId = id;
-				return Success();
+				player.RegisterType = fb ? 3 : 2;
+				return new JsonObject { ["success"] = true, ["registerType"] = player.RegisterType };
 		}
+	}
+
+	/// <summary>Why an e-mail account of this form can't be made (for this player, or before a new game), null when it can.</summary>
+	private JsonObject RefuseAccount(GameServerSettings settings, IDictionary<string, string> form, GameServerPlayer player)
+	{
+		var name = Field(form, "name")?.Trim();
+		if (name != null && (name.Length < settings.MinNameLength || !System.Text.RegularExpressions.Regex.IsMatch(name, @"^[ \w]*$")))
+			return Error("invalid_name", new JsonObject { ["minNameLength"] = settings.MinNameLength });
+		if (name != null && Players.Any(p => p != player && string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)))
+			return Error("name_occupied");
+		if (Field(form, "password").Length < settings.MinPasswordLength)
+			return Error("invalid_password", new JsonObject { ["minPasswordLength"] = settings.MinPasswordLength });
+		var email = Email(form);
+		if (Players.Any(p => p != player && p.Email == email))
+			return Error("email_in_use");
+		return player != null && player.Email != null ? Error("already_registered") : null;
 	}
 
 	/// <summary>The client's encrypted fields: data (a JSON object, required), log (binary, optional), extra (optional).</summary>

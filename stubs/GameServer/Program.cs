@@ -18,7 +18,8 @@ internal static class Program
 public sealed class GameServerSettings
 {
 	public int[] ApiVersions = { 7 };
-	public int MinClientVersion, ServerId = 1;
+	public int MinClientVersion, ServerId = 1, MinNameLength = 3, MinPasswordLength = 6;
+	public string TrackProject = "braveland", TrackSecret = "braveland-track-secret";
 	public bool Maintenance;
 
 	public static GameServerSettings Read(IConfiguration configuration)
@@ -30,6 +31,10 @@ public sealed class GameServerSettings
 			MinClientVersion = section.GetValue("MinClientVersion", 0),
 			ServerId = section.GetValue("ServerId", 1),
 			Maintenance = section.GetValue("Maintenance", false),
+			MinNameLength = section.GetValue("MinNameLength", 3),
+			MinPasswordLength = section.GetValue("MinPasswordLength", 6),
+			TrackProject = section.GetValue("TrackProject", "braveland"),
+			TrackSecret = section.GetValue("TrackSecret", "braveland-track-secret"),
 		};
 	}
 }
@@ -44,8 +49,14 @@ public static class GameServerApp
 		builder.Services.AddSingleton<GameServerStore>();
 		var app = builder.Build();
 		app.MapPost("/api/{action}", (Func<HttpContext, string, Task<IResult>>)AnswerAsync);
+		app.UseWebSockets();
+		app.Map("/duel/{match:int}", (Func<HttpContext, int, Task>)ServeDuelAsync);
 		return app;
 	}
+
+	/// <summary>The duel socket of a match (GameServerStore.Duels.cs).</summary>
+	private static Task ServeDuelAsync(HttpContext context, int match) =>
+		context.RequestServices.GetRequiredService<GameServerStore>().ServeDuelSocketAsync(context, match);
 
 	private static async Task<IResult> AnswerAsync(HttpContext context, string action)
 	{

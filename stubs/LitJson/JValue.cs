@@ -317,9 +317,10 @@ namespace LitJson
             return sw.ToString();
         }
 
+        // A string value gives its text, as LitJSON's JsonData does; the rest give their JSON.
         public override string ToString()
         {
-            return ToJson();
+            return _type == JValueType.String ? String() : ToJson();
         }
 
         public static void WriteJson(JValue value, JsonWriter writer)

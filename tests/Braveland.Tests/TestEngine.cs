@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -24,6 +25,7 @@ namespace Braveland.Tests
 
 		static string FreshDataPath()
 		{
+			EngineLoop.Shutdown(); // the last session saves its PlayerPrefs as it ends: before the folder is emptied
 			if (Directory.Exists(DataPath))
 				Directory.Delete(DataPath, true);
 			Directory.CreateDirectory(DataPath);
@@ -73,8 +75,9 @@ namespace Braveland.Tests
 			var scenes = hostSettings.GetProperty("scenes").EnumerateArray().Select(e => e.GetString()).ToArray();
 			var resources = Path.Combine(Path.GetTempPath(), "braveland-tests", Guid.NewGuid().ToString("N"), "Resources");
 			Directory.CreateDirectory(Path.Combine(resources, "Configuration"));
-			File.WriteAllText(Path.Combine(resources, "Configuration", "GameServer.json"),
-				JsonSerializer.Serialize(new { apiServers }).Replace("{", "{\"$type\":\"GameServerConfiguration\","));
+			var config = JsonNode.Parse(File.ReadAllText(Path.Combine(Root, "001_Assets", "Resources", "Configuration", "GameServer.json")));
+			config["apiServers"] = JsonSerializer.SerializeToNode(apiServers);
+			File.WriteAllText(Path.Combine(resources, "Configuration", "GameServer.json"), config.ToJsonString());
 			var settings = new EngineSettings
 			{
 				DataPath = freshData ? FreshDataPath() : DataPath,

@@ -39,7 +39,10 @@ namespace RalteNex.VK {
         AlbumOverflow = 300,
         PaymentsActionDenied = 500,
         AdPanelActionDenied = 600,
-        AdPanelError = 603
+        AdPanelError = 603,
+        NoError = None,
+        AuthFailed = AuthorizationFailure,
+        UserIsNotFriend = AccessDenied
     }
 
     public struct VKError {

@@ -1,16 +1,16 @@
 // Stand-in for the device's Java plug-ins (com.belsafen.tech.*, the Unity player activity, java.util):
 // the utilities answer from the settings (version, package name, data folder), the licence check always refuses,
-// billing answers unpaid (billing unavailable: no products, every purchase fails),
-// and every other call returns its type's default.
+// billing answers unpaid (the products asked for are listed, without a price; every purchase fails as billing unavailable),
+// the service plug-ins answer as PlatformPlugins.cs says, and every other call returns its type's default.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.StandIn
 {
-	public static class AndroidPlugins
+	public static partial class AndroidPlugins
 	{
 		static readonly Dictionary<string, object> s_Statics = new Dictionary<string, object>();
-		static readonly Dictionary<string, AndroidJavaObject> s_Results = new Dictionary<string, AndroidJavaObject>();
+		static readonly Dictionary<string, object> s_Results = new Dictionary<string, object>();
 		static int s_NextId;
 
 		/// <summary>Every URL the game asked the device to open.</summary>
@@ -21,6 +21,7 @@ namespace UnityEngine.StandIn
 			s_Statics.Clear();
 			s_Results.Clear();
 			OpenedUrls.Clear();
+			ResetServices();
 		}
 
 		static AndroidJavaObject Obj(string className, params (string, object)[] fields)
@@ -46,7 +47,7 @@ namespace UnityEngine.StandIn
 		}
 
 		/// <summary>Delivers a plug-in callback as Android does: UnitySendMessage to a named GameObject on a later frame.</summary>
-		static string Notify(string gameObject, string method, AndroidJavaObject result)
+		static string Notify(string gameObject, string method, object result)
 		{
 			var id = "notification-" + (++s_NextId);
 			s_Results[id] = result;
@@ -58,9 +59,9 @@ namespace UnityEngine.StandIn
 			return id;
 		}
 
-		static AndroidJavaObject Result(object[] args)
+		static object Result(object[] args)
 		{
-			AndroidJavaObject r;
+			object r;
 			return args.Length > 0 && args[0] is string && s_Results.TryGetValue((string)args[0], out r) ? r : null;
 		}
 
@@ -93,14 +94,21 @@ namespace UnityEngine.StandIn
 					return Result(args);
 				case "com.belsafen.tech.googleplay.BillingManager.getInstance":
 					return Obj("com.belsafen.tech.googleplay.BillingManager");
+				case "com.belsafen.tech.googleplay.BillingManager.canMakePurchases":
+					return true;
 				case "com.belsafen.tech.googleplay.BillingManager.requestProducts":
-					return Notify("PPGoogleBillingManager", "_PPGoogleBilling_Callback_RequestProductsError", null);
+					var products = Array.ConvertAll((string[])args[0], id => Obj("com.android.billingclient.api.SkuDetails",
+						("productId", id), ("title", id), ("priceText", string.Empty), ("priceValue", 0.0), ("priceCurrency", string.Empty)));
+					return Notify("PPGoogleBillingManager", "_PPGoogleBilling_Callback_RequestProducts", products);
 				case "com.belsafen.tech.googleplay.BillingManager.purchaseProduct":
 					Notify("PPGoogleBillingManager", "_PPGoogleBilling_Callback_PurchaseProductError", Obj("BillingError", ("errorCode", 3)));
 					return null;
 				case "com.belsafen.tech.googleplay.BillingManager.getResult":
 					return Result(args);
 			}
+			bool answered;
+			var answer = CallService(self, method, args, out answered);
+			if (answered) return answer;
 			if (returnType == typeof(void) || !returnType.IsValueType) return null;
 			return Activator.CreateInstance(returnType);
 		}

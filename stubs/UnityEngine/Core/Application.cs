@@ -65,6 +65,14 @@ namespace UnityEngine
 			EngineLoop.QuitRequested = true;
 		}
 
+		/// <summary>The application has ended: the handlers of its objects go with them (others, a test's, stay).</summary>
+		internal static void ClearLogHandlers()
+		{
+			if (logMessageReceived == null) return;
+			foreach (LogCallback handler in logMessageReceived.GetInvocationList())
+				if (handler.Target is Object) logMessageReceived -= handler;
+		}
+
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
 			var handler = logMessageReceived;

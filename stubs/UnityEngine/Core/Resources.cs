@@ -132,6 +132,28 @@ namespace UnityEngine
 			return new Vector2Int32((b[16] << 24) | (b[17] << 16) | (b[18] << 8) | b[19], (b[20] << 24) | (b[21] << 16) | (b[22] << 8) | b[23]);
 		}
 
+		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
+
+		/// <summary>Every asset of the type in a Resources folder and the folders under it, by name.</summary>
+		public static Object[] LoadAll(string path, Type systemTypeInstance)
+		{
+			var names = new SortedSet<string>(StringComparer.Ordinal);
+			foreach (var root in EngineLoop.Settings.ResourcesPaths)
+			{
+				var dir = Path.Combine(root, path);
+				if (!Directory.Exists(dir)) continue;
+				foreach (var f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+					names.Add(Path.Combine(path, Path.GetRelativePath(dir, Path.ChangeExtension(f, null))).Replace('\\', '/'));
+			}
+			var result = new List<Object>();
+			foreach (var name in names)
+			{
+				var asset = Load(name, systemTypeInstance);
+				if (asset != null) result.Add(asset);
+			}
+			return result.ToArray();
+		}
+
 		public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
 
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }

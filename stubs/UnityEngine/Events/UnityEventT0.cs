@@ -10,6 +10,8 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction<T0> call) { m_Calls += call; }
 
+		public void RemoveAllListeners() { m_Calls = null; }
+
 		public void Invoke(T0 arg0)
 		{
 			if (m_Calls != null) m_Calls(arg0);

@@ -19,6 +19,16 @@ namespace UnityEngine.StandIn
 		public string AppId = "com.braveland.game";
 		/// <summary>Real milliseconds that a pending web request may hold simulated time still.</summary>
 		public int NetworkGraceMilliseconds = 3000;
+		/// <summary>The account the sign-in stand-ins (Facebook, VK) sign in, none when null, and its friends.</summary>
+		public SocialAccount SocialUser;
+		public List<SocialAccount> SocialFriends = new List<SocialAccount>();
+	}
+
+	/// <summary>An account of the social networks' stand-ins; HasApp: the friend plays the game.</summary>
+	public sealed class SocialAccount
+	{
+		public string Id, Name, Photo;
+		public bool Female, HasApp;
 	}
 
 	public static class EngineLoop
@@ -65,12 +75,15 @@ namespace UnityEngine.StandIn
 			PlayerPrefs.Save();
 			s_PendingScene = null;
 			s_Posted.Clear();
+			foreach (var root in s_Roots.ToArray()) // the scene goes first, then the objects kept across scenes
+				if (root && !root.m_DontDestroyOnLoad) DestroyNow(root);
 			for (int pass = 0; pass < 5 && (pass == 0 || s_Roots.Count > 0); pass++)
 			{
 				Application.RaiseQuitting();
 				foreach (var root in s_Roots.ToArray())
 					if (root) DestroyNow(root);
 			}
+			Application.ClearLogHandlers();
 			s_Roots.Clear();
 			s_Behaviours.Clear();
 			s_StartQueue.Clear();

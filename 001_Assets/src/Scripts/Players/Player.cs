@@ -80,7 +80,16 @@ namespace BravelandOnline.Core
 				_presets[i] = new string[PresetSlots];
 			currentPreset = 0;
 			duelSettings = new PlayerDuelSettings();
+			ResetBattle(); ResetDuels(); ResetMap(); ResetMeta(); ResetPlatform(); ResetEffects();
 		}
+
+		// The saved state of each part of the game, in Player.<Part>.cs: Reset* gives a new game's, Write*/Read* save it.
+		partial void ResetBattle(); partial void WriteBattle(JObject data); partial void ReadBattle(JValue json);
+		partial void ResetDuels(); partial void WriteDuels(JObject data); partial void ReadDuels(JValue json);
+		partial void ResetMap(); partial void WriteMap(JObject data); partial void ReadMap(JValue json);
+		partial void ResetMeta(); partial void WriteMeta(JObject data); partial void ReadMeta(JValue json);
+		partial void ResetPlatform(); partial void WritePlatform(JObject data); partial void ReadPlatform(JValue json);
+		partial void ResetEffects(); partial void WriteEffects(JObject data); partial void ReadEffects(JValue json);
 
 		public PlayerUnitData GetAvaliableUnit(string name)
 		{
@@ -166,6 +175,9 @@ namespace BravelandOnline.Core
 			}
 			userId = request.result.Int("userId");
 			cache.userId = userId.ToString();
+			cache.registerType = (RegisterProviderType)request.result.Int("registerType", (int)cache.registerType);
+			cache.remoteToken = request.result.String("token", cache.remoteToken);
+			SaveManager.current.SaveCache(this);
 			isOnline = true;
 			yield return PlayerLoginResult.Success;
 		}
@@ -210,7 +222,7 @@ namespace BravelandOnline.Core
 					slots.Add(name);
 				presets.Add(slots);
 			}
-			return new JObject
+			var data = new JObject
 			{
 				{ "version", DataVersion },
 				{ "faction", faction.ToString() },
@@ -220,6 +232,8 @@ namespace BravelandOnline.Core
 				{ "currentPreset", currentPreset },
 				{ "pvpTrimLeadership", duelSettings.pvpTrimLeadership },
 			};
+			WriteBattle(data); WriteDuels(data); WriteMap(data); WriteMeta(data); WritePlatform(data); WriteEffects(data);
+			return data;
 		}
 
 		private void ReadJson(JValue json)
@@ -240,6 +254,7 @@ namespace BravelandOnline.Core
 			}
 			currentPreset = Mathf.Clamp(json.Int("currentPreset"), 0, PresetCount - 1);
 			duelSettings.pvpTrimLeadership = json.Bool("pvpTrimLeadership");
+			ReadBattle(json); ReadDuels(json); ReadMap(json); ReadMeta(json); ReadPlatform(json); ReadEffects(json);
 		}
 
 		/// <summary>Notes something the player did, for the server's log.</summary>

@@ -1,3 +1,4 @@
+using System;
 using LitJson;
 
 namespace BravelandOnline.Core
@@ -13,6 +14,10 @@ namespace BravelandOnline.Core
 		public string remoteEmail;
 		public string userId;
 		public string name;
+		public int rating;
+		public int goldChestFree;
+		public bool buyingGoldDirectly;
+		public PlayerCacheVars vars = new PlayerCacheVars();
 
 		public TrackingValue trackingStore;
 		public TrackingValue trackingSource;
@@ -23,6 +28,11 @@ namespace BravelandOnline.Core
 		public TrackingValue trackingRawReferrer;
 		public string trackingInstallationId;
 
+		public int purchases;
+		public int purchasedDiamonds;
+		public DateTime newGameTimeUtc;
+		public DateTime registerTimeUtc;
+
 		public JObject WriteJson()
 		{
 			return new JObject
@@ -32,6 +42,10 @@ namespace BravelandOnline.Core
 				{ "remoteEmail", remoteEmail },
 				{ "userId", userId },
 				{ "name", name },
+				{ "rating", rating },
+				{ "goldChestFree", goldChestFree },
+				{ "buyingGoldDirectly", buyingGoldDirectly },
+				{ "vars", vars.WriteJson() },
 				{ "trackingStore", trackingStore },
 				{ "trackingSource", trackingSource },
 				{ "trackingFriend", trackingFriend },
@@ -40,6 +54,10 @@ namespace BravelandOnline.Core
 				{ "trackingUrl", trackingUrl },
 				{ "trackingRawReferrer", trackingRawReferrer },
 				{ "trackingInstallationId", trackingInstallationId },
+				{ "purchases", purchases },
+				{ "purchasedDiamonds", purchasedDiamonds },
+				{ "newGameTimeUtc", newGameTimeUtc },
+				{ "registerTimeUtc", registerTimeUtc },
 			};
 		}
 
@@ -50,6 +68,10 @@ namespace BravelandOnline.Core
 			remoteEmail = json.String("remoteEmail");
 			userId = json.String("userId");
 			name = json.String("name");
+			rating = json.Int("rating");
+			goldChestFree = json.Int("goldChestFree");
+			buyingGoldDirectly = json.Bool("buyingGoldDirectly");
+			vars.ReadJson(json.Value("vars"));
 			trackingStore = json.Value("trackingStore");
 			trackingSource = json.Value("trackingSource");
 			trackingFriend = json.Value("trackingFriend");
@@ -58,6 +80,10 @@ namespace BravelandOnline.Core
 			trackingUrl = json.Value("trackingUrl");
 			trackingRawReferrer = json.Value("trackingRawReferrer");
 			trackingInstallationId = json.String("trackingInstallationId");
+			purchases = json.Int("purchases");
+			purchasedDiamonds = json.Int("purchasedDiamonds");
+			newGameTimeUtc = json.DateTimeUtc("newGameTimeUtc");
+			registerTimeUtc = json.DateTimeUtc("registerTimeUtc");
 		}
 	}
 }

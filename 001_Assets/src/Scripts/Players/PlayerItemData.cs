@@ -1,9 +1,10 @@
 namespace BravelandOnline.Core
 {
-	/// <summary>An item the player owns, at its level.</summary>
-	public class PlayerItemData
+	/// <summary>An item the player owns, at its level; equipped ones act in battle.</summary>
+	public class PlayerItemData : IPlayerItemData
 	{
 		public string name;
 		public int level;
+		public bool equipped;
 	}
 }

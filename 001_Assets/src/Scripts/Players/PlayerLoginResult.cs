@@ -5,5 +5,7 @@ namespace BravelandOnline.Core
 		Success,
 		UpdateRequired,
 		Failed,
+		/// <summary>The server wants the player to choose a name first.</summary>
+		Name,
 	}
 }

@@ -64,8 +64,11 @@ namespace BravelandOnline.Core
 			return result;
 		}
 
+		/// <summary>Called with each save request the server has answered.</summary>
+		public event Action<RemoteRequestSecure> OnStatusChanged;
+
 		/// <summary>Saves on the device, then on the server if signed in; with wait, completes when the server has answered.</summary>
-		public ISaveManagerSaveResult Save(Player player, bool wait)
+		public ISaveManagerSaveResult Save(Player player, bool wait = false)
 		{
 			var result = new SaveResult();
 			var data = player.WriteJson();
@@ -80,7 +83,7 @@ namespace BravelandOnline.Core
 
 			int cookie;
 			var log = player.LogDump(out cookie);
-			var request = remote.Save(data, log, null, null, null);
+			var request = remote.Save(data, log, player.ConsumedParcelsJson(), null, null);
 			request.OnCompleted(r =>
 			{
 				if (r.status == RemoteRequestStatus.Success)
@@ -90,6 +93,8 @@ namespace BravelandOnline.Core
 				}
 				result.IsSuccessful = r.status == RemoteRequestStatus.Success;
 				result.IsCompleted = true;
+				if (OnStatusChanged != null)
+					OnStatusChanged(request);
 			});
 			if (!wait)
 			{

@@ -1,30 +1,61 @@
 using System.Collections;
+using System.Collections.Generic;
+using BravelandOnline;
+using RalteNex;
 using UnityEngine;
 
 namespace BravelandOnline.Core
 {
 	/// <summary>
 	/// A way to hold a game account. This base serves the device account (no registration): it signs in with the token
-	/// the server gave the new game. Facebook and VK providers derive from it.
+	/// the server gave the new game. The e-mail, Facebook and VK providers derive from it.
 	/// </summary>
 	public class RegisterProvider
 	{
 		private static RegisterProvider[] s_providers;
 
+		private static readonly string[] s_icons = { null, "icon_email", "icon_vk", "icon_fb" };
+
+		private static readonly string[] s_settingsPopups = { null, null, "Popups/VKSettingsPopup", null };
+
 		public bool isInitialized { get; protected set; }
 
 		public bool isProcessing { get; set; }
+
+		public virtual string trackingCode
+		{
+			get { return "none"; }
+		}
+
+		public virtual bool hasFriends
+		{
+			get { return false; }
+		}
 
 		public static void Initialize()
 		{
 			if (s_providers != null)
 				return;
-			s_providers = new RegisterProvider[] { new RegisterProvider() };
+			var server = GameConfig.server;
+			s_providers = new RegisterProvider[]
+			{
+				new RegisterProvider(),
+				new EmailRegisterProvider(),
+				string.IsNullOrEmpty(server.vkAppId) ? null : new VKRegisterProvider(),
+				string.IsNullOrEmpty(server.fbAppId) ? null : new FBRegisterProvider(),
+			};
+			Application.quitting += Quit;
 			for (int i = 0; i < s_providers.Length; i++)
 			{
 				if (s_providers[i] != null)
 					s_providers[i].DoAwake();
 			}
+		}
+
+		private static void Quit()
+		{
+			Application.quitting -= Quit;
+			s_providers = null;
 		}
 
 		public static RegisterProvider GetRegisterProvider(int id)
@@ -38,6 +69,45 @@ namespace BravelandOnline.Core
 		public static RegisterProvider GetRegisterProvider(RegisterProviderType type)
 		{
 			return GetRegisterProvider((int)type);
+		}
+
+		/// <summary>The providers a player can register with: all but the device account.</summary>
+		public static int GetCountAvailableProvider()
+		{
+			Initialize();
+			int count = 0;
+			for (int i = 1; i < s_providers.Length; i++)
+			{
+				if (s_providers[i] != null)
+					count++;
+			}
+			return count;
+		}
+
+		public static int GetIdAvailableProvider(int index)
+		{
+			Initialize();
+			for (int i = 1; i < s_providers.Length; i++)
+			{
+				if (s_providers[i] != null && index-- == 0)
+					return i;
+			}
+			return (int)RegisterProviderType.None;
+		}
+
+		public static string GetText(int id)
+		{
+			return Localization.GetMessage("RegisterProvider." + (RegisterProviderType)id);
+		}
+
+		public static string GetIcon(int id)
+		{
+			return id >= 0 && id < s_icons.Length ? s_icons[id] : null;
+		}
+
+		private int id
+		{
+			get { return System.Array.IndexOf(s_providers, this); }
 		}
 
 		public virtual void DoAwake()
@@ -108,6 +178,108 @@ namespace BravelandOnline.Core
 		public virtual RegisterProviderOperation NewGame(MonoBehaviour mono)
 		{
 			return new RegisterProviderOperation { IsCompleted = true, IsSuccessful = true };
+		}
+
+		/// <summary>Signs in to the game held by an account (the lobby's sign-in); the device account has none.</summary>
+		public virtual RegisterProviderOperation Authenticate(MonoBehaviour mono, RegType type)
+		{
+			return new RegisterProviderOperation { IsCompleted = true };
+		}
+
+		/// <summary>Binds the current game to an account; the device account is no account to bind to.</summary>
+		public virtual RegisterProviderOperation Register(MonoBehaviour mono, RegType type)
+		{
+			return new RegisterProviderOperation { IsCompleted = true };
+		}
+
+		public virtual void Disconnect(bool notify)
+		{
+		}
+
+		public virtual RegisterProviderOperation BeforeContinueGame(MonoBehaviour mono)
+		{
+			return new RegisterProviderOperation { IsCompleted = true, IsSuccessful = true };
+		}
+
+		/// <summary>Continues the game of the signed-in account; the device account signs in with its token.</summary>
+		public virtual RegisterProviderOperation ContinueGame(MonoBehaviour mono)
+		{
+			return Login(mono, Remote.current.remoteSessionToken);
+		}
+
+		/// <summary>
+		/// The settings popup's profile button: the device account offers the providers to register with; an account
+		/// opens its settings, or goes where the player may take another account.
+		/// </summary>
+		public virtual void ConfigureButton(PPButtonBase b, PPTextMesh register, PPTextMesh profile, PPSprite icon, Popup popup)
+		{
+			b.Tap = button =>
+			{
+				if (id <= (int)RegisterProviderType.None)
+				{
+					WantToRegister();
+				}
+				else if (s_settingsPopups[id] != null)
+				{
+					popup.Close();
+					Popup.Spawn(Resources.Load<Popup>(s_settingsPopups[id]));
+				}
+				else
+				{
+					popup.Close();
+					WantToRegister();
+				}
+			};
+		}
+
+		/// <summary>Opens the chooser of providers; the chosen one registers the game (the server's answer tells the player).</summary>
+		protected virtual void WantToRegister()
+		{
+			var chooser = (SelectRegTypePopup)Popup.Spawn(Resources.Load<SelectRegTypePopup>("Popups/SelectRegTypePopup"));
+			chooser.type = RegType.Register;
+			chooser.onResult = p => p.provider.Register(Player.current.hostBehaviour, RegType.Register);
+		}
+
+		public virtual RegisterProviderOperation GetAppUsersFriends(List<MyFriends> friends, MonoBehaviour host)
+		{
+			return new RegisterProviderOperation { IsCompleted = true, IsSuccessful = true };
+		}
+
+		/// <summary>The friends to invite; an account without friends has none to give.</summary>
+		public virtual RegisterProviderOperationFriends GetInvitees()
+		{
+			return new RegisterProviderOperationFriends { IsCompleted = true, data = new FriendData[0] };
+		}
+
+		public virtual RegisterProviderOperationPhoto GetPhotoUser()
+		{
+			return new RegisterProviderOperationPhoto { IsCompleted = true };
+		}
+
+		public virtual void InviteFriends(CityMan man)
+		{
+		}
+
+		public virtual RegisterProviderOperation JoinPlatformGroup()
+		{
+			return null;
+		}
+
+		public virtual RegisterProviderOperation JoinGameGroup()
+		{
+			return null;
+		}
+
+		/// <summary>Tells why a sign-in the server refused failed.</summary>
+		protected static void ProcessError(RemoteRequestAuth r)
+		{
+			var code = r.error.code;
+			if (code == Remote.ErrorInvalidVersion)
+				LobbyScreen.ShowError("update_required");
+			else if (code == "prev_session" || code == Remote.ErrorNotAuthenticated)
+				LobbyScreen.ShowError(code);
+			else
+				LobbyScreen.ShowError("cant_login");
 		}
 	}
 }

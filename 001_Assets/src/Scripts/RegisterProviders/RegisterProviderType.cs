@@ -7,5 +7,8 @@ namespace BravelandOnline.Core
 		Email = 1,
 		VK = 2,
 		FB = 3,
+
+		/// <summary>The device account, which holds purchases until the player registers.</summary>
+		TemporaryPremium = None,
 	}
 }

@@ -14,6 +14,10 @@ namespace BravelandOnline.Core
 		public const int CLIENT_API_VERSION = 7;
 
 		private const string InstallationIdKey = "InstallationId";
+		private const string InstallationTimeKey = "InstallationTime";
+
+		private const int DefaultMinNameLength = 3;
+		private const int DefaultMinPasswordLength = 6;
 
 		private static int[] _serverApiVersions = new int[0];
 
@@ -32,6 +36,16 @@ namespace BravelandOnline.Core
 		}
 
 		public static int serverMinClientVersion { get; private set; }
+
+		/// <summary>The server this build talks to (errors are logged apart for each).</summary>
+		public static int serverId
+		{
+			get { return server.serverId; }
+		}
+
+		public static int minNameLength { get; private set; } = DefaultMinNameLength;
+
+		public static int minPasswordLength { get; private set; } = DefaultMinPasswordLength;
 
 		public static string appId
 		{
@@ -65,9 +79,22 @@ namespace BravelandOnline.Core
 				{
 					id = Guid.NewGuid().ToString("N");
 					PlayerPrefs.SetString(InstallationIdKey, id);
+					PlayerPrefs.SetString(InstallationTimeKey, DateTime.UtcNow.Ticks.ToString());
 					PlayerPrefs.Save();
 				}
 				return id;
+			}
+		}
+
+		/// <summary>When the game was installed: when its installation id was made.</summary>
+		public static DateTime installationTimeUtc
+		{
+			get
+			{
+				long ticks;
+				if (installationId == null || !long.TryParse(PlayerPrefs.GetString(InstallationTimeKey, null), out ticks))
+					return DateTime.MinValue;
+				return new DateTime(ticks, DateTimeKind.Utc);
 			}
 		}
 
@@ -90,6 +117,8 @@ namespace BravelandOnline.Core
 			for (int i = 0; i < _serverApiVersions.Length; i++)
 				_serverApiVersions[i] = versions[i].Int();
 			serverMinClientVersion = config.Int("minClientVersion");
+			minNameLength = config.Int("minNameLength", DefaultMinNameLength);
+			minPasswordLength = config.Int("minPasswordLength", DefaultMinPasswordLength);
 		}
 
 		/// <summary>Forgets the server's answer, before the configuration is asked for again.</summary>
@@ -97,6 +126,8 @@ namespace BravelandOnline.Core
 		{
 			_serverApiVersions = new int[0];
 			serverMinClientVersion = 0;
+			minNameLength = DefaultMinNameLength;
+			minPasswordLength = DefaultMinPasswordLength;
 		}
 	}
 }

@@ -17,5 +17,12 @@ namespace BravelandOnline.Core
 			if (fullStatus)
 				this.form.AddField("fullStatus", string.Empty);
 		}
+
+		/// <summary>An answer that names the account the game is now registered to (a registration) tells the player.</summary>
+		protected override void DoComplete()
+		{
+			if (status == RemoteRequestStatus.Success && result.Value("registerType") != null)
+				GlobalSingleton<Player>.current.OnRegistered((RegisterProviderType)result.Int("registerType"));
+		}
 	}
 }

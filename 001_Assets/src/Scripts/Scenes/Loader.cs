@@ -39,11 +39,10 @@ public class Loader : MonoBehaviour
 		SceneManager.LoadScene(sceneName);
 	}
 
-	public void Hide()
+	public YieldInstruction Hide()
 	{
 		if (s_current == this)
 			s_current = null;
-		if (_screen)
-			_screen.Hide();
+		return _screen ? _screen.Hide() : null;
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using BravelandOnline.Core;
 using RalteNex;
 using UnityEngine;
@@ -6,7 +7,8 @@ using UnityEngine;
 namespace BravelandOnline
 {
 	/// <summary>
-	/// The lobby: where a player without a game starts a new one, or a player whose sign-in failed sees why
+	/// The lobby: where a player without a game starts a new one, a returning player signs in with an account (one
+	/// button for each available provider, its Index the provider's id), or a player whose sign-in failed sees why
 	/// (LobbyScreen.error, set before the lobby is loaded).
 	/// </summary>
 	public class LobbyScreen : SingletonBehaviour<LobbyScreen>
@@ -16,6 +18,7 @@ namespace BravelandOnline
 		public PPTextMesh versionLabel;
 		public PPButtonBase newGameButton;
 		public PPButtonBase continueButton;
+		public PPButtonBase[] signInButtons;
 
 		private void Start()
 		{
@@ -25,6 +28,20 @@ namespace BravelandOnline
 			newGameButton.Tap = b => Loader.LoadLevel("license_game");
 			continueButton.gameObject.SetActive(Player.current.isOnline);
 			continueButton.Tap = b => Loader.LoadLevel("main");
+
+			var available = new List<int>();
+			for (int i = 0; i < RegisterProvider.GetCountAvailableProvider(); i++)
+				available.Add(RegisterProvider.GetIdAvailableProvider(i));
+			foreach (var button in signInButtons)
+			{
+				button.gameObject.SetActive(available.Contains(button.Index));
+				button.Tap = b =>
+				{
+					var provider = RegisterProvider.GetRegisterProvider(b.Index);
+					if (!provider.isProcessing)
+						provider.Authenticate(this, RegType.Login);
+				};
+			}
 
 			if (error != null)
 			{

@@ -5,6 +5,7 @@ using UnityEngine;
 using RalteNex;
 using BravelandOnline.Core;
 using BravelandOnline.GUI;
+using PlayerRegisterType = BravelandOnline.Core.RegisterProviderType;
 
 namespace BravelandOnline
 {

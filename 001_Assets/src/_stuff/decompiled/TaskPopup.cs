@@ -104,7 +104,7 @@ public class TaskPopup : Popup
 			{
 				Utilities.AttachTo(_slotTask[i].transform, taskContainers[containerIndex], Vector3.zero);
 				times[containerIndex].opacity = ((progress != null) ? 0f : 1f);
-				needTimer = progress == null;
+				needTimer |= progress == null;
 			}
 			else
 			{

@@ -2,15 +2,73 @@ using System.Collections.Generic;
 using RalteNex;
 
 /// <summary>
-/// Animations played together: the sequence is finished when every one of them is.
+/// Animations played together: the sequence is finished when every one of them is. It gathers their events as they come,
+/// holds the extra parameters of the action that plays it, and gives back the pooled animations it played when released.
 /// </summary>
 public sealed class AnimationSequence : PooledObject<AnimationSequence, object>
 {
 	private readonly List<IAnimation> _animations = new List<IAnimation>();
 
+	private readonly List<string> _lastEvents = new List<string>();
+
+	private readonly List<string> _currentEvents = new List<string>();
+
+	private readonly Dictionary<ActionExtraParameter, object> _extras = new Dictionary<ActionExtraParameter, object>();
+
+	public List<string> currentEvents
+	{
+		get { return _currentEvents; }
+	}
+
 	public static AnimationSequence Acquire()
 	{
 		return AcquireInternal(null);
+	}
+
+	public void Monitor(IAnimation animation)
+	{
+		if (animation == null)
+			return;
+		animation.SetAnimationSequence(this);
+		_animations.Add(animation);
+		_lastEvents.Add(null);
+	}
+
+	public void Play(IAnimation animation, CreatureStack owner, FieldTile target)
+	{
+		if (animation == null)
+			return;
+		Monitor(animation);
+		animation.SetOwner(owner);
+		animation.SetTarget(target);
+		animation.Play();
+	}
+
+	/// <summary>Collects the events that the animations have come to since the last scan; true if there are any.</summary>
+	public bool ScanEvents()
+	{
+		_currentEvents.Clear();
+		for (int i = 0; i < _animations.Count; i++)
+		{
+			var e = _animations[i].currentEvent;
+			if (e == _lastEvents[i])
+				continue;
+			_lastEvents[i] = e;
+			if (!string.IsNullOrEmpty(e))
+				_currentEvents.Add(e);
+		}
+		return _currentEvents.Count > 0;
+	}
+
+	public object GetExtra(ActionExtraParameter parameter)
+	{
+		object value;
+		return _extras.TryGetValue(parameter, out value) ? value : null;
+	}
+
+	public void SetExtra(ActionExtraParameter parameter, object value)
+	{
+		_extras[parameter] = value;
 	}
 
 	public bool CheckFinished()
@@ -26,7 +84,15 @@ public sealed class AnimationSequence : PooledObject<AnimationSequence, object>
 	protected override void Cleanup()
 	{
 		for (int i = 0; i < _animations.Count; i++)
+		{
 			_animations[i].ReleaseAnimationSequence(this);
+			var pooled = _animations[i] as AnimationBase;
+			if (pooled != null && pooled.isPooled)
+				pooled.Release();
+		}
 		_animations.Clear();
+		_lastEvents.Clear();
+		_currentEvents.Clear();
+		_extras.Clear();
 	}
 }

@@ -397,7 +397,7 @@ namespace BravelandOnline
 
             if (GlobalSingleton<Player>.current.level > 6)
             {
-                GlobalSingletonBehaviour<NotificationManager>.current.Register(NotificationType.Guild, true);
+                GlobalSingletonBehaviour<NotificationManager>.current.Register(NotificationType.Alert | NotificationType.Badge | NotificationType.Sound, true);
             }
         }
 
@@ -1324,7 +1324,7 @@ namespace BravelandOnline
 				    distance = 0.0f;
 				    timeFactor = (_route.Count < moveSpeedupNodeCount) ? 1 : 1 + moveSpeedupStep*(_route.Count - moveSpeedupNodeCount) ;
 				    timeFactor = Mathf.Min(timeFactor, moveSpeedupMax);
-				    hero.SetWalking(timeFactor);
+				    hero.SetWalking(timeFactor * extraTimeWalking);
 			    }
 		    }
 		    hero.node.SetHasHero(true);

@@ -600,7 +600,7 @@ public class AILogicState: BattleStateBase
         {
             if (_decideEscape && !_escaped && ranged != null)
             {
-                if (ranged.proximity != ActionRanged.Proximity.None || ranged.rangeAccurate > 0)
+                if (ranged.proximity != ActionRangedProximity.Allowed || ranged.rangeAccurate > 0)
                 {
                     string debugString;
                     var escapeTile = DecideRangedEscape(mainTarget, ranged, _moverActionPoints, null, out debugString);
@@ -732,7 +732,7 @@ public class AILogicState: BattleStateBase
                 var tile = field.GetTileAtIndex(i, j);
                 foreach (var nearby in tile)
                 {
-                    if (nearby.creature != null && ranged.proximity != ActionRanged.Proximity.None && IsEnemy(nearby.creature))
+                    if (nearby.creature != null && ranged.proximity != ActionRangedProximity.Allowed && IsEnemy(nearby.creature))
                     {
                         if (tile == _mover.tile)
                         {
@@ -1950,7 +1950,7 @@ public class AILogicState: BattleStateBase
                     var exp = 0f;
                     for (var i = 0; i < 6; i++)
                     {
-                        var next = index + RalteNex.Utilities.Directions[i];
+                        var next = index + Utilities.Directions[i];
                         var nextTile = field.GetTileAtIndex(next);
                         if(nextTile == null || map.map[next.x, next.y].marked)
                         {

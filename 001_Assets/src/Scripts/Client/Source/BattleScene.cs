@@ -5,7 +5,6 @@ using System;
 using BravelandOnline.Core;
 using System.Xml.Serialization;
 using LitJson;
-using RalteNex.Platform.Game;
 using Facebook.Unity;
 using BravelandOnline;
 
@@ -347,6 +346,11 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         }
     }
 
+    public int GetDistance(IntVector2 a, IntVector2 b)
+    {
+        return this.GetDistance(a, b, null);
+    }
+
     public int GetDistance(IntVector2 a, IntVector2 b, CreatureStack stack)
     {
         return this.GetDistance(a.x, a.y, b.x, b.y, stack);
@@ -361,6 +365,11 @@ public class BattleScene : SingletonBehaviour<BattleScene>
     public int GetDistance(IntVector2 a, IntVector2 b, out IntVector2 prev, CreatureStack stack)
     {
         return this.GetDistance(a.x, a.y, b.x, b.y, out prev.x, out prev.y, null, stack);
+    }
+
+    public int GetDistance(int x0, int y0, int x1, int y1)
+    {
+        return this.GetDistance(x0, y0, x1, y1, null);
     }
 
     public int GetDistance(int x0, int y0, int x1, int y1, CreatureStack stack)
@@ -605,6 +614,11 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         }
     }
 
+    public bool IsAlly(CreatureStack me, BattlePlayerBase myPlayer, CreatureStack ally)
+    {
+        return IsAlly(me, myPlayer, ally, null);
+    }
+
     public bool IsAlly(CreatureStack me, BattlePlayerBase myPlayer, CreatureStack ally, BattlePlayerBase allyPlayer)
     {
         if (me)
@@ -628,6 +642,11 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         }
 
         return myPlayer && allyPlayer && myPlayer.side == allyPlayer.side;
+    }
+
+    public bool IsEnemy(CreatureStack me, BattlePlayerBase myPlayer, CreatureStack enemy)
+    {
+        return IsEnemy(me, myPlayer, enemy, null);
     }
 
     public bool IsEnemy(CreatureStack me, BattlePlayerBase myPlayer, CreatureStack enemy, BattlePlayerBase enemyPlayer)
@@ -1493,7 +1512,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         this.configuration = configuration;
     }
 
-    public BattleTutorialMessage ShowTutorialMessage(FieldTile tile, string text, bool follow)
+    public BattleTutorialMessage ShowTutorialMessage(FieldTile tile, string text, bool follow = false)
     {
         var tilePos = tile.transform.position;
         if (tile.creature != null)
@@ -1511,7 +1530,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         return ShowTutorialMessage(tutorialMessagePrototype, tilePos, text, follow && tile.creature != null ? tile.creature.transform : null);
     }
 
-    public BattleTutorialMessageArrow ShowTutorialMessageArrow(FieldTile tile, string text, bool follow)
+    public BattleTutorialMessageArrow ShowTutorialMessageArrow(FieldTile tile, string text, bool follow = false)
     {
         var tilePos = this.uiCamera.ScreenToWorldPoint(this.worldCamera.WorldToScreenPoint(tile.transform.position));
 
@@ -1523,7 +1542,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         return message;
     }
 
-    public BattleTutorialMessageCorner ShowTutorialMessageWait(FieldTile tile, string text, bool follow)
+    public BattleTutorialMessageCorner ShowTutorialMessageWait(FieldTile tile, string text, bool follow = false)
     {
         var tilePos = this.uiCamera.ScreenToWorldPoint(this.worldCamera.WorldToScreenPoint(tile.transform.position));
 
@@ -1535,7 +1554,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         return message;
     }
 
-    public BattleTutorialMessageCorner ShowTutorialMessageCenter(FieldTile tile, string text, bool follow)
+    public BattleTutorialMessageCorner ShowTutorialMessageCenter(FieldTile tile, string text, bool follow = false)
     {
         var tilePos = this.uiCamera.ScreenToWorldPoint(this.worldCamera.WorldToScreenPoint(tile.transform.position));
 
@@ -1557,6 +1576,11 @@ public class BattleScene : SingletonBehaviour<BattleScene>
             message.transform.parent = follow;
 
         return message;
+    }
+
+    public T ShowTutorialMessage<T>(T prototype, Vector3 pos, string text) where T : BattleTutorialMessage
+    {
+        return (T)ShowTutorialMessage(prototype, pos, text, null);
     }
 
     public UnitInfoShortPopup ShowUnitInfo(CreatureMetadata creature)
@@ -2790,7 +2814,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
 
 	private System.Collections.IEnumerator ProcessCommand(BattleImmediateCommand command)
 	{
-		if (command.type == BattleImmediateCommandType.Mana)
+		if (command.type == BattleImmediateCommandType.BuyMana)
 		{
 			var an = AnimationSequence.Acquire();
 			this.currentPlayer.AddRunes(command.intValue, true, an);

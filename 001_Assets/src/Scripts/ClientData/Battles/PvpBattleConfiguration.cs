@@ -73,7 +73,7 @@ namespace BravelandOnline
 					{"c", "log"},
 					{"n", counter++},
 					{"d", item }
-				}, Priority.Low);
+				}, WebSocketConnection.LogQueue);
 			}
 		}
 
@@ -1047,7 +1047,7 @@ namespace BravelandOnline
 			{
 				{ "c", "stats" },
 				{ "d", stats }
-			}, Priority.Low);
+			}, WebSocketConnection.LogQueue);
 		}
 
 		protected bool GetSlot(ref DuelsEnemy enemy, int index, out BattleSlotConfiguration slot)

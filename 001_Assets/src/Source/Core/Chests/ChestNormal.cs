@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using LitJson;
 using RalteNex;
 using UnityEngine;
-using Utilities = RalteNex.Utilities;
 
 namespace BravelandOnline.Core
 {

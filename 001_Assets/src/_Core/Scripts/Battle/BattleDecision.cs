@@ -52,6 +52,9 @@ public struct BattleDecision : IEquatable<BattleDecision>
             case BattleDecisionType.Exit:
                 return Exit;
 
+            case BattleDecisionType.CancelBattle:
+                return Lose;
+
             case BattleDecisionType.DefaultAction:
                 return DefaultAction(new IntVector2(json.Int("tx"), json.Int("ty")));
 

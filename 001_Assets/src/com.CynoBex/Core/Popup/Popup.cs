@@ -4,23 +4,68 @@ using UnityEngine;
 /// <summary>
 /// A window over the screen. Spawn makes it from its prefab and calls OnPreConfigure; the caller then sets its fields;
 /// on its first frame it calls OnConfigure, waits while CheckLoading says so, fades in and calls OnOpen.
-/// Close fades it out (OnClose first) and destroys it.
+/// Close fades it out (OnClose first) and destroys it (Destroy). The background sprite, when the view has one, shades
+/// the screen behind it up to backgroundOpacity.
 /// </summary>
-public class Popup : MonoBehaviour
+public class Popup : PopupBase
 {
 	private const float FadeTime = 0.2f;
 
 	public PPOpacityController opacityController;
 
+	public PPSprite backgroundSprite;
+
+	protected float backgroundOpacity = 1f;
+
+	private static int s_order;
+
 	private bool _closing;
 
+	/// <summary>The popup is closing: taps on it no longer count.</summary>
+	protected bool _isDone
+	{
+		get { return _closing; }
+	}
+
 	public bool isReady { get; private set; }
+
+	protected BravelandOnline.Core.Player player
+	{
+		get { return BravelandOnline.Core.Player.current; }
+	}
+
+	/// <summary>The touches over the popup: its own layer when the view has a TouchLayerArea.</summary>
+	public PPTouchLayer touchLayer
+	{
+		get
+		{
+			var area = TouchLayerArea.FindLayer(this);
+			return area ? area.Layer : PPTouchManager.current.groundLayer;
+		}
+	}
 
 	public static Popup Spawn(Popup prototype)
 	{
 		var popup = Instantiate(prototype);
 		popup.OnPreConfigure();
 		return popup;
+	}
+
+	/// <summary>Spawns the popup at depth z, in front of (smaller z) or behind the others.</summary>
+	public static Popup Spawn(Popup prototype, float z)
+	{
+		var popup = Spawn(prototype);
+		var position = popup.transform.position;
+		popup.transform.position = new Vector3(position.x, position.y, z);
+		return popup;
+	}
+
+	/// <summary>Raises the popup's touch layer over those of the popups made before it.</summary>
+	protected virtual void Awake()
+	{
+		var area = GetComponent<TouchLayerArea>();
+		if (area)
+			area.zIndex -= ++s_order * 0.001f; // the touch manager asks the smallest zIndex first
 	}
 
 	protected virtual void OnPreConfigure()
@@ -48,10 +93,17 @@ public class Popup : MonoBehaviour
 	{
 	}
 
+	protected virtual void Destroy()
+	{
+		Destroy(gameObject);
+	}
+
 	private IEnumerator Start()
 	{
+		Register(this);
 		if (opacityController)
 			opacityController.opacity = 0f;
+		SetBackground(0f);
 		OnConfigure();
 		while (CheckLoading())
 			yield return null;
@@ -59,14 +111,22 @@ public class Popup : MonoBehaviour
 		{
 			if (opacityController)
 				opacityController.opacity = t / FadeTime;
+			SetBackground(t / FadeTime);
 			yield return null;
 		}
 		if (_closing)
 			yield break;
 		if (opacityController)
 			opacityController.opacity = 1f;
+		SetBackground(1f);
 		isReady = true;
 		OnOpen();
+	}
+
+	private void SetBackground(float k)
+	{
+		if (backgroundSprite)
+			backgroundSprite.opacity = k * backgroundOpacity;
 	}
 
 	public void Close()
@@ -91,8 +151,9 @@ public class Popup : MonoBehaviour
 		{
 			if (opacityController)
 				opacityController.opacity = start * t / FadeTime;
+			SetBackground(start * t / FadeTime);
 			yield return null;
 		}
-		Destroy(gameObject);
+		Destroy();
 	}
 }

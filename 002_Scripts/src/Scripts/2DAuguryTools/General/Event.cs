@@ -49,4 +49,26 @@ namespace RalteNex
 				listener(value);
 		}
 	}
+
+	public class Event<T1, T2>
+	{
+		private readonly List<Action<T1, T2>> _listeners = new List<Action<T1, T2>>();
+
+		public void AddListener(Action<T1, T2> listener)
+		{
+			if (listener != null)
+				_listeners.Add(listener);
+		}
+
+		public void RemoveListener(Action<T1, T2> listener)
+		{
+			_listeners.Remove(listener);
+		}
+
+		public void Fire(T1 value1, T2 value2)
+		{
+			foreach (var listener in _listeners.ToArray())
+				listener(value1, value2);
+		}
+	}
 }

@@ -11,6 +11,7 @@ public class SingletonBehaviour<T> : MonoBehaviour where T : SingletonBehaviour<
 	public static T current
 	{
 		get { return s_current; }
+		protected set { s_current = value; }
 	}
 
 	internal virtual bool isGlobal

@@ -8,7 +8,7 @@ namespace BravelandOnline.Battle
 	{
 		/// <summary>
 		/// The player's army for a duel, as the server hands it to the opponent: the units picked in the preset
-		/// (the current one when preset is negative) and the player's level; with extra, the duel settings
+		/// (the current one when preset is negative), the player's level, runes and spells; with extra, the duel settings
 		/// (a friendly duel never trims leadership).
 		/// </summary>
 		public static JObject MakePlayerArmyJson(int preset, bool extra, bool friendlyPvp)
@@ -23,7 +23,10 @@ namespace BravelandOnline.Battle
 				if (unit != null && unit.amount > 0)
 					army.Add(new JObject { { "type", unit.name }, { "count", unit.amount } });
 			}
-			var result = new JObject { { "army", army }, { "level", player.level } };
+			var spells = new JArray(player.spells.Count);
+			foreach (var spell in player.spells)
+				spells.Add(new JObject { { "name", spell.name }, { "level", spell.level } });
+			var result = new JObject { { "army", army }, { "level", player.level }, { "runes", player.runes }, { "spells", spells } };
 			if (extra)
 				result.Add("extra", new JObject { { "trimLeadership", player.duelSettings.pvpTrimLeadership && !friendlyPvp } });
 			return result;

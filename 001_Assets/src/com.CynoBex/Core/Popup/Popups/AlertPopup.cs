@@ -18,6 +18,14 @@ public class AlertPopup : Popup
 		return popup;
 	}
 
+	/// <summary>The alert at depth z.</summary>
+	public static AlertPopup Create(float z, string text)
+	{
+		var popup = (AlertPopup)Spawn(Resources.Load<AlertPopup>("Popups/AlertPopup"), z);
+		popup.message.text = text;
+		return popup;
+	}
+
 	protected override void OnConfigure()
 	{
 		okButton.Tap = CloseHandler;

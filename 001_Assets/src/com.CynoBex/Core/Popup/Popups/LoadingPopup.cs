@@ -17,6 +17,11 @@ public class LoadingPopup : Popup
 		set { messageLabel.text = value; }
 	}
 
+	public static LoadingPopup Create(string text)
+	{
+		return Create(text, 0f, 1f);
+	}
+
 	public static LoadingPopup Create(string text, float delay, float opacity)
 	{
 		var popup = (LoadingPopup)Spawn(Resources.Load<LoadingPopup>("Popups/LoadingPopup"));

@@ -84,7 +84,7 @@ public class TouchLayerArea : MonoBehaviour
 
 	private void OnDisable()
 	{
-		if (_layer != null)
+		if (_layer != null && _layer.Manager) // a destroyed manager has given its layers back to the pool
 			_layer.IsEnabled = false;
 	}
 

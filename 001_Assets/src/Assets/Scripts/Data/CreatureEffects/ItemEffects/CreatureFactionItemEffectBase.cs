@@ -54,7 +54,7 @@ public class CreatureFactionItemEffectBase : ItemEffect
         {
             if(stack.creature.metadata.faction == faction[i])
             {
-                return true;
+                return base.CanAffect(stack);
             }
         }
 

@@ -69,7 +69,7 @@ public class CreatureProfessionItemEffectBase : ItemEffect
                 minLevel <= metadata.level &&
                 metadata.level <= maxLevel)
             {
-                return true;
+                return base.CanAffect(stack);
             }
         }
         return false;

@@ -57,14 +57,14 @@ public class CreaturesItemEffectBase : ItemEffect
         if(creatures == null ||
             creatures.Length == 0)
         {
-            return true;
+            return base.CanAffect(stack);
         }
 
         for(int i = 0; i < creatures.Length; ++i)
         {
             if(creatures[i].name == stack.creature.metadata.className)
             {
-                return true;
+                return base.CanAffect(stack);
             }
         }
         return false;

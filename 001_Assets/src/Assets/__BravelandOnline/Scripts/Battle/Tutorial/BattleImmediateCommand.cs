@@ -7,14 +7,14 @@ using UnityEngine;
 public class BattleImmediateCommand : ICompletable
 {
     public bool IsCompleted { get; private set; }
-    public bool IsSuccess { get; private set; }
+    public bool IsSuccessful { get; private set; }
 
     public BattleImmediateCommandType type;
     public int intValue;
 
     public void Complete(bool success)
     {
-        IsSuccess = success;
+        IsSuccessful = success;
         IsCompleted = true;
     }
 

@@ -145,7 +145,7 @@ namespace BravelandOnline
 
         private bool FindTarget(out FieldTile tile)
         {
-            var field = Field.current;
+            var field = global::Field.current;
 
             spell.UpdateState();
 

@@ -95,7 +95,7 @@ namespace BravelandOnline
 
 			var readyMessage = new JObject(1);
 			readyMessage.Add("c", "ready");
-			connection.Send(readyMessage);
+			connection.Send(readyMessage, WebSocketConnection.MainQueue);
 
 			var t = 0f;
 			var leagueAnimation = CreateIntroAnimation();

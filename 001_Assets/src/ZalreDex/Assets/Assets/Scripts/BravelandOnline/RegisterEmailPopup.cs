@@ -83,7 +83,7 @@ namespace BravelandOnline
                     string input1 = str.Trim();
                     if ((long)input1.Length < (long)GameConfig.minNameLength || !Regex.IsMatch(input1, "^[ \\w]*$"))
                     {
-                        this.ShowError("invalid_name", (JObject)null);
+                        this.ShowError("invalid_name", new JObject());
                     }
                     else
                     {
@@ -110,7 +110,7 @@ namespace BravelandOnline
                                 {
                                     if ((long)input4.Length < (long)GameConfig.minPasswordLength || !Regex.IsMatch(input4, "^[\\x20-\\x7E]*$"))
                                     {
-                                        this.ShowError("invalid_password", (JObject)null);
+                                        this.ShowError("invalid_password", new JObject());
                                     }
                                     else
                                     {

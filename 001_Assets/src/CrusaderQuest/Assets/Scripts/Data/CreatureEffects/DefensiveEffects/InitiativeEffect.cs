@@ -25,7 +25,7 @@ public class InitiativeEffect : CreatureStackEffectBuilder
     {
         return new Cookie
         {
-            indication = initiativeBonus.Sign(CreatureStackEffectIndication.Negative, CreatureStackEffectIndication.None, CreatureStackEffectIndication.Positive),
+            indication = PPUtilities.Sign(initiativeBonus, CreatureStackEffectIndication.Negative, CreatureStackEffectIndication.None, CreatureStackEffectIndication.Positive),
             turnsLeft = turns,
             builder = this,
         };

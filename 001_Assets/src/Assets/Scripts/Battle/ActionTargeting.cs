@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using RalteNex;
+using UnityEngine;
+
+/// <summary>
+/// Where a targeted creature action may be aimed: which tiles it takes, acted on from where the owner stands.
+/// </summary>
+public abstract class ActionTargeting : MonoBehaviour
+{
+	private TargetedCreatureAction _action;
+
+	public TargetedCreatureAction action
+	{
+		get
+		{
+			if (!_action)
+				_action = GetComponent<TargetedCreatureAction>();
+			return _action;
+		}
+		set { _action = value; }
+	}
+
+	protected CreatureStack owner
+	{
+		get { return action ? action.owner : null; }
+	}
+
+	public abstract ActionTargetCheckInfo CheckTarget(FieldTile tile);
+
+	public virtual int GetDistanceToAct(FieldTile tile, out FieldTile from)
+	{
+		var stack = owner;
+		from = stack ? stack.tile : null;
+		return CheckTarget(tile) != ActionTargetCheckInfo.None ? 0 : -1;
+	}
+
+	public virtual IEnumerable<ActionTarget> EnumerateCreatureTargets()
+	{
+		var stack = owner;
+		var creatures = SingletonBehaviour<BattleScene>.current.aliveCreatures;
+		for (var i = 0; i < creatures.Count; i++)
+		{
+			if (creatures[i].isDead || CheckTarget(creatures[i].tile) == ActionTargetCheckInfo.None)
+				continue;
+			yield return new ActionTarget
+			{
+				stack = creatures[i],
+				distanceToAct = 0,
+				positionToAct = stack ? stack.tile : null
+			};
+		}
+	}
+
+	/// <summary>Hexes between two tiles, whatever stands between them.</summary>
+	protected static int HexDistance(FieldTile a, FieldTile b)
+	{
+		return SingletonBehaviour<BattleScene>.current.GetDistance(a.index, b.index);
+	}
+}

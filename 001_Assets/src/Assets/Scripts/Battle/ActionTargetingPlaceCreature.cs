@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using RalteNex;
+
+/// <summary>
+/// Takes a free tile within range hexes of the owner (range &lt; 0: anywhere) where a creature can be put: the one the
+/// action spawns, or the owner itself.
+/// </summary>
+public class ActionTargetingPlaceCreature : ActionTargeting
+{
+	public int range = -1;
+
+	public override ActionTargetCheckInfo CheckTarget(FieldTile tile)
+	{
+		var stack = owner;
+		if (!stack || !tile || tile == stack.tile)
+			return ActionTargetCheckInfo.None;
+		var spawn = action as ActionTargetedSpawn;
+		var creature = spawn && spawn.creature ? spawn.creature : stack.creature;
+		if (!tile.IsFreeForCreature(creature) || (range >= 0 && HexDistance(stack.tile, tile) > range))
+			return ActionTargetCheckInfo.None;
+		return ActionTargetCheckInfo.Action;
+	}
+
+	public void FillTargets(List<FieldTile> targets)
+	{
+		var field = SingletonBehaviour<BattleScene>.current.field;
+		for (var x = 0; x < field.tilesWidth; x++)
+		{
+			for (var y = 0; y < field.tilesHeight; y++)
+			{
+				var tile = field.GetTileAtIndex(x, y);
+				if (tile && CheckTarget(tile) != ActionTargetCheckInfo.None)
+					targets.Add(tile);
+			}
+		}
+	}
+}

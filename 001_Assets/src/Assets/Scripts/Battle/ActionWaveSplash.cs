@@ -1,0 +1,17 @@
+/// <summary>
+/// A blast at a creature: it takes the damage, and those around it the smaller splash damage.
+/// </summary>
+public class ActionWaveSplash : ActionWave
+{
+	public ActionDamage splashDamage;
+
+	public override ActionTargetCheckInfo MarkTarget(FieldTile target, bool retaliation)
+	{
+		return target && target.creature && target.creature != owner ? base.MarkTarget(target, retaliation) : ActionTargetCheckInfo.None;
+	}
+
+	protected override ActionDamage GetSplashDamage()
+	{
+		return splashDamage;
+	}
+}

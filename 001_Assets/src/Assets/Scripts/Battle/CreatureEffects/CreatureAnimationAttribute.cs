@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CreatureAnimationAttribute : PropertyAttribute {
+
+	public CreatureAnimationAttribute()
+	{
+		// empty
+	}
+}

@@ -1,0 +1,14 @@
+/// <summary>
+/// Sets the damage bonus of the spell's AttackEffect for its level.
+/// </summary>
+public class SpellAttackEffectConfigurator : SpellEffectConfigurator
+{
+	public float[] levels;
+
+	public override void Configure(int level)
+	{
+		var effect = GetComponent<AttackEffect>();
+		if (effect && levels != null && levels.Length > 0)
+			effect.bonus = ForLevel(levels, level);
+	}
+}

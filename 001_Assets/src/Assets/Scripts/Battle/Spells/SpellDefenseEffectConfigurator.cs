@@ -1,0 +1,25 @@
+/// <summary>
+/// Sets the physical and magical defense bonus of the spell's DefenseEffect for its level.
+/// </summary>
+public class SpellDefenseEffectConfigurator : SpellEffectConfigurator
+{
+	[System.Serializable]
+	public class Level
+	{
+		public float physicalDefense;
+
+		public float magicalDefense;
+	}
+
+	public Level[] levels;
+
+	public override void Configure(int level)
+	{
+		var effect = GetComponent<DefenseEffect>();
+		if (!effect || levels == null || levels.Length == 0)
+			return;
+		var values = ForLevel(levels, level);
+		effect.physicalDefenseBuff = values.physicalDefense;
+		effect.magicalDefenseBuff = values.magicalDefense;
+	}
+}

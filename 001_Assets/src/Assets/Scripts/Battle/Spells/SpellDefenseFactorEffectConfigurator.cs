@@ -1,0 +1,14 @@
+/// <summary>
+/// Sets the defense factor of the spell's DefenseFactorEffect for its level.
+/// </summary>
+public class SpellDefenseFactorEffectConfigurator : SpellEffectConfigurator
+{
+	public float[] levels;
+
+	public override void Configure(int level)
+	{
+		var effect = GetComponent<DefenseFactorEffect>();
+		if (effect && levels != null && levels.Length > 0)
+			effect.factor = ForLevel(levels, level);
+	}
+}

@@ -1,0 +1,14 @@
+/// <summary>
+/// Sets the factor of the spell's SpellRageTranceEffect for its level.
+/// </summary>
+public class SpellRageTranceEffectConfigurator : SpellEffectConfigurator
+{
+	public float[] levels;
+
+	public override void Configure(int level)
+	{
+		var effect = GetComponent<SpellRageTranceEffect>();
+		if (effect && levels != null && levels.Length > 0)
+			effect.factor = ForLevel(levels, level);
+	}
+}

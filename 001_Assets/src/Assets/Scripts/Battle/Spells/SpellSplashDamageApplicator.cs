@@ -1,0 +1,21 @@
+using RalteNex;
+
+/// <summary>
+/// The spell's blow splashes percentToNeighbours of its damage onto the stacks next to its target that are on its side.
+/// </summary>
+public class SpellSplashDamageApplicator : SpellApplicator
+{
+	public float percentToNeighbours = 0.5f;
+
+	public override void Apply(BravelandOnline.CompositeTargetedSpell spell, FieldTile target, AnimationSequence animationSequence)
+	{
+		var scene = SingletonBehaviour<BattleScene>.current;
+		var victim = target.creature;
+		foreach (FieldTile tile in target)
+		{
+			var creature = tile.creature;
+			if (creature && !creature.isDead && victim && !scene.IsEnemy(victim, null, creature))
+				spell.Hit(tile, percentToNeighbours);
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using System.Collections;
+using BravelandOnline.Core;
+using RalteNex;
+
+namespace BravelandOnline
+{
+    /// <summary>Gold lying at a node: the hero takes it when he comes, and the event is done.</summary>
+    public class RewardNodeEvent : NodeEvent
+    {
+        public int gold;
+        public PPSpriteBundle iconBundle;
+        public string icon;
+
+        public override IEnumerator Fire()
+        {
+            Player.current.AddGold(gold);
+            Finish();
+            var popup = RewardPopup.Create(string.Format(Localization.GetMessage("RewardNodeEvent.Gold"), gold), iconBundle, icon);
+            while (popup)
+                yield return null;
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using System.Collections;
+using RalteNex;
+using UnityEngine;
+
+/// <summary>
+/// A man in the city standing for an invited friend: hidden until CityInvites gives him a friend and calls Init.
+/// He can show a bubble over his head for a while.
+/// </summary>
+public class CityMan : MonoBehaviour
+{
+    public bool isActive;
+    public string id;
+    public string invName;
+    public bool isFemale;
+
+    public PPSprite figure;
+    public string maleSprite = "man";
+    public string femaleSprite = "woman";
+    public PPTextMesh nameLabel;
+    public ManBubble bubblePrototype;
+    public Vector3 bubbleOffset;
+
+    void Awake()
+    {
+        if (!isActive)
+            gameObject.SetActive(false);
+    }
+
+    public void Init()
+    {
+        gameObject.SetActive(isActive);
+        if (nameLabel)
+            nameLabel.text = invName;
+        if (figure)
+            figure.Play(isFemale ? femaleSprite : maleSprite);
+    }
+
+    public ManBubble CreateBubble()
+    {
+        ManBubble bubble = Instantiate(bubblePrototype, transform);
+        bubble.name = bubblePrototype.name;
+        bubble.transform.localPosition = bubbleOffset;
+        bubble.gameObject.SetActive(true);
+        bubble.text.text = Localization.GetMessage("CityMan.Invite");
+        return bubble;
+    }
+
+    /// <summary>Shows the bubble over the man for the given seconds, then takes it away.</summary>
+    public IEnumerator ShowStaticBubble(ManBubble bubble, float seconds)
+    {
+        yield return bubble.Fade(1.0f);
+        yield return new WaitForSeconds(seconds);
+        if (!bubble)
+            yield break;
+        yield return bubble.Fade(0.0f);
+        Destroy(bubble.gameObject);
+    }
+}

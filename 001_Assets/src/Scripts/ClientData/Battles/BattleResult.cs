@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using BravelandOnline.Core;
+
+namespace BravelandOnline
+{
+	public enum BattleWinMode
+	{
+		Normal,
+		Surrender,
+		CancelBattle
+	}
+
+	/// <summary>
+	/// The outcome of the last battle: who won and how, and what the player gets: gold (the gain less the losses),
+	/// experience, item resources; in duels the rating and prestige change and the result popup to show.
+	/// </summary>
+	public static class BattleResult
+	{
+		public static bool isConfigured;
+		public static bool win;
+		public static BattleWinMode winMode;
+		public static int goldPlus;
+		public static int goldMinus;
+		public static int xp;
+		public static List<ItemResource> itemResources;
+		public static int? ratingDelta;
+		public static int? prestigeDelta;
+		public static bool isPvpBattle;
+		public static BattleEndPopup battleEndPopupPrototype;
+
+		public static int gold
+		{
+			get { return goldPlus - goldMinus; }
+		}
+
+		public static void Reset()
+		{
+			isConfigured = false;
+			win = false;
+			winMode = BattleWinMode.Normal;
+			goldPlus = 0;
+			goldMinus = 0;
+			xp = 0;
+			itemResources = null;
+			ratingDelta = null;
+			prestigeDelta = null;
+			isPvpBattle = false;
+			battleEndPopupPrototype = null;
+		}
+	}
+}

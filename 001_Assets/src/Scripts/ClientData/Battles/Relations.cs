@@ -1,0 +1,17 @@
+namespace BravelandOnline
+{
+	/// <summary>How two factions get on: 1 the same, 0 neutral, below 0 in conflict.</summary>
+	public static class Relations
+	{
+		public static float GetValueOfRelation(CreatureFaction a, CreatureFaction b)
+		{
+			if (a == CreatureFaction.Unknown || b == CreatureFaction.Unknown)
+				return 0f;
+
+			if (a == b)
+				return 1f;
+
+			return Core.Tables.FactionRelations[(int)a, (int)b];
+		}
+	}
+}

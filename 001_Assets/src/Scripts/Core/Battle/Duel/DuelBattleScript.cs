@@ -1,0 +1,56 @@
+using System.Collections;
+using BravelandOnline.Battle;
+using BravelandOnline.Core;
+using UnityEngine;
+
+namespace BravelandOnline
+{
+	/// <summary>The end of a duel as the server settles it.</summary>
+	public static class DuelBattleScript
+	{
+		/// <summary>
+		/// Reports the duel's outcome (BattleResult.win) to the server with endDuel and shows the rating change it
+		/// answers; the pending duel saved at the start, when it is this one, is settled.
+		/// </summary>
+		public static IEnumerator ConfigureBattleResult(int enemyId, int randomId, bool isOnline, bool ignoreRating, int kills)
+		{
+			var data = new RemoteEndDuelData
+			{
+				enemyId = enemyId,
+				win = BattleResult.win,
+				isOnline = isOnline,
+				ignoreRating = ignoreRating,
+				kills = kills,
+			};
+
+			var scene = BattleScene.current;
+			if (scene && scene.cpuPlayer)
+			{
+				var total = BattleConfiguration.CalcFullLeadership(scene.cpuPlayer.totalArmy);
+				if (total > 0f)
+					data.enemyLossFactor = BattleConfiguration.CalcDeadLeadership(scene.cpuPlayer.totalArmy) / total;
+			}
+
+			using (var r = Remote.current.EndDuel(data))
+			{
+				while (r.status == RemoteRequestStatus.Working)
+					yield return null;
+
+				if (r.status != RemoteRequestStatus.Success)
+					yield break;
+
+				var p = Player.current;
+				if (p.pendingDuel != null && p.pendingDuel.enemyId == enemyId && p.pendingDuel.randomId == randomId)
+					p.pendingDuel = null;
+
+				if (r.result.Value("ratingDelta") != null)
+				{
+					BattleResult.ratingDelta = r.result.Int("ratingDelta");
+					BattleResult.prestigeDelta = r.result.Int("prestigeDelta");
+					BattleResult.battleEndPopupPrototype = Resources.Load<BattleEndPopup>("Prefabs/BattleEndDuelPopup");
+					BattleResult.isPvpBattle = true;
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,31 @@
+using LitJson;
+
+namespace BravelandOnline.Core
+{
+	/// <summary>
+	/// Waits for the save that confirms an exchange operation: hand StatusChangedHandler to SaveManager.OnStatusChanged;
+	/// OnOperationSuccess runs once the server's answer confirms it, and the handler then leaves the event.
+	/// </summary>
+	public abstract class ExchangeOperationSaveHandler
+	{
+		protected readonly ExchangeOperation operation;
+
+		protected ExchangeOperationSaveHandler(ExchangeOperation op)
+		{
+			operation = op;
+		}
+
+		public void StatusChangedHandler(RemoteRequestSecure request)
+		{
+			if (request.status != RemoteRequestStatus.Success)
+				return;
+			var confirmation = operation.FindConfirmation(request.result);
+			if (confirmation == null)
+				return;
+			SaveManager.current.OnStatusChanged -= StatusChangedHandler;
+			OnOperationSuccess(request, confirmation);
+		}
+
+		protected abstract void OnOperationSuccess(RemoteRequestSecure request, JObject obj);
+	}
+}

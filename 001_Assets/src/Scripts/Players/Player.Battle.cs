@@ -1,0 +1,212 @@
+using System.Collections.Generic;
+using LitJson;
+using UnityEngine;
+
+namespace BravelandOnline.Core
+{
+	/// <summary>
+	/// The player in battle: the hero (runes, spells) that leads the user's side, and what battles bring: gold,
+	/// experience, item resources and the creatures already met.
+	/// </summary>
+	public partial class Player : IPlayerProvider
+	{
+		public int gold { get; private set; }
+
+		public int xp { get; private set; }
+
+		public int runes { get; private set; }
+
+		public List<ItemResource> itemResources { get; private set; }
+
+		/// <summary>The creatures (and field objects) whose description the player has seen.</summary>
+		public List<string> seenUnits { get; private set; }
+
+		public IList<PlayerSpellData> spells { get; private set; }
+
+		partial void ResetBattle()
+		{
+			gold = 0;
+			xp = 0;
+			runes = GetMaxRunes();
+			itemResources = new List<ItemResource>();
+			seenUnits = new List<string>();
+			spells = new List<PlayerSpellData>();
+		}
+
+		partial void WriteBattle(JObject data)
+		{
+			data["gold"] = gold;
+			data["xp"] = xp;
+			data["runes"] = runes;
+			var resources = new JObject();
+			foreach (var resource in itemResources)
+				resources[resource.id] = resource.count;
+			data["itemResources"] = resources;
+			var seen = new JArray(seenUnits.Count);
+			foreach (var name in seenUnits)
+				seen.Add(name);
+			data["seenUnits"] = seen;
+			var spellsJson = new JArray(spells.Count);
+			foreach (var spell in spells)
+				spellsJson.Add(new JObject { { "name", spell.name }, { "level", spell.level } });
+			data["spells"] = spellsJson;
+		}
+
+		partial void ReadBattle(JValue json)
+		{
+			gold = json.Int("gold");
+			xp = json.Int("xp");
+			runes = json.Int("runes", GetMaxRunes());
+			var resources = json.Object("itemResources");
+			if (resources != null)
+				foreach (var pair in resources)
+					itemResources.Add(new ItemResource(pair.Key, pair.Value.Int()));
+			var seen = json.Array("seenUnits");
+			if (seen != null)
+				foreach (var name in seen)
+					seenUnits.Add(name.String());
+			var spellsJson = json.Array("spells");
+			if (spellsJson != null)
+				foreach (var spell in spellsJson)
+					spells.Add(new PlayerSpellData(spell.String("name"), spell.Int("level")));
+		}
+
+		public void AddGold(int value)
+		{
+			gold = Mathf.Max(0, gold + value);
+		}
+
+		public void AddXP(int value)
+		{
+			if (value > 0)
+				xp += value;
+		}
+
+		public void AddItemResource(ItemResource resource)
+		{
+			AddItemResource(resource.id, resource.count);
+		}
+
+		public void AddItemResource(string id, int count)
+		{
+			var index = itemResources.FindIndex(r => r.id == id);
+			if (index < 0)
+				itemResources.Add(new ItemResource(id, Mathf.Max(0, count)));
+			else
+				itemResources[index] = new ItemResource(id, Mathf.Max(0, itemResources[index].count + count));
+		}
+
+		public int GetItemResource(string id)
+		{
+			var index = itemResources.FindIndex(r => r.id == id);
+			return index < 0 ? 0 : itemResources[index].count;
+		}
+
+		public void SpendRunes(int value)
+		{
+			runes = Mathf.Max(0, runes - value);
+		}
+
+		public int GetMaxRunes()
+		{
+			return Tables.Levels[Mathf.Clamp(level - 1, 0, Tables.Levels.Length - 1)].Runes;
+		}
+
+		public int GetMaxRuneRecoveryRound()
+		{
+			return Tables.RuneRecoveryRounds;
+		}
+
+		public PlayerSpellData GetAvailableSpell(string name)
+		{
+			foreach (var spell in spells)
+			{
+				if (spell.name == name)
+					return spell;
+			}
+			return null;
+		}
+
+		public int GetPrimaryMaxLevel()
+		{
+			return Tables.PrimaryMaxLevel;
+		}
+
+		public int GetSecondaryMaxLevel()
+		{
+			return Tables.Levels.Length;
+		}
+
+		public float PrimaryXPFactorStart()
+		{
+			return Tables.PrimaryXPFactorStart;
+		}
+
+		public float PrimaryXPFactorEnd()
+		{
+			return Tables.PrimaryXPFactorEnd;
+		}
+
+		public float SecondaryXPFactor()
+		{
+			return Tables.SecondaryXPFactor;
+		}
+
+		/// <summary>Adds creatures of a kind to those the player has.</summary>
+		public void AddUnits(CreatureMetadata creature, int amount)
+		{
+			if (!creature || amount <= 0)
+				return;
+
+			var unit = GetAvaliableUnit(creature.className);
+			if (unit == null)
+				unitsAvailable.Add(new PlayerUnitData(creature.className, amount));
+			else
+				unit.amount += amount;
+		}
+
+		/// <summary>Puts the creature's unit in the first free slot of the current preset, unless it is there already.</summary>
+		public void AddUnitToSquad(CreatureMetadata creature)
+		{
+			var preset = _presets[currentPreset];
+			if (!creature || System.Array.IndexOf(preset, creature.className) >= 0)
+				return;
+
+			var slot = System.Array.IndexOf(preset, null);
+			if (slot >= 0)
+				preset[slot] = creature.className;
+		}
+
+		/// <summary>The unit picked in the slot of the current preset, with its morale in the picked army.</summary>
+		public PlayerUnitData GetPickedUnit(int slot, out int morale)
+		{
+			var army = new List<CreatureMetadata>(PresetSlots);
+			for (int i = 0; i < PresetSlots; i++)
+			{
+				var unit = GetPickedUnit(i);
+				army.Add(unit != null ? CreatureMetadata.Find(unit.name) : null);
+			}
+
+			var moraleValues = new int[PresetSlots];
+			CreatureMetadata.CalculateMorale(faction, army, (i, set) => ((List<CreatureMetadata>)set)[i], moraleValues);
+			morale = moraleValues[slot];
+			return GetPickedUnit(slot);
+		}
+
+		/// <summary>Notes the battle's outcome for the server and saves the game with its rewards.</summary>
+		public void ReportBattleFinish(BattleScene scene)
+		{
+			var configuration = scene.configuration;
+			LogAction("battle.finish", new JObject
+			{
+				{ "category", configuration != null ? configuration.category : null },
+				{ "win", BravelandOnline.BattleResult.win },
+				{ "winMode", BravelandOnline.BattleResult.winMode.ToString() },
+				{ "round", scene.currentRound },
+				{ "gold", BravelandOnline.BattleResult.gold },
+				{ "xp", BravelandOnline.BattleResult.xp },
+			});
+			Save(false);
+		}
+	}
+}

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using LitJson;
+
+namespace BravelandOnline.Core
+{
+	/// <summary>The player's items: the ones owned, at their levels, and which are equipped for battle.</summary>
+	public partial class Player
+	{
+		private readonly List<PlayerItemData> _items = new List<PlayerItemData>();
+
+		public List<PlayerItemData> items
+		{
+			get { return _items; }
+		}
+
+		public PlayerItemData GetItem(Item item)
+		{
+			return item ? _items.Find(i => i.name == item.name) : null;
+		}
+
+		/// <summary>Adds the effects that the equipped items give at their levels.</summary>
+		public void GetEquippedItemEffects(List<ItemEffect> effects)
+		{
+			foreach (var data in _items)
+			{
+				var item = data.equipped ? Item.Find(data.name) : null;
+				if (item)
+					item.GetEffects(data.level, effects);
+			}
+		}
+
+		partial void ResetEffects()
+		{
+			_items.Clear();
+		}
+
+		partial void WriteEffects(JObject data)
+		{
+			var array = new JArray(_items.Count);
+			foreach (var item in _items)
+				array.Add(new JObject { { "name", item.name }, { "level", item.level }, { "equipped", item.equipped } });
+			data.Add("items", array);
+		}
+
+		partial void ReadEffects(JValue json)
+		{
+			var array = json.Array("items");
+			if (array == null)
+				return;
+			foreach (var item in array)
+				_items.Add(new PlayerItemData { name = item.String("name"), level = item.Int("level", 1), equipped = item.Bool("equipped") });
+		}
+	}
+}

@@ -1,0 +1,105 @@
+using LitJson;
+using RalteNex;
+using UnityEngine;
+
+namespace BravelandOnline.Core
+{
+	/// <summary>The player's world map: the map's state, the story variables, the army checks and the level-ups.</summary>
+	public partial class Player
+	{
+		/// <summary>The map's saved state: "nodes" (each node's state and its events'), the hero's node, "difficulty".</summary>
+		public JObject worldMapData { get; private set; }
+
+		/// <summary>Story flags and values that map events set and map scripts read.</summary>
+		public JObject variables { get; private set; }
+
+		/// <summary>How many times the map has offered to top up the army after a lost battle.</summary>
+		public int totalNodeChecks { get; set; }
+
+		public bool needCheckNode { get; set; }
+
+		public bool lastBattleWin { get; set; }
+
+		private PlayerFaction _currentFaction;
+
+		/// <summary>The faction the player plays for; null while none is chosen.</summary>
+		public PlayerFaction currentFaction
+		{
+			get
+			{
+				if (faction == CreatureFaction.Unknown)
+					return null;
+				if (_currentFaction == null || _currentFaction.faction != faction)
+					_currentFaction = new PlayerFaction(faction);
+				return _currentFaction;
+			}
+		}
+
+		partial void ResetMap()
+		{
+			worldMapData = new JObject { { "nodes", new JObject() } };
+			variables = new JObject();
+			totalNodeChecks = 0;
+			needCheckNode = false;
+			lastBattleWin = false;
+		}
+
+		partial void WriteMap(JObject data)
+		{
+			data["worldMap"] = worldMapData;
+			data["variables"] = variables;
+			data["totalNodeChecks"] = totalNodeChecks;
+		}
+
+		partial void ReadMap(JValue json)
+		{
+			JObject map = json.Object("worldMap");
+			if (map != null)
+				worldMapData = map;
+			worldMapData.EnsureObject("nodes");
+			variables = json.Object("variables") ?? variables;
+			totalNodeChecks = json.Int("totalNodeChecks");
+		}
+
+		/// <summary>How many levels the player's experience has earned beyond the level reached.</summary>
+		public int ShouldLevelUp()
+		{
+			int levels = 0;
+			while (level + levels < Tables.Levels.Length && Tables.Levels[level + levels].XP <= xp)
+				levels++;
+			return levels;
+		}
+
+		/// <summary>Takes the next level that the experience has earned.</summary>
+		public void LevelUp()
+		{
+			if (ShouldLevelUp() <= 0)
+				return;
+			level++;
+			LogAction("level.up", new JObject { { "level", level } });
+		}
+
+		/// <summary>An attribute's value for a hero of the level.</summary>
+		public static int GetAttributeValue(PlayerAttribute attribute, int level)
+		{
+			var info = Tables.PlayerAttributeInfos[System.Array.IndexOf(Tables.PlayerAttributes, attribute)];
+			return info.start + info.perLevel * (Mathf.Max(1, level) - 1);
+		}
+
+		public int GetAttributeValue(PlayerAttribute attribute)
+		{
+			return GetAttributeValue(attribute, level);
+		}
+
+		/// <summary>The leadership the hero has over creatures of the profession.</summary>
+		public int GetLeadership(CreatureProfession profession)
+		{
+			return GetAttributeValue(CreatureMetadata.LeadershipAttributes[(int)profession]);
+		}
+
+		public PlayerWorldMapDifficulty MapDifficulty()
+		{
+			return new PlayerWorldMapDifficulty(worldMapData.Object("difficulty") ?? new JObject());
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using LitJson;
+
+namespace BravelandOnline.Core
+{
+	/// <summary>
+	/// How hard the world map's fights are by their distance from the start: beforeFactor up to startNode, then from
+	/// startFactor at startNode to finishFactor at finishNode and beyond.
+	/// </summary>
+	public class PlayerWorldMapDifficulty
+	{
+		public string startNode;
+		public string finishNode;
+		public float beforeFactor = 1.0f;
+		public float startFactor = 1.0f;
+		public float finishFactor = 1.0f;
+
+		public PlayerWorldMapDifficulty(JValue json)
+		{
+			startNode = json.String("startNode");
+			finishNode = json.String("finishNode");
+			beforeFactor = json.Float("beforeFactor", beforeFactor);
+			startFactor = json.Float("startFactor", startFactor);
+			finishFactor = json.Float("finishFactor", finishFactor);
+		}
+	}
+}

@@ -1,0 +1,24 @@
+using BravelandOnline.Core;
+using RalteNex;
+
+namespace BravelandOnline
+{
+	/// <summary>A gold shop slot that sells its lot for diamonds.</summary>
+	public class GoldShopSlot : CurrencyShopSlot
+	{
+		public override void OnBuy()
+		{
+			if (lot == null)
+				return;
+			var player = Player.current;
+			if (!player.SpendDiamonds(lot.price, "GoldShop", lot.amount.ToString()))
+			{
+				DiamondShopPopup.ShowNotEnough();
+				return;
+			}
+			player.AddGold(lot.amount + lot.bonus);
+			player.Save(false);
+			AlertPopup.Create(string.Format(Localization.GetMessage("CurrencyShopPopup.Bought"), lot.amount + lot.bonus));
+		}
+	}
+}

@@ -1,0 +1,23 @@
+using System;
+using UnityEngine;
+
+namespace BravelandOnline
+{
+	/// <summary>An amulet's info: all its effects from startLevelShow on, with a glow when showParticle.</summary>
+	public class ItemAccessoryInfoPopup : ItemInfoPopup
+	{
+		public GameObject particle;
+
+		[NonSerialized] public int startLevelShow;
+		[NonSerialized] public bool showParticle;
+
+		protected override void OnConfigure()
+		{
+			onlyBaseEffect = false;
+			itemLevel = Mathf.Max(itemLevel, startLevelShow);
+			base.OnConfigure();
+			if (particle)
+				particle.SetActive(showParticle);
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using LitJson;
+
+namespace BravelandOnline
+{
+    /// <summary>
+    /// Where a battle sends its log entries.
+    /// </summary>
+    public abstract class BattleLog
+    {
+        public abstract void Log(JObject item);
+    }
+}

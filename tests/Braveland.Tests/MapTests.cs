@@ -1,0 +1,371 @@
+using System;
+using System.IO;
+using System.Linq;
+using BravelandOnline;
+using BravelandOnline.Core;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Braveland.Tests
+{
+	/// <summary>The city and the world map (the adventure view), from the game's start against the game server stand-in.</summary>
+	public class MapTests
+	{
+		const string Army = "\"units\":[{\"name\":\"Peasant\",\"amount\":40},{\"name\":\"Archer\",\"amount\":20}],"
+			+ "\"presets\":[[\"Peasant\",\"Archer\",null,null,null]]";
+
+		const string BattleWon = "\"n2_battle\":{\"events\":{\"battle\":{\"done\":true}}}";
+
+		/// <summary>A signed-in player whose saved game (the save's own fields) continues in the city.</summary>
+		static GameServerPlayer ContinueInCity(TestServer server, string data,
+			RegisterProviderType account = RegisterProviderType.None, string faction = "Knights")
+		{
+			var player = new GameServerPlayer { UserId = 1, Token = GameServerCrypto.RandomHex(32), Session = GameServerCrypto.NewSession() };
+			lock (server.Store.Sync)
+			{
+				server.Store.Players.Add(player);
+				server.Store.Sessions[player.Session] = player;
+			}
+			var settings = TestEngine.StartGame(server.Api);
+			File.WriteAllText(Path.Combine(settings.ResourcesPaths[0], "Configuration", "GameServer.json"),
+				"{\"$type\":\"GameServerConfiguration\",\"apiServers\":[\"" + server.Api + "\"],\"fbAppId\":\"100000000000001\","
+				+ "\"trackProject\":\"braveland\",\"trackSecret\":\"secret\"}");
+			File.WriteAllText(Path.Combine(TestEngine.DataPath, "cache.json"), "{\"registerType\":" + (int)account + "}");
+			File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + player.Session + "\",\"time\":\""
+				+ DateTime.UtcNow.ToString("o") + "\",\"important\":true,\"data\":{\"version\":1,\"faction\":\"" + faction + "\"," + data + "}}");
+			EngineLoop.LoadFirstScene("loader_android");
+			TestEngine.RunTo("main");
+			return player;
+		}
+
+		/// <summary>The city's way to the world map, until the map takes the player's taps.</summary>
+		static WorldMap OpenMap()
+		{
+			TestEngine.Tap("mapButton");
+			TestEngine.RunTo("adventure");
+			Assert.True(EngineLoop.RunUntil(() => WorldMap.current.mapControlsEnabled, 900), "the map takes the player's taps");
+			return WorldMap.current;
+		}
+
+		static WorldMap OpenMap(TestServer server, string data)
+		{
+			ContinueInCity(server, data);
+			return OpenMap();
+		}
+
+		static bool Plays(PPSprite sprite, string animation)
+		{
+			PPSpriteAnimation found;
+			return sprite.spriteBundle.FindAnimation(animation, out found) && sprite.currentAnimation == found;
+		}
+
+		static bool Shown(string name)
+		{
+			return TestEngine.Find(name) != null;
+		}
+
+		/// <summary>Taps the OK of the message on the screen and lets it close.</summary>
+		static void CloseMessage()
+		{
+			EngineLoop.Frames(15);
+			TestEngine.Tap("okButton");
+			EngineLoop.Frames(15);
+		}
+
+		// Jobs
+
+		[Fact]
+		public void CityShowsTheTopBarsAndTheMenOfInvitedFriends()
+		{
+			using (var server = new TestServer())
+			{
+				ContinueInCity(server, "\"level\":8", RegisterProviderType.FB);
+				Assert.NotNull(TestEngine.Find("settingsButton"));
+				Assert.Null(TestEngine.Find("taskButton"));
+				var premium = TestEngine.Find("premiumLeft").GetComponent<PPSprite>();
+				Assert.Equal(0f, premium.opacity);
+				Player.current.blessing.Add(3600);
+				Assert.Equal(1f, premium.opacity);
+
+				var men = TestEngine.Find("Main Camera").GetComponent<CityInvites>().mans;
+				Assert.Equal(new[] { true, true, false }, men.Select(m => m.gameObject.activeSelf).ToArray());
+				Assert.True(Plays(men[0].figure, "woman"));
+				var bubble = men[0].transform.Find("bubble");
+				Assert.Equal(RalteNex.Localization.GetMessage("CityMan.Invite"), bubble.Find("text").GetComponent<TextMesh>().text);
+
+				TestEngine.Tap("button");
+				Assert.Equal(RalteNex.Localization.GetMessage("FBRegisterProvider.OpenGroup"), TestEngine.Text("message"));
+				EngineLoop.Frames(5 * 30);
+				Assert.Null(men[0].transform.Find("bubble"));
+			}
+		}
+
+		[Fact]
+		public void MapRestoresTheHeroAndRunsTheTriggersOfSetVariables()
+		{
+			using (var server = new TestServer())
+			{
+				OpenMapWithoutWaiting(server, "\"level\":8,\"variables\":{\"firstVictory\":true,\"mapUnlocked\":true},"
+					+ "\"tasks\":{\"slots\":[{\"kind\":\"OpenChests\",\"level\":1,\"currency\":\"Diamonds\",\"value\":1}]},"
+					+ "\"worldMap\":{\"heroNode\":\"n2_battle\",\"heroNodePrev\":\"n1_camp\",\"nodes\":{" + BattleWon + "}}");
+				Assert.True(EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 600), "the start trigger's script runs");
+				var map = WorldMap.current;
+				Assert.Equal("n2_battle", map.hero.node.name);
+				Assert.Equal("n1_camp", map.hero.prevNode.name);
+				Assert.Equal(new Vector2(600, -450), map.hero.position);
+				Assert.NotNull(TestEngine.Find("taskButton"));
+				Assert.True(Plays(TestEngine.Find("taskIcon").GetComponent<PPSprite>(), "diamond"));
+				Assert.Equal(1f, TestEngine.Find("taskIndicator").GetComponent<PPSprite>().opacity);
+
+				Assert.Equal(RalteNex.Localization.GetMessage("AdventureMapScript.firstVictory"), TestEngine.Text("message"));
+				Assert.False(Player.current.variables.Bool("firstVictory"));
+				Assert.True(map.FindNode("n6_squad").isEnabled);
+			}
+		}
+
+		[Fact]
+		public void TappedNodeIsReachedAlongTheRoadsAndItsEventFires()
+		{
+			using (var server = new TestServer())
+			{
+				var map = OpenMap(server, "\"level\":3,\"worldMap\":{\"nodes\":{" + BattleWon + ",\"n3_gold\":{\"enabled\":true}}}");
+				var gold = Player.current.gold;
+				TestEngine.Tap("n3_gold");
+				Assert.True(EngineLoop.RunUntil(() => map.hero.node.name == "n3_gold", 600), "the hero walks to the tapped node");
+				Assert.Equal("n2_battle", map.hero.prevNode.name);
+				Assert.True(EngineLoop.RunUntil(() => Shown("RewardPopup(Clone)"), 60), "the node's reward is given");
+				Assert.Equal(gold + 150, Player.current.gold);
+				Assert.True(map.FindEvent("n3_gold", "gold").isDone);
+				Assert.Equal("n3_gold", Player.current.worldMapData.String("heroNode"));
+			}
+		}
+
+		[Fact]
+		public void BattleFromTheMapEndsInTheMapsNotification()
+		{
+			using (var server = new TestServer())
+			{
+				var map = OpenMap(server, "\"level\":3," + Army);
+				TestEngine.Tap("n2_battle");
+				Assert.True(EngineLoop.RunUntil(() => Shown("BattleStartPopup(Clone)"), 600), "the battle's start popup opens");
+				EngineLoop.Frames(15);
+				TestEngine.Tap("startButton");
+				TestEngine.RunTo("arena");
+				Assert.Equal("n2_battle", BattleScene.nodeName);
+				Assert.Equal("battle", BattleScene.eventName);
+
+				WorldMap.NotifyEvent("n2_battle", "battle", new LitJson.JObject { { "win", true }, { "id", 7 } });
+				Loader.LoadLevel("adventure");
+				TestEngine.RunTo("adventure");
+				Assert.True(EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 600), "the battle's outcome is told");
+				Assert.Equal(RalteNex.Localization.GetMessage("BattleNodeEvent.Win"), TestEngine.Text("message"));
+				map = WorldMap.current;
+				Assert.True(map.FindEvent("n2_battle", "battle").isDone);
+				Assert.True(map.FindNode("n5_dungeon").isEnabled);
+				CloseMessage();
+				Assert.Null(Player.current.worldMapData.Object("nodes").Object("n2_battle").Object("events").Object("battle").Value("notifications"));
+			}
+		}
+
+		[Fact]
+		public void LevelUpsShowTheLevelUpPopupOneLevelAtATime()
+		{
+			using (var server = new TestServer())
+			{
+				OpenMapWithoutWaiting(server, "\"level\":1,\"xp\":" + Tables.Levels[2].XP + ",\"variables\":{\"tutorial2\":true}");
+				Assert.True(EngineLoop.RunUntil(() => Shown("LevelUpPopup(Clone)"), 600), "the level-up popup opens");
+				Assert.Equal(2, Player.current.level);
+				Assert.Equal("2", TestEngine.Text("levelLabel"));
+				CloseMessage();
+				Assert.True(EngineLoop.RunUntil(() => Shown("LevelUpPopup(Clone)"), 60), "the next level-up follows");
+				Assert.Equal(3, Player.current.level);
+				CloseMessage();
+				Assert.True(EngineLoop.RunUntil(() => WorldMap.current.mapControlsEnabled, 300));
+				Assert.Equal(0, Player.current.ShouldLevelUp());
+			}
+		}
+
+		[Fact]
+		public void FirstLevelUpBringsTheNextCreatureOfTheFaction()
+		{
+			using (var server = new TestServer())
+			{
+				OpenMapWithoutWaiting(server, "\"level\":1,\"xp\":" + Tables.Levels[1].XP);
+				Assert.True(EngineLoop.RunUntil(() => Shown("LevelUpPopup(Clone)"), 600), "the level-up popup opens");
+				CloseMessage();
+				Assert.True(EngineLoop.RunUntil(() => Shown("RewardPopup(Clone)"), 60), "the new squad is shown");
+				Assert.Equal(RalteNex.Localization.GetMessage("WorldMap.JoinNewSquad"), TestEngine.Text("text", "RewardPopup(Clone)"));
+				var peasants = Player.GetAttributeValue(PlayerAttribute.LeadershipBase, 2) / CreatureMetadata.Find("Peasant").leadership;
+				Assert.Equal(peasants, Player.current.GetPickedUnit(0).amount);
+				Assert.True(Player.current.variables.Bool("tutorial2"));
+			}
+		}
+
+		static void OpenMapWithoutWaiting(TestServer server, string data)
+		{
+			ContinueInCity(server, data);
+			TestEngine.Tap("mapButton");
+			TestEngine.RunTo("adventure");
+		}
+
+		[Fact]
+		public void MapDecorationPlaysItsRareAnimationAndNewNodesFadeIn()
+		{
+			using (var server = new TestServer())
+			{
+				var map = OpenMap(server, "\"level\":3");
+				var tree = TestEngine.Find("tree0").GetComponent<PPSprite>();
+				Assert.True(EngineLoop.RunUntil(() => Plays(tree, "tree_rare"), 9 * 30), "the rare animation plays");
+				Assert.True(EngineLoop.RunUntil(() => Plays(tree, "tree"), 30), "and goes back");
+
+				var node = map.FindNode("n3_gold");
+				var fade = (WorldMapOpacityController)node.opacityController;
+				Assert.Equal(0f, fade.effectiveOpacity);
+				node.isEnabled = true;
+				map.Refresh();
+				EngineLoop.Frames(15);
+				Assert.InRange(fade.effectiveOpacity, 0.3f, 0.7f);
+				EngineLoop.Frames(30);
+				Assert.Equal(1f, fade.effectiveOpacity);
+			}
+		}
+
+		// Rules
+
+		[Fact]
+		public void UnbeatenArmyOnTheWayStopsTheHeroWhoCanThenOnlyGoBack()
+		{
+			using (var server = new TestServer())
+			{
+				var map = OpenMap(server, "\"level\":3," + Army + ",\"worldMap\":{\"nodes\":{\"n4_fork\":{\"enabled\":true}}}");
+				TestEngine.Tap("n4_fork");
+				Assert.True(EngineLoop.RunUntil(() => Shown("BattleStartPopup(Clone)"), 600), "the army's battle starts");
+				Assert.Equal("n2_battle", map.hero.node.name);
+				EngineLoop.Frames(15);
+				TestEngine.Tap("closeButton");
+				EngineLoop.Frames(30);
+
+				TestEngine.Tap("n4_fork");
+				TestEngine.Tap("n6_squad");
+				EngineLoop.Frames(60);
+				Assert.Equal("n2_battle", map.hero.node.name);
+				TestEngine.Tap("n1_camp");
+				Assert.True(EngineLoop.RunUntil(() => map.hero.node.name == "n1_camp", 600), "the hero goes back the way he came");
+			}
+		}
+
+		const string FarNodesOpen = ",\"worldMap\":{\"nodes\":{" + BattleWon + ",\"n3_gold\":{\"enabled\":true},\"n4_fork\":{\"enabled\":true},"
+			+ "\"n5_dungeon\":{\"enabled\":true},\"n6_squad\":{\"enabled\":true}}}";
+
+		[Fact]
+		public void HeroWalksTheShortestRouteFasterTheLongerItIs()
+		{
+			using (var server = new TestServer())
+			{
+				var map = OpenMap(server, "\"level\":3" + FarNodesOpen);
+				TestEngine.Tap("n6_squad");
+				EngineLoop.Frames(3);
+				Assert.Equal(1.2f, map.hero.GetComponent<FTRuntime.SwfClipController>().rateScale, 3);
+				Assert.True(EngineLoop.RunUntil(() => map.hero.node.name == "n6_squad", 900), "the hero reaches the node");
+				Assert.Equal("n4_fork", map.hero.prevNode.name);
+				Assert.True(EngineLoop.RunUntil(() => Shown("RestrictedSquadDungeonBattleStartPopup(Clone)"), 60), "the dungeon's popup opens");
+			}
+		}
+
+		[Fact]
+		public void ReroutedHeroKeepsHisSkinsWalkingPace()
+		{
+			using (var server = new TestServer())
+			{
+				ContinueInCity(server, "\"level\":3" + FarNodesOpen, faction: "Northern");
+				var map = OpenMap();
+				var clip = map.hero.GetComponent<FTRuntime.SwfClipController>();
+				TestEngine.Tap("n6_squad");
+				EngineLoop.Frames(3);
+				Assert.Equal(1.2f * 1.5f, clip.rateScale, 3);
+				TestEngine.Tap("n3_gold");
+				Assert.True(EngineLoop.RunUntil(() => map.hero.node.name == "n2_battle", 600));
+				EngineLoop.Frames(3);
+				Assert.Equal(1.5f, clip.rateScale, 3);
+				Assert.True(EngineLoop.RunUntil(() => map.hero.node.name == "n3_gold", 600), "the hero takes the new way");
+			}
+		}
+
+		[Fact]
+		public void DraggingScrollsTheCameraWithinTheOpenPartOfTheMap()
+		{
+			using (var server = new TestServer())
+			{
+				var map = OpenMap(server, "\"level\":3");
+				var camera = Camera.main.transform;
+				float h = Camera.main.orthographicSize, w = h * Camera.main.aspect;
+				Near(new Vector2(w, -500), camera.position);
+				Drag(new Vector2(900, 300), new Vector2(100, 700));
+				Near(new Vector2(600 + 900 - w, -1000 + h), camera.position);
+				Drag(new Vector2(100, 700), new Vector2(1200, 100));
+				Near(new Vector2(w, -h), camera.position);
+
+				map.FindNode("n5_dungeon").isEnabled = true;
+				map.Refresh();
+				EngineLoop.Frames(200);
+				Assert.InRange(camera.position.x, 1480f, 1500f);
+			}
+		}
+
+		static void Near(Vector2 expected, Vector3 actual)
+		{
+			Assert.True(Vector2.Distance(expected, actual) < 0.01f, "camera at " + actual + ", not " + expected);
+		}
+
+		static void Drag(Vector2 from, Vector2 to)
+		{
+			Input.FeedTouch(3, from, TouchPhase.Began);
+			EngineLoop.Frame();
+			for (int i = 1; i <= 10; i++)
+			{
+				Input.FeedTouch(3, Vector2.Lerp(from, to, i / 10f), TouchPhase.Moved);
+				EngineLoop.Frame();
+			}
+			Input.FeedTouch(3, to, TouchPhase.Ended);
+			EngineLoop.Frames(2);
+		}
+
+		[Fact]
+		public void BattleOutcomeIsToldOnceAndALostBattleStaysToBeFought()
+		{
+			using (var server = new TestServer())
+			{
+				ContinueInCity(server, "\"level\":3");
+				WorldMap.NotifyEvent("n2_battle", "battle", new LitJson.JObject { { "win", false }, { "round", 0 }, { "id", 5 } });
+				WorldMap.NotifyEvent("n2_battle", "battle", new LitJson.JObject { { "win", false }, { "round", 4 }, { "id", 5 } });
+				TestEngine.Tap("mapButton");
+				TestEngine.RunTo("adventure");
+				Assert.True(EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 600), "the battle's outcome is told");
+				Assert.Equal(string.Format(RalteNex.Localization.GetMessage("BattleNodeEvent.Lose"), 4), TestEngine.Text("message"));
+				CloseMessage();
+				Assert.True(EngineLoop.RunUntil(() => WorldMap.current.mapControlsEnabled, 300));
+				Assert.False(Shown("AlertPopup(Clone)"));
+				Assert.False(WorldMap.current.FindEvent("n2_battle", "battle").isDone);
+				Assert.False(WorldMap.current.FindNode("n4_fork").isEnabled);
+			}
+		}
+
+		[Fact]
+		public void PopupOverTheIdleMapLocksItsControlsUntilItCloses()
+		{
+			using (var server = new TestServer())
+			{
+				var map = OpenMap(server, "\"level\":3");
+				TestEngine.Tap("settingsButton");
+				EngineLoop.Frames(15);
+				Assert.True(map.controlsLocked);
+				Assert.False(map.mapControlsEnabled);
+				TestEngine.Tap("closeButton");
+				EngineLoop.Frames(15);
+				Assert.False(map.controlsLocked);
+				Assert.True(map.mapControlsEnabled);
+			}
+		}
+	}
+}
