@@ -3,7 +3,7 @@
 /// </summary>
 public enum Defense
 {
-	None,
-	Physical,
-	Magical
+    None,
+    Physical,
+    Magical
 }

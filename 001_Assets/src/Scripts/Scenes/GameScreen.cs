@@ -3,55 +3,55 @@ using BravelandOnline.Core;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// The screen a scene shows; current is the one shown. While a popup is over it and it is waiting for the player
-	/// (CheckIdle), its controls are locked; they are unlocked when the last popup closes.
-	/// </summary>
-	public class GameScreen : SingletonBehaviour<GameScreen>
-	{
-		private bool _lockedByPopups;
+    /// <summary>
+    /// The screen a scene shows; current is the one shown. While a popup is over it and it is waiting for the player
+    /// (CheckIdle), its controls are locked; they are unlocked when the last popup closes.
+    /// </summary>
+    public class GameScreen : SingletonBehaviour<GameScreen>
+    {
+        private bool _lockedByPopups;
 
-		public Player player
-		{
-			get { return Player.current; }
-		}
+        public Player player
+        {
+            get { return Player.current; }
+        }
 
-		public bool controlsLocked { get; protected set; }
+        public bool controlsLocked { get; protected set; }
 
-		protected virtual IEnumerator Start()
-		{
-			while (!player.isLoaded)
-				yield return null;
-		}
+        protected virtual IEnumerator Start()
+        {
+            while (!player.isLoaded)
+                yield return null;
+        }
 
-		protected virtual void Update()
-		{
-			bool popups = PopupBase.popupsCount > 0;
-			if (popups && !_lockedByPopups && CheckIdle())
-			{
-				_lockedByPopups = true;
-				LockControls();
-			}
-			else if (!popups && _lockedByPopups)
-			{
-				_lockedByPopups = false;
-				UnlockControls();
-			}
-		}
+        protected virtual void Update()
+        {
+            bool popups = PopupBase.popupsCount > 0;
+            if (popups && !_lockedByPopups && CheckIdle())
+            {
+                _lockedByPopups = true;
+                LockControls();
+            }
+            else if (!popups && _lockedByPopups)
+            {
+                _lockedByPopups = false;
+                UnlockControls();
+            }
+        }
 
-		protected virtual bool CheckIdle()
-		{
-			return !controlsLocked;
-		}
+        protected virtual bool CheckIdle()
+        {
+            return !controlsLocked;
+        }
 
-		protected virtual void LockControls()
-		{
-			controlsLocked = true;
-		}
+        protected virtual void LockControls()
+        {
+            controlsLocked = true;
+        }
 
-		protected virtual void UnlockControls()
-		{
-			controlsLocked = false;
-		}
-	}
+        protected virtual void UnlockControls()
+        {
+            controlsLocked = false;
+        }
+    }
 }

@@ -8,41 +8,41 @@ using UnityEngine.SceneManagement;
 /// </summary>
 public class Loader : MonoBehaviour
 {
-	private static Loader s_current;
+    private static Loader s_current;
 
-	private PPBlackScreen _screen;
+    private PPBlackScreen _screen;
 
-	public static void LoadLevel(string sceneName)
-	{
-		var loader = s_current ? s_current : Show(false);
-		loader.StartCoroutine(loader.Load(sceneName));
-	}
+    public static void LoadLevel(string sceneName)
+    {
+        var loader = s_current ? s_current : Show(false);
+        loader.StartCoroutine(loader.Load(sceneName));
+    }
 
-	/// <summary>The loading screen of the scene that is starting (shown at once if none is up).</summary>
-	public static Loader FinishLoading()
-	{
-		return s_current ? s_current : Show(true);
-	}
+    /// <summary>The loading screen of the scene that is starting (shown at once if none is up).</summary>
+    public static Loader FinishLoading()
+    {
+        return s_current ? s_current : Show(true);
+    }
 
-	private static Loader Show(bool instant)
-	{
-		var screen = PPBlackScreen.Create(instant);
-		var loader = screen.gameObject.AddComponent<Loader>();
-		loader._screen = screen;
-		s_current = loader;
-		return loader;
-	}
+    private static Loader Show(bool instant)
+    {
+        var screen = PPBlackScreen.Create(instant);
+        var loader = screen.gameObject.AddComponent<Loader>();
+        loader._screen = screen;
+        s_current = loader;
+        return loader;
+    }
 
-	private IEnumerator Load(string sceneName)
-	{
-		yield return new WaitForSeconds(0.3f);
-		SceneManager.LoadScene(sceneName);
-	}
+    private IEnumerator Load(string sceneName)
+    {
+        yield return new WaitForSeconds(0.3f);
+        SceneManager.LoadScene(sceneName);
+    }
 
-	public YieldInstruction Hide()
-	{
-		if (s_current == this)
-			s_current = null;
-		return _screen ? _screen.Hide() : null;
-	}
+    public YieldInstruction Hide()
+    {
+        if (s_current == this)
+            s_current = null;
+        return _screen ? _screen.Hide() : null;
+    }
 }

@@ -6,58 +6,58 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// The lobby: where a player without a game starts a new one, a returning player signs in with an account (one
-	/// button for each available provider, its Index the provider's id), or a player whose sign-in failed sees why
-	/// (LobbyScreen.error, set before the lobby is loaded).
-	/// </summary>
-	public class LobbyScreen : SingletonBehaviour<LobbyScreen>
-	{
-		public static string error;
+    /// <summary>
+    /// The lobby: where a player without a game starts a new one, a returning player signs in with an account (one
+    /// button for each available provider, its Index the provider's id), or a player whose sign-in failed sees why
+    /// (LobbyScreen.error, set before the lobby is loaded).
+    /// </summary>
+    public class LobbyScreen : SingletonBehaviour<LobbyScreen>
+    {
+        public static string error;
 
-		public PPTextMesh versionLabel;
-		public PPButtonBase newGameButton;
-		public PPButtonBase continueButton;
-		public PPButtonBase[] signInButtons;
+        public PPTextMesh versionLabel;
+        public PPButtonBase newGameButton;
+        public PPButtonBase continueButton;
+        public PPButtonBase[] signInButtons;
 
-		private void Start()
-		{
-			versionLabel.text = GameConfig.GetVersionString();
-			Loader.FinishLoading().Hide();
+        private void Start()
+        {
+            versionLabel.text = GameConfig.GetVersionString();
+            Loader.FinishLoading().Hide();
 
-			newGameButton.Tap = b => Loader.LoadLevel("license_game");
-			continueButton.gameObject.SetActive(Player.current.isOnline);
-			continueButton.Tap = b => Loader.LoadLevel("main");
+            newGameButton.Tap = b => Loader.LoadLevel("license_game");
+            continueButton.gameObject.SetActive(Player.current.isOnline);
+            continueButton.Tap = b => Loader.LoadLevel("main");
 
-			var available = new List<int>();
-			for (int i = 0; i < RegisterProvider.GetCountAvailableProvider(); i++)
-				available.Add(RegisterProvider.GetIdAvailableProvider(i));
-			foreach (var button in signInButtons)
-			{
-				button.gameObject.SetActive(available.Contains(button.Index));
-				button.Tap = b =>
-				{
-					var provider = RegisterProvider.GetRegisterProvider(b.Index);
-					if (!provider.isProcessing)
-						provider.Authenticate(this, RegType.Login);
-				};
-			}
+            var available = new List<int>();
+            for (int i = 0; i < RegisterProvider.GetCountAvailableProvider(); i++)
+                available.Add(RegisterProvider.GetIdAvailableProvider(i));
+            foreach (var button in signInButtons)
+            {
+                button.gameObject.SetActive(available.Contains(button.Index));
+                button.Tap = b =>
+                {
+                    var provider = RegisterProvider.GetRegisterProvider(b.Index);
+                    if (!provider.isProcessing)
+                        provider.Authenticate(this, RegType.Login);
+                };
+            }
 
-			if (error != null)
-			{
-				var code = error;
-				error = null;
-				ShowError(code);
-			}
-		}
+            if (error != null)
+            {
+                var code = error;
+                error = null;
+                ShowError(code);
+            }
+        }
 
-		public static void ShowError(string code, Action onClose = null)
-		{
-			AlertPopup.Create(Localization.GetMessage("LobbyScreen." + code)).onClose = p =>
-			{
-				if (onClose != null)
-					onClose();
-			};
-		}
-	}
+        public static void ShowError(string code, Action onClose = null)
+        {
+            AlertPopup.Create(Localization.GetMessage("LobbyScreen." + code)).onClose = p =>
+            {
+                if (onClose != null)
+                    onClose();
+            };
+        }
+    }
 }

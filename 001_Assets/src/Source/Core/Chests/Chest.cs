@@ -4,54 +4,54 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// A chest the player can open for creatures, gold and more. The player keeps each kind, steps its timers and saves it.
-	/// </summary>
-	public abstract class Chest
-	{
-		/// <summary>Experience a chest gives per player level, times the chest's factor.</summary>
-		protected const int XPPerLevel = 20;
+    /// <summary>
+    /// A chest the player can open for creatures, gold and more. The player keeps each kind, steps its timers and saves it.
+    /// </summary>
+    public abstract class Chest
+    {
+        /// <summary>Experience a chest gives per player level, times the chest's factor.</summary>
+        protected const int XPPerLevel = 20;
 
-		public abstract string id { get; }
+        public abstract string id { get; }
 
-		public abstract string GetAdjective();
+        public abstract string GetAdjective();
 
-		public abstract void Step(float dt);
+        public abstract void Step(float dt);
 
-		public abstract void WriteJson(JObject data);
+        public abstract void WriteJson(JObject data);
 
-		/// <summary>Reads the saved state; null gives a new game's.</summary>
-		public abstract void ReadJson(JObject data);
+        /// <summary>Reads the saved state; null gives a new game's.</summary>
+        public abstract void ReadJson(JObject data);
 
-		public static void FillLog(JObject log, List<ChestResult> results)
-		{
-			var array = new JArray(results.Count);
-			for (int i = 0; i < results.Count; i++)
-				array.Add(results[i].ToJson());
-			log["results"] = array;
-		}
+        public static void FillLog(JObject log, List<ChestResult> results)
+        {
+            var array = new JArray(results.Count);
+            for (int i = 0; i < results.Count; i++)
+                array.Add(results[i].ToJson());
+            log["results"] = array;
+        }
 
-		protected void AddXPResult(List<ChestResult> results, float factor)
-		{
-			AddXP(results, factor, false);
-		}
+        protected void AddXPResult(List<ChestResult> results, float factor)
+        {
+            AddXP(results, factor, false);
+        }
 
-		protected void AddPremiumXPResult(List<ChestResult> results, float factor)
-		{
-			AddXP(results, factor, true);
-		}
+        protected void AddPremiumXPResult(List<ChestResult> results, float factor)
+        {
+            AddXP(results, factor, true);
+        }
 
-		private static void AddXP(List<ChestResult> results, float factor, bool premium)
-		{
-			int xp = Mathf.RoundToInt(factor * XPPerLevel * Player.current.level);
-			if (xp > 0)
-				results.Add(new ChestResultXP(xp, premium));
-		}
+        private static void AddXP(List<ChestResult> results, float factor, bool premium)
+        {
+            int xp = Mathf.RoundToInt(factor * XPPerLevel * Player.current.level);
+            if (xp > 0)
+                results.Add(new ChestResultXP(xp, premium));
+        }
 
-		protected void ApplyChestResult(List<ChestResult> results)
-		{
-			for (int i = 0; i < results.Count; i++)
-				results[i].Apply();
-		}
-	}
+        protected void ApplyChestResult(List<ChestResult> results)
+        {
+            for (int i = 0; i < results.Count; i++)
+                results[i].Apply();
+        }
+    }
 }

@@ -3,98 +3,98 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>One thing a chest gives; Apply hands it to the player. "type" names each kind in JSON.</summary>
-	public abstract class ChestResult
-	{
-		public abstract string type { get; }
+    /// <summary>One thing a chest gives; Apply hands it to the player. "type" names each kind in JSON.</summary>
+    public abstract class ChestResult
+    {
+        public abstract string type { get; }
 
-		public abstract void Apply();
+        public abstract void Apply();
 
-		/// <summary>The icon of the result in the common UI bundle (a creature's own icon for units).</summary>
-		public virtual PPSpriteBundle iconBundle
-		{
-			get { return CommonUI.current.commonUIBundle; }
-		}
+        /// <summary>The icon of the result in the common UI bundle (a creature's own icon for units).</summary>
+        public virtual PPSpriteBundle iconBundle
+        {
+            get { return CommonUI.current.commonUIBundle; }
+        }
 
-		public abstract string iconSprite { get; }
+        public abstract string iconSprite { get; }
 
-		/// <summary>What the result gives, for the player to read.</summary>
-		public abstract string GetText();
+        /// <summary>What the result gives, for the player to read.</summary>
+        public abstract string GetText();
 
-		public virtual JObject ToJson()
-		{
-			return new JObject { { "type", type } };
-		}
+        public virtual JObject ToJson()
+        {
+            return new JObject { { "type", type } };
+        }
 
-		/// <summary>A result from JSON: a unit the server drew by rareness ("rareness", "pick") gets its creature from the
-		/// creatures the player can have; null for an unknown kind or creature.</summary>
-		public static ChestResult FromJson(JValue json)
-		{
-			return FromJson(json, null);
-		}
+        /// <summary>A result from JSON: a unit the server drew by rareness ("rareness", "pick") gets its creature from the
+        /// creatures the player can have; null for an unknown kind or creature.</summary>
+        public static ChestResult FromJson(JValue json)
+        {
+            return FromJson(json, null);
+        }
 
-		private static ChestResult FromJson(JValue json, List<CreatureMetadata> taken)
-		{
-			switch (json.String("type"))
-			{
-				case "gold":
-					return new ChestResultGold(json.Int("value"));
-				case "diamonds":
-					return new ChestResultDiamonds(json.Int("value"), json.String("source"));
-				case "resources":
-					return new ChestResultResources(json.String("id"), json.Int("value"));
-				case "xp":
-					return new ChestResultXP(json.Int("value"), json.Bool("premium"));
-				case "unit":
-				case "unitPremium":
-				case "unitPremiumSmall":
-					var creature = json.String("creature") != null ? CreatureMetadata.Find(json.String("creature")) : Pick(json.Int("rareness"), json.Int("pick"), taken);
-					if (creature == null)
-						return null;
-					int level = json.Int("level", 1);
-					if (json.String("type") == "unitPremium")
-						return new ChestResultUnitPremium(creature, level);
-					if (json.String("type") == "unitPremiumSmall")
-						return new ChestResultUnitPremiumSmall(creature, level);
-					return new ChestResultUnit(creature, level);
-				default:
-					return null;
-			}
-		}
+        private static ChestResult FromJson(JValue json, List<CreatureMetadata> taken)
+        {
+            switch (json.String("type"))
+            {
+                case "gold":
+                    return new ChestResultGold(json.Int("value"));
+                case "diamonds":
+                    return new ChestResultDiamonds(json.Int("value"), json.String("source"));
+                case "resources":
+                    return new ChestResultResources(json.String("id"), json.Int("value"));
+                case "xp":
+                    return new ChestResultXP(json.Int("value"), json.Bool("premium"));
+                case "unit":
+                case "unitPremium":
+                case "unitPremiumSmall":
+                    var creature = json.String("creature") != null ? CreatureMetadata.Find(json.String("creature")) : Pick(json.Int("rareness"), json.Int("pick"), taken);
+                    if (creature == null)
+                        return null;
+                    int level = json.Int("level", 1);
+                    if (json.String("type") == "unitPremium")
+                        return new ChestResultUnitPremium(creature, level);
+                    if (json.String("type") == "unitPremiumSmall")
+                        return new ChestResultUnitPremiumSmall(creature, level);
+                    return new ChestResultUnit(creature, level);
+                default:
+                    return null;
+            }
+        }
 
-		public static List<ChestResult> FromJson(JArray json)
-		{
-			var results = new List<ChestResult>();
-			var taken = new List<CreatureMetadata>();
-			if (json != null)
-				foreach (var item in json)
-				{
-					var result = FromJson(item, taken);
-					if (result != null)
-						results.Add(result);
-				}
-			return results;
-		}
+        public static List<ChestResult> FromJson(JArray json)
+        {
+            var results = new List<ChestResult>();
+            var taken = new List<CreatureMetadata>();
+            if (json != null)
+                foreach (var item in json)
+                {
+                    var result = FromJson(item, taken);
+                    if (result != null)
+                        results.Add(result);
+                }
+            return results;
+        }
 
-		/// <summary>The pick among the creatures of that rareness the player can have and the chest has not given yet (of a
-		/// lower rareness when there are none).</summary>
-		private static CreatureMetadata Pick(int rareness, int pick, List<CreatureMetadata> taken)
-		{
-			var player = Player.current;
-			for (; rareness >= 0; rareness--)
-			{
-				int r = rareness;
-				var creatures = CreatureMetadata.FindFilterSortUnlocked(
-					c => c.minLevel <= player.level && player.GetFaction(c.faction) != null && (int)c.rareness == r && (taken == null || !taken.Contains(c)),
-					(a, b) => string.CompareOrdinal(a.className, b.className));
-				if (creatures.Count == 0)
-					continue;
-				var creature = creatures[(pick & int.MaxValue) % creatures.Count];
-				if (taken != null)
-					taken.Add(creature);
-				return creature;
-			}
-			return null;
-		}
-	}
+        /// <summary>The pick among the creatures of that rareness the player can have and the chest has not given yet (of a
+        /// lower rareness when there are none).</summary>
+        private static CreatureMetadata Pick(int rareness, int pick, List<CreatureMetadata> taken)
+        {
+            var player = Player.current;
+            for (; rareness >= 0; rareness--)
+            {
+                int r = rareness;
+                var creatures = CreatureMetadata.FindFilterSortUnlocked(
+                    c => c.minLevel <= player.level && player.GetFaction(c.faction) != null && (int)c.rareness == r && (taken == null || !taken.Contains(c)),
+                    (a, b) => string.CompareOrdinal(a.className, b.className));
+                if (creatures.Count == 0)
+                    continue;
+                var creature = creatures[(pick & int.MaxValue) % creatures.Count];
+                if (taken != null)
+                    taken.Add(creature);
+                return creature;
+            }
+            return null;
+        }
+    }
 }

@@ -2,46 +2,46 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	public class ChestResultDiamonds : ChestResult
-	{
-		public int value { get; private set; }
+    public class ChestResultDiamonds : ChestResult
+    {
+        public int value { get; private set; }
 
-		/// <summary>What gave them, for the log.</summary>
-		public string source { get; private set; }
+        /// <summary>What gave them, for the log.</summary>
+        public string source { get; private set; }
 
-		public ChestResultDiamonds(int value, string source)
-		{
-			this.value = value;
-			this.source = source;
-		}
+        public ChestResultDiamonds(int value, string source)
+        {
+            this.value = value;
+            this.source = source;
+        }
 
-		public override string type
-		{
-			get { return "diamonds"; }
-		}
+        public override string type
+        {
+            get { return "diamonds"; }
+        }
 
-		public override string iconSprite
-		{
-			get { return "diamond"; }
-		}
+        public override string iconSprite
+        {
+            get { return "diamond"; }
+        }
 
-		public override string GetText()
-		{
-			return value + " " + RalteNex.PPText.Decline(value, RalteNex.Localization.GetMessage("Common.Diamond"),
-				RalteNex.Localization.GetMessage("Common.DiamondGenitive"), RalteNex.Localization.GetMessage("Common.DiamondGenitivePlural"));
-		}
+        public override string GetText()
+        {
+            return value + " " + RalteNex.PPText.Decline(value, RalteNex.Localization.GetMessage("Common.Diamond"),
+                RalteNex.Localization.GetMessage("Common.DiamondGenitive"), RalteNex.Localization.GetMessage("Common.DiamondGenitivePlural"));
+        }
 
-		public override void Apply()
-		{
-			Player.current.AddDiamonds(value, "Chest", source);
-		}
+        public override void Apply()
+        {
+            Player.current.AddDiamonds(value, "Chest", source);
+        }
 
-		public override JObject ToJson()
-		{
-			var json = base.ToJson();
-			json.Add("value", value);
-			json.Add("source", source);
-			return json;
-		}
-	}
+        public override JObject ToJson()
+        {
+            var json = base.ToJson();
+            json.Add("value", value);
+            json.Add("source", source);
+            return json;
+        }
+    }
 }

@@ -2,76 +2,76 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>Creatures of one kind: as many as the level.</summary>
-	public class ChestResultUnit : ChestResult
-	{
-		public CreatureMetadata creature { get; private set; }
+    /// <summary>Creatures of one kind: as many as the level.</summary>
+    public class ChestResultUnit : ChestResult
+    {
+        public CreatureMetadata creature { get; private set; }
 
-		public int level { get; private set; }
+        public int level { get; private set; }
 
-		public ChestResultUnit(CreatureMetadata creature, int level = 1)
-		{
-			this.creature = creature;
-			this.level = level;
-		}
+        public ChestResultUnit(CreatureMetadata creature, int level = 1)
+        {
+            this.creature = creature;
+            this.level = level;
+        }
 
-		public override string type
-		{
-			get { return "unit"; }
-		}
+        public override string type
+        {
+            get { return "unit"; }
+        }
 
-		public override PPSpriteBundle iconBundle
-		{
-			get { return creature.iconSpriteBundle; }
-		}
+        public override PPSpriteBundle iconBundle
+        {
+            get { return creature.iconSpriteBundle; }
+        }
 
-		public override string iconSprite
-		{
-			get { return creature.iconSprite; }
-		}
+        public override string iconSprite
+        {
+            get { return creature.iconSprite; }
+        }
 
-		public override string GetText()
-		{
-			return creature.title + " x" + level;
-		}
+        public override string GetText()
+        {
+            return creature.title + " x" + level;
+        }
 
-		public override void Apply()
-		{
-			Player.current.AddUnits(creature, level);
-		}
+        public override void Apply()
+        {
+            Player.current.AddUnits(creature, level);
+        }
 
-		public override JObject ToJson()
-		{
-			var json = base.ToJson();
-			json.Add("creature", creature.className);
-			json.Add("level", level);
-			return json;
-		}
-	}
+        public override JObject ToJson()
+        {
+            var json = base.ToJson();
+            json.Add("creature", creature.className);
+            json.Add("level", level);
+            return json;
+        }
+    }
 
-	/// <summary>Creatures from a premium chest.</summary>
-	public class ChestResultUnitPremium : ChestResultUnit
-	{
-		public ChestResultUnitPremium(CreatureMetadata creature, int level) : base(creature, level)
-		{
-		}
+    /// <summary>Creatures from a premium chest.</summary>
+    public class ChestResultUnitPremium : ChestResultUnit
+    {
+        public ChestResultUnitPremium(CreatureMetadata creature, int level) : base(creature, level)
+        {
+        }
 
-		public override string type
-		{
-			get { return "unitPremium"; }
-		}
-	}
+        public override string type
+        {
+            get { return "unitPremium"; }
+        }
+    }
 
-	/// <summary>Creatures from a small premium chest.</summary>
-	public class ChestResultUnitPremiumSmall : ChestResultUnit
-	{
-		public ChestResultUnitPremiumSmall(CreatureMetadata creature, int level) : base(creature, level)
-		{
-		}
+    /// <summary>Creatures from a small premium chest.</summary>
+    public class ChestResultUnitPremiumSmall : ChestResultUnit
+    {
+        public ChestResultUnitPremiumSmall(CreatureMetadata creature, int level) : base(creature, level)
+        {
+        }
 
-		public override string type
-		{
-			get { return "unitPremiumSmall"; }
-		}
-	}
+        public override string type
+        {
+            get { return "unitPremiumSmall"; }
+        }
+    }
 }

@@ -2,45 +2,45 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>Experience for the hero; premium chests give theirs as premium experience.</summary>
-	public class ChestResultXP : ChestResult
-	{
-		public int value { get; private set; }
+    /// <summary>Experience for the hero; premium chests give theirs as premium experience.</summary>
+    public class ChestResultXP : ChestResult
+    {
+        public int value { get; private set; }
 
-		public bool premium { get; private set; }
+        public bool premium { get; private set; }
 
-		public ChestResultXP(int value, bool premium)
-		{
-			this.value = value;
-			this.premium = premium;
-		}
+        public ChestResultXP(int value, bool premium)
+        {
+            this.value = value;
+            this.premium = premium;
+        }
 
-		public override string type
-		{
-			get { return "xp"; }
-		}
+        public override string type
+        {
+            get { return "xp"; }
+        }
 
-		public override string iconSprite
-		{
-			get { return premium ? "xp_premium" : "xp"; }
-		}
+        public override string iconSprite
+        {
+            get { return premium ? "xp_premium" : "xp"; }
+        }
 
-		public override string GetText()
-		{
-			return value + " " + RalteNex.Localization.GetMessage("Common.XP");
-		}
+        public override string GetText()
+        {
+            return value + " " + RalteNex.Localization.GetMessage("Common.XP");
+        }
 
-		public override void Apply()
-		{
-			Player.current.AddXP(value);
-		}
+        public override void Apply()
+        {
+            Player.current.AddXP(value);
+        }
 
-		public override JObject ToJson()
-		{
-			var json = base.ToJson();
-			json.Add("value", value);
-			json.Add("premium", premium);
-			return json;
-		}
-	}
+        public override JObject ToJson()
+        {
+            var json = base.ToJson();
+            json.Add("value", value);
+            json.Add("premium", premium);
+            return json;
+        }
+    }
 }

@@ -4,8 +4,8 @@
 /// </summary>
 public class GlobalSingletonBehaviour<T> : AutoSingletonBehaviour<T> where T : GlobalSingletonBehaviour<T>
 {
-	internal override bool isGlobal
-	{
-		get { return true; }
-	}
+    internal override bool isGlobal
+    {
+        get { return true; }
+    }
 }

@@ -4,20 +4,20 @@ using UnityEngine;
 /// The MonoBehaviour side of a GlobalSingleton2. _singleton is null when the helper was not made by its singleton.
 /// </summary>
 public class GlobalSingletonHelper2<T, B> : MonoBehaviour
-	where T : GlobalSingleton2<T, B>
-	where B : GlobalSingletonHelper2<T, B>
+    where T : GlobalSingleton2<T, B>
+    where B : GlobalSingletonHelper2<T, B>
 {
-	protected T _singleton;
+    protected T _singleton;
 
-	internal void Attach(T singleton)
-	{
-		_singleton = singleton;
-	}
+    internal void Attach(T singleton)
+    {
+        _singleton = singleton;
+    }
 
-	private void OnDestroy()
-	{
-		if (_singleton != null)
-			GlobalSingleton<T>.Drop(_singleton);
-		_singleton = null;
-	}
+    private void OnDestroy()
+    {
+        if (_singleton != null)
+            GlobalSingleton<T>.Drop(_singleton);
+        _singleton = null;
+    }
 }

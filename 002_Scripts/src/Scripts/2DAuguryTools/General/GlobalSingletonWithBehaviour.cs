@@ -3,7 +3,7 @@
 /// the player loop (Update, coroutines). Destroying the helper drops the singleton.
 /// </summary>
 public class GlobalSingletonWithBehaviour<T, H> : GlobalSingleton2<T, H>
-	where T : GlobalSingletonWithBehaviour<T, H>
-	where H : GlobalSingletonHelper<T, H>
+    where T : GlobalSingletonWithBehaviour<T, H>
+    where H : GlobalSingletonHelper<T, H>
 {
 }

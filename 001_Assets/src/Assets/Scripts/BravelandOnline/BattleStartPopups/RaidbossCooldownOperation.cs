@@ -3,50 +3,50 @@ using LitJson;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// The raid boss's wait bought with diamonds: the server frees the boss (to start a new battle, or to reconnect)
-	/// when it reserves the operation; applying it takes the price.
-	/// </summary>
-	public class RaidbossCooldownOperation : ExchangeOperation
-	{
-		public int cooldown { get; private set; }
+    /// <summary>
+    /// The raid boss's wait bought with diamonds: the server frees the boss (to start a new battle, or to reconnect)
+    /// when it reserves the operation; applying it takes the price.
+    /// </summary>
+    public class RaidbossCooldownOperation : ExchangeOperation
+    {
+        public int cooldown { get; private set; }
 
-		public int cost { get; private set; }
+        public int cost { get; private set; }
 
-		public bool isCreate { get; private set; }
+        public bool isCreate { get; private set; }
 
-		public RaidbossCooldownOperation(long timestamp, int cooldown, int cost, bool isCreate)
-			: base(timestamp)
-		{
-			this.cooldown = cooldown;
-			this.cost = cost;
-			this.isCreate = isCreate;
-		}
+        public RaidbossCooldownOperation(long timestamp, int cooldown, int cost, bool isCreate)
+            : base(timestamp)
+        {
+            this.cooldown = cooldown;
+            this.cost = cost;
+            this.isCreate = isCreate;
+        }
 
-		public RaidbossCooldownOperation(JObject json) : base(json)
-		{
-			cooldown = json.Int("cooldown");
-			cost = json.Int("cost");
-			isCreate = json.Bool("isCreate");
-		}
+        public RaidbossCooldownOperation(JObject json) : base(json)
+        {
+            cooldown = json.Int("cooldown");
+            cost = json.Int("cost");
+            isCreate = json.Bool("isCreate");
+        }
 
-		public override string type
-		{
-			get { return "raidbossCooldown"; }
-		}
+        public override string type
+        {
+            get { return "raidbossCooldown"; }
+        }
 
-		public override JObject ToJson()
-		{
-			var json = base.ToJson();
-			json.Add("cooldown", cooldown);
-			json.Add("cost", cost);
-			json.Add("isCreate", isCreate);
-			return json;
-		}
+        public override JObject ToJson()
+        {
+            var json = base.ToJson();
+            json.Add("cooldown", cooldown);
+            json.Add("cost", cost);
+            json.Add("isCreate", isCreate);
+            return json;
+        }
 
-		public override void Apply()
-		{
-			Player.current.SpendDiamonds(cost, "RaidbossCooldown");
-		}
-	}
+        public override void Apply()
+        {
+            Player.current.SpendDiamonds(cost, "RaidbossCooldown");
+        }
+    }
 }

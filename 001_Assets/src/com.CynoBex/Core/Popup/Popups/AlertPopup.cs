@@ -6,35 +6,35 @@ using UnityEngine;
 /// </summary>
 public class AlertPopup : Popup
 {
-	public PPTextMesh message;
-	public PPButtonBase okButton;
+    public PPTextMesh message;
+    public PPButtonBase okButton;
 
-	public Action<AlertPopup> onClose;
+    public Action<AlertPopup> onClose;
 
-	public static AlertPopup Create(string text)
-	{
-		var popup = (AlertPopup)Spawn(Resources.Load<AlertPopup>("Popups/AlertPopup"));
-		popup.message.text = text;
-		return popup;
-	}
+    public static AlertPopup Create(string text)
+    {
+        var popup = (AlertPopup)Spawn(Resources.Load<AlertPopup>("Popups/AlertPopup"));
+        popup.message.text = text;
+        return popup;
+    }
 
-	/// <summary>The alert at depth z.</summary>
-	public static AlertPopup Create(float z, string text)
-	{
-		var popup = (AlertPopup)Spawn(Resources.Load<AlertPopup>("Popups/AlertPopup"), z);
-		popup.message.text = text;
-		return popup;
-	}
+    /// <summary>The alert at depth z.</summary>
+    public static AlertPopup Create(float z, string text)
+    {
+        var popup = (AlertPopup)Spawn(Resources.Load<AlertPopup>("Popups/AlertPopup"), z);
+        popup.message.text = text;
+        return popup;
+    }
 
-	protected override void OnConfigure()
-	{
-		okButton.Tap = CloseHandler;
-	}
+    protected override void OnConfigure()
+    {
+        okButton.Tap = CloseHandler;
+    }
 
-	protected override void OnClose()
-	{
-		if (onClose != null)
-			onClose(this);
-		onClose = null;
-	}
+    protected override void OnClose()
+    {
+        if (onClose != null)
+            onClose(this);
+        onClose = null;
+    }
 }

@@ -7,17 +7,17 @@ using UnityEngine;
 [RequireComponent(typeof(Camera))]
 public class PPCamera : MonoBehaviour
 {
-	public bool retainOrthographicSize;
-	public float minOrthographicSize;
-	public float maxOrthographicSize;
-	public float minOrthographicWidth;
-	public float maxOrthographicWidth;
+    public bool retainOrthographicSize;
+    public float minOrthographicSize;
+    public float maxOrthographicSize;
+    public float minOrthographicWidth;
+    public float maxOrthographicWidth;
 
-	[System.NonSerialized]
-	public bool configured;
+    [System.NonSerialized]
+    public bool configured;
 
-	private void Start()
-	{
-		PPGraphicsCore.current.ConfigureCamera(this, null);
-	}
+    private void Start()
+    {
+        PPGraphicsCore.current.ConfigureCamera(this, null);
+    }
 }

@@ -4,26 +4,26 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>A recipe about an item: the item resources (Tables.ItemResources ids) that go with it, and how many.</summary>
-	public class CraftingRecipe : ScriptableObject
-	{
-		public const string ResourcePath = "Recipes/";
+    /// <summary>A recipe about an item: the item resources (Tables.ItemResources ids) that go with it, and how many.</summary>
+    public class CraftingRecipe : ScriptableObject
+    {
+        public const string ResourcePath = "Recipes/";
 
-		public Item item;
-		public string[] resources;
-		public int[] amounts;
+        public Item item;
+        public string[] resources;
+        public int[] amounts;
 
-		/// <summary>The resources as the player reads them: "3 Iron, 1 Crystal".</summary>
-		public string GetResourcesText()
-		{
-			var text = new StringBuilder();
-			for (int i = 0; resources != null && i < resources.Length; i++)
-			{
-				if (i > 0)
-					text.Append(", ");
-				text.Append(amounts[i]).Append(' ').Append(Localization.GetMessage("ItemResources." + resources[i] + ".Title"));
-			}
-			return text.ToString();
-		}
-	}
+        /// <summary>The resources as the player reads them: "3 Iron, 1 Crystal".</summary>
+        public string GetResourcesText()
+        {
+            var text = new StringBuilder();
+            for (int i = 0; resources != null && i < resources.Length; i++)
+            {
+                if (i > 0)
+                    text.Append(", ");
+                text.Append(amounts[i]).Append(' ').Append(Localization.GetMessage("ItemResources." + resources[i] + ".Title"));
+            }
+            return text.ToString();
+        }
+    }
 }

@@ -4,34 +4,34 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// The recipe a second copy of an item triggers: the copy converts into the recipe's resources
-	/// (Resources "Recipes/ITEM").
-	/// </summary>
-	public class CraftingRecipeItemTriggered : CraftingRecipe
-	{
-		public static CraftingRecipeItemTriggered Find(string itemName)
-		{
-			return string.IsNullOrEmpty(itemName) ? null : Resources.Load<CraftingRecipeItemTriggered>(ResourcePath + itemName);
-		}
+    /// <summary>
+    /// The recipe a second copy of an item triggers: the copy converts into the recipe's resources
+    /// (Resources "Recipes/ITEM").
+    /// </summary>
+    public class CraftingRecipeItemTriggered : CraftingRecipe
+    {
+        public static CraftingRecipeItemTriggered Find(string itemName)
+        {
+            return string.IsNullOrEmpty(itemName) ? null : Resources.Load<CraftingRecipeItemTriggered>(ResourcePath + itemName);
+        }
 
-		public string MessageConversion1()
-		{
-			return string.Format(Localization.GetMessage("CraftingRecipe.Conversion1"), Localization.GetMessage("Items." + item.name + ".Title"), GetResourcesText());
-		}
+        public string MessageConversion1()
+        {
+            return string.Format(Localization.GetMessage("CraftingRecipe.Conversion1"), Localization.GetMessage("Items." + item.name + ".Title"), GetResourcesText());
+        }
 
-		public string MessageConversion2()
-		{
-			return string.Format(Localization.GetMessage("CraftingRecipe.Conversion2"), Localization.GetMessage("Items." + item.name + ".Title"));
-		}
+        public string MessageConversion2()
+        {
+            return string.Format(Localization.GetMessage("CraftingRecipe.Conversion2"), Localization.GetMessage("Items." + item.name + ".Title"));
+        }
 
-		/// <summary>Gives the player the resources for the copy.</summary>
-		public void ApplyConversion()
-		{
-			var player = Player.current;
-			for (int i = 0; i < resources.Length; i++)
-				player.AddItemResource(resources[i], amounts[i]);
-			player.LogAction("item.convert", new JObject { { "item", item.name }, { "resources", GetResourcesText() } });
-		}
-	}
+        /// <summary>Gives the player the resources for the copy.</summary>
+        public void ApplyConversion()
+        {
+            var player = Player.current;
+            for (int i = 0; i < resources.Length; i++)
+                player.AddItemResource(resources[i], amounts[i]);
+            player.LogAction("item.convert", new JObject { { "item", item.name }, { "resources", GetResourcesText() } });
+        }
+    }
 }

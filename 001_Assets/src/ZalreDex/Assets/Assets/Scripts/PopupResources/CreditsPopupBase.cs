@@ -3,34 +3,34 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>The game's credits, rolling up the screen until they have passed or the player closes them.</summary>
-	public class CreditsPopupBase : Popup
-	{
-		public PPButtonBase closeButton;
-		public PPTextMesh text;
-		public float speed = 40f;
-		public float height = 600f;
+    /// <summary>The game's credits, rolling up the screen until they have passed or the player closes them.</summary>
+    public class CreditsPopupBase : Popup
+    {
+        public PPButtonBase closeButton;
+        public PPTextMesh text;
+        public float speed = 40f;
+        public float height = 600f;
 
-		private Vector3 _start;
+        private Vector3 _start;
 
-		public static CreditsPopupBase Create()
-		{
-			return (CreditsPopupBase)Spawn(Resources.Load<Popup>("Prefabs/CreditsPopup"));
-		}
+        public static CreditsPopupBase Create()
+        {
+            return (CreditsPopupBase)Spawn(Resources.Load<Popup>("Prefabs/CreditsPopup"));
+        }
 
-		protected override void OnConfigure()
-		{
-			closeButton.Tap = CloseHandler;
-			text.text = Localization.GetMessage("CreditsPopup.Text");
-			_start = text.transform.localPosition;
-		}
+        protected override void OnConfigure()
+        {
+            closeButton.Tap = CloseHandler;
+            text.text = Localization.GetMessage("CreditsPopup.Text");
+            _start = text.transform.localPosition;
+        }
 
-		private void Update()
-		{
-			if (!isReady)
-				return;
-			var position = text.transform.localPosition + new Vector3(0f, speed * Time.deltaTime, 0f);
-			text.transform.localPosition = position.y - _start.y > height ? _start : position;
-		}
-	}
+        private void Update()
+        {
+            if (!isReady)
+                return;
+            var position = text.transform.localPosition + new Vector3(0f, speed * Time.deltaTime, 0f);
+            text.transform.localPosition = position.y - _start.y > height ? _start : position;
+        }
+    }
 }

@@ -3,28 +3,28 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>The game's community: join the game's group on the player's network, or register the game with one.</summary>
-	public class SocialPopup : Popup
-	{
-		[SerializeField]
-		private PPButtonBase _closeButton;
-		[SerializeField]
-		private PPButtonBase _groupButton;
-		[SerializeField]
-		private PPButtonBase _registerButton;
-		[SerializeField]
-		private SelectRegTypePopup _selectRegTypePopupPrototype;
+    /// <summary>The game's community: join the game's group on the player's network, or register the game with one.</summary>
+    public class SocialPopup : Popup
+    {
+        [SerializeField]
+        private PPButtonBase _closeButton;
+        [SerializeField]
+        private PPButtonBase _groupButton;
+        [SerializeField]
+        private PPButtonBase _registerButton;
+        [SerializeField]
+        private SelectRegTypePopup _selectRegTypePopupPrototype;
 
-		protected override void OnConfigure()
-		{
-			_closeButton.Tap = CloseHandler;
-			_groupButton.Tap = b => RegisterProvider.GetRegisterProvider(player.cache.registerType).JoinGameGroup();
-			_registerButton.Tap = b =>
-			{
-				var popup = (SelectRegTypePopup)Spawn(_selectRegTypePopupPrototype);
-				popup.type = RegType.Register;
-				Close();
-			};
-		}
-	}
+        protected override void OnConfigure()
+        {
+            _closeButton.Tap = CloseHandler;
+            _groupButton.Tap = b => RegisterProvider.GetRegisterProvider(player.cache.registerType).JoinGameGroup();
+            _registerButton.Tap = b =>
+            {
+                var popup = (SelectRegTypePopup)Spawn(_selectRegTypePopupPrototype);
+                popup.type = RegType.Register;
+                Close();
+            };
+        }
+    }
 }
