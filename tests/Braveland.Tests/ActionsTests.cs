@@ -58,9 +58,11 @@ namespace Braveland.Tests
 			return (CreatureStack)CurrentStackField.GetValue(scene);
 		}
 
-		/// <summary>A saved player with swordsmen and archers starts an arena battle against the configuration's enemy.</summary>
-		static BattleScene StartArena(TestServer server, Func<BattleConfiguration> configuration)
+		/// <summary>A saved player with an army (swordsmen and archers if none is given) starts an arena battle against the configuration's enemy.</summary>
+		static BattleScene StartArena(TestServer server, Func<BattleConfiguration> configuration, params (string name, int count)[] army)
 		{
+			if (army.Length == 0)
+				army = new[] { ("Swordsman", 10), ("Archer", 10) };
 			var user = new GameServerPlayer { UserId = 1, Token = GameServerCrypto.RandomHex(32), Session = GameServerCrypto.NewSession(), Name = "Player1" };
 			lock (server.Store.Sync)
 			{
@@ -69,11 +71,12 @@ namespace Braveland.Tests
 			}
 			TestEngine.StartGame(server.Api);
 			File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + user.Session + "\",\"time\":\"" + DateTime.UtcNow.ToString("o")
-				+ "\",\"important\":true,\"data\":{\"version\":1,\"faction\":\"Knights\",\"level\":5,\"units\":[{\"name\":\"Swordsman\",\"amount\":10},{\"name\":\"Archer\",\"amount\":10}],"
-				+ "\"presets\":[[\"Swordsman\",\"Archer\",null,null,null]],\"currentPreset\":0}}");
+				+ "\",\"important\":true,\"data\":{\"version\":1,\"faction\":\"Knights\",\"level\":5,\"units\":["
+				+ string.Join(",", army.Select(u => "{\"name\":\"" + u.name + "\",\"amount\":" + u.count + "}")) + "],\"presets\":[["
+				+ string.Join(",", army.Select(u => "\"" + u.name + "\"").Concat(Enumerable.Repeat("null", Player.PresetSlots - army.Length))) + "]],\"currentPreset\":0}}");
 			EngineLoop.LoadFirstScene("loader_android");
 			TestEngine.RunTo("main");
-			Player.current.seenUnits.AddRange(new[] { "Peasant", "SkeletonArcher", "Ogre" });
+			Player.current.seenUnits.AddRange(CreatureMetadata.FindAll().Select(c => c.className));
 			BattleConfiguration.StartBattle(configuration());
 			Assert.True(EngineLoop.RunUntil(() => BattleScene.current && BattleScene.current.currentRound > 0, 3000));
 			return BattleScene.current;
@@ -123,6 +126,54 @@ namespace Braveland.Tests
 		static void TapTile(FieldTile tile)
 		{
 			TestScene.Tap(Camera.main.WorldToScreenPoint(tile.transform.position), 0);
+		}
+
+		/// <summary>Puts the stacks on their tiles, and every other one on the far rows (3 and 4), out of their way; the first one's actions (and their buttons) see where they stand.</summary>
+		static void Arrange(BattleScene scene, params (CreatureStack stack, int x, int y)[] places)
+		{
+			var all = scene.userPlayer.aliveArmy.Concat(scene.cpuPlayer.aliveArmy).ToList();
+			foreach (var stack in all)
+				stack.tile.creature = null;
+			foreach (var p in places)
+				Field.current.AssignStackToTile(p.stack, Tile(p.x, p.y));
+			var far = Enumerable.Range(2, 9).Select(x => Tile(x, 4)).Concat(Enumerable.Range(1, 9).Select(x => Tile(x, 3)));
+			foreach (var stack in all.Where(s => places.All(p => p.stack != s)))
+				Field.current.AssignStackToTile(stack, far.First(t => t.creature == null));
+			scene.RecalculateActionMap();
+			foreach (var action in places[0].stack.creature.GetComponents<ActionBase>())
+				action.UpdateState();
+			YieldInstruction refreshed;
+			foreach (var button in scene.ui.specialButton)
+				button.Refresh(out refreshed);
+		}
+
+		/// <summary>The stack acts on the tile (with its special action if asked), the battle's dice rolling the share given, to the end of its turn.</summary>
+		static void Act(CreatureStack stack, FieldTile tile, float roll, bool special = false)
+		{
+			var scene = BattleScene.current;
+			scene.random = new EffectsTests.Dice(roll);
+			if (special)
+				TestEngine.Tap("specialButton0");
+			TapTile(tile);
+			Assert.True(EngineLoop.RunUntil(() => Current(scene) != stack, 3000), "the turn of " + stack.name + " does not end");
+		}
+
+		/// <summary>Plays the user's turns: a stack with steps left takes its next one on its turn, the others defend.</summary>
+		static void PlaySteps(BattleScene scene, params (string creature, Action<CreatureStack>[] steps)[] steps)
+		{
+			var left = steps.ToDictionary(s => s.creature, s => new Queue<Action<CreatureStack>>(s.steps));
+			for (var turn = 0; turn < 30 && left.Values.Any(q => q.Count > 0); turn++)
+			{
+				var stack = WaitForUser(scene);
+				Queue<Action<CreatureStack>> queue;
+				if (left.TryGetValue(stack.creature.metadata.className, out queue) && queue.Count > 0)
+					queue.Dequeue()(stack);
+				else
+					TestEngine.Tap("defenseButton");
+				Assert.True(EngineLoop.RunUntil(() => Current(scene) != stack, 3000), "the turn of " + stack.name + " does not end");
+			}
+			Assert.All(left.Values, Assert.Empty);
+			Assert.Empty(EngineLoop.Errors);
 		}
 
 		[Fact]
@@ -251,6 +302,180 @@ namespace Braveland.Tests
 				WaitForTurn(scene, archers);
 				Assert.Equal(1, scene.currentRound);
 				Assert.True(scene.cpuPlayer.aliveArmy.All(s => s.hasFinishedTurn));
+			}
+		}
+
+		[Fact]
+		public void RangedVariantsChargeSplitFallOffMissAndMarkTheirShots()
+		{
+			using (var server = new TestServer())
+			{
+				var scene = StartArena(server, () => new WorldMapBattleConfiguration("arena", new[]
+				{
+					new BattleSlotConfiguration { creature = CreatureMetadata.Find("Ogre"), count = 5 },
+					new BattleSlotConfiguration { creature = CreatureMetadata.Find("SkeletonArcher"), count = 30 },
+				}), ("Musketeer", 15), ("Ranger", 20), ("Buccaneer", 20), ("Shipboy", 20), ("GoblinSlinger", 20));
+				var ogres = Stack(scene.cpuPlayer, "Ogre");
+				var archers = Stack(scene.cpuPlayer, "SkeletonArcher");
+				var hitPoints = 0;
+				PlaySteps(scene,
+					("Musketeer", new Action<CreatureStack>[]
+					{
+						m => { Arrange(scene, (m, 0, 0), (ogres, 4, 0)); Act(m, m.tile, 0.5f, true); },
+						m =>
+						{
+							// aimed, the next shot deals the charged damage, with its critical chance
+							var musket = (ActionRangedCharged)m.creature.defaultAction;
+							Arrange(scene, (m, 0, 0), (ogres, 4, 0));
+							Assert.NotNull(musket.charge);
+							var charged = CreatureStack.CalculateDamageData(ogres, m, musket, musket.chargedDamage);
+							Assert.Equal(musket.chargedDamage.maxValue, musket.GetDamageInput(ogres.tile).maxValue);
+							Assert.Equal((1f + musket.chargedDamage.criticalPercent * 0.005f) * charged.average, musket.GetAverageDamage(ogres), 3);
+							hitPoints = ogres.totalHitPoints;
+							Act(m, ogres.tile, 0.99f);
+							Assert.Equal((int)charged.maxValue, hitPoints - ogres.totalHitPoints);
+							Assert.Null(musket.charge);
+							Assert.Null(m.FindEffect("ChargeShot"));
+						},
+					}),
+					("Ranger", new Action<CreatureStack>[]
+					{
+						r =>
+						{
+							// each shot of the volley deals its share of the damage
+							var volley = (ActionRangedMultiply)r.creature.defaultAction;
+							Arrange(scene, (r, 0, 1), (ogres, 4, 1));
+							var shot = CreatureStack.CalculateDamageData(ogres, r, volley, volley.damage, 1f / volley.shotCount).maxValue;
+							hitPoints = ogres.totalHitPoints;
+							Act(r, ogres.tile, 0.99f);
+							Assert.Equal(volley.shotCount * (int)shot, hitPoints - ogres.totalHitPoints);
+						},
+					}),
+					("Buccaneer", new Action<CreatureStack>[]
+					{
+						b =>
+						{
+							// the blunderbuss loses reduceFactor percent a hex from rangeReduce hexes on
+							var gun = (ActionRangedShotgun)b.creature.defaultAction;
+							Arrange(scene, (b, 0, 0), (ogres, 2, 0), (archers, 5, 0));
+							Assert.Equal(1f, gun.GetDamageInput(ogres.tile).damageFactor);
+							var factor = 1f - (5 - gun.rangeReduce + 1) * gun.reduceFactor / 100f;
+							Assert.Equal(factor, gun.GetDamageInput(archers.tile).damageFactor, 4);
+							var shot = CreatureStack.CalculateDamageData(archers, b, gun, gun.damage, factor).maxValue;
+							hitPoints = archers.totalHitPoints;
+							Act(b, archers.tile, 0.99f);
+							Assert.Equal((int)shot, hitPoints - archers.totalHitPoints);
+						},
+					}),
+					("Shipboy", new Action<CreatureStack>[]
+					{
+						s =>
+						{
+							// the ship boys may miss at any distance
+							Arrange(scene, (s, 0, 0), (ogres, 3, 0));
+							hitPoints = ogres.totalHitPoints;
+							Act(s, ogres.tile, 0f);
+							Assert.Equal(hitPoints, ogres.totalHitPoints);
+						},
+						s =>
+						{
+							// their trick shot soaks the powder of shooters; on others it is half marked
+							Arrange(scene, (s, 0, 0), (ogres, 3, 0), (archers, 3, 1));
+							var trick = s.creature.specialActions[0];
+							trick.UpdateState();
+							Assert.Equal(ActionTargetCheckInfo.ActionHalf, trick.MarkTarget(ogres.tile, false));
+							Assert.Equal(ActionTargetCheckInfo.Action, trick.MarkTarget(archers.tile, false));
+							var factor = archers.GetEffectiveAttributes().damageFactor;
+							Act(s, archers.tile, 0.5f, true);
+							Assert.NotNull(archers.FindEffect("ShipboyShot"));
+							Assert.True(archers.GetEffectiveAttributes().damageFactor < factor);
+						},
+					}),
+					("GoblinSlinger", new Action<CreatureStack>[]
+					{
+						g =>
+						{
+							// the slingers miss only beyond proximityAccurate hexes
+							var sling = (ActionRangedMissProximity)g.creature.defaultAction;
+							Arrange(scene, (g, 0, 1), (ogres, sling.proximityAccurate, 1));
+							hitPoints = ogres.totalHitPoints;
+							Act(g, ogres.tile, 0f);
+							Assert.True(ogres.totalHitPoints < hitPoints);
+						},
+						g =>
+						{
+							Arrange(scene, (g, 0, 1), (ogres, 5, 1));
+							hitPoints = ogres.totalHitPoints;
+							Act(g, ogres.tile, 0f);
+							Assert.Equal(hitPoints, ogres.totalHitPoints);
+						},
+						g =>
+						{
+							// the insidious shot, aimed at the slingers themselves, hits the enemy of the lowest level
+							Arrange(scene, (g, 0, 1), (ogres, 3, 1), (archers, 6, 0));
+							hitPoints = ogres.totalHitPoints;
+							var archersHitPoints = archers.totalHitPoints;
+							Act(g, g.tile, 0.5f, true);
+							Assert.Equal(hitPoints, ogres.totalHitPoints);
+							Assert.True(archers.totalHitPoints < archersHitPoints);
+						},
+					}));
+			}
+		}
+
+		[Fact]
+		public void SpecialBlowsDispelDrainAndDrawTheirEffectByWeight()
+		{
+			using (var server = new TestServer())
+			{
+				var scene = StartArena(server, () => new WorldMapBattleConfiguration("arena", new[]
+				{
+					new BattleSlotConfiguration { creature = CreatureMetadata.Find("Ogre"), count = 8 },
+				}), ("Shaman", 20), ("Vampire", 10), ("Alchemist", 20));
+				var ogres = Stack(scene.cpuPlayer, "Ogre");
+				PlaySteps(scene,
+					("Shaman", new Action<CreatureStack>[]
+					{
+						s =>
+						{
+							// the shaman's bolt breaks the enemy's blessings, not its curses
+							Arrange(scene, (s, 0, 1), (ogres, 4, 1));
+							scene.AddEffect(Resources.Load<DefensePercentEffect>("Creatures/Swordsman"), scene.cpuPlayer, ogres, 1, null);
+							scene.AddEffect(Resources.Load<CurseEffect>("Creatures/Hunter"), scene.userPlayer, ogres, 1, null);
+							var hitPoints = ogres.totalHitPoints;
+							Act(s, ogres.tile, 0f);
+							Assert.True(ogres.totalHitPoints < hitPoints);
+							Assert.Null(ogres.FindEffect("SwordsmanShieldWall"));
+							Assert.NotNull(ogres.FindEffect("HunterVulner"));
+						},
+					}),
+					("Vampire", new Action<CreatureStack>[]
+					{
+						v =>
+						{
+							// the drain heals the vampires by factorVampiric of the damage, before the ogres strike back
+							var drain = (ActionMeleeVampiricAura)v.creature.specialActions[0];
+							Arrange(scene, (v, 0, 0), (ogres, 1, 0));
+							v.TakeRawDamage(null, null, v.totalHitPoints / 2, false, false, null, null);
+							var hitPoints = v.totalHitPoints;
+							var ogresHitPoints = ogres.totalHitPoints;
+							TestEngine.Tap("specialButton0");
+							TapTile(ogres.tile);
+							Assert.True(EngineLoop.RunUntil(() => ogres.totalHitPoints < ogresHitPoints, 600));
+							Assert.Equal(hitPoints + Mathf.RoundToInt((ogresHitPoints - ogres.totalHitPoints) * drain.factorVampiric), v.totalHitPoints);
+						},
+					}),
+					("Alchemist", new Action<CreatureStack>[]
+					{
+						a =>
+						{
+							// the draw takes each potion by its weight: the first draw past the first one's weight is the second
+							var potion = (ActionRandomEffect)a.creature.specialActions[0];
+							Arrange(scene, (a, 0, 1), (ogres, 4, 1));
+							Act(a, ogres.tile, (potion.items[0].successPercent + 0.5f) / potion.items.Sum(i => i.successPercent), true);
+							Assert.Equal(new[] { false, true, false }, potion.items.Select(i => ogres.FindEffect(i.effect.className) != null).ToArray());
+						},
+					}));
 			}
 		}
 	}

@@ -14,7 +14,7 @@ namespace Braveland.Tests
 	public class EffectsTests
 	{
 		/// <summary>Dice that always roll the same share of their range: at 0 every chance comes true and every roll is the lowest.</summary>
-		sealed class Dice : IRandom
+		internal sealed class Dice : IRandom
 		{
 			readonly float _roll;
 

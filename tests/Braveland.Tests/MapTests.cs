@@ -142,11 +142,31 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
-		public void BattleFromTheMapEndsInTheMapsNotification()
+		public void NewPlayerWinsTheMapsFirstBattleWithTheStartingArmy()
 		{
 			using (var server = new TestServer())
 			{
-				var map = OpenMap(server, "\"level\":3," + Army);
+				TestEngine.StartGame(server.Api);
+				EngineLoop.LoadFirstScene("new_game");
+				EngineLoop.Frames(45);
+				TestEngine.Tap("piratesButton");
+				TestEngine.RunTo("comics_start");
+
+				// the next start continues the new game, with the faction's first creature, as many as the hero leads
+				TestEngine.RestartGame(server.Api);
+				EngineLoop.LoadFirstScene("loader_android");
+				TestEngine.RunTo("lobby");
+				Assert.True(Player.current.isOnline);
+				TestEngine.Tap("continueButton");
+				TestEngine.RunTo("main");
+				Assert.Equal(CreatureFaction.Pirates, Player.current.faction);
+				Assert.Equal(1, Player.current.level);
+				var army = Player.current.GetPickedUnit(0);
+				var first = CreatureMetadata.Find(army.name);
+				Assert.Equal((CreatureFaction.Pirates, 1), (first.faction, first.minLevel));
+				Assert.Equal(Player.GetAttributeValue(PlayerAttribute.LeadershipBase, 1) / first.leadership, army.amount);
+
+				var map = OpenMap();
 				TestEngine.Tap("n2_battle");
 				Assert.True(EngineLoop.RunUntil(() => Shown("BattleStartPopup(Clone)"), 600), "the battle's start popup opens");
 				EngineLoop.Frames(15);
@@ -154,15 +174,23 @@ namespace Braveland.Tests
 				TestEngine.RunTo("arena");
 				Assert.Equal("n2_battle", BattleScene.nodeName);
 				Assert.Equal("battle", BattleScene.eventName);
+				UnityEngine.Random.InitState(1);
+				while (EngineLoop.RunUntil(() => Shown("UnitInfoFullPopup(Clone)"), 60))
+					CloseMessage(); // the enemies, seen for the first time
 
-				WorldMap.NotifyEvent("n2_battle", "battle", new LitJson.JObject { { "win", true }, { "id", 7 } });
-				Loader.LoadLevel("adventure");
+				TestEngine.Tap("aiBattleButton");
+				Assert.True(EngineLoop.RunUntil(() => Shown("BattleEndPopup(Clone)"), 6000), "the battle ends");
+				Assert.True(BattleResult.win);
+				Assert.True(EngineLoop.RunUntil(() => TestEngine.Find("BattleEndPopup(Clone)").GetComponent<Popup>().isReady, 100));
+				TestEngine.Tap("okButton");
 				TestEngine.RunTo("adventure");
 				Assert.True(EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 600), "the battle's outcome is told");
 				Assert.Equal(RalteNex.Localization.GetMessage("BattleNodeEvent.Win"), TestEngine.Text("message"));
 				map = WorldMap.current;
 				Assert.True(map.FindEvent("n2_battle", "battle").isDone);
 				Assert.True(map.FindNode("n5_dungeon").isEnabled);
+				Assert.True(BattleResult.xp > 0);
+				Assert.Equal(BattleResult.xp, Player.current.xp);
 				CloseMessage();
 				Assert.Null(Player.current.worldMapData.Object("nodes").Object("n2_battle").Object("events").Object("battle").Value("notifications"));
 			}

@@ -129,29 +129,6 @@ namespace Braveland.Tests
 			}
 		}
 	
-		[Fact]
-		public void NewGameContinuesOnTheNextStart()
-		{
-			using (var server = new TestServer())
-			{
-				TestEngine.StartGame(server.Api);
-				EngineLoop.LoadFirstScene("new_game");
-				EngineLoop.Frames(45);
-				TestEngine.Tap("piratesButton");
-				TestEngine.RunTo("comics_start");
-
-				TestEngine.RestartGame(server.Api);
-				EngineLoop.LoadFirstScene("loader_android");
-				TestEngine.RunTo("lobby");
-				Assert.True(Player.current.isOnline);
-				TestEngine.Tap("continueButton");
-				TestEngine.RunTo("main");
-				Assert.Equal(CreatureFaction.Pirates, Player.current.faction);
-				Assert.Equal(1, Player.current.level);
-				Assert.Null(Player.current.GetPickedUnit(0));
-			}
-		}
-
 		static void WriteSave(string session, DateTime time)
 		{
 			File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + session + "\",\"time\":\"" + time.ToString("o")

@@ -113,6 +113,14 @@ namespace BravelandOnline.Core
 			Reset();
 			this.faction = faction;
 			level = 1;
+			// the faction's first creature, as many as the hero leads (WorldMap gives the next one at level 2)
+			var creatures = CreatureMetadata.FindFilterSortUnlocked(c => c.faction == faction && c.minLevel <= level,
+				(a, b) => Utilities.IfZero(a.minLevel - b.minLevel, a.factionOrder - b.factionOrder));
+			if (creatures.Count > 0)
+			{
+				AddUnits(creatures[0], Mathf.Max(1, GetAttributeValue(PlayerAttribute.LeadershipBase) / creatures[0].leadership));
+				AddUnitToSquad(creatures[0]);
+			}
 			LogAction("game.new", new JObject { { "faction", faction.ToString() } });
 			yield break;
 		}

@@ -54,7 +54,7 @@ public struct ActionTarget
 
 /// <summary>
 /// What a creature or a hero does in a battle at a target tile: the targets it takes, and how it plays out
-/// (StartAction, PreAnimate, its animation up to the action event, TryApply, FinishAction).
+/// (StartAction, PreAnimate, its animation up to the action event, TryApply at each action event, FinishAction).
 /// </summary>
 public abstract class ActionBase : MonoBehaviour
 {
@@ -250,7 +250,12 @@ public abstract class ActionBase : MonoBehaviour
 		}
 		TryApply(targetTile);
 		while (!animationSequence.CheckFinished())
+		{
 			yield return null;
+			// each further action event of the animation (a volley's next shot) applies the action again
+			if (!string.IsNullOrEmpty(actionAnimationEvent) && animationSequence.ScanEvents() && animationSequence.currentEvents.Contains(actionAnimationEvent))
+				TryApply(targetTile);
+		}
 		FinishAction();
 	}
 

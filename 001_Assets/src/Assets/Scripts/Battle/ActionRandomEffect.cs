@@ -31,7 +31,7 @@ public class ActionRandomEffect : TargetedCreatureAction
 		{
 			_currentItem = index2;
 			probabilitySum += items[index2].successPercent;
-			if (random <= (float)probabilitySum)
+			if (random < (float)probabilitySum)
 			{
 				break;
 			}

@@ -81,7 +81,7 @@ public class ActionRangedCharged : ActionRanged
 		{
 			num *= (float)chargedApplyCount;
 		}
-		return (1f + (float)damage.criticalPercent * 0.01f * 0.5f) * num;
+		return (1f + (float)actionDamage.criticalPercent * 0.01f * 0.5f) * num;
 	}
 
 	public override DamageInput GetDamageInput(FieldTile target)
