@@ -22,16 +22,15 @@ namespace Braveland.Host
 		{
 			var root = FindRoot();
 			var hostSettings = HostSettings.Load(Path.Combine(AppContext.BaseDirectory, "settings.json"));
+			string scene = null;
 			foreach (var a in args)
 			{
 				if (a.StartsWith("--data=")) hostSettings.dataPath = a.Substring(7);
-				if (a.StartsWith("--server=")) hostSettings.server = a.Substring(9);
+				else if (a.StartsWith("--server=")) hostSettings.server = a.Substring(9);
+				else if (!a.StartsWith("--")) scene = a;
 			}
 			var settings = hostSettings.ToEngineSettings(root);
 			bool fast = Array.IndexOf(args, "--fast") >= 0;
-			string scene = null;
-			foreach (var a in args)
-				if (!a.StartsWith("--")) scene = a;
 
 			EngineLoop.Start(settings);
 			EngineLoop.SceneChanging += next =>

@@ -20,9 +20,8 @@ public sealed partial class GameServerStore
 	public const int RatingFactor = 32;
 	public static readonly TimeSpan RaidbossCooldown = TimeSpan.FromHours(4);
 
-	/// <summary>The creatures a raid boss army is drawn from: the boss first, then its guards.</summary>
-	public static string[] RaidbossBosses = { "Ghost" };
-	public static string[] RaidbossGuards = { "Skeleton", "SkeletonArcher", "Skeleton", "SkeletonArcher", "Peasant", "Archer" };
+	private static readonly string[] RaidbossBosses = { "Ghost" };
+	private static readonly string[] RaidbossGuards = { "Skeleton", "SkeletonArcher", "Skeleton", "SkeletonArcher", "Peasant", "Archer" };
 
 	public sealed class DuelRecord
 	{
@@ -113,7 +112,7 @@ public sealed partial class GameServerStore
 	private static string NameOf(GameServerPlayer player) => string.IsNullOrEmpty(player.Name) ? "Player " + player.UserId : player.Name;
 
 	/// <summary>Elo: the winner takes from the loser in proportion to how unlikely the win was.</summary>
-	public static int RatingDelta(int rating, int enemyRating, bool win)
+	private static int RatingDelta(int rating, int enemyRating, bool win)
 	{
 		var expected = 1.0 / (1.0 + Math.Pow(10.0, (enemyRating - rating) / 400.0));
 		return (int)Math.Round(RatingFactor * ((win ? 1.0 : 0.0) - expected));
@@ -306,7 +305,7 @@ public sealed partial class GameServerStore
 	private static DuelSide Other(DuelMatch match, DuelSide side) => match.Sides[0] == side ? match.Sides[1] : match.Sides[0];
 
 	/// <summary>One message from a side: the log and stats are kept, "check" reports the end, the rest goes to the other side.</summary>
-	public List<(DuelSide, string)> OnDuelMessage(DuelMatch match, DuelSide side, string message)
+	private List<(DuelSide, string)> OnDuelMessage(DuelMatch match, DuelSide side, string message)
 	{
 		var replies = new List<(DuelSide, string)>();
 		var json = ParseObject(message);

@@ -10,9 +10,6 @@ using System.Text.Json.Nodes;
 
 public sealed partial class GameServerStore
 {
-	/// <summary>The e-mails a new password was sent to.</summary>
-	public readonly List<string> PasswordResets = new List<string>();
-
 	/// <summary>Install attributions by installation id: the form as sent.</summary>
 	public readonly Dictionary<string, Dictionary<string, string>> Attributions = new Dictionary<string, Dictionary<string, string>>();
 
@@ -32,13 +29,8 @@ public sealed partial class GameServerStore
 				var email = Email(form);
 				if (email == null)
 					answer = Error("invalid_input");
-				else if (!Players.Any(p => p.Email == email))
-					answer = Error("not_found");
 				else
-				{
-					PasswordResets.Add(email);
-					answer = Success();
-				}
+					answer = Players.Any(p => p.Email == email) ? Success() : Error("not_found");
 				break;
 			case "reportAdjustAttribution":
 				var installation = Field(form, "installationId");

@@ -11,8 +11,8 @@ public sealed class GameServerPlayer
 {
 	public int UserId;
 	public string Token, Session;
-	public JsonObject Data, Extra;
-	public string Faction, Language, Timezone, InstallationId, SystemLanguage, SystemCountry, IngameLang;
+	public JsonObject Data;
+	public string Faction;
 	public string Name, Email, Password, FbId, VkId;
 	public int RegisterType; // the account the player last registered or signed in with: 0 none, 1 e-mail, 2 VK, 3 Facebook
 	public readonly StringBuilder Log = new StringBuilder();
@@ -115,20 +115,14 @@ public sealed partial class GameServerStore
 
 	private JsonObject NewGame(IDictionary<string, string> form, IDictionary<string, byte[]> files)
 	{
-		if (!ReadSecured(GameServerCrypto.IV, form, files, out var data, out var log, out var extra))
+		if (!ReadSecured(GameServerCrypto.IV, form, files, out var data, out var log))
 			return Error("invalid_input");
 		var player = new GameServerPlayer
 		{
 			UserId = Players.Count + 1,
 			Token = GameServerCrypto.RandomHex(32),
 			Data = data,
-			Extra = extra,
 			Faction = Field(form, "faction") ?? StringOf(data["faction"]),
-			Language = Field(form, "language"),
-			Timezone = Field(form, "timezone"),
-			InstallationId = Field(form, "installationId"),
-			SystemLanguage = Field(form, "systemLanguage"),
-			SystemCountry = Field(form, "systemCountry"),
 		};
 		player.Log.Append(log);
 		Players.Add(player);
@@ -154,8 +148,6 @@ public sealed partial class GameServerStore
 		var oldSession = Field(form, "oldSession");
 		if (!string.IsNullOrEmpty(oldSession))
 			Sessions.Remove(oldSession);
-		player.SystemLanguage = Field(form, "systemLanguage") ?? player.SystemLanguage;
-		player.SystemCountry = Field(form, "systemCountry") ?? player.SystemCountry;
 		OpenSession(player);
 		return new JsonObject { ["session"] = player.Session, ["userId"] = player.UserId, ["data"] = player.Data.DeepClone(),
 			["token"] = player.Token, ["registerType"] = player.RegisterType };
@@ -166,12 +158,10 @@ public sealed partial class GameServerStore
 		switch (action)
 		{
 			case "save":
-				if (!ReadSecured(GameServerCrypto.K(player.Session), form, files, out var data, out var log, out var extra))
+				if (!ReadSecured(GameServerCrypto.K(player.Session), form, files, out var data, out var log))
 					return Error("invalid_input");
 				player.Data = data;
-				player.Extra = extra ?? player.Extra;
 				player.Faction = StringOf(data["faction"]) ?? player.Faction;
-				player.IngameLang = Field(form, "ingameLang") ?? player.IngameLang;
 				player.Log.Append(log);
 				var saved = Success();
 				SavedMeta(player, form, saved);
@@ -233,17 +223,16 @@ public sealed partial class GameServerStore
 
 	/// <summary>The client's encrypted fields: data (a JSON object, required), log (binary, optional), extra (optional).</summary>
 	private static bool ReadSecured(byte[] key, IDictionary<string, string> form, IDictionary<string, byte[]> files,
-		out JsonObject data, out string log, out JsonObject extra)
+		out JsonObject data, out string log)
 	{
 		data = ParseObject(GameServerCrypto.DecryptBase64(key, Field(form, "data")));
 		log = string.Empty;
-		extra = null;
 		if (data == null)
 			return false;
 		if (files.TryGetValue("log", out var logBytes) && logBytes.Length > 0 && (log = GameServerCrypto.Decrypt(key, logBytes)) == null)
 			return false;
 		var extraField = Field(form, "extra");
-		return string.IsNullOrEmpty(extraField) || (extra = ParseObject(GameServerCrypto.DecryptBase64(key, extraField))) != null;
+		return string.IsNullOrEmpty(extraField) || ParseObject(GameServerCrypto.DecryptBase64(key, extraField)) != null;
 	}
 
 	private static string StringOf(JsonNode node) => node is JsonValue json && json.TryGetValue(out string value) ? value : null;

@@ -8,9 +8,5 @@ namespace LitJson
         public JsonException(string message) : base(message)
         {
         }
-
-        public JsonException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
     }
 }

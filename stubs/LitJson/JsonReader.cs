@@ -33,11 +33,6 @@ namespace LitJson
 
         public object Value { get; private set; }
 
-        public bool EndOfJson
-        {
-            get { return _end; }
-        }
-
         public bool Read()
         {
             if (_end)

@@ -5,16 +5,12 @@ namespace WebSocketSharp
 {
 	public class MessageEventArgs : EventArgs
 	{
-		internal MessageEventArgs(string data, byte[] rawData, bool isText)
+		internal MessageEventArgs(string data)
 		{
 			Data = data;
-			RawData = rawData;
-			IsText = isText;
 		}
 
 		public string Data { get; }
-		public byte[] RawData { get; }
-		public bool IsText { get; }
 	}
 
 	public class ErrorEventArgs : EventArgs
@@ -31,16 +27,14 @@ namespace WebSocketSharp
 
 	public class CloseEventArgs : EventArgs
 	{
-		internal CloseEventArgs(ushort code, string reason, bool wasClean)
+		internal CloseEventArgs(ushort code, string reason)
 		{
 			Code = code;
 			Reason = reason;
-			WasClean = wasClean;
 		}
 
 		public ushort Code { get; }
 		public string Reason { get; }
-		public bool WasClean { get; }
 	}
 }
 namespace WebSocketSharp.Net

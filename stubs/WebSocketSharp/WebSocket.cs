@@ -26,9 +26,9 @@ namespace WebSocketSharp
 		{
 			_socket = new Package.WebSocket(url, protocols);
 			_socket.OnOpen += (sender, e) => OnOpen?.Invoke(this, e);
-			_socket.OnMessage += (sender, e) => OnMessage?.Invoke(this, new MessageEventArgs(e.Data, e.RawData, e.IsText));
+			_socket.OnMessage += (sender, e) => OnMessage?.Invoke(this, new MessageEventArgs(e.Data));
 			_socket.OnError += (sender, e) => OnError?.Invoke(this, new ErrorEventArgs(e.Message, e.Exception));
-			_socket.OnClose += (sender, e) => OnClose?.Invoke(this, new CloseEventArgs(e.Code, e.Reason, e.WasClean));
+			_socket.OnClose += (sender, e) => OnClose?.Invoke(this, new CloseEventArgs(e.Code, e.Reason));
 		}
 
 		public event EventHandler OnOpen;
@@ -40,11 +40,6 @@ namespace WebSocketSharp
 		public WebSocketState ReadyState
 		{
 			get { return (WebSocketState)Enum.Parse(typeof(WebSocketState), _socket.ReadyState.ToString()); }
-		}
-
-		public string Url
-		{
-			get { return _socket.Url.ToString(); }
 		}
 
 		public void SetProxy(string url, string username, string password)
@@ -74,7 +69,6 @@ namespace WebSocketSharp
 			});
 		}
 
-		/// <summary>Pings on a worker thread; OnPong follows when the pong comes back in the package's wait time.</summary>
 		public void PingAsync()
 		{
 			Task.Run(() =>

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using BravelandOnline;
 using BravelandOnline.Core;
 using RalteNex;
@@ -51,31 +49,12 @@ namespace Braveland.Tests
 			public int Range(int min, int max) { return Math.Max(min, max - 1); }
 		}
 
-		static readonly FieldInfo CurrentStackField = typeof(BattleScene).GetField("currentStack", BindingFlags.Instance | BindingFlags.NonPublic);
-
-		static CreatureStack Current(BattleScene scene)
-		{
-			return (CreatureStack)CurrentStackField.GetValue(scene);
-		}
-
 		/// <summary>A saved player with an army (swordsmen and archers if none is given) starts an arena battle against the configuration's enemy.</summary>
 		static BattleScene StartArena(TestServer server, Func<BattleConfiguration> configuration, params (string name, int count)[] army)
 		{
 			if (army.Length == 0)
 				army = new[] { ("Swordsman", 10), ("Archer", 10) };
-			var user = new GameServerPlayer { UserId = 1, Token = GameServerCrypto.RandomHex(32), Session = GameServerCrypto.NewSession(), Name = "Player1" };
-			lock (server.Store.Sync)
-			{
-				server.Store.Players.Add(user);
-				server.Store.Sessions[user.Session] = user;
-			}
-			TestEngine.StartGame(server.Api);
-			File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + user.Session + "\",\"time\":\"" + DateTime.UtcNow.ToString("o")
-				+ "\",\"important\":true,\"data\":{\"version\":1,\"faction\":\"Knights\",\"level\":5,\"units\":["
-				+ string.Join(",", army.Select(u => "{\"name\":\"" + u.name + "\",\"amount\":" + u.count + "}")) + "],\"presets\":[["
-				+ string.Join(",", army.Select(u => "\"" + u.name + "\"").Concat(Enumerable.Repeat("null", Player.PresetSlots - army.Length))) + "]],\"currentPreset\":0}}");
-			EngineLoop.LoadFirstScene("loader_android");
-			TestEngine.RunTo("main");
+			TestEngine.ContinueInTheCity(server, server.AddPlayer(), "{\"version\":1,\"faction\":\"Knights\",\"level\":5," + TestEngine.Army(army) + "}");
 			Player.current.seenUnits.AddRange(CreatureMetadata.FindAll().Select(c => c.className));
 			BattleConfiguration.StartBattle(configuration());
 			Assert.True(EngineLoop.RunUntil(() => BattleScene.current && BattleScene.current.currentRound > 0, 3000));
@@ -104,16 +83,16 @@ namespace Braveland.Tests
 		/// <summary>Runs until the stack's turn waits for the user.</summary>
 		static void WaitForTurn(BattleScene scene, CreatureStack stack)
 		{
-			Assert.True(EngineLoop.RunUntil(() => Current(scene) == stack && scene.decision.type == BattleDecisionType.None, 3000), "no turn for " + stack.name);
+			Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) == stack && scene.decision.type == BattleDecisionType.None, 3000), "no turn for " + stack.name);
 			EngineLoop.Frames(5);
 		}
 
 		/// <summary>Runs until a stack of the user waits for the user's decision.</summary>
 		static CreatureStack WaitForUser(BattleScene scene)
 		{
-			Assert.True(EngineLoop.RunUntil(() => Current(scene) && Current(scene).player == scene.userPlayer && scene.decision.type == BattleDecisionType.None, 3000), "no turn for the user");
+			Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) && TestBattle.Current(scene).player == scene.userPlayer && scene.decision.type == BattleDecisionType.None, 3000), "no turn for the user");
 			EngineLoop.Frames(5);
-			return Current(scene);
+			return TestBattle.Current(scene);
 		}
 
 		/// <summary>Puts the stacks where a test wants them, while the user decides.</summary>
@@ -121,11 +100,6 @@ namespace Braveland.Tests
 		{
 			Field.current.AssignStackToTile(stack, Tile(x, y));
 			scene.RecalculateActionMap();
-		}
-
-		static void TapTile(FieldTile tile)
-		{
-			TestScene.Tap(Camera.main.WorldToScreenPoint(tile.transform.position), 0);
 		}
 
 		/// <summary>Puts the stacks on their tiles, and every other one on the far rows (3 and 4), out of their way; the first one's actions (and their buttons) see where they stand.</summary>
@@ -151,11 +125,11 @@ namespace Braveland.Tests
 		static void Act(CreatureStack stack, FieldTile tile, float roll, bool special = false)
 		{
 			var scene = BattleScene.current;
-			scene.random = new EffectsTests.Dice(roll);
+			scene.random = new TestBattle.Dice(roll);
 			if (special)
 				TestEngine.Tap("specialButton0");
-			TapTile(tile);
-			Assert.True(EngineLoop.RunUntil(() => Current(scene) != stack, 3000), "the turn of " + stack.name + " does not end");
+			TestBattle.TapTile(tile);
+			Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) != stack, 3000), "the turn of " + stack.name + " does not end");
 		}
 
 		/// <summary>Plays the user's turns: a stack with steps left takes its next one on its turn, the others defend.</summary>
@@ -170,7 +144,7 @@ namespace Braveland.Tests
 					queue.Dequeue()(stack);
 				else
 					TestEngine.Tap("defenseButton");
-				Assert.True(EngineLoop.RunUntil(() => Current(scene) != stack, 3000), "the turn of " + stack.name + " does not end");
+				Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) != stack, 3000), "the turn of " + stack.name + " does not end");
 			}
 			Assert.All(left.Values, Assert.Empty);
 			Assert.Empty(EngineLoop.Errors);
@@ -238,8 +212,8 @@ namespace Braveland.Tests
 					var attacker = WaitForUser(scene);
 					var hitPoints = attacker.totalHitPoints;
 					var peasantsHitPoints = peasants.totalHitPoints;
-					TapTile(peasants.tile);
-					Assert.True(EngineLoop.RunUntil(() => Current(scene) != attacker, 3000));
+					TestBattle.TapTile(peasants.tile);
+					Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) != attacker, 3000));
 					Assert.True(peasants.totalHitPoints < peasantsHitPoints);
 					struckBack.Add(attacker.totalHitPoints < hitPoints);
 				}
@@ -271,8 +245,8 @@ namespace Braveland.Tests
 
 				var hitPoints = archers.totalHitPoints;
 				var skeletonsHitPoints = skeletons.totalHitPoints;
-				TapTile(skeletons.tile);
-				Assert.True(EngineLoop.RunUntil(() => Current(scene) != archers, 3000));
+				TestBattle.TapTile(skeletons.tile);
+				Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) != archers, 3000));
 				var lost = skeletonsHitPoints - skeletons.totalHitPoints;
 				Assert.InRange(lost, 1, 10 * 3 / 2);
 				Assert.Equal(hitPoints, archers.totalHitPoints);
@@ -295,7 +269,7 @@ namespace Braveland.Tests
 				WaitForTurn(scene, swordsmen);
 				Assert.True(archers.isWaiting);
 				TestEngine.Tap("defenseButton");
-				Assert.True(EngineLoop.RunUntil(() => Current(scene) != swordsmen, 3000));
+				Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) != swordsmen, 3000));
 				Assert.NotNull(swordsmen.FindEffect("StandardDefense"));
 				Assert.Equal(defense + 30, swordsmen.GetEffectiveAttributes().physicalDefense);
 
@@ -460,7 +434,7 @@ namespace Braveland.Tests
 							var hitPoints = v.totalHitPoints;
 							var ogresHitPoints = ogres.totalHitPoints;
 							TestEngine.Tap("specialButton0");
-							TapTile(ogres.tile);
+							TestBattle.TapTile(ogres.tile);
 							Assert.True(EngineLoop.RunUntil(() => ogres.totalHitPoints < ogresHitPoints, 600));
 							Assert.Equal(hitPoints + Mathf.RoundToInt((ogresHitPoints - ogres.totalHitPoints) * drain.factorVampiric), v.totalHitPoints);
 						},

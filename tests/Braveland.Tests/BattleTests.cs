@@ -1,7 +1,4 @@
-using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using BravelandOnline;
 using BravelandOnline.Core;
 using UnityEngine;
@@ -22,7 +19,7 @@ namespace Braveland.Tests
 
 		static CreatureStack Current()
 		{
-			return Scene ? (CreatureStack)typeof(BattleScene).GetField("currentStack", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Scene) : null;
+			return Scene ? TestBattle.Current(Scene) : null;
 		}
 
 		static CreatureStack Stack(BattlePlayerBase player, string name)
@@ -51,7 +48,7 @@ namespace Braveland.Tests
 
 		static void TapTile(FieldTile tile)
 		{
-			TestScene.Tap(Camera.main.WorldToScreenPoint(tile.transform.position), 0);
+			TestBattle.TapTile(tile);
 			EngineLoop.Frames(5);
 		}
 
@@ -76,18 +73,9 @@ namespace Braveland.Tests
 		/// <summary>A saved game of the Knights with a knight and archers picked, continued online into the city.</summary>
 		static GameServerPlayer ContinueInTheCity(TestServer server)
 		{
-			var player = new GameServerPlayer { UserId = 1, Token = GameServerCrypto.RandomHex(32), Session = GameServerCrypto.NewSession() };
-			lock (server.Store.Sync)
-			{
-				server.Store.Players.Add(player);
-				server.Store.Sessions[player.Session] = player;
-			}
-			TestEngine.StartGame(server.Api);
-			File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + player.Session + "\",\"time\":\"" + DateTime.UtcNow.ToString("o")
-				+ "\",\"important\":true,\"data\":{\"version\":1,\"faction\":\"Knights\",\"level\":3,\"gold\":100,\"units\":[{\"name\":\"Knight\",\"amount\":2},{\"name\":\"Archer\",\"amount\":5}],"
-				+ "\"presets\":[[\"Knight\",\"Archer\",null,null,null]],\"seenUnits\":[\"Ghost\",\"Skeleton\"]}}");
-			EngineLoop.LoadFirstScene("loader_android");
-			TestEngine.RunTo("main");
+			var player = server.AddPlayer();
+			TestEngine.ContinueInTheCity(server, player, "{\"version\":1,\"faction\":\"Knights\",\"level\":3,\"gold\":100,"
+				+ TestEngine.Army(("Knight", 2), ("Archer", 5)) + ",\"seenUnits\":[\"Ghost\",\"Skeleton\"]}");
 			return player;
 		}
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -16,29 +15,11 @@ namespace Braveland.Tests
 	/// <summary>Duels over the socket, the raid boss, the dungeons and their start popups.</summary>
 	public class DuelsTests
 	{
-		/// <summary>A player the server knows, signed in.</summary>
-		static GameServerPlayer AddPlayer(TestServer server, int id)
-		{
-			var player = new GameServerPlayer { UserId = id, Token = GameServerCrypto.RandomHex(32), Session = GameServerCrypto.NewSession(), Name = "Player" + id };
-			lock (server.Store.Sync)
-			{
-				server.Store.Players.Add(player);
-				server.Store.Sessions[player.Session] = player;
-			}
-			return player;
-		}
-
-		/// <summary>The game of the first player, signed in, in the city, with the units of the army (the first five in preset 1).</summary>
+		/// <summary>The game of the player, signed in, in the city, with the units of the army (the first five in preset 1).</summary>
 		static void StartIn(TestServer server, GameServerPlayer player, int level, params (string name, int amount)[] army)
 		{
-			TestEngine.StartGame(server.Api);
-			var units = string.Join(",", army.Select(u => "{\"name\":\"" + u.name + "\",\"amount\":" + u.amount + "}"));
-			var picked = army.Take(Player.PresetSlots).ToArray();
-			var preset = string.Join(",", picked.Select(u => "\"" + u.name + "\"").Concat(Enumerable.Repeat("null", Player.PresetSlots - picked.Length)));
-			File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + player.Session + "\",\"time\":\"" + DateTime.UtcNow.ToString("o")
-				+ "\",\"important\":true,\"data\":{\"version\":1,\"faction\":\"Knights\",\"level\":" + level + ",\"units\":[" + units + "],\"presets\":[[" + preset + "]],\"currentPreset\":0,\"seenUnits\":" + SeenUnits + "}}");
-			EngineLoop.LoadFirstScene("loader_android");
-			TestEngine.RunTo("main");
+			TestEngine.ContinueInTheCity(server, player, "{\"version\":1,\"faction\":\"Knights\",\"level\":" + level + "," + TestEngine.Army(army)
+				+ ",\"seenUnits\":" + SeenUnits + "}");
 		}
 
 		/// <summary>Every creature, seen before: no battle stops to describe one.</summary>
@@ -119,8 +100,8 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
-				var user = AddPlayer(server, 1);
-				var other = AddPlayer(server, 2);
+				var user = server.AddPlayer();
+				var other = server.AddPlayer();
 				StartIn(server, user, 5, ("Knight", 4));
 				var seen = new List<JValue>();
 				var socket = StartDuel(server, other, seen);
@@ -150,8 +131,8 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
-				var user = AddPlayer(server, 1);
-				var other = AddPlayer(server, 2);
+				var user = server.AddPlayer();
+				var other = server.AddPlayer();
 				StartIn(server, user, 5, ("Knight", 4));
 				var socket = StartDuel(server, other, null);
 				BattleScene.current.SetAiBattle(true);
@@ -168,8 +149,8 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
-				var user = AddPlayer(server, 1);
-				var ally = AddPlayer(server, 2);
+				var user = server.AddPlayer();
+				var ally = server.AddPlayer();
 				StartIn(server, user, 5, ("Knight", 2), ("Priest", 2), ("Archer", 5));
 				DuelBattleConfiguration.OpenRaidbossStartPopup();
 				Assert.True(Pump(() => TestEngine.Find("enemyUnits") is GameObject units && units.GetComponentsInChildren<BattleStartUnit>().Length == 7));
@@ -192,7 +173,7 @@ namespace Braveland.Tests
 				socket.Disconnect();
 				Assert.True(Pump(() => TestEngine.Find("AlertPopup(Clone)") != null));
 				Assert.Equal(Localization("RaidbossBattleConfiguration.RetreatReward"), TestEngine.Text("message"));
-				Assert.NotNull(server.Store.DuelRecords[1].RaidbossAvailable > DateTime.UtcNow ? "cooldown" : null);
+				Assert.True(server.Store.DuelRecords[1].RaidbossAvailable > DateTime.UtcNow, "the raid boss cools down");
 			}
 		}
 
@@ -201,7 +182,7 @@ namespace Braveland.Tests
 		/// <summary>The world map with the player's units; the node event of the type fired, its start popup shown.</summary>
 		static T FireOnTheMap<T>(TestServer server) where T : NodeEvent
 		{
-			StartIn(server, AddPlayer(server, 1), 10, Units);
+			StartIn(server, server.AddPlayer(), 10, Units);
 			TestEngine.Tap("mapButton");
 			TestEngine.RunTo("adventure");
 			var ev = UnityEngine.Object.FindObjectOfType<T>();
@@ -274,7 +255,7 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
-				StartIn(server, AddPlayer(server, 1), 5, ("Knight", 4), ("Peasant", 30));
+				StartIn(server, server.AddPlayer(), 5, ("Knight", 4), ("Peasant", 30));
 				var popup = DuelBattleConfiguration.OpenDuelStartPopup();
 				var started = false;
 				popup.onStart = () => started = true;
@@ -324,7 +305,7 @@ namespace Braveland.Tests
 			using (var server = new TestServer())
 			{
 				var kinds = new[] { "Knight", "Priest", "Crossbowman", "Archer", "Swordsman", "Peasant", "SkeletonArcher" };
-				StartIn(server, AddPlayer(server, 1), 10, kinds.Select(k => (k, 100)).ToArray());
+				StartIn(server, server.AddPlayer(), 10, kinds.Select(k => (k, 100)).ToArray());
 				var shooterKinds = kinds.Count(k => CreatureMetadata.Find(k).creature.isShooter);
 				foreach (var shooters in new[] { 0, 2, 3, 5 })
 				{
@@ -354,7 +335,7 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
-				StartIn(server, AddPlayer(server, 1), 10, ("Knight", 2), ("Priest", 2), ("Crossbowman", 5), ("Archer", 5));
+				StartIn(server, server.AddPlayer(), 10, ("Knight", 2), ("Priest", 2), ("Crossbowman", 5), ("Archer", 5));
 				var crossbowman = CreatureMetadata.Find("Crossbowman");
 				crossbowman.level = 4;
 				try

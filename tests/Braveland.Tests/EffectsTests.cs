@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
 using BravelandOnline;
-using BravelandOnline.Core;
 using RalteNex;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -13,37 +11,12 @@ namespace Braveland.Tests
 	/// <summary>Creature effects, innate features, item effects and effect visuals in an arena battle.</summary>
 	public class EffectsTests
 	{
-		/// <summary>Dice that always roll the same share of their range: at 0 every chance comes true and every roll is the lowest.</summary>
-		internal sealed class Dice : IRandom
-		{
-			readonly float _roll;
-
-			public Dice(float roll) { _roll = roll; }
-
-			public float value { get { return _roll; } }
-
-			public float Range(float min, float max) { return min + (max - min) * _roll; }
-
-			public int Range(int min, int max) { return Math.Min(max - 1, min + (int)((max - min) * _roll)); }
-		}
-
 		/// <summary>The user's army (preset 1) against the computer's in the arena, with more of the save (items) given as JSON.</summary>
 		static BattleScene Battle(TestServer server, string save, (string name, int count)[] army, params (string name, int count)[] enemy)
 		{
-			var user = new GameServerPlayer { UserId = 1, Token = GameServerCrypto.RandomHex(32), Session = GameServerCrypto.NewSession(), Name = "Player1" };
-			lock (server.Store.Sync)
-			{
-				server.Store.Players.Add(user);
-				server.Store.Sessions[user.Session] = user;
-			}
-			TestEngine.StartGame(server.Api);
-			Func<(string name, int count)[], string> names = units => string.Join(",", units.Select(u => "\"" + u.name + "\""));
-			File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + user.Session + "\",\"time\":\"" + DateTime.UtcNow.ToString("o")
-				+ "\",\"important\":true,\"data\":{\"version\":1,\"faction\":\"Knights\",\"level\":20,\"units\":["
-				+ string.Join(",", army.Select(u => "{\"name\":\"" + u.name + "\",\"amount\":" + u.count + "}")) + "],\"presets\":[[" + names(army)
-				+ string.Concat(Enumerable.Repeat(",null", Player.PresetSlots - army.Length)) + "]],\"currentPreset\":0,\"seenUnits\":[" + names(army.Concat(enemy).ToArray()) + "]" + save + "}}");
-			EngineLoop.LoadFirstScene("loader_android");
-			TestEngine.RunTo("main");
+			var seen = string.Join(",", army.Concat(enemy).Select(u => "\"" + u.name + "\""));
+			TestEngine.ContinueInTheCity(server, server.AddPlayer(), "{\"version\":1,\"faction\":\"Knights\",\"level\":20," + TestEngine.Army(army)
+				+ ",\"seenUnits\":[" + seen + "]" + save + "}");
 			BattleConfiguration.StartBattle(new WorldMapBattleConfiguration("arena",
 				enemy.Select(u => new BattleSlotConfiguration { creature = CreatureMetadata.Find(u.name), count = u.count }).ToArray()));
 			Assert.True(EngineLoop.RunUntil(() => BattleScene.current && BattleScene.current.currentPlayer, 3000));
@@ -79,11 +52,6 @@ namespace Braveland.Tests
 		{
 			Play(scene, () => scene.currentRound > afterRound && IsCurrent(stack));
 			EngineLoop.Frames(10);
-		}
-
-		static void TapTile(FieldTile tile)
-		{
-			TestScene.Tap(Camera.main.WorldToScreenPoint(tile.transform.position), 0);
 		}
 
 		/// <summary>The indicator of that name shown over the tile (waiting for it a while).</summary>
@@ -146,7 +114,7 @@ namespace Braveland.Tests
 				RunToTurn(scene, bow, 1);
 				Assert.Equal(physical + 30, bow.GetEffectiveAttributes().physicalDefense);
 				Assert.True(Blow(peasants, bow) < taken);
-				TapTile(peasants.tile);
+				TestBattle.TapTile(peasants.tile);
 				RunToTurn(scene, bow, 2);
 				Assert.Equal(physical, bow.GetEffectiveAttributes().physicalDefense);
 
@@ -215,7 +183,7 @@ namespace Braveland.Tests
 				var scene = Battle(server, "", new[] { ("Barbarian", 8) }, ("Peasant", 40));
 				var barbarian = Stack(scene, "Barbarian");
 				var peasants = Stack(scene, "Peasant");
-				scene.random = new Dice(0.5f);
+				scene.random = new TestBattle.Dice(0.5f);
 				RunToTurn(scene, barbarian);
 
 				// the burst: faster, stronger and less guarded until the stack's next turn
@@ -233,7 +201,7 @@ namespace Braveland.Tests
 				Cast(scene, View<BurnEffect>("Spells/Mystics.Poison"), peasants);
 				global::Field.current.AssignStackToTile(barbarian, global::Field.current.GetTileAtIndex(peasants.tile.tileX - 1, peasants.tile.tileY));
 				var hitPoints = peasants.totalHitPoints;
-				TapTile(peasants.tile);
+				TestBattle.TapTile(peasants.tile);
 				var back = Indicator(barbarian.tile, "BackfireIndicator");
 				Assert.NotNull(back);
 				Assert.Equal(Mathf.Max(1, Mathf.RoundToInt((hitPoints - peasants.totalHitPoints) * 0.3f)).ToString(), back.value.text);
@@ -255,12 +223,12 @@ namespace Braveland.Tests
 				var scene = Battle(server, "", new[] { ("Crossbowman", 10) }, ("Peasant", 20));
 				var bow = Stack(scene, "Crossbowman");
 				var peasants = Stack(scene, "Peasant");
-				scene.random = new Dice(0f);
+				scene.random = new TestBattle.Dice(0f);
 				RunToTurn(scene, bow);
 
 				Cast(scene, View<EvasionEffect>("Creatures/Monk"), peasants);
 				var hitPoints = peasants.totalHitPoints;
-				TapTile(peasants.tile);
+				TestBattle.TapTile(peasants.tile);
 				Assert.NotNull(Indicator(peasants.tile, "EvasionIndicator"));
 				Assert.Equal(hitPoints, peasants.totalHitPoints);
 
@@ -268,12 +236,12 @@ namespace Braveland.Tests
 				RunToTurn(scene, bow, 2);
 				Assert.Null(peasants.FindEffect("MonkEvasion"));
 				Cast(scene, View<RangedMeleeVeilEffect>("Creatures/Thorn"), bow);
-				TapTile(peasants.tile);
+				TestBattle.TapTile(peasants.tile);
 				Assert.NotNull(Indicator(peasants.tile, "MissIndicator"));
 				Assert.Equal(hitPoints, peasants.totalHitPoints);
 
 				RunToTurn(scene, bow, 3);
-				TapTile(peasants.tile);
+				TestBattle.TapTile(peasants.tile);
 				Assert.True(EngineLoop.RunUntil(() => peasants.totalHitPoints < hitPoints, 600));
 			}
 		}
@@ -291,10 +259,10 @@ namespace Braveland.Tests
 
 				// the swordsmen lead more than the calypsos can hold: the tap on them does nothing
 				TestEngine.Tap("specialButton0");
-				TapTile(swordsmen.tile);
+				TestBattle.TapTile(swordsmen.tile);
 				EngineLoop.Frames(30);
 				Assert.Same(scene.cpuPlayer, swordsmen.player);
-				TapTile(peasants.tile);
+				TestBattle.TapTile(peasants.tile);
 				Assert.True(EngineLoop.RunUntil(() => peasants.player == scene.userPlayer, 300));
 
 				// the peasants' next turn is the user's to play; then they go back
@@ -411,7 +379,7 @@ namespace Braveland.Tests
 				var thorns = Stack(scene, "Thorn");
 				var ghosts = Stack(scene, "GhostDreadful");
 				var peasant = Stack(scene, "Peasant");
-				scene.random = new Dice(0f);
+				scene.random = new TestBattle.Dice(0f);
 				RunToTurn(scene, bow);
 
 				// the ent never moves; the dreadful ghosts can't be healed; the swordsmen strike back at every blow
@@ -438,7 +406,7 @@ namespace Braveland.Tests
 
 				// the bat evades a shot of a low stack
 				var hitPoints = bat.totalHitPoints;
-				TapTile(bat.tile);
+				TestBattle.TapTile(bat.tile);
 				Assert.NotNull(Indicator(bat.tile, "EvasionIndicator"));
 				Assert.Equal(hitPoints, bat.totalHitPoints);
 
@@ -446,7 +414,7 @@ namespace Braveland.Tests
 				RunToTurn(scene, monk);
 				global::Field.current.AssignStackToTile(monk, global::Field.current.GetTileAtIndex(ghosts.tile.tileX - 1, ghosts.tile.tileY));
 				hitPoints = ghosts.totalHitPoints;
-				TapTile(ghosts.tile);
+				TestBattle.TapTile(ghosts.tile);
 				Assert.True(EngineLoop.RunUntil(() => ghosts.totalHitPoints < hitPoints, 600));
 				hitPoints = ghosts.totalHitPoints;
 				Assert.True(EngineLoop.RunUntil(() => ghosts.totalHitPoints < hitPoints, 600), "a second punch");

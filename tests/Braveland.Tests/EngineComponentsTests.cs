@@ -17,20 +17,7 @@ namespace Braveland.Tests
 		static Camera Start()
 		{
 			TestEngine.Start();
-			var camera = new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-			camera.orthographicSize = 400f;
-			camera.gameObject.AddComponent<PPCamera>().retainOrthographicSize = true;
-			return camera;
-		}
-
-		static Vector2 Screen(float worldX, float worldY) { return new Vector2(640f + worldX, 400f + worldY); }
-
-		static void Tap(Vector2 screen)
-		{
-			Input.FeedTouch(1, screen, TouchPhase.Began);
-			EngineLoop.Frame();
-			Input.FeedTouch(1, screen, TouchPhase.Ended);
-			EngineLoop.Frames(2);
+			return TestScene.Camera();
 		}
 
 		static PPSprite Sprite(GameObject go, PPOpacityController controller = null)
@@ -193,7 +180,7 @@ namespace Braveland.Tests
 			EngineLoop.Frame();
 
 			Input.FeedString("x");
-			Tap(Screen(50f, 0f));
+			TestScene.Tap(TestScene.Screen(50f, 0f));
 			Assert.Equal(TextInputState.Focused, input.state);
 			Assert.Equal("", input.text.ToString());
 
@@ -219,7 +206,7 @@ namespace Braveland.Tests
 			input.onDone.AddListener((i, ok) => done.Add(ok));
 			input.SetFocused(true);
 
-			Tap(Screen(0f, 100f));
+			TestScene.Tap(TestScene.Screen(0f, 100f));
 			Assert.Equal(new[] { false }, done);
 			Assert.Equal(TextInputState.Normal, input.state);
 		}
@@ -233,7 +220,7 @@ namespace Braveland.Tests
 			input.isEnabled = false;
 			EngineLoop.Frame();
 
-			Tap(Screen(0f, 0f));
+			TestScene.Tap(TestScene.Screen(0f, 0f));
 			Assert.Equal(TextInputState.Disabled, input.state);
 		}
 
@@ -390,7 +377,7 @@ namespace Braveland.Tests
 			var form = Form();
 			var email = form.transform.Find("Email").GetComponent<InputField>();
 
-			Tap(Screen(90f, 10f));
+			TestScene.Tap(TestScene.Screen(90f, 10f));
 			Assert.Equal(email.gameObject, EventSystem.current.currentSelectedGameObject);
 			Input.FeedString("me@x.org");
 			EngineLoop.Frame();
@@ -409,7 +396,7 @@ namespace Braveland.Tests
 			controller.opacity = 0.5f;
 			Assert.Equal(0.5f, form.GetComponent<CanvasGroup>().alpha);
 			controller.opacity = 0f;
-			Tap(Screen(0f, 0f));
+			TestScene.Tap(TestScene.Screen(0f, 0f));
 			Input.FeedString("me");
 			EngineLoop.Frame();
 			Assert.Equal("", form.transform.Find("Email").GetComponent<InputField>().text);
@@ -423,9 +410,9 @@ namespace Braveland.Tests
 			var popup = new GameObject("popup").AddComponent<TouchLayerArea>();
 			popup.area = new Rect(-50f, -50f, 100f, 100f);
 
-			Tap(Screen(0f, 0f));
+			TestScene.Tap(TestScene.Screen(0f, 0f));
 			Assert.Null(EventSystem.current.currentSelectedGameObject);
-			Tap(Screen(90f, 0f));
+			TestScene.Tap(TestScene.Screen(90f, 0f));
 			Assert.Equal("Email", EventSystem.current.currentSelectedGameObject.name);
 		}
 
@@ -436,7 +423,7 @@ namespace Braveland.Tests
 			var form = Form();
 			var name = form.transform.Find("Name").GetComponent<InputField>();
 			var email = form.transform.Find("Email").GetComponent<InputField>();
-			Tap(Screen(0f, 50f));
+			TestScene.Tap(TestScene.Screen(0f, 50f));
 
 			Input.FeedKey(KeyCode.Tab, true);
 			EngineLoop.Frame();

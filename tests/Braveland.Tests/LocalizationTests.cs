@@ -1,6 +1,5 @@
 using RalteNex;
 using UnityEngine;
-using UnityEngine.StandIn;
 using Xunit;
 
 namespace Braveland.Tests

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using BravelandOnline;
@@ -12,46 +11,32 @@ namespace Braveland.Tests
 	/// <summary>The city and the world map (the adventure view), from the game's start against the game server stand-in.</summary>
 	public class MapTests
 	{
-		const string Army = "\"units\":[{\"name\":\"Peasant\",\"amount\":40},{\"name\":\"Archer\",\"amount\":20}],"
-			+ "\"presets\":[[\"Peasant\",\"Archer\",null,null,null]]";
-
 		const string BattleWon = "\"n2_battle\":{\"events\":{\"battle\":{\"done\":true}}}";
 
 		/// <summary>A signed-in player whose saved game (the save's own fields) continues in the city.</summary>
 		static GameServerPlayer ContinueInCity(TestServer server, string data,
 			RegisterProviderType account = RegisterProviderType.None, string faction = "Knights")
 		{
-			var player = new GameServerPlayer { UserId = 1, Token = GameServerCrypto.RandomHex(32), Session = GameServerCrypto.NewSession() };
-			lock (server.Store.Sync)
-			{
-				server.Store.Players.Add(player);
-				server.Store.Sessions[player.Session] = player;
-			}
-			var settings = TestEngine.StartGame(server.Api);
-			File.WriteAllText(Path.Combine(settings.ResourcesPaths[0], "Configuration", "GameServer.json"),
-				"{\"$type\":\"GameServerConfiguration\",\"apiServers\":[\"" + server.Api + "\"],\"fbAppId\":\"100000000000001\","
-				+ "\"trackProject\":\"braveland\",\"trackSecret\":\"secret\"}");
-			File.WriteAllText(Path.Combine(TestEngine.DataPath, "cache.json"), "{\"registerType\":" + (int)account + "}");
-			File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + player.Session + "\",\"time\":\""
-				+ DateTime.UtcNow.ToString("o") + "\",\"important\":true,\"data\":{\"version\":1,\"faction\":\"" + faction + "\"," + data + "}}");
-			EngineLoop.LoadFirstScene("loader_android");
-			TestEngine.RunTo("main");
+			var player = server.AddPlayer();
+			TestEngine.ContinueInTheCity(server, player, "{\"version\":1,\"faction\":\"" + faction + "\"," + data + "}",
+				() => File.WriteAllText(Path.Combine(TestEngine.DataPath, "cache.json"), "{\"registerType\":" + (int)account + "}"));
 			return player;
 		}
 
-		/// <summary>The city's way to the world map, until the map takes the player's taps.</summary>
-		static WorldMap OpenMap()
+		/// <summary>The city's way to the world map; with wait, until the map takes the player's taps.</summary>
+		static WorldMap OpenMap(bool wait = true)
 		{
 			TestEngine.Tap("mapButton");
 			TestEngine.RunTo("adventure");
-			Assert.True(EngineLoop.RunUntil(() => WorldMap.current.mapControlsEnabled, 900), "the map takes the player's taps");
+			if (wait)
+				Assert.True(EngineLoop.RunUntil(() => WorldMap.current.mapControlsEnabled, 900), "the map takes the player's taps");
 			return WorldMap.current;
 		}
 
-		static WorldMap OpenMap(TestServer server, string data)
+		static WorldMap OpenMap(TestServer server, string data, bool wait = true)
 		{
 			ContinueInCity(server, data);
-			return OpenMap();
+			return OpenMap(wait);
 		}
 
 		static bool Plays(PPSprite sprite, string animation)
@@ -106,9 +91,9 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
-				OpenMapWithoutWaiting(server, "\"level\":8,\"variables\":{\"firstVictory\":true,\"mapUnlocked\":true},"
+				OpenMap(server, "\"level\":8,\"variables\":{\"firstVictory\":true,\"mapUnlocked\":true},"
 					+ "\"tasks\":{\"slots\":[{\"kind\":\"OpenChests\",\"level\":1,\"currency\":\"Diamonds\",\"value\":1}]},"
-					+ "\"worldMap\":{\"heroNode\":\"n2_battle\",\"heroNodePrev\":\"n1_camp\",\"nodes\":{" + BattleWon + "}}");
+					+ "\"worldMap\":{\"heroNode\":\"n2_battle\",\"heroNodePrev\":\"n1_camp\",\"nodes\":{" + BattleWon + "}}", false);
 				Assert.True(EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 600), "the start trigger's script runs");
 				var map = WorldMap.current;
 				Assert.Equal("n2_battle", map.hero.node.name);
@@ -147,10 +132,7 @@ namespace Braveland.Tests
 			using (var server = new TestServer())
 			{
 				TestEngine.StartGame(server.Api);
-				EngineLoop.LoadFirstScene("new_game");
-				EngineLoop.Frames(45);
-				TestEngine.Tap("piratesButton");
-				TestEngine.RunTo("comics_start");
+				TestEngine.NewGame("piratesButton");
 
 				// the next start continues the new game, with the faction's first creature, as many as the hero leads
 				TestEngine.RestartGame(server.Api);
@@ -201,7 +183,7 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
-				OpenMapWithoutWaiting(server, "\"level\":1,\"xp\":" + Tables.Levels[2].XP + ",\"variables\":{\"tutorial2\":true}");
+				OpenMap(server, "\"level\":1,\"xp\":" + Tables.Levels[2].XP + ",\"variables\":{\"tutorial2\":true}", false);
 				Assert.True(EngineLoop.RunUntil(() => Shown("LevelUpPopup(Clone)"), 600), "the level-up popup opens");
 				Assert.Equal(2, Player.current.level);
 				Assert.Equal("2", TestEngine.Text("levelLabel"));
@@ -219,7 +201,7 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
-				OpenMapWithoutWaiting(server, "\"level\":1,\"xp\":" + Tables.Levels[1].XP);
+				OpenMap(server, "\"level\":1,\"xp\":" + Tables.Levels[1].XP, false);
 				Assert.True(EngineLoop.RunUntil(() => Shown("LevelUpPopup(Clone)"), 600), "the level-up popup opens");
 				CloseMessage();
 				Assert.True(EngineLoop.RunUntil(() => Shown("RewardPopup(Clone)"), 60), "the new squad is shown");
@@ -228,13 +210,6 @@ namespace Braveland.Tests
 				Assert.Equal(peasants, Player.current.GetPickedUnit(0).amount);
 				Assert.True(Player.current.variables.Bool("tutorial2"));
 			}
-		}
-
-		static void OpenMapWithoutWaiting(TestServer server, string data)
-		{
-			ContinueInCity(server, data);
-			TestEngine.Tap("mapButton");
-			TestEngine.RunTo("adventure");
 		}
 
 		[Fact]
@@ -266,7 +241,7 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
-				var map = OpenMap(server, "\"level\":3," + Army + ",\"worldMap\":{\"nodes\":{\"n4_fork\":{\"enabled\":true}}}");
+				var map = OpenMap(server, "\"level\":3," + TestEngine.Army(("Peasant", 40), ("Archer", 20)) + ",\"worldMap\":{\"nodes\":{\"n4_fork\":{\"enabled\":true}}}");
 				TestEngine.Tap("n4_fork");
 				Assert.True(EngineLoop.RunUntil(() => Shown("BattleStartPopup(Clone)"), 600), "the army's battle starts");
 				Assert.Equal("n2_battle", map.hero.node.name);
@@ -367,8 +342,7 @@ namespace Braveland.Tests
 				ContinueInCity(server, "\"level\":3");
 				WorldMap.NotifyEvent("n2_battle", "battle", new LitJson.JObject { { "win", false }, { "round", 0 }, { "id", 5 } });
 				WorldMap.NotifyEvent("n2_battle", "battle", new LitJson.JObject { { "win", false }, { "round", 4 }, { "id", 5 } });
-				TestEngine.Tap("mapButton");
-				TestEngine.RunTo("adventure");
+				OpenMap(false);
 				Assert.True(EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 600), "the battle's outcome is told");
 				Assert.Equal(string.Format(RalteNex.Localization.GetMessage("BattleNodeEvent.Lose"), 4), TestEngine.Text("message"));
 				CloseMessage();

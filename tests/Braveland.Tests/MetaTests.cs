@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using BravelandOnline;
@@ -17,21 +16,11 @@ namespace Braveland.Tests
 	{
 		const string Data = "{\"version\":1,\"faction\":\"Knights\",\"level\":10,\"gold\":3000,\"diamonds\":100}";
 
-		/// <summary>Continues a saved game of the server's player (user 1) into the city.</summary>
-		static GameServerPlayer City(TestServer server, string data = Data, int userId = 1)
+		/// <summary>Continues a saved game of the server's player (user 1), which the server has too, into the city.</summary>
+		static GameServerPlayer City(TestServer server, string data = Data)
 		{
-			var player = new GameServerPlayer { UserId = userId, Name = "Player" + userId, Token = GameServerCrypto.RandomHex(32), Session = GameServerCrypto.NewSession() };
-			lock (server.Store.Sync)
-			{
-				player.Data = (JsonObject)JsonNode.Parse(data);
-				server.Store.Players.Add(player);
-				server.Store.Sessions[player.Session] = player;
-			}
-			TestEngine.StartGame(server.Api);
-			File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + player.Session + "\",\"time\":\""
-				+ DateTime.UtcNow.ToString("o") + "\",\"important\":true,\"data\":" + data + "}");
-			EngineLoop.LoadFirstScene("loader_android");
-			TestEngine.RunTo("main");
+			var player = server.AddPlayer(p => p.Data = (JsonObject)JsonNode.Parse(data));
+			TestEngine.ContinueInTheCity(server, player, data);
 			return player;
 		}
 
@@ -45,24 +34,12 @@ namespace Braveland.Tests
 			return go != null && go.activeInHierarchy ? go : null;
 		}
 
-		/// <summary>Taps the object at the path as a finger does (held for some frames), then lets the popups that follow settle.</summary>
-		static void Tap(string path, int frames = 20, int hold = 1)
+		/// <summary>Taps the object at the path, then lets the popups that follow settle.</summary>
+		static void Tap(string path, int frames = 20)
 		{
 			var go = At(path);
 			Assert.True(go != null, path);
-			Tap(go, frames, hold);
-		}
-
-		static void Tap(GameObject go, int frames = 20, int hold = 1)
-		{
-			var button = go.GetComponent<PPButtonBase>();
-			var area = button ? button.TouchArea : go.GetComponent<TextInput>().touchArea;
-			var world = go.transform.position + new Vector3(area.center.x, area.center.y, 0);
-			Vector2 point = (PPGraphicsCore.FindCameraFor(go) ?? Camera.main).WorldToScreenPoint(world);
-			Input.FeedTouch(0, point, TouchPhase.Began);
-			EngineLoop.Frames(hold);
-			Input.FeedTouch(0, point, TouchPhase.Ended);
-			EngineLoop.Frames(frames);
+			TestEngine.Tap(go, frames);
 		}
 
 		static string Text(string path)
@@ -204,7 +181,7 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
-				City(server, "{\"version\":1,\"faction\":\"Knights\",\"level\":3,\"units\":[{\"name\":\"Knight\",\"amount\":2}],\"presets\":[[\"Knight\",null,null,null,null]]}");
+				City(server, "{\"version\":1,\"faction\":\"Knights\",\"level\":3," + TestEngine.Army(("Knight", 2)) + "}");
 				BattleConfiguration.StartBattle(new ArenaBattle("Skeleton"));
 				Assert.True(EngineLoop.RunUntil(() => At("UnitInfoFullPopup(Clone)") != null, 3000), "the encountered enemy is shown");
 				EngineLoop.Frames(15);
@@ -391,9 +368,7 @@ namespace Braveland.Tests
 			using (var server = new TestServer())
 			{
 				City(server);
-				var other = new GameServerPlayer { UserId = 2, Name = "Other" };
-				lock (server.Store.Sync)
-					server.Store.Players.Add(other);
+				server.AddPlayer(p => p.Name = "Other");
 				TestEngine.Tap("clansButton");
 				EngineLoop.Frames(30);
 				Assert.Equal(Message("ClansPopupClan.NoClan"), Text("ClansPopupClan(Clone)/title"));
@@ -441,10 +416,10 @@ namespace Braveland.Tests
 
 				Tap("ClansPopupClan(Clone)/askButton", 40);
 				var items = At("ClansAskResourcesPopup(Clone)/content").GetComponentsInChildren<ClansAskResourcesItem>();
-				Tap(items.First().gameObject, 40);
+				TestEngine.Tap(items.First().gameObject, 40);
 				Assert.Equal(Message("ClansAskResourcesItem.LowRating"), Text("AlertPopup(Clone)/message"));
 				Tap("AlertPopup(Clone)/okButton");
-				Tap(items.Last().gameObject, 40);
+				TestEngine.Tap(items.Last().gameObject, 40);
 				Assert.StartsWith(Message("ClansAskResourcesItem.YouAsk"), Text("AlertPopup(Clone)/message"));
 				Assert.Equal("resourceRequest", (string)clan.Messages.Single()["type"]);
 			}

@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
 using BravelandOnline;
-using BravelandOnline.Core;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -35,7 +33,6 @@ namespace Braveland.Tests
 		}
 
 		BattleScene _scene;
-		TestServer _server;
 
 		static ActionDamage Damage(ActionDamageType type, int min, int max, int critical = 0)
 		{
@@ -49,16 +46,10 @@ namespace Braveland.Tests
 
 		void Battle(Action test)
 		{
-			using (_server = new TestServer())
+			using (var server = new TestServer())
 			{
-				var user = new GameServerPlayer { UserId = 1, Token = GameServerCrypto.RandomHex(32), Session = GameServerCrypto.NewSession(), Name = "Player1" };
-				lock (_server.Store.Sync) { _server.Store.Players.Add(user); _server.Store.Sessions[user.Session] = user; }
-				TestEngine.StartGame(_server.Api);
-				File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + user.Session + "\",\"time\":\"" + DateTime.UtcNow.ToString("o")
-					+ "\",\"important\":true,\"data\":{\"version\":1,\"faction\":\"Knights\",\"level\":5,\"units\":[{\"name\":\"Swordsman\",\"amount\":10},{\"name\":\"Archer\",\"amount\":10}],"
-					+ "\"presets\":[[\"Swordsman\",\"Archer\",null,null,null]],\"currentPreset\":0,\"seenUnits\":[\"Peasant\",\"SkeletonArcher\",\"Peasant(Clone)\",\"SkeletonArcher(Clone)\"]}}");
-				EngineLoop.LoadFirstScene("loader_android");
-				TestEngine.RunTo("main");
+				TestEngine.ContinueInTheCity(server, server.AddPlayer(), "{\"version\":1,\"faction\":\"Knights\",\"level\":5," + TestEngine.Army(("Swordsman", 10), ("Archer", 10))
+					+ ",\"seenUnits\":[\"Peasant\",\"SkeletonArcher\",\"Peasant(Clone)\",\"SkeletonArcher(Clone)\"]}");
 				BattleConfiguration.StartBattle(new WorldMapBattleConfiguration("arena", new[] {
 					new BattleSlotConfiguration { creature = CreatureMetadata.Find("Peasant"), count = 20 },
 					new BattleSlotConfiguration { creature = CreatureMetadata.Find("SkeletonArcher"), count = 8 } }));

@@ -38,28 +38,19 @@ namespace Braveland.Tests
 
 		static GameServerPlayer AddPlayer(TestServer server, Action<GameServerPlayer> set = null)
 		{
-			lock (server.Store.Sync)
+			return server.AddPlayer(p =>
 			{
-				var player = new GameServerPlayer { UserId = server.Store.Players.Count + 1, Token = GameServerCrypto.RandomHex(32),
-					Session = GameServerCrypto.NewSession(), Data = (JsonObject)JsonNode.Parse(Save) };
+				p.Data = (JsonObject)JsonNode.Parse(Save);
 				if (set != null)
-					set(player);
-				server.Store.Players.Add(player);
-				server.Store.Sessions[player.Session] = player;
-				return player;
-			}
+					set(p);
+			});
 		}
 
 		/// <summary>A device-account player of the server continues the saved game into the city.</summary>
-		static GameServerPlayer City(TestServer server, Action<GameServerPlayer> set = null)
+		static GameServerPlayer City(TestServer server)
 		{
-			var player = AddPlayer(server, set);
-			TestEngine.StartGame(server.Api);
-			Social(Me);
-			File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + player.Session + "\",\"time\":\""
-				+ DateTime.UtcNow.ToString("o") + "\",\"important\":true,\"data\":" + Save + "}");
-			EngineLoop.LoadFirstScene("loader_android");
-			TestEngine.RunTo("main");
+			var player = AddPlayer(server);
+			TestEngine.ContinueInTheCity(server, player, Save, () => Social(Me));
 			return player;
 		}
 
@@ -74,16 +65,7 @@ namespace Braveland.Tests
 
 		static void Tap(GameObject go)
 		{
-			Assert.NotNull(go);
-			var button = go.GetComponentInParent<PPButtonBase>();
-			var world = button.transform.position;
-			var sc = button.transform.lossyScale;
-			world += new Vector3(button.TouchArea.center.x * sc.x, button.TouchArea.center.y * sc.y, 0);
-			Vector2 point = (PPGraphicsCore.FindCameraFor(go) ?? Camera.main).WorldToScreenPoint(world);
-			Input.FeedTouch(0, point, TouchPhase.Began);
-			EngineLoop.Frame();
-			Input.FeedTouch(0, point, TouchPhase.Ended);
-			EngineLoop.Frames(15);
+			TestEngine.Tap(go, 15);
 		}
 
 		static void Tap(string name)
@@ -278,10 +260,7 @@ namespace Braveland.Tests
 			using (var server = new TestServer())
 			{
 				FreshDevice(server);
-				EngineLoop.LoadFirstScene("new_game");
-				EngineLoop.Frames(45);
-				Tap("knightsButton");
-				TestEngine.RunTo("comics_start");
+				TestEngine.NewGame("knightsButton");
 				EngineLoop.LoadFirstScene("main");
 				TestEngine.RunTo("main");
 				RegisterWith("VK");

@@ -1,9 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using BravelandOnline;
 using BravelandOnline.Core;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -69,24 +67,14 @@ namespace Braveland.Tests
 				Assert.Equal(new[] { "market://details?id=com.braveland.game" }, AndroidPlugins.OpenedUrls);
 			}
 		}
-	
+
 		[Fact]
 		public void SavedGameWithUnsyncedChangesContinuesInTheCity()
 		{
 			using (var server = new TestServer())
 			{
-				var player = new GameServerPlayer { UserId = 1, Token = GameServerCrypto.RandomHex(32), Session = GameServerCrypto.NewSession() };
-				lock (server.Store.Sync)
-				{
-					server.Store.Players.Add(player);
-					server.Store.Sessions[player.Session] = player;
-				}
-				TestEngine.StartGame(server.Api);
-				File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + player.Session + "\",\"time\":\"" + DateTime.UtcNow.ToString("o")
-					+ "\",\"important\":true,\"data\":{\"version\":1,\"faction\":\"Pirates\",\"level\":3}}");
-
-				EngineLoop.LoadFirstScene("loader_android");
-				TestEngine.RunTo("main");
+				var player = server.AddPlayer();
+				TestEngine.ContinueInTheCity(server, player, "{\"version\":1,\"faction\":\"Pirates\",\"level\":3}");
 				Assert.True(Player.current.isOnline);
 				Assert.Equal(3, Player.current.level);
 				Assert.True(EngineLoop.RunUntil(() => player.Data != null, 100), "the continued game is saved to the server");
@@ -116,10 +104,7 @@ namespace Braveland.Tests
 			using (var server = new TestServer())
 			{
 				TestEngine.StartGame(server.Api);
-				EngineLoop.LoadFirstScene("new_game");
-				EngineLoop.Frames(45);
-				TestEngine.Tap("knightsButton");
-				TestEngine.RunTo("comics_start");
+				TestEngine.NewGame("knightsButton");
 
 				var created = server.Store.Players.Single();
 				Assert.Equal("Knights", created.Faction);
@@ -128,11 +113,10 @@ namespace Braveland.Tests
 				Assert.Contains("game.new", created.Log.ToString());
 			}
 		}
-	
-		static void WriteSave(string session, DateTime time)
+
+		static void WriteSave(DateTime time)
 		{
-			File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + session + "\",\"time\":\"" + time.ToString("o")
-				+ "\",\"important\":false,\"data\":{\"version\":1,\"faction\":\"Knights\",\"level\":2}}");
+			TestEngine.WriteSave(GameServerCrypto.NewSession(), time, false, "{\"version\":1,\"faction\":\"Knights\",\"level\":2}");
 		}
 
 		[Fact]
@@ -141,8 +125,7 @@ namespace Braveland.Tests
 			using (var server = new TestServer())
 			{
 				TestEngine.StartGame(server.Api);
-				File.WriteAllText(Path.Combine(TestEngine.DataPath, "save.json"), "{\"session\":\"" + GameServerCrypto.NewSession()
-					+ "\",\"important\":true,\"data\":{\"version\":1}}");
+				TestEngine.WriteSave(GameServerCrypto.NewSession(), DateTime.UtcNow, true, "{\"version\":1}");
 				EngineLoop.LoadFirstScene("loader_android");
 				TestEngine.RunTo("lobby");
 				Assert.Equal(RalteNex.Localization.GetMessage("LobbyScreen.not_authenticated"), TestEngine.Text("message"));
@@ -153,7 +136,7 @@ namespace Braveland.Tests
 		public void RecentSaveIsPlayedOfflineWhenTheServerIsDown()
 		{
 			TestEngine.StartGame(DeadServer());
-			WriteSave(GameServerCrypto.NewSession(), DateTime.UtcNow.AddDays(-4));
+			WriteSave(DateTime.UtcNow.AddDays(-4));
 			EngineLoop.LoadFirstScene("loader_android");
 			TestEngine.RunTo("main");
 			Assert.False(Player.current.isOnline);
@@ -164,7 +147,7 @@ namespace Braveland.Tests
 		public void SaveOlderThanFiveDaysIsNotPlayedOffline()
 		{
 			TestEngine.StartGame(DeadServer());
-			WriteSave(GameServerCrypto.NewSession(), DateTime.UtcNow.AddDays(-6));
+			WriteSave(DateTime.UtcNow.AddDays(-6));
 			EngineLoop.LoadFirstScene("loader_android");
 			TestEngine.RunTo("update_game");
 			Assert.Equal(RalteNex.Localization.GetMessage("UpdateGameScreen.OfflineGame"), TestEngine.Text("label", "Main Camera"));

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using BravelandOnline.Core;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -40,19 +41,9 @@ namespace Braveland.Tests
 			return dir;
 		}
 
-		public static EngineSettings Start(params string[] scenes)
+		public static EngineSettings Start()
 		{
-			var settings = new EngineSettings
-			{
-				DataPath = FreshDataPath(),
-				NetworkGraceMilliseconds = 2000,
-			};
-			settings.ResourcesPaths.Add(Path.Combine(Root, "tests", "Braveland.Tests", "Resources"));
-			settings.ResourcesPaths.Add(Path.Combine(Root, "001_Assets", "Resources"));
-			settings.ResourcesPaths.Add(Path.Combine(Root, "002_Scripts", "Resources"));
-			settings.Scenes.AddRange(scenes);
-			EngineLoop.Start(settings);
-			return settings;
+			return Launch(FreshDataPath(), Path.Combine(Root, "tests", "Braveland.Tests", "Resources"), new string[0]);
 		}
 
 		/// <summary>
@@ -78,9 +69,15 @@ namespace Braveland.Tests
 			var config = JsonNode.Parse(File.ReadAllText(Path.Combine(Root, "001_Assets", "Resources", "Configuration", "GameServer.json")));
 			config["apiServers"] = JsonSerializer.SerializeToNode(apiServers);
 			File.WriteAllText(Path.Combine(resources, "Configuration", "GameServer.json"), config.ToJsonString());
+			return Launch(freshData ? FreshDataPath() : DataPath, resources, scenes);
+		}
+
+		/// <summary>A session on the data folder, with a Resources folder of its own ahead of the game's.</summary>
+		static EngineSettings Launch(string dataPath, string resources, string[] scenes)
+		{
 			var settings = new EngineSettings
 			{
-				DataPath = freshData ? FreshDataPath() : DataPath,
+				DataPath = dataPath,
 				NetworkGraceMilliseconds = 2000,
 			};
 			settings.ResourcesPaths.Add(resources);
@@ -89,6 +86,44 @@ namespace Braveland.Tests
 			settings.Scenes.AddRange(scenes);
 			EngineLoop.Start(settings);
 			return settings;
+		}
+
+		/// <summary>The saved game on the device: the session it was played in, when, whether the server has yet to get it, and its data.</summary>
+		public static void WriteSave(string session, DateTime time, bool important, string data)
+		{
+			File.WriteAllText(Path.Combine(DataPath, "save.json"), "{\"session\":\"" + session + "\",\"time\":\"" + time.ToString("o")
+				+ "\",\"important\":" + (important ? "true" : "false") + ",\"data\":" + data + "}");
+		}
+
+		/// <summary>
+		/// The game started on a device that holds the server player's saved game (its data, a JSON object), continued into the
+		/// city; before runs ahead of the first scene.
+		/// </summary>
+		public static void ContinueInTheCity(TestServer server, GameServerPlayer player, string data, Action before = null)
+		{
+			StartGame(server.Api);
+			WriteSave(player.Session, DateTime.UtcNow, true, data);
+			if (before != null)
+				before();
+			EngineLoop.LoadFirstScene("loader_android");
+			RunTo("main");
+		}
+
+		/// <summary>A saved game's army (its "units", "presets" and "currentPreset"): the first five units are picked in preset 1.</summary>
+		public static string Army(params (string name, int count)[] army)
+		{
+			var picked = army.Take(Player.PresetSlots).Select(u => "\"" + u.name + "\"").ToArray();
+			return "\"units\":[" + string.Join(",", army.Select(u => "{\"name\":\"" + u.name + "\",\"amount\":" + u.count + "}")) + "],\"presets\":[["
+				+ string.Join(",", picked.Concat(Enumerable.Repeat("null", Player.PresetSlots - picked.Length))) + "]],\"currentPreset\":0";
+		}
+
+		/// <summary>A new game from the new_game scene (as the editor plays it): the faction's button tapped, on to the comics.</summary>
+		public static void NewGame(string factionButton)
+		{
+			EngineLoop.LoadFirstScene("new_game");
+			EngineLoop.Frames(45);
+			Tap(factionButton);
+			RunTo("comics_start");
 		}
 
 		public static string Scene
@@ -120,20 +155,28 @@ namespace Braveland.Tests
 			return go.GetComponent<TextMesh>().text;
 		}
 
-		/// <summary>Taps the middle of a button's touch area, as a finger would.</summary>
-		public static void Tap(string name)
+		/// <summary>
+		/// Taps the middle of the touch area of a text input or of a button (the object's or a parent's), as a finger would, then
+		/// runs the frames.
+		/// </summary>
+		public static void Tap(GameObject go, int frames = 2)
 		{
-			var go = Find(name);
 			Assert.NotNull(go);
-			var button = go.GetComponent<PPButtonBase>();
-			var world = go.transform.position;
-			var sc = go.transform.lossyScale;
-			world += new Vector3(button.TouchArea.center.x * sc.x, button.TouchArea.center.y * sc.y, 0);
+			var input = go.GetComponent<TextInput>();
+			var button = input ? null : go.GetComponentInParent<PPButtonBase>();
+			var area = input ? input.touchArea : button.TouchArea;
+			var transform = input ? input.transform : button.transform;
+			var world = transform.position + Vector3.Scale(new Vector3(area.center.x, area.center.y, 0), transform.lossyScale);
 			Vector2 point = (PPGraphicsCore.FindCameraFor(go) ?? Camera.main).WorldToScreenPoint(world);
 			Input.FeedTouch(0, point, TouchPhase.Began);
 			EngineLoop.Frame();
 			Input.FeedTouch(0, point, TouchPhase.Ended);
-			EngineLoop.Frames(2);
+			EngineLoop.Frames(frames);
+		}
+
+		public static void Tap(string name)
+		{
+			Tap(Find(name));
 		}
 	}
 }

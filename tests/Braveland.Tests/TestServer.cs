@@ -22,6 +22,21 @@ namespace Braveland.Tests
 
 		public GameServerStore Store { get; private set; }
 
+		/// <summary>A player the server knows, signed in (a session and a token), named after the user id.</summary>
+		public GameServerPlayer AddPlayer(Action<GameServerPlayer> set = null)
+		{
+			lock (Store.Sync)
+			{
+				var id = Store.Players.Count + 1;
+				var player = new GameServerPlayer { UserId = id, Name = "Player" + id, Token = GameServerCrypto.RandomHex(32), Session = GameServerCrypto.NewSession() };
+				if (set != null)
+					set(player);
+				Store.Players.Add(player);
+				Store.Sessions[player.Session] = player;
+				return player;
+			}
+		}
+
 		public void Dispose()
 		{
 			_app.StopAsync().Wait();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.StandIn;
 using Xunit;
 
 namespace Braveland.Tests

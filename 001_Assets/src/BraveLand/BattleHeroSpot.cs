@@ -33,16 +33,7 @@ public class BattleHeroSpot : MonoBehaviour
     /// <summary>Says the line of the key in a bubble; a kept bubble stays until the next line.</summary>
     public void Say(string key, bool keep)
     {
-        if (_bubble)
-            _bubble.Close();
-
-        var prototype = BattleScene.current ? BattleScene.current.battleHeroBubblePrototype : null;
-        if (!prototype)
-            return;
-
-        _bubble = Instantiate(prototype, transform);
-        _bubble.transform.localPosition = bubbleOffset;
-        _bubble.Show(RalteNex.Localization.GetMessage(key), keep);
+        SayText(RalteNex.Localization.GetMessage(key), keep);
     }
 
     /// <summary>Says the text as it is (a player's own chat message) in a bubble.</summary>

@@ -23,9 +23,7 @@ public enum BattleTutorialDecisionPhase
 }
 
 /// <summary>
-/// Runs a tutorial's logic along the battle: each phase of the battle and each choice of the user goes to the current
-/// state, which may hold the battle (true), skip turns, give commands or cancel the user's choices; a finished state
-/// makes way for the next one the logic yields.
+/// Runs a tutorial's logic along the battle: each phase and each choice of the user goes to the current state.
 /// </summary>
 public class BattleTutorial
 {

@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// A toggle of the battle's corner (help, eye, speed, auto battle): a tap turns it on or off, unless its Tap handler
-/// set the state itself; with a prefs key the state is kept for the next battles.
+/// A toggle of the battle's corner (help, eye, speed, auto battle), kept in the prefs under prefsKey.
 /// </summary>
 public class HelpButton : PPSpriteButton
 {

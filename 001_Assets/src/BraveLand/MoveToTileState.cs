@@ -4,8 +4,7 @@ using RalteNex;
 using UnityEngine;
 
 /// <summary>
-/// Walks the current stack to the tile of the scene's decision along the shortest path, step by step, spending its
-/// action points; a trap on the way stops it. The stack's effects and the scene's scripts see the move.
+/// Walks the current stack along the shortest path to the tile of the scene's decision; a trap on the way stops it.
 /// </summary>
 public class MoveToTileState : BattleStateBase
 {
@@ -70,9 +69,7 @@ public class MoveToTileState : BattleStateBase
 
         var animationSequence = AnimationSequence.Acquire();
         yield return Run(scene.CheckTileActions(stack, animationSequence));
-        while (!animationSequence.CheckFinished())
-            yield return null;
-        animationSequence.Release();
+        yield return Utilities.WaitForAnimationAndRelease(animationSequence);
 
         for (var i = 0; scene.scripts != null && i < scene.scripts.Length; i++)
         {

@@ -4,9 +4,7 @@ using RalteNex;
 using UnityEngine;
 
 /// <summary>
-/// The user's pick of a tile for the current stack: it marks where the stack can walk and what the picked action
-/// (the player's selected one, else the creature's default) takes, and turns the next tap on the field into the scene's
-/// decision: the action at that target, or a move there.
+/// The user's pick of a tile for the current stack: it marks the tiles and turns the next tap into the decision.
 /// </summary>
 public class WaitingForPlayerActionState : BattleStateBase
 {

@@ -14,7 +14,6 @@ namespace UnityEngine
 		public AndroidJavaObject(string className, params object[] args)
 		{
 			m_ClassName = className;
-			AndroidPlugins.Construct(this, args);
 		}
 
 		internal AndroidJavaObject(string className, Dictionary<string, object> fields)
@@ -24,23 +23,19 @@ namespace UnityEngine
 				foreach (var f in fields) m_Fields[f.Key] = f.Value;
 		}
 
-		protected virtual bool isStatic { get { return false; } }
+		public void Call(string methodName, params object[] args) { AndroidPlugins.Call(this, methodName, args, typeof(void)); }
 
-		public void Call(string methodName, params object[] args) { AndroidPlugins.Call(this, methodName, args, typeof(void), false); }
+		public T Call<T>(string methodName, params object[] args) { return Cast<T>(AndroidPlugins.Call(this, methodName, args, typeof(T))); }
 
-		public T Call<T>(string methodName, params object[] args) { return Cast<T>(AndroidPlugins.Call(this, methodName, args, typeof(T), false)); }
+		public void CallStatic(string methodName, params object[] args) { AndroidPlugins.Call(this, methodName, args, typeof(void)); }
 
-		public void CallStatic(string methodName, params object[] args) { AndroidPlugins.Call(this, methodName, args, typeof(void), true); }
-
-		public T CallStatic<T>(string methodName, params object[] args) { return Cast<T>(AndroidPlugins.Call(this, methodName, args, typeof(T), true)); }
+		public T CallStatic<T>(string methodName, params object[] args) { return Cast<T>(AndroidPlugins.Call(this, methodName, args, typeof(T))); }
 
 		public T Get<T>(string fieldName)
 		{
 			object v;
 			return m_Fields.TryGetValue(fieldName, out v) ? Cast<T>(v) : default(T);
 		}
-
-		public void Set<T>(string fieldName, T value) { m_Fields[fieldName] = value; }
 
 		public T GetStatic<T>(string fieldName) { return Cast<T>(AndroidPlugins.GetStatic(m_ClassName, fieldName, typeof(T))); }
 
@@ -59,7 +54,5 @@ namespace UnityEngine
 	public class AndroidJavaClass : AndroidJavaObject
 	{
 		public AndroidJavaClass(string className) : base(className, (Dictionary<string, object>)null) { }
-
-		protected override bool isStatic { get { return true; } }
 	}
 }

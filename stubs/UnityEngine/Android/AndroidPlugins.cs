@@ -31,8 +31,6 @@ namespace UnityEngine.StandIn
 			return new AndroidJavaObject(className, d);
 		}
 
-		internal static void Construct(AndroidJavaObject self, object[] args) { }
-
 		internal static object GetStatic(string className, string field, Type type)
 		{
 			if (className == "com.unity3d.player.UnityPlayer" && field == "currentActivity")
@@ -65,7 +63,7 @@ namespace UnityEngine.StandIn
 			return args.Length > 0 && args[0] is string && s_Results.TryGetValue((string)args[0], out r) ? r : null;
 		}
 
-		internal static object Call(AndroidJavaObject self, string method, object[] args, Type returnType, bool isStatic)
+		internal static object Call(AndroidJavaObject self, string method, object[] args, Type returnType)
 		{
 			switch (self.m_ClassName + "." + method)
 			{

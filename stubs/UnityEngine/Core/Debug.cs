@@ -7,8 +7,6 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return false; } }
-
 		/// <summary>Where messages are written; the host and tests may replace it.</summary>
 		public static Action<LogType, string> Output = (type, text) =>
 		{
@@ -31,24 +29,12 @@ namespace UnityEngine
 
 		public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
 
-		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, null); }
-
 		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null); }
 
 		public static void LogError(object message) { Write(LogType.Error, message, null); }
 
-		public static void LogError(object message, Object context) { Write(LogType.Error, message, null); }
-
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace); }
 
-		public static void LogException(Exception exception, Object context) { LogException(exception); }
-
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-
-		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 	}
 }

@@ -17,10 +17,7 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
-		public float deltaTime { get; set; }
 	}
 
 	public enum KeyCode
@@ -49,8 +46,6 @@ namespace UnityEngine
 
 		public static int touchCount { get { return s_Touches.Count; } }
 
-		public static Touch[] touches { get { return s_Touches.ToArray(); } }
-
 		public static Touch GetTouch(int index) { return s_Touches[index]; }
 
 		public static string inputString { get; private set; } = string.Empty;
@@ -65,7 +60,7 @@ namespace UnityEngine
 		public static void FeedTouch(int fingerId, Vector2 position, TouchPhase phase)
 		{
 			s_Pending.RemoveAll(t => t.fingerId == fingerId);
-			s_Pending.Add(new Touch { fingerId = fingerId, position = position, phase = phase, tapCount = 1 });
+			s_Pending.Add(new Touch { fingerId = fingerId, position = position, phase = phase });
 		}
 
 		/// <summary>Queues a key press (down, then up on the following frame) for the next frame.</summary>
@@ -116,7 +111,6 @@ namespace UnityEngine
 				else if (t.phase == TouchPhase.Began || t.phase == TouchPhase.Moved)
 				{
 					t.phase = TouchPhase.Stationary;
-					t.deltaPosition = Vector2.zero;
 					s_Touches[i] = t;
 				}
 			}

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.MonoBehaviour: coroutines by IEnumerator and by method name, run by EngineLoop.
 using System.Collections;
-using System.Reflection;
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -31,8 +30,6 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
-
-		public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }
 
 		public void StopCoroutine(string methodName) { Coroutines.Stop(this, methodName); }
 

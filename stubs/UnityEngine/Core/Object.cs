@@ -156,11 +156,5 @@ namespace UnityEngine
 			var found = FindObjectsOfType(typeof(T));
 			return found.Length > 0 ? (T)found[0] : null;
 		}
-
-		public static Object FindObjectOfType(Type type)
-		{
-			var found = FindObjectsOfType(type);
-			return found.Length > 0 ? found[0] : null;
-		}
 	}
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.PlayerPrefs: kept in PlayerPrefs.json in the settings' data folder.
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text.Json;
 using UnityEngine.StandIn;

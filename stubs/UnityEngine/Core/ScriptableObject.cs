@@ -17,12 +17,6 @@ namespace UnityEngine
 			return so;
 		}
 
-		public static ScriptableObject CreateInstance(string className)
-		{
-			var type = TypeResolver.Find(className);
-			return type == null ? null : CreateInstance(type);
-		}
-
 		internal override void OnDestroyInternal()
 		{
 			Messages.Invoke(this, "OnDisable");

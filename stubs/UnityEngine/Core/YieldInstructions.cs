@@ -70,15 +70,7 @@ namespace UnityEngine
 
 		public bool allowSceneActivation { get; set; } = true;
 
-		public int priority { get; set; }
-
 		public virtual bool isDone { get { return Time.frameCount >= m_DoneFrame; } }
-
-		public float progress { get { return isDone ? 1f : 0f; } }
-
-		public event Action<AsyncOperation> completed;
-
-		internal void Complete() { completed?.Invoke(this); }
 	}
 
 	public class ResourceRequest : AsyncOperation

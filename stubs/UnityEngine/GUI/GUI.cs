@@ -19,12 +19,8 @@ namespace UnityEngine
 
 		public static Color contentColor = Color.white;
 
-		public static void Label(Rect position, string text) { }
-
 		public static void Label(Rect position, string text, GUIStyle style) { }
 
 		public static void Label(Rect position, GUIContent content) { }
-
-		public static void Label(Rect position, GUIContent content, GUIStyle style) { }
 	}
 }

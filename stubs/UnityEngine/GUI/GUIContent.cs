@@ -4,7 +4,6 @@ namespace UnityEngine
 	public class GUIContent
 	{
 		public string text = string.Empty;
-		public Texture image;
 
 		public GUIContent() { }
 

@@ -4,7 +4,5 @@ namespace UnityEngine
 	public sealed class GUISkin : ScriptableObject
 	{
 		public GUIStyle label = new GUIStyle { normal = new GUIStyleState { textColor = new Color(0.9f, 0.9f, 0.9f, 1f) } };
-		public GUIStyle box = new GUIStyle { alignment = TextAnchor.UpperCenter, normal = new GUIStyleState { textColor = new Color(0.9f, 0.9f, 0.9f, 1f) } };
-		public GUIStyle button = new GUIStyle { alignment = TextAnchor.MiddleCenter, normal = new GUIStyleState { textColor = new Color(0.9f, 0.9f, 0.9f, 1f) } };
 	}
 }

@@ -27,37 +27,6 @@ namespace UnityEngine
 
         // Unity's order: z around Z, then x around X, then y around Y.
         public static Quaternion Euler(float x, float y, float z) => AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
-
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                float xx = x * x, yy = y * y, zz = z * z, xy = x * y, xz = x * z, yz = y * z, wx = w * x, wy = w * y, wz = w * z;
-                float m00 = 1f - 2f * (yy + zz), m01 = 2f * (xy - wz), m02 = 2f * (xz + wy);
-                float m10 = 2f * (xy + wz), m11 = 1f - 2f * (xx + zz), m12 = 2f * (yz - wx);
-                float m20 = 2f * (xz - wy), m22 = 1f - 2f * (xx + yy);
-                double ex, ey, ez;
-                if (m12 < 0.99999f && m12 > -0.99999f)
-                {
-                    ex = Math.Asin(-m12); ey = Math.Atan2(m02, m22); ez = Math.Atan2(m10, m11);
-                }
-                else
-                {
-                    ex = m12 <= -0.99999f ? Math.PI / 2 : -Math.PI / 2; ey = Math.Atan2(-m20, m00); ez = 0;
-                }
-                return new Vector3(Wrap360(ex), Wrap360(ey), Wrap360(ez));
-            }
-            set { this = Euler(value); }
-        }
-
-        static float Wrap360(double rad)
-        {
-            float d = (float)(rad * (180.0 / Math.PI));
-            d %= 360f;
-            if (d < 0f) d += 360f;
-            return d >= 360f ? 0f : d + 0f; // + 0f turns -0 into 0
-        }
 
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {

@@ -21,8 +21,6 @@ namespace UnityEngine
 
 		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
 
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
-
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			m_Url = url;
@@ -65,13 +63,9 @@ namespace UnityEngine
 
 		public bool isDone { get { Settle(); return m_Done; } }
 
-		public float progress { get { return isDone ? 1f : 0f; } }
-
 		public override bool keepWaiting { get { return !isDone; } }
 
 		public string error { get { Settle(); return m_Error; } }
-
-		public byte[] bytes { get { Settle(); return m_Bytes ?? new byte[0]; } }
 
 		public string text { get { Settle(); return m_Bytes == null ? string.Empty : Encoding.UTF8.GetString(m_Bytes); } }
 

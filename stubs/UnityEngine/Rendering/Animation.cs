@@ -3,8 +3,6 @@ namespace UnityEngine
 {
 	public class Animation : Behaviour
 	{
-		public bool playAutomatically = true;
-
 		public bool isPlaying { get { return false; } }
 
 		public bool Play() { return false; }

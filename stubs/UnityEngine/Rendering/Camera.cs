@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Camera: orthographic projection between screen and world computed for real; nothing is drawn.
 using System.Collections.Generic;
-using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
@@ -14,14 +13,9 @@ namespace UnityEngine
 
 	public class Camera : Behaviour
 	{
-		public bool orthographic = true;
 		public float orthographicSize = 5f;
-		public float fieldOfView = 60f;
 		public float depth;
 		public int cullingMask = -1;
-		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
-		public Color backgroundColor = Color.black;
 		public CameraClearFlags clearFlags = CameraClearFlags.SolidColor;
 
 		public static Camera main

@@ -1,11 +1,10 @@
-// Stand-in for UnityEngine.CanvasRenderer: keeps the mesh, materials, color and alpha that a UI element hands it; nothing is drawn.
+// Stand-in for UnityEngine.CanvasRenderer: keeps the mesh and materials that a UI element hands it; nothing is drawn.
 namespace UnityEngine
 {
 	public class CanvasRenderer : Component
 	{
 		internal Mesh m_Mesh;
 		internal Material[] m_Materials = new Material[0];
-		internal Color m_Color = Color.white;
 
 		public void SetMesh(Mesh mesh) { m_Mesh = mesh; }
 
@@ -22,17 +21,7 @@ namespace UnityEngine
 			m_Materials[index] = material;
 		}
 
-		public Material GetMaterial() { return GetMaterial(0); }
-
 		public Material GetMaterial(int index) { return index >= 0 && index < m_Materials.Length ? m_Materials[index] : null; }
-
-		public void SetColor(Color color) { m_Color = color; }
-
-		public Color GetColor() { return m_Color; }
-
-		public void SetAlpha(float alpha) { m_Color.a = alpha; }
-
-		public float GetAlpha() { return m_Color.a; }
 
 		public void Clear() { m_Mesh = null; }
 	}

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Material: keeps its shader and the textures, texture offsets/scales, colors and floats set on it; nothing is drawn.
+// Stand-in for UnityEngine.Material: keeps its shader and the textures, texture offsets/scales and floats set on it; nothing is drawn.
 using System;
 using System.Collections.Generic;
 
@@ -10,7 +10,6 @@ namespace UnityEngine
 		internal Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
 		internal Dictionary<string, Vector2> m_Offsets = new Dictionary<string, Vector2>();
 		internal Dictionary<string, Vector2> m_Scales = new Dictionary<string, Vector2>();
-		internal Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
 		internal Dictionary<string, float> m_Floats = new Dictionary<string, float>();
 		/// <summary>The renderer whose Renderer.material made this instance (it is not copied again for that renderer).</summary>
 		internal Object m_Owner;
@@ -33,7 +32,6 @@ namespace UnityEngine
 			m_Textures = new Dictionary<string, Texture>(source.m_Textures);
 			m_Offsets = new Dictionary<string, Vector2>(source.m_Offsets);
 			m_Scales = new Dictionary<string, Vector2>(source.m_Scales);
-			m_Colors = new Dictionary<string, Color>(source.m_Colors);
 			m_Floats = new Dictionary<string, float>(source.m_Floats);
 		}
 
@@ -53,8 +51,7 @@ namespace UnityEngine
 			if (propertyName == null) return false;
 			if (propertyName == "_MainTex" || propertyName == "_Color") return true;
 			if (m_Shader != null && m_Shader.Declares(propertyName)) return true;
-			return m_Textures.ContainsKey(propertyName) || m_Offsets.ContainsKey(propertyName) || m_Scales.ContainsKey(propertyName)
-				|| m_Colors.ContainsKey(propertyName) || m_Floats.ContainsKey(propertyName);
+			return m_Textures.ContainsKey(propertyName) || m_Offsets.ContainsKey(propertyName) || m_Scales.ContainsKey(propertyName) || m_Floats.ContainsKey(propertyName);
 		}
 
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
@@ -62,8 +59,6 @@ namespace UnityEngine
 		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 
 		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
 		public Texture GetTexture(string name)
 		{
@@ -88,16 +83,6 @@ namespace UnityEngine
 		}
 
 		public void SetTextureScale(string name, Vector2 value) { m_Scales[name] = value; }
-
-		/// <summary>A color set before; _Color starts white, as the shaders declare it; any other is clear.</summary>
-		public Color GetColor(string name)
-		{
-			Color c;
-			if (name != null && m_Colors.TryGetValue(name, out c)) return c;
-			return name == "_Color" ? Color.white : Color.clear;
-		}
-
-		public void SetColor(string name, Color value) { m_Colors[name] = value; }
 
 		public float GetFloat(string name)
 		{

@@ -179,16 +179,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public int[] GetTriangles(int submesh)
-		{
-			if (submesh < 0 || submesh >= m_SubMeshes.Count)
-			{
-				Debug.LogError("Failed getting triangles. Submesh index is out of bounds.");
-				return new int[0];
-			}
-			return (int[])m_SubMeshes[submesh].Clone();
-		}
-
 		public void SetTriangles(int[] triangles, int submesh) { SetTriangles(triangles, submesh, true); }
 
 		public void SetTriangles(int[] triangles, int submesh, bool calculateBounds)

@@ -30,13 +30,9 @@ namespace UnityEngine
 
 			internal MainModule(ParticleSystem system) { m_System = system; }
 
-			public float duration { get { return m_System.duration; } set { m_System.duration = value; } }
-
 			public bool loop { get { return m_System.loop; } set { m_System.loop = value; } }
 
 			public bool playOnAwake { get { return m_System.playOnAwake; } set { m_System.playOnAwake = value; } }
-
-			public float simulationSpeed { get { return m_System.simulationSpeed; } set { m_System.simulationSpeed = value; } }
 		}
 
 		public MainModule main { get { return new MainModule(this); } }
@@ -114,10 +110,6 @@ namespace UnityEngine
 		}
 
 		public void Simulate(float t) { Simulate(t, true, true, true); }
-
-		public void Simulate(float t, bool withChildren) { Simulate(t, withChildren, true, true); }
-
-		public void Simulate(float t, bool withChildren, bool restart) { Simulate(t, withChildren, restart, true); }
 
 		/// <summary>Fast-forwards by t seconds and leaves the system paused there, as Unity does.</summary>
 		public void Simulate(float t, bool withChildren, bool restart, bool fixedTimeStep)

@@ -27,8 +27,6 @@ namespace UnityEngine
 		public Font font;
 		public int fontSize;
 		public FontStyle fontStyle;
-		public float offsetZ;
-		public TextAlignment alignment = TextAlignment.Left;
 		public TextAnchor anchor = TextAnchor.UpperLeft;
 		public float characterSize = 1f;
 		public float lineSpacing = 1f;

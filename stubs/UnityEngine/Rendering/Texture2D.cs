@@ -58,15 +58,6 @@ namespace UnityEngine
 			m_Pixels[y * m_Width + x] = color;
 		}
 
-		public Color GetPixel(int x, int y)
-		{
-			CheckReadable();
-			if (m_Pixels == null || m_Width <= 0 || m_Height <= 0) return Color.clear;
-			x = Mathf.Clamp(x, 0, m_Width - 1);
-			y = Mathf.Clamp(y, 0, m_Height - 1);
-			return m_Pixels[y * m_Width + x];
-		}
-
 		public void Apply() { Apply(true, false); }
 
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable)

@@ -4,30 +4,20 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine.SceneManagement
 {
-	public enum LoadSceneMode
-	{
-		Single = 0,
-		Additive = 1,
-	}
-
 	public struct Scene
 	{
 		readonly string m_Name;
 		readonly int m_BuildIndex;
-		readonly bool m_Loaded;
 
-		internal Scene(string name, int buildIndex, bool loaded)
+		internal Scene(string name, int buildIndex)
 		{
 			m_Name = name;
 			m_BuildIndex = buildIndex;
-			m_Loaded = loaded;
 		}
 
 		public string name { get { return m_Name; } }
 
 		public int buildIndex { get { return m_BuildIndex; } }
-
-		public bool isLoaded { get { return m_Loaded; } }
 
 		public bool IsValid() { return m_Name != null; }
 	}
@@ -40,18 +30,16 @@ namespace UnityEngine.SceneManagement
 
 		internal static void SetActive(string name) { s_Active = name; }
 
-		static Scene Make(string name, bool loaded)
+		static Scene Make(string name)
 		{
-			return new Scene(name, EngineLoop.Settings.Scenes.IndexOf(name), loaded);
+			return new Scene(name, EngineLoop.Settings.Scenes.IndexOf(name));
 		}
 
-		public static Scene GetActiveScene() { return s_Active == null ? new Scene() : Make(s_Active, true); }
+		public static Scene GetActiveScene() { return s_Active == null ? new Scene() : Make(s_Active); }
 
-		public static Scene GetSceneByName(string name) { return name == s_Active ? Make(name, true) : new Scene(); }
+		public static Scene GetSceneByName(string name) { return name == s_Active ? Make(name) : new Scene(); }
 
-		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-
-		public static void LoadScene(string sceneName, LoadSceneMode mode)
+		public static void LoadScene(string sceneName)
 		{
 			if (!EngineLoop.Settings.Scenes.Contains(sceneName))
 			{

@@ -106,11 +106,6 @@ namespace UnityEngine.StandIn
 				if (co.m_Owner == owner && co.m_Routine == routine) Finish(co);
 		}
 
-		internal static void Stop(MonoBehaviour owner, Coroutine routine)
-		{
-			if (routine != null && routine.m_Owner == owner) Finish(routine);
-		}
-
 		internal static void Stop(MonoBehaviour owner, string methodName)
 		{
 			foreach (var co in s_Running.ToArray())

@@ -75,8 +75,7 @@ namespace UnityEngine.StandIn
 			PlayerPrefs.Save();
 			s_PendingScene = null;
 			s_Posted.Clear();
-			foreach (var root in s_Roots.ToArray()) // the scene goes first, then the objects kept across scenes
-				if (root && !root.m_DontDestroyOnLoad) DestroyNow(root);
+			DestroySceneObjects(); // the scene goes first, then the objects kept across scenes
 			for (int pass = 0; pass < 5 && (pass == 0 || s_Roots.Count > 0); pass++)
 			{
 				Application.RaiseQuitting();
@@ -156,12 +155,9 @@ namespace UnityEngine.StandIn
 					var r = Messages.Invoke(b, "Start") as System.Collections.IEnumerator;
 					if (r != null && !b.m_Destroyed) b.StartCoroutine(r);
 				}
-				if (s_StartQueue.Count == 0)
-				{
-					s_StartQueue.AddRange(waiting);
-					break;
-				}
+				bool queuedMore = s_StartQueue.Count > 0;
 				s_StartQueue.AddRange(waiting);
+				if (!queuedMore) break;
 			}
 		}
 
@@ -345,14 +341,19 @@ namespace UnityEngine.StandIn
 
 		internal static void RequestScene(string name) { s_PendingScene = name; }
 
+		static void DestroySceneObjects()
+		{
+			foreach (var root in s_Roots.ToArray())
+				if (root && !root.m_DontDestroyOnLoad) DestroyNow(root);
+		}
+
 		static void LoadPendingScene()
 		{
 			if (s_PendingScene == null) return;
 			var name = s_PendingScene;
 			s_PendingScene = null;
 			if (SceneChanging != null) SceneChanging(name);
-			foreach (var root in s_Roots.ToArray())
-				if (root && !root.m_DontDestroyOnLoad) DestroyNow(root);
+			DestroySceneObjects();
 			SceneManager.SetActive(name);
 			var view = Resources.FindFile("Scenes/" + name, ".json");
 			if (view == null)

@@ -214,10 +214,7 @@ namespace UnityEngine.StandIn
 			}
 			var source = go ?? comp.gameObject;
 			var map = new Dictionary<Object, Object>();
-			var root = CloneHierarchy(source, map);
-			foreach (var pair in map)
-				if (pair.Key is Component && !(pair.Key is Transform))
-					Serialization.CopyFields(pair.Key, pair.Value, map);
+			var root = Copy(source, map);
 			root.name = source.name + "(Clone)";
 			if (parent != null)
 				root.transform.SetParent(parent, worldSpace);
@@ -227,7 +224,17 @@ namespace UnityEngine.StandIn
 			return go != null ? (Object)root : map[comp];
 		}
 
-		internal static GameObject CloneHierarchy(GameObject src, Dictionary<Object, Object> map)
+		/// <summary>A copy of the hierarchy and its components' serialized fields, references inside it remapped (map: original to copy).</summary>
+		internal static GameObject Copy(GameObject source, Dictionary<Object, Object> map)
+		{
+			var root = CloneHierarchy(source, map);
+			foreach (var pair in map)
+				if (pair.Key is Component && !(pair.Key is Transform))
+					Serialization.CopyFields(pair.Key, pair.Value, map);
+			return root;
+		}
+
+		static GameObject CloneHierarchy(GameObject src, Dictionary<Object, Object> map)
 		{
 			var dst = new GameObject(src.name, false);
 			dst.m_ActiveSelf = src.m_ActiveSelf;

@@ -9,10 +9,7 @@ using UnityEngine;
 
 namespace RalteNex
 {
-	/// <summary>
-	/// The device's extras for the game: its language and country, the install referrer, the crash log, and the
-	/// analytics events and install tracking of the game's milestones.
-	/// </summary>
+	/// <summary>The device's language and country, the install referrer, and the game's analytics and install tracking.</summary>
 	public class PlatformExtrasManager : GlobalSingleton2<PlatformExtrasManager, PlatformExtrasManager.Helper>
 	{
 		public class Helper : GlobalSingletonHelper2<PlatformExtrasManager, Helper>
@@ -50,7 +47,6 @@ namespace RalteNex
 			}
 		}
 
-		/// <summary>The parameters of the install referrer ("channel=...&amp;source=..."), empty when the store gave none.</summary>
 		public Dictionary<string, string> GetReferrerParameters()
 		{
 			string raw;

@@ -3,15 +3,11 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// A trade the server reserves first (Remote.ReserveExchangeOperation), which the player then applies and keeps
-	/// until a save confirms it. Subclasses add what is traded; "type" names them in JSON.
-	/// </summary>
+	/// <summary>A trade the server reserves first, which the player then applies and keeps until a save confirms it.</summary>
 	public abstract class ExchangeOperation
 	{
 		public long timestamp { get; private set; }
 
-		/// <summary>The server's id once it has reserved the operation, else 0.</summary>
 		public int id { get; private set; }
 
 		protected ExchangeOperation(long timestamp)
@@ -27,7 +23,6 @@ namespace BravelandOnline.Core
 
 		public abstract string type { get; }
 
-		/// <summary>Milliseconds since 1970 (UTC): the operation's key on the device and the server.</summary>
 		public static long GetTimestamp()
 		{
 			return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
@@ -41,12 +36,8 @@ namespace BravelandOnline.Core
 			return json;
 		}
 
-		/// <summary>Gives the player what was traded for, and takes the price.</summary>
-		public virtual void Apply()
-		{
-		}
+		public abstract void Apply();
 
-		/// <summary>This operation as a save's answer confirms it (among its "exchangeOperations"), or null.</summary>
 		public JObject FindConfirmation(JObject answer)
 		{
 			var confirmed = answer == null ? null : answer.Array("exchangeOperations");

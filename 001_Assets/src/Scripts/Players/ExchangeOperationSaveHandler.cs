@@ -2,10 +2,7 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// Waits for the save that confirms an exchange operation: hand StatusChangedHandler to SaveManager.OnStatusChanged;
-	/// OnOperationSuccess runs once the server's answer confirms it, and the handler then leaves the event.
-	/// </summary>
+	/// <summary>Waits for the save that confirms an exchange operation.</summary>
 	public abstract class ExchangeOperationSaveHandler
 	{
 		protected readonly ExchangeOperation operation;

@@ -4,10 +4,8 @@ using LitJson;
 namespace BravelandOnline.Core
 {
 	/// <summary>The local save, once read: its session, its game data and whether it holds changes the server has not confirmed.</summary>
-	public interface ISaveManagerLoadResult
+	public interface ISaveManagerLoadResult : ICompletable
 	{
-		bool IsCompleted { get; }
-		bool IsSuccessful { get; }
 		string SessionToken { get; }
 		bool HasData { get; }
 		JObject Data { get; }

@@ -1,9 +1,7 @@
 namespace BravelandOnline.Core
 {
 	/// <summary>A save in progress.</summary>
-	public interface ISaveManagerSaveResult
+	public interface ISaveManagerSaveResult : ICompletable
 	{
-		bool IsCompleted { get; }
-		bool IsSuccessful { get; }
 	}
 }

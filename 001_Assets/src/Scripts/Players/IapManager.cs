@@ -5,13 +5,9 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// In-app purchases: the game's side of the store's billing (Google Play on this build). The store takes the payment;
-	/// the server, told by the store, then delivers the product as parcels, which the purchase waits for.
-	/// </summary>
+	/// <summary>In-app purchases.</summary>
 	public class IapManager : GlobalSingleton<IapManager>
 	{
-		/// <summary>How long a paid purchase waits for its parcels before it is left Waiting.</summary>
 		public const float VerifySeconds = 20f;
 		private const float PollSeconds = 2f;
 
@@ -40,7 +36,6 @@ namespace BravelandOnline.Core
 			return new IapShowcase(billing);
 		}
 
-		/// <summary>Buys the showcase's product; offerId names the offer it pays for (0 for none).</summary>
 		public IapPurchase Purchase(IapShowcase showcase, string productId, int offerId)
 		{
 			var purchase = new IapPurchase(productId);
@@ -56,7 +51,6 @@ namespace BravelandOnline.Core
 			return purchase;
 		}
 
-		/// <summary>Asks the store again for purchases paid and not yet delivered.</summary>
 		public void RestorePurchases()
 		{
 			billing.RecoverPurchases();

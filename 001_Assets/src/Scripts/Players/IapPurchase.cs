@@ -14,12 +14,9 @@ namespace BravelandOnline.Core
 	public enum IapPurchaseResult
 	{
 		None,
-		/// <summary>Paid, and its parcels received.</summary>
 		Completed,
-		/// <summary>Paid; the server has not yet delivered its parcels.</summary>
 		Waiting,
 		Cancelled,
-		/// <summary>The store cannot sell now.</summary>
 		NotAvailable,
 		Failed,
 	}
@@ -52,7 +49,6 @@ namespace BravelandOnline.Core
 			Phase = IapPurchasePhase.Finished;
 		}
 
-		/// <summary>Ends the purchase's waiting popup, telling what went wrong if it did.</summary>
 		public void ConfigureLoadingPopup(LoadingPopup loading)
 		{
 			if (loading)

@@ -3,10 +3,7 @@ using RalteNex.GooglePlay.Billing;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// The store's offer of the game's products (Tables.IapProducts), asked for when made; IsLoaded once the store has
-	/// answered. Holders Retain and Release it.
-	/// </summary>
+	/// <summary>The store's offer of the game's products (Tables.IapProducts), asked for when made.</summary>
 	public class IapShowcase : IRefCountObject
 	{
 		private int _refCount = 1;
@@ -15,7 +12,6 @@ namespace BravelandOnline.Core
 
 		public bool IsSuccessful { get; private set; }
 
-		/// <summary>Whether the device may pay at all.</summary>
 		public bool IsAllowed { get; private set; }
 
 		public IapShowcaseProduct[] Products { get; private set; }

@@ -9,7 +9,6 @@ namespace BravelandOnline
 		public int BaseValue;
 		public int BonusValue;
 
-		/// <summary>True when the store offers it.</summary>
 		public bool IsAvailable;
 
 		public GooglePlayBillingProduct Product;

@@ -9,25 +9,18 @@ namespace BravelandOnline.Core
 {
 	public enum ParcelConsumedResultDisplayMode
 	{
-		/// <summary>Taken without showing anything.</summary>
 		Background,
 		Foreground,
-		/// <summary>Shown as what a purchase bought.</summary>
 		ForegroundPurchase,
 	}
 
-	/// <summary>
-	/// A parcel the server kept for the player (a purchase, a gift), once taken: what it gave, and the reward popup that
-	/// shows it. Kinds: diamonds, gold, creature (name, value), item (name, level), blessing (value seconds), resources
-	/// (name, value). A second copy of an owned item may be converted (CraftingRecipeItemTriggered), else it adds a level.
-	/// </summary>
+	/// <summary>A parcel the server kept for the player (a purchase, a gift), once taken.</summary>
 	public class ParcelConsumedResult
 	{
 		private const string BlessingClip = "Prefabs/Offers/BlessingClip";
 
 		public int id { get; private set; }
 
-		/// <summary>The store's order that paid for it, if any.</summary>
 		public string orderId { get; private set; }
 
 		public string type { get; private set; }
@@ -50,8 +43,6 @@ namespace BravelandOnline.Core
 			level = parcel.Int("level", 1);
 		}
 
-		/// <summary>Asks the server for the player's parcels, takes those not taken yet into results, and saves; offers
-		/// gets the ids of the offers the player has. The answer's "vars" update the cache's.</summary>
 		public static IEnumerator Receive(bool openingCity, List<ParcelConsumedResult> results, List<int> offers = null)
 		{
 			using (var r = Remote.current.GetParcels(openingCity))
@@ -87,7 +78,6 @@ namespace BravelandOnline.Core
 				yield return null;
 		}
 
-		/// <summary>Takes the parcels the server kept for the player and shows them one after another.</summary>
 		public static IEnumerator ReceiveAndShow(bool openingCity)
 		{
 			var results = new List<ParcelConsumedResult>();
@@ -102,7 +92,6 @@ namespace BravelandOnline.Core
 			}
 		}
 
-		/// <summary>Gives the player the parcel; null when it was taken before.</summary>
 		public static ParcelConsumedResult Consume(JValue parcel)
 		{
 			if (!Player.current.ConsumeParcel(parcel.Int("id")))
@@ -145,7 +134,6 @@ namespace BravelandOnline.Core
 			player.LogAction("parcel", new JObject { { "id", id }, { "type", type }, { "value", value }, { "name", name } });
 		}
 
-		/// <summary>Shows the reward and waits until the player closes it; a duplicate item offers its conversion.</summary>
 		public IEnumerator Display(ParcelConsumedResultDisplayMode mode)
 		{
 			if (mode == ParcelConsumedResultDisplayMode.Background)

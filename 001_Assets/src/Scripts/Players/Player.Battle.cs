@@ -5,8 +5,7 @@ using UnityEngine;
 namespace BravelandOnline.Core
 {
 	/// <summary>
-	/// The player in battle: the hero (runes, spells) that leads the user's side, and what battles bring: gold,
-	/// experience, item resources and the creatures already met.
+	/// The player in battle: the hero (runes, spells) and what battles bring (gold, experience, item resources).
 	/// </summary>
 	public partial class Player : IPlayerProvider
 	{
@@ -74,6 +73,8 @@ namespace BravelandOnline.Core
 		public void AddGold(int value)
 		{
 			gold = Mathf.Max(0, gold + value);
+			if (value > 0)
+				tasks.Report(TaskKind.EarnGold, value);
 		}
 
 		public void AddXP(int value)
@@ -177,20 +178,23 @@ namespace BravelandOnline.Core
 				preset[slot] = creature.className;
 		}
 
-		/// <summary>The unit picked in the slot of the current preset, with its morale in the picked army.</summary>
-		public PlayerUnitData GetPickedUnit(int slot, out int morale)
+		/// <summary>The unit picked in the slot of the preset (negative: the current one), with its morale in that army.</summary>
+		public PlayerUnitData GetPickedUnit(int slot, out int morale, int preset = -1)
 		{
+			if (preset < 0)
+				preset = currentPreset;
+
 			var army = new List<CreatureMetadata>(PresetSlots);
 			for (int i = 0; i < PresetSlots; i++)
 			{
-				var unit = GetPickedUnit(i);
+				var unit = GetPickedUnit(i, preset);
 				army.Add(unit != null ? CreatureMetadata.Find(unit.name) : null);
 			}
 
 			var moraleValues = new int[PresetSlots];
 			CreatureMetadata.CalculateMorale(faction, army, (i, set) => ((List<CreatureMetadata>)set)[i], moraleValues);
 			morale = moraleValues[slot];
-			return GetPickedUnit(slot);
+			return GetPickedUnit(slot, preset);
 		}
 
 		/// <summary>Notes the battle's outcome for the server and saves the game with its rewards.</summary>
@@ -206,6 +210,8 @@ namespace BravelandOnline.Core
 				{ "gold", BravelandOnline.BattleResult.gold },
 				{ "xp", BravelandOnline.BattleResult.xp },
 			});
+			if (BravelandOnline.BattleResult.win)
+				tasks.Report(TaskKind.WinBattles, 1);
 			Save(false);
 		}
 	}

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using LitJson;
 using RalteNex;
 
@@ -9,13 +8,10 @@ namespace BravelandOnline.Core
 	{
 		public PlayerPendingDuel pendingDuel { get; set; }
 
-		/// <summary>Something the player must not lose changed; writing the save clears it.</summary>
 		public bool shouldSave { get; set; }
 
-		/// <summary>Fires when the units picked in the presets change (the army popups listen).</summary>
 		public readonly Event<Player> onUnitsPickedChanged = new Event<Player>();
 
-		/// <summary>The last duel's mana did not add up (PvpBattleConfiguration's check).</summary>
 		public bool isCheatMana { get; set; }
 
 		partial void ResetDuels()
@@ -40,26 +36,6 @@ namespace BravelandOnline.Core
 			duelSettings.ReadJson(json);
 		}
 
-		/// <summary>The unit picked in the slot of the preset (the current one when preset is negative), with its morale in that army.</summary>
-		public PlayerUnitData GetPickedUnit(int slot, out int morale, int preset)
-		{
-			if (preset < 0)
-				preset = currentPreset;
-
-			var army = new List<CreatureMetadata>(PresetSlots);
-			for (int i = 0; i < PresetSlots; i++)
-			{
-				var unit = GetPickedUnit(i, preset);
-				army.Add(unit != null ? CreatureMetadata.Find(unit.name) : null);
-			}
-
-			var moraleValues = new int[PresetSlots];
-			CreatureMetadata.CalculateMorale(faction, army, (i, set) => ((List<CreatureMetadata>)set)[i], moraleValues);
-			morale = moraleValues[slot];
-			return GetPickedUnit(slot, preset);
-		}
-
-		/// <summary>The values of Tables.PlayerAttributes for a duel's side, by its hero's level.</summary>
 		public static void CalculateAttributesValues(DuelsEnemy player, int[] values)
 		{
 			for (int i = 0; i < Tables.PlayerAttributes.Length && i < values.Length; i++)

@@ -10,7 +10,6 @@ namespace BravelandOnline.Core
 		/// <summary>The map's saved state: "nodes" (each node's state and its events'), the hero's node, "difficulty".</summary>
 		public JObject worldMapData { get; private set; }
 
-		/// <summary>Story flags and values that map events set and map scripts read.</summary>
 		public JObject variables { get; private set; }
 
 		/// <summary>How many times the map has offered to top up the army after a lost battle.</summary>
@@ -22,7 +21,6 @@ namespace BravelandOnline.Core
 
 		private PlayerFaction _currentFaction;
 
-		/// <summary>The faction the player plays for; null while none is chosen.</summary>
 		public PlayerFaction currentFaction
 		{
 			get
@@ -61,7 +59,6 @@ namespace BravelandOnline.Core
 			totalNodeChecks = json.Int("totalNodeChecks");
 		}
 
-		/// <summary>How many levels the player's experience has earned beyond the level reached.</summary>
 		public int ShouldLevelUp()
 		{
 			int levels = 0;
@@ -70,7 +67,6 @@ namespace BravelandOnline.Core
 			return levels;
 		}
 
-		/// <summary>Takes the next level that the experience has earned.</summary>
 		public void LevelUp()
 		{
 			if (ShouldLevelUp() <= 0)
@@ -79,7 +75,6 @@ namespace BravelandOnline.Core
 			LogAction("level.up", new JObject { { "level", level } });
 		}
 
-		/// <summary>An attribute's value for a hero of the level.</summary>
 		public static int GetAttributeValue(PlayerAttribute attribute, int level)
 		{
 			var info = Tables.PlayerAttributeInfos[System.Array.IndexOf(Tables.PlayerAttributes, attribute)];
@@ -91,7 +86,6 @@ namespace BravelandOnline.Core
 			return GetAttributeValue(attribute, level);
 		}
 
-		/// <summary>The leadership the hero has over creatures of the profession.</summary>
 		public int GetLeadership(CreatureProfession profession)
 		{
 			return GetAttributeValue(CreatureMetadata.LeadershipAttributes[(int)profession]);

@@ -7,11 +7,7 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// The player's metagame: diamonds, daily tasks, the blessing, the chests, the saved random values and the exchange
-	/// operations the server has not yet confirmed. The host steps the timers each frame, and a loaded game catches up
-	/// with the time that passed since it was saved.
-	/// </summary>
+	/// <summary>The player's metagame.</summary>
 	public partial class Player
 	{
 		public const int StartDiamonds = 50;
@@ -39,13 +35,10 @@ namespace BravelandOnline.Core
 
 		public ChestDuels chestDuels { get; private set; }
 
-		/// <summary>Each frame, with the seconds that passed.</summary>
 		public readonly Event<float> onStep = new Event<float>();
 
-		/// <summary>Each exchange operation the player takes, once applied.</summary>
 		public readonly Event<ExchangeOperation> onExchangeOperation = new Event<ExchangeOperation>();
 
-		/// <summary>Runs the coroutines of the player's operations; it lives as long as the application.</summary>
 		public MonoBehaviour hostBehaviour
 		{
 			get
@@ -75,7 +68,6 @@ namespace BravelandOnline.Core
 			get { return new Chest[] { chestNormal, chestPremium, chestPremiumSmall, chestFree, chestDuels }; }
 		}
 
-		/// <summary>The exchange operations applied and not yet confirmed by a save.</summary>
 		public int pendingExchangeOperations
 		{
 			get { return _exchangeOperations.Count; }
@@ -169,7 +161,6 @@ namespace BravelandOnline.Core
 			onStep.Fire(dt);
 		}
 
-		/// <summary>The player's faction when creatures of that faction are the player's to have (neutral ones are); else null.</summary>
 		public PlayerFaction GetFaction(CreatureFaction creatureFaction)
 		{
 			var own = currentFaction;
@@ -182,7 +173,6 @@ namespace BravelandOnline.Core
 			LogAction("diamonds", new JObject { { "value", amount }, { "category", category }, { "item", item } });
 		}
 
-		/// <summary>Takes the diamonds if the player has that many.</summary>
 		public bool SpendDiamonds(int amount, string category, string item = null)
 		{
 			if (amount < 0 || amount > diamonds)
@@ -198,7 +188,6 @@ namespace BravelandOnline.Core
 			return cost.value <= (cost.currency == GameCurrency.Diamonds ? diamonds : gold);
 		}
 
-		/// <summary>Takes the price if the player can pay it.</summary>
 		public bool Spend(GameCost cost, string category, string item)
 		{
 			if (cost.value < 0 || !Check(cost))
@@ -210,7 +199,6 @@ namespace BravelandOnline.Core
 			return true;
 		}
 
-		/// <summary>A value in [0, 1) from the purpose's saved random stream.</summary>
 		public float GetRandomValue(int purpose)
 		{
 			uint x;
@@ -223,7 +211,6 @@ namespace BravelandOnline.Core
 			return (x >> 8) / 16777216f;
 		}
 
-		/// <summary>An integer in [min, max) from the purpose's saved random stream; min when the range is empty.</summary>
 		public int GetRandomValue(int purpose, int min, int max)
 		{
 			return max <= min ? min : Mathf.Min(max - 1, min + (int)(GetRandomValue(purpose) * (max - min)));
@@ -234,7 +221,6 @@ namespace BravelandOnline.Core
 			return GetRandomValue((int)purpose, min, max);
 		}
 
-		/// <summary>Applies an operation the server reserved and keeps it until a save confirms it.</summary>
 		public void AddExchangeOperation(ExchangeOperation operation)
 		{
 			operation.Apply();
@@ -244,7 +230,6 @@ namespace BravelandOnline.Core
 			onExchangeOperation.Fire(operation);
 		}
 
-		/// <summary>Notes a parcel taken; false if it was taken before.</summary>
 		public bool ConsumeParcel(int id)
 		{
 			if (_consumedParcels.Contains(id))
@@ -253,7 +238,6 @@ namespace BravelandOnline.Core
 			return true;
 		}
 
-		/// <summary>The parcels taken that the server has not yet dropped, for the next save.</summary>
 		public JArray ConsumedParcelsJson()
 		{
 			var array = new JArray(_consumedParcels.Count);

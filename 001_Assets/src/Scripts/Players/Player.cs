@@ -3,24 +3,17 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using LitJson;
-using RalteNex;
 using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// The player: the game state that is saved (faction, level), the device cache (account, tokens), whether the
-	/// player is online, and the operations that start, load, log in, log out and save a game.
-	/// </summary>
+	/// <summary>The player's saved game and device cache, and the operations that start, load, log in and save a game.</summary>
 	public partial class Player : GlobalSingleton<Player>
 	{
-		/// <summary>The version of the save data this client writes; newer data needs a newer client.</summary>
 		public const int DataVersion = 1;
 
-		/// <summary>Units a preset can hold.</summary>
 		public const int PresetSlots = 5;
 
-		/// <summary>Presets the player can keep.</summary>
 		public const int PresetCount = 10;
 
 		private readonly StringBuilder _log = new StringBuilder();
@@ -50,10 +43,8 @@ namespace BravelandOnline.Core
 
 		public DateTime lastTimeSaveUtc { get; private set; }
 
-		/// <summary>The creatures the player has.</summary>
 		public List<PlayerUnitData> unitsAvailable { get; private set; }
 
-		/// <summary>For each preset, the names of the units picked in its slots.</summary>
 		private string[][] _presets;
 
 		public int currentPreset { get; set; }
@@ -107,7 +98,6 @@ namespace BravelandOnline.Core
 			return name == null ? null : GetAvaliableUnit(name);
 		}
 
-		/// <summary>Starts a new game of the faction, on this device only until the server knows it.</summary>
 		public IEnumerator StartNewGame(CreatureFaction faction)
 		{
 			Reset();
@@ -125,13 +115,11 @@ namespace BravelandOnline.Core
 			yield break;
 		}
 
-		/// <summary>Continues the local save; online when the server accepted its session.</summary>
 		public IPlayerLoginOperation Login(ISaveManagerLoadResult saveData, RemoteRequest request)
 		{
 			return new LoginOperation(LoginSaved(saveData, request));
 		}
 
-		/// <summary>Takes the game the server signed the player in to.</summary>
 		public IPlayerLoginOperation Login(RemoteRequestAuth request)
 		{
 			return new LoginOperation(LoginRemote(request));
@@ -190,7 +178,6 @@ namespace BravelandOnline.Core
 			yield return PlayerLoginResult.Success;
 		}
 
-		/// <summary>Ends the session; with SaveDelete the local save is removed too.</summary>
 		public IEnumerator Logout(RemoveMode mode)
 		{
 			Remote.current.ClearRemoteSession();
@@ -200,7 +187,6 @@ namespace BravelandOnline.Core
 			yield break;
 		}
 
-		/// <summary>Drops the game in memory, as when the game is started again.</summary>
 		public IEnumerator Restart()
 		{
 			isLoaded = false;
@@ -238,7 +224,6 @@ namespace BravelandOnline.Core
 				{ "units", units },
 				{ "presets", presets },
 				{ "currentPreset", currentPreset },
-				{ "pvpTrimLeadership", duelSettings.pvpTrimLeadership },
 			};
 			WriteBattle(data); WriteDuels(data); WriteMap(data); WriteMeta(data); WritePlatform(data); WriteEffects(data);
 			return data;
@@ -261,11 +246,9 @@ namespace BravelandOnline.Core
 					_presets[i][j] = slots[j] == null ? null : slots[j].String();
 			}
 			currentPreset = Mathf.Clamp(json.Int("currentPreset"), 0, PresetCount - 1);
-			duelSettings.pvpTrimLeadership = json.Bool("pvpTrimLeadership");
 			ReadBattle(json); ReadDuels(json); ReadMap(json); ReadMeta(json); ReadPlatform(json); ReadEffects(json);
 		}
 
-		/// <summary>Notes something the player did, for the server's log.</summary>
 		public void LogAction(string action, JObject data)
 		{
 			var entry = new JObject { { "a", action }, { "t", DateTime.UtcNow } };
@@ -274,7 +257,6 @@ namespace BravelandOnline.Core
 			_log.Append(entry.ToJson()).Append('\n');
 		}
 
-		/// <summary>The log so far; the cookie lets LogDumpClear drop just this part once the server has it.</summary>
 		public string LogDump(out int cookie)
 		{
 			cookie = ++_logCookie;

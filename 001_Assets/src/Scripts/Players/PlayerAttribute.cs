@@ -1,6 +1,6 @@
 namespace BravelandOnline.Core
 {
-	/// <summary>The hero's attributes that grow with the level: the leadership over the whole army and over each profession.</summary>
+	/// <summary>The hero's attributes that grow with the level.</summary>
 	public enum PlayerAttribute
 	{
 		LeadershipBase,

@@ -3,10 +3,7 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// What the device keeps about the player between sessions, apart from the game save: the account and its tokens,
-	/// and the install attribution.
-	/// </summary>
+	/// <summary>What the device keeps about the player between sessions, apart from the game save.</summary>
 	public class PlayerCache
 	{
 		public RegisterProviderType registerType;

@@ -41,7 +41,6 @@ namespace BravelandOnline.Core
 			};
 		}
 
-		/// <summary>Takes the values the JSON has; the others stay.</summary>
 		public void ReadJson(JValue json)
 		{
 			if (json == null)

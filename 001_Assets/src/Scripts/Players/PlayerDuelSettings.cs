@@ -7,13 +7,11 @@ namespace BravelandOnline.Core
 	/// <summary>The player's choices for duels, and the duels won today (each more brings less gold).</summary>
 	public class PlayerDuelSettings
 	{
-		/// <summary>Cut the armies of both sides to the same leadership.</summary>
 		public bool pvpTrimLeadership;
 
 		public int winsToday;
 		public DateTime winsDay;
 
-		/// <summary>A duel's gold by the wins before it today (Tables.DuelWinCountGoldFactors); a win counts.</summary>
 		public void ConfigurationBattleResult()
 		{
 			var today = DateTime.UtcNow.Date;
@@ -31,12 +29,14 @@ namespace BravelandOnline.Core
 
 		public void WriteJson(JObject data)
 		{
+			data["pvpTrimLeadership"] = pvpTrimLeadership;
 			data["duelWinsToday"] = winsToday;
 			data["duelWinsDay"] = winsDay;
 		}
 
 		public void ReadJson(JValue json)
 		{
+			pvpTrimLeadership = json.Bool("pvpTrimLeadership");
 			winsToday = json.Int("duelWinsToday");
 			winsDay = json.DateTimeUtc("duelWinsDay");
 		}

@@ -5,7 +5,6 @@ namespace BravelandOnline.Core
 	{
 		public readonly CreatureFaction faction;
 
-		/// <summary>The hero skin shown for the faction (Skin.Find).</summary>
 		public string currentSkinId;
 
 		public PlayerFaction(CreatureFaction faction)
@@ -14,7 +13,6 @@ namespace BravelandOnline.Core
 			currentSkinId = faction.ToString().ToLowerInvariant();
 		}
 
-		/// <summary>The faction's version of a sprite bundle: "&lt;name&gt;_&lt;Faction&gt;".</summary>
 		public PPSpriteBundle GetSpriteBundle(string name)
 		{
 			return PPSpriteBundle.Load(name + "_" + faction);

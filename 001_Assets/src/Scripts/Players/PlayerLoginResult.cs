@@ -5,7 +5,6 @@ namespace BravelandOnline.Core
 		Success,
 		UpdateRequired,
 		Failed,
-		/// <summary>The server wants the player to choose a name first.</summary>
 		Name,
 	}
 }

@@ -4,10 +4,7 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// The daily tasks: three slots, each with a task or waiting for a new one. A done task's reward empties its slot for
-	/// NewTaskSeconds (or until a new one is bought). A task may be changed for free once every ChangeSeconds.
-	/// </summary>
+	/// <summary>The daily tasks.</summary>
 	public class PlayerTasks
 	{
 		public const int Slots = 3;
@@ -17,10 +14,8 @@ namespace BravelandOnline.Core
 		private readonly TasksProgress[] _tasks = new TasksProgress[Slots];
 		private readonly float[] _secondsToTask = new float[Slots];
 
-		/// <summary>When changing a task becomes free again.</summary>
 		public readonly Event<Player> onAvailableUpdateTask = new Event<Player>();
 
-		/// <summary>When a task arrives, changes, goes or counts on.</summary>
 		public readonly Event<Player> onChangeTasks = new Event<Player>();
 
 		public float secondsToChange { get; private set; }
@@ -40,7 +35,6 @@ namespace BravelandOnline.Core
 			return index >= 0 && index < Slots && _tasks[index] == null ? _secondsToTask[index] : 0f;
 		}
 
-		/// <summary>Puts a new task in the empty slot at once; false if the slot has one.</summary>
 		public bool GetTask(int index)
 		{
 			if (index < 0 || index >= Slots || _tasks[index] != null)
@@ -51,7 +45,6 @@ namespace BravelandOnline.Core
 			return true;
 		}
 
-		/// <summary>Replaces the slot's unfinished task with one of another kind; a free change starts the wait for the next.</summary>
 		public bool ChangeTask(int index)
 		{
 			var task = GetProgress(index);
@@ -64,7 +57,6 @@ namespace BravelandOnline.Core
 			return true;
 		}
 
-		/// <summary>Empties the slot; a new task comes after NewTaskSeconds.</summary>
 		public void DeleteTask(int index)
 		{
 			if (GetProgress(index) == null)
@@ -74,7 +66,6 @@ namespace BravelandOnline.Core
 			onChangeTasks.Fire(Player.current);
 		}
 
-		/// <summary>Counts what the player did for the unfinished tasks of that kind.</summary>
 		public void Report(TaskKind kind, int amount)
 		{
 			bool changed = false;
@@ -127,7 +118,6 @@ namespace BravelandOnline.Core
 			return new JObject { { "slots", slots }, { "secondsToChange", secondsToChange } };
 		}
 
-		/// <summary>Reads the saved tasks; null gives a new game's three tasks.</summary>
 		public void ReadJson(JValue json)
 		{
 			var slots = json == null ? null : json.Array("slots");

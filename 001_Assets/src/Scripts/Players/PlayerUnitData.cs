@@ -12,7 +12,6 @@ namespace BravelandOnline.Core
 			this.amount = amount;
 		}
 
-		/// <summary>How many of them fight with the army's morale (a low morale leaves some behind).</summary>
 		public int GetAmount(int morale)
 		{
 			return CreatureMetadata.ApplyMoralePenalty(amount, morale);

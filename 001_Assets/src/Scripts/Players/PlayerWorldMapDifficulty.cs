@@ -2,10 +2,7 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// How hard the world map's fights are by their distance from the start: beforeFactor up to startNode, then from
-	/// startFactor at startNode to finishFactor at finishNode and beyond.
-	/// </summary>
+	/// <summary>How hard the world map's fights are between its start and finish nodes.</summary>
 	public class PlayerWorldMapDifficulty
 	{
 		public string startNode;

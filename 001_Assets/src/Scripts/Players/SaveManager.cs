@@ -6,10 +6,7 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// Keeps the game on the device (save.json: session, game data, save time, and whether the server has confirmed it)
-	/// and the player cache (cache.json), and sends saves to the server when the player is signed in.
-	/// </summary>
+	/// <summary>Keeps the game and the player cache on the device, and sends saves to the server.</summary>
 	public class SaveManager : GlobalSingleton<SaveManager>
 	{
 		private const string SaveFile = "save.json";
@@ -64,10 +61,8 @@ namespace BravelandOnline.Core
 			return result;
 		}
 
-		/// <summary>Called with each save request the server has answered.</summary>
 		public event Action<RemoteRequestSecure> OnStatusChanged;
 
-		/// <summary>Saves on the device, then on the server if signed in; with wait, completes when the server has answered.</summary>
 		public ISaveManagerSaveResult Save(Player player, bool wait = false)
 		{
 			var result = new SaveResult();

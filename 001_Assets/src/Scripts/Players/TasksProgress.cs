@@ -19,9 +19,7 @@ namespace BravelandOnline.Core
 		Diamonds,
 	}
 
-	/// <summary>
-	/// One daily task: a count to reach of one kind, at a level of 1 to 3 stars that sets the count and the reward.
-	/// </summary>
+	/// <summary>One daily task.</summary>
 	public class TasksProgress
 	{
 		private static readonly int[] TargetPerLevel = { 1, 20, 2, 500 };
@@ -90,7 +88,6 @@ namespace BravelandOnline.Core
 				: reward + " " + Localization.GetMessage("Common.Gold");
 		}
 
-		/// <summary>Gives the player the reward.</summary>
 		public void GetReward()
 		{
 			var player = Player.current;

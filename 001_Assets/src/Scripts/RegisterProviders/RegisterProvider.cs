@@ -1,15 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
-using BravelandOnline;
 using RalteNex;
 using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// A way to hold a game account. This base serves the device account (no registration): it signs in with the token
-	/// the server gave the new game. The e-mail, Facebook and VK providers derive from it.
-	/// </summary>
+	/// <summary>A way to hold a game account.</summary>
 	public class RegisterProvider
 	{
 		private static RegisterProvider[] s_providers;
@@ -71,7 +67,6 @@ namespace BravelandOnline.Core
 			return GetRegisterProvider((int)type);
 		}
 
-		/// <summary>The providers a player can register with: all but the device account.</summary>
 		public static int GetCountAvailableProvider()
 		{
 			Initialize();
@@ -115,7 +110,6 @@ namespace BravelandOnline.Core
 			isInitialized = true;
 		}
 
-		/// <summary>Signs the player in at start; the game goes on offline or to the lobby when it fails.</summary>
 		public virtual RegisterProviderOperation Login(MonoBehaviour host, string oldSession)
 		{
 			var result = new RegisterProviderOperation();
@@ -174,19 +168,16 @@ namespace BravelandOnline.Core
 			result.IsCompleted = true;
 		}
 
-		/// <summary>Binds the new game to the account; the device account needs nothing.</summary>
 		public virtual RegisterProviderOperation NewGame(MonoBehaviour mono)
 		{
 			return new RegisterProviderOperation { IsCompleted = true, IsSuccessful = true };
 		}
 
-		/// <summary>Signs in to the game held by an account (the lobby's sign-in); the device account has none.</summary>
 		public virtual RegisterProviderOperation Authenticate(MonoBehaviour mono, RegType type)
 		{
 			return new RegisterProviderOperation { IsCompleted = true };
 		}
 
-		/// <summary>Binds the current game to an account; the device account is no account to bind to.</summary>
 		public virtual RegisterProviderOperation Register(MonoBehaviour mono, RegType type)
 		{
 			return new RegisterProviderOperation { IsCompleted = true };
@@ -201,16 +192,11 @@ namespace BravelandOnline.Core
 			return new RegisterProviderOperation { IsCompleted = true, IsSuccessful = true };
 		}
 
-		/// <summary>Continues the game of the signed-in account; the device account signs in with its token.</summary>
 		public virtual RegisterProviderOperation ContinueGame(MonoBehaviour mono)
 		{
 			return Login(mono, Remote.current.remoteSessionToken);
 		}
 
-		/// <summary>
-		/// The settings popup's profile button: the device account offers the providers to register with; an account
-		/// opens its settings, or goes where the player may take another account.
-		/// </summary>
 		public virtual void ConfigureButton(PPButtonBase b, PPTextMesh register, PPTextMesh profile, PPSprite icon, Popup popup)
 		{
 			b.Tap = button =>
@@ -232,7 +218,6 @@ namespace BravelandOnline.Core
 			};
 		}
 
-		/// <summary>Opens the chooser of providers; the chosen one registers the game (the server's answer tells the player).</summary>
 		protected virtual void WantToRegister()
 		{
 			var chooser = (SelectRegTypePopup)Popup.Spawn(Resources.Load<SelectRegTypePopup>("Popups/SelectRegTypePopup"));
@@ -245,7 +230,6 @@ namespace BravelandOnline.Core
 			return new RegisterProviderOperation { IsCompleted = true, IsSuccessful = true };
 		}
 
-		/// <summary>The friends to invite; an account without friends has none to give.</summary>
 		public virtual RegisterProviderOperationFriends GetInvitees()
 		{
 			return new RegisterProviderOperationFriends { IsCompleted = true, data = new FriendData[0] };
@@ -270,7 +254,6 @@ namespace BravelandOnline.Core
 			return null;
 		}
 
-		/// <summary>Tells why a sign-in the server refused failed.</summary>
 		protected static void ProcessError(RemoteRequestAuth r)
 		{
 			var code = r.error.code;

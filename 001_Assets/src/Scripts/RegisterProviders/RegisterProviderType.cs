@@ -8,7 +8,6 @@ namespace BravelandOnline.Core
 		VK = 2,
 		FB = 3,
 
-		/// <summary>The device account, which holds purchases until the player registers.</summary>
 		TemporaryPremium = None,
 	}
 }

@@ -5,12 +5,9 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// The client's build facts and what the server's configuration answer says about it.
-	/// </summary>
+	/// <summary>The client's build facts and what the server's configuration answer says about it.</summary>
 	public static class GameConfig
 	{
-		/// <summary>The server API version this client speaks.</summary>
 		public const int CLIENT_API_VERSION = 7;
 
 		private const string InstallationIdKey = "InstallationId";
@@ -37,7 +34,6 @@ namespace BravelandOnline.Core
 
 		public static int serverMinClientVersion { get; private set; }
 
-		/// <summary>The server this build talks to (errors are logged apart for each).</summary>
 		public static int serverId
 		{
 			get { return server.serverId; }
@@ -52,7 +48,6 @@ namespace BravelandOnline.Core
 			get { return PlatformUtilities.GetAppId(); }
 		}
 
-		/// <summary>The build number: major * 10000 + minor * 100 + patch of the version.</summary>
 		public static int clientVersion
 		{
 			get
@@ -86,7 +81,6 @@ namespace BravelandOnline.Core
 			}
 		}
 
-		/// <summary>When the game was installed: when its installation id was made.</summary>
 		public static DateTime installationTimeUtc
 		{
 			get
@@ -98,7 +92,6 @@ namespace BravelandOnline.Core
 			}
 		}
 
-		/// <summary>Google Play builds check the licence before a new game.</summary>
 		public static bool needCheckLicense
 		{
 			get { return PlatformUtilities.GetPlatform() == PlayerPlatform.Android; }
@@ -109,7 +102,6 @@ namespace BravelandOnline.Core
 			return "v" + PlatformUtilities.GetVersion();
 		}
 
-		/// <summary>Takes the server's configuration answer.</summary>
 		public static void Load(JObject config)
 		{
 			var versions = config.Array("apiVersions");
@@ -121,7 +113,6 @@ namespace BravelandOnline.Core
 			minPasswordLength = config.Int("minPasswordLength", DefaultMinPasswordLength);
 		}
 
-		/// <summary>Forgets the server's answer, before the configuration is asked for again.</summary>
 		public static void Restart()
 		{
 			_serverApiVersions = new int[0];

@@ -2,10 +2,7 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// Where the game server is: the API servers to try in order, the server's id, the social networks' app ids and the
-	/// install tracking's project (Resources/Configuration/GameServer).
-	/// </summary>
+	/// <summary>Where the game server is.</summary>
 	public class GameServerConfiguration : ScriptableObject
 	{
 		public string[] apiServers;
@@ -15,7 +12,6 @@ namespace BravelandOnline.Core
 		public string trackProject;
 		public string trackSecret;
 
-		/// <summary>The tracking endpoint of each API server, in the same order.</summary>
 		public string[] GetTrackServers()
 		{
 			var servers = new string[apiServers != null ? apiServers.Length : 0];

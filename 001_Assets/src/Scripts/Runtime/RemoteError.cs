@@ -2,9 +2,7 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// Why a request to the game server failed: a code (see the Remote.Error* constants) and what the server added.
-	/// </summary>
+	/// <summary>Why a request to the game server failed.</summary>
 	public class RemoteError
 	{
 		public string code { get; private set; }
@@ -17,9 +15,6 @@ namespace BravelandOnline.Core
 			this.extra = extra ?? new JObject();
 		}
 
-		/// <summary>
-		/// True when the server could not be reached or could not answer, so the game may go on offline.
-		/// </summary>
 		public bool CheckOffline()
 		{
 			return code == Remote.ErrorHttpTimeout || code == Remote.ErrorHttp || code == Remote.ErrorInvalidResponse

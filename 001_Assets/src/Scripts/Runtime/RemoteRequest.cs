@@ -5,11 +5,7 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// A call of one action of the game server: the form is posted to the first server of the list and, when a server
-	/// cannot be reached in time (15 s for the first, 10 s for the others), to the next one. Reading status moves the
-	/// request on; the answer is a JSON object, or {"error": code, "extra": {...}} when the server refuses.
-	/// </summary>
+	/// <summary>A call of one action of the game server.</summary>
 	public class RemoteRequest : IDisposable
 	{
 		private readonly string[] _hosts;
@@ -137,9 +133,6 @@ namespace BravelandOnline.Core
 				callback(this);
 		}
 
-		/// <summary>
-		/// Called once, when the answer (or the failure) is known, before the completion callbacks.
-		/// </summary>
 		protected virtual void DoComplete()
 		{
 		}

@@ -2,10 +2,7 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// A request that signs the player in (a new game, or authentication by token, Facebook, VK or e-mail):
-	/// the session the server answers with becomes the session of the following secure requests.
-	/// </summary>
+	/// <summary>A request that signs the player in; the session it answers with is used by the following requests.</summary>
 	public class RemoteRequestAuth : RemoteRequest
 	{
 		public RemoteRequestAuth(string[] hosts, string action, WWWForm form) : base(hosts, action, form)

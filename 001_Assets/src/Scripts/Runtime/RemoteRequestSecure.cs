@@ -2,9 +2,7 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// A request made within the player's session; with fullStatus the server answers with the player's whole status.
-	/// </summary>
+	/// <summary>A request made within the player's session.</summary>
 	public class RemoteRequestSecure : RemoteRequest
 	{
 		public string sessionToken { get; private set; }
@@ -18,7 +16,6 @@ namespace BravelandOnline.Core
 				this.form.AddField("fullStatus", string.Empty);
 		}
 
-		/// <summary>An answer that names the account the game is now registered to (a registration) tells the player.</summary>
 		protected override void DoComplete()
 		{
 			if (status == RemoteRequestStatus.Success && result.Value("registerType") != null)

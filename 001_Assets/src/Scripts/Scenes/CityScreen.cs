@@ -4,10 +4,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>
-    /// The city, the game's main screen: the top bars, the city men, and the ways out of it (the world map, the duels,
-    /// the shops, the clans). isStartGame is set when it opens right after the game started.
-    /// </summary>
+    /// <summary>The city, the game's main screen, with a button for each place.</summary>
     public class CityScreen : MetagameScreen
     {
         public static bool isStartGame;

@@ -3,10 +3,7 @@ using BravelandOnline.Core;
 
 namespace BravelandOnline
 {
-    /// <summary>
-    /// The screen a scene shows; current is the one shown. While a popup is over it and it is waiting for the player
-    /// (CheckIdle), its controls are locked; they are unlocked when the last popup closes.
-    /// </summary>
+    /// <summary>The screen a scene shows; its controls are locked while a popup is over it.</summary>
     public class GameScreen : SingletonBehaviour<GameScreen>
     {
         private bool _lockedByPopups;

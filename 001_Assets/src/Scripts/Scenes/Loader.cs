@@ -2,10 +2,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-/// <summary>
-/// The loading screen between scenes: LoadLevel darkens the screen and then loads the scene; the new scene's screen
-/// takes it with FinishLoading and hides it once its content is ready.
-/// </summary>
+/// <summary>The loading screen between scenes: LoadLevel shows it, the new scene hides it once ready.</summary>
 public class Loader : MonoBehaviour
 {
     private static Loader s_current;
@@ -18,7 +15,6 @@ public class Loader : MonoBehaviour
         loader.StartCoroutine(loader.Load(sceneName));
     }
 
-    /// <summary>The loading screen of the scene that is starting (shown at once if none is up).</summary>
     public static Loader FinishLoading()
     {
         return s_current ? s_current : Show(true);

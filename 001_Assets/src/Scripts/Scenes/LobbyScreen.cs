@@ -6,11 +6,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>
-    /// The lobby: where a player without a game starts a new one, a returning player signs in with an account (one
-    /// button for each available provider, its Index the provider's id), or a player whose sign-in failed sees why
-    /// (LobbyScreen.error, set before the lobby is loaded).
-    /// </summary>
+    /// <summary>The lobby: a new game, the sign-in with an account, or why the last sign-in failed.</summary>
     public class LobbyScreen : SingletonBehaviour<LobbyScreen>
     {
         public static string error;

@@ -10,7 +10,6 @@ namespace BravelandOnline
             get { return GameScreen.current as MetagameScreen; }
         }
 
-        /// <summary>Saves the game; result is null when the player is offline and there is no server to save to.</summary>
         public void Save(out ISaveManagerSaveResult result, bool wait)
         {
             if (!player.isOnline)

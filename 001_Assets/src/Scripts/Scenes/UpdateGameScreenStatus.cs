@@ -1,6 +1,6 @@
 namespace BravelandOnline
 {
-    /// <summary>Why the update screen is shown: an update is available (the client is too old), or the game can't go on.</summary>
+    /// <summary>Why the update screen is shown.</summary>
     public enum UpdateGameScreenStatus
     {
         UpdateAvailable = 0,

@@ -4,11 +4,7 @@ namespace BravelandOnline.Core
 {
 	public static partial class Tables
 	{
-		/// <summary>
-		/// The turn timer of a duel, in seconds: the first turn's time, then at each turn what is left plus the increment,
-		/// kept between the minimum and the maximum (of the early rounds, of the late ones from LateRound on, or of the
-		/// armageddon; a zero limit falls back to the early one).
-		/// </summary>
+		/// <summary>The turn timer of a duel, in seconds.</summary>
 		public struct TurnTimeData
 		{
 			public int Initial;
@@ -42,7 +38,6 @@ namespace BravelandOnline.Core
 		/// <summary>The gold factor of a duel by the duels already won today (the last one holds for more).</summary>
 		public static readonly float[] DuelWinCountGoldFactors = { 1f, 1f, 1f, 1f, 1f, 0.75f, 0.5f, 0.25f };
 
-		/// <summary>A duel league: from its rating on, duels are fought on its arena, and its duel chest holds gold and diamonds in these ranges.</summary>
 		public class DuelLeague
 		{
 			public string Id;
@@ -68,7 +63,6 @@ namespace BravelandOnline.Core
 			new DuelLeague { Id = "Diamond", Rating = 1600, Arena = "arena", GoldMin = 900, GoldMax = 1500, DiamondsMin = 9, DiamondsMax = 15 },
 		};
 
-		/// <summary>The index of the highest league whose rating the given rating reaches.</summary>
 		public static int GetPlayerLeague(int rating)
 		{
 			var league = 0;

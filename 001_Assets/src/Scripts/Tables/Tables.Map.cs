@@ -5,7 +5,6 @@ namespace BravelandOnline.Core
 	/// <summary>The world map's fixed data, and the hero's attributes by level.</summary>
 	public static partial class Tables
 	{
-		/// <summary>Music played on the world map (resource paths).</summary>
 		public static readonly string[] WorldMapMusic = { "Music/map_day", "Music/map_evening" };
 
 		/// <summary>Hero skins whose walk clip plays faster or slower on the map: the clip's speed factor.</summary>
@@ -20,7 +19,6 @@ namespace BravelandOnline.Core
 			public int perLevel;
 		}
 
-		/// <summary>The hero's attributes, in the order of their values (Player.CalculateAttributesValues).</summary>
 		public static readonly PlayerAttribute[] PlayerAttributes =
 		{
 			PlayerAttribute.LeadershipBase,
@@ -30,7 +28,6 @@ namespace BravelandOnline.Core
 			PlayerAttribute.LeadershipCavalry,
 		};
 
-		/// <summary>By PlayerAttributes: the value at level 1 and its growth each level.</summary>
 		public static readonly PlayerAttributeInfo[] PlayerAttributeInfos =
 		{
 			new PlayerAttributeInfo { start = 60, perLevel = 12 },

@@ -17,16 +17,12 @@ namespace BravelandOnline.Core
 	/// <summary>The metagame's fixed data: chests, duel cooldown prices, clans, amulets, number format.</summary>
 	public static partial class Tables
 	{
-		/// <summary>The resources a free chest may give (indexes into ItemResources).</summary>
 		public static readonly int[] AvailableChestFreeResources = { 0, 1 };
 
-		/// <summary>The resources a duels chest may give, by tier: common, rare, rarer, elite (indexes into ItemResources).</summary>
 		public static readonly int[][] AvailableChestDuelsResources = { new[] { 0, 1 }, new[] { 2 }, new[] { 3 }, new[] { 4 } };
 
-		/// <summary>Gold one diamond buys when gold is bought directly.</summary>
 		public const int GoldPerDiamond = 50;
 
-		/// <summary>The store's products: diamonds (with their bonus) and the creature offers' product.</summary>
 		public static readonly IapShowcaseProduct[] IapProducts =
 		{
 			new IapShowcaseProduct("diamonds_100", 100, 0),
@@ -36,10 +32,8 @@ namespace BravelandOnline.Core
 			new IapShowcaseProduct("offer_creature", 0, 0),
 		};
 
-		/// <summary>Minutes of duel cooldown one diamond skips.</summary>
 		public const int DuelCooldownMinutesPerDiamond = 2;
 
-		/// <summary>The colours of the clan roles' names, by ClanRole.</summary>
 		public static readonly Color[] ClansColorRole =
 		{
 			new Color32(200, 200, 200, 255),
@@ -50,16 +44,13 @@ namespace BravelandOnline.Core
 
 		public static readonly AmuletKind[] allAmuletKind = (AmuletKind[])System.Enum.GetValues(typeof(AmuletKind));
 
-		/// <summary>Numbers as the game shows them: thousands apart by a space.</summary>
 		public static readonly NumberFormatInfo NumberFormat = new NumberFormatInfo { NumberGroupSeparator = " ", NumberDecimalDigits = 0 };
 
-		/// <summary>Diamonds that skip a duel cooldown of that many minutes.</summary>
 		public static int GetTimerUnlockCostDuel(int minutes)
 		{
 			return Mathf.Max(1, Mathf.CeilToInt(minutes / (float)DuelCooldownMinutesPerDiamond));
 		}
 
-		/// <summary>A rare creature the player can have, for an elite or legend drop the server could not confirm.</summary>
 		public static CreatureMetadata GenerateOfflineCreature()
 		{
 			var player = Player.current;

@@ -1,5 +1,4 @@
 using System;
-using BravelandOnline.Core;
 using UnityEngine;
 
 namespace BravelandOnline.GUI
@@ -20,7 +19,6 @@ namespace BravelandOnline.GUI
 
 		public CreatureMetadata creature { get; private set; }
 
-		/// <summary>An empty slot.</summary>
 		public void Set()
 		{
 			Set(null);

@@ -6,7 +6,7 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-	/// <summary>An item's icon, level and effects at that level (only the first, with onlyBaseEffect). Fill the fields after spawning.</summary>
+	/// <summary>An item's icon, level and effects at that level.</summary>
 	public class ItemInfoPopup : Popup
 	{
 		public PPTextMesh titleLabel;

@@ -5,10 +5,7 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// The shop of chests: the player's five chests with their prices and timers; a tap opens one (or tells why not, or
-	/// offers the currency that is short) and shows what it gave.
-	/// </summary>
+	/// <summary>The shop of chests.</summary>
 	public class Shop2Popup : Popup
 	{
 		public PPButtonBase closeButton;
@@ -63,8 +60,6 @@ namespace BravelandOnline
 			StartCoroutine(Opening(opening));
 		}
 
-		/// <summary>Runs a chest's opening on the player's host, then shows what it gave (the results the opening yields,
-		/// or those of the exchange operation it took) and saves.</summary>
 		private IEnumerator Opening(IEnumerator opening)
 		{
 			var results = new List<ChestResult>();

@@ -71,15 +71,10 @@ public abstract class AnimationBase : MonoBehaviour, IAnimation, IRefCountObject
 		return result;
 	}
 
-	public AnimationBase Retain()
+	IRefCountObject IRefCountObject.Retain()
 	{
 		_refCount++;
 		return this;
-	}
-
-	IRefCountObject IRefCountObject.Retain()
-	{
-		return Retain();
 	}
 
 	public void Release()

@@ -53,8 +53,7 @@ public struct ActionTarget
 }
 
 /// <summary>
-/// What a creature or a hero does in a battle at a target tile: the targets it takes, and how it plays out
-/// (StartAction, PreAnimate, its animation up to the action event, TryApply at each action event, FinishAction).
+/// What a creature or a hero does in a battle at a target tile: the targets it takes, and how it plays out.
 /// </summary>
 public abstract class ActionBase : MonoBehaviour
 {

@@ -13,8 +13,7 @@ public enum ActionDamageFlags
 }
 
 /// <summary>
-/// The damage an action deals: a range of values for each creature of the attacking stack, its chance of a critical hit
-/// in percent, and whether physical or magical defense (or none) stands against it.
+/// The damage an action deals: a range of values for each creature of the attacking stack and its critical chance.
 /// </summary>
 [System.Serializable]
 public struct ActionDamage

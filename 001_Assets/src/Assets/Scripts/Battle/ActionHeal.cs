@@ -5,8 +5,7 @@ public enum CreatureStackHealing
 }
 
 /// <summary>
-/// Restores value hit points for each creature of the owner to a wounded stack: healing tops up its last creature,
-/// resurrection also brings back its fallen ones.
+/// Restores value hit points for each creature of the owner to a wounded stack, or resurrects its fallen ones.
 /// </summary>
 public class ActionHeal : LegacyCreatureAction
 {

@@ -2,8 +2,7 @@ using System.Collections.Generic;
 using RalteNex;
 
 /// <summary>
-/// A bolt that strikes its target with the first damage, then leaps to an enemy within radius hexes of it with the
-/// second, and from there to another one with the third. The leaps are passed to the animations as Extra1 and Extra2.
+/// A bolt that strikes its target, then leaps to an enemy within radius hexes of it, and from there to another one.
 /// </summary>
 public class ActionLightningBolt : LegacyCreatureAction
 {

@@ -1,6 +1,5 @@
 /// <summary>
-/// A melee attack: the owner walks next to the target, strikes it with its damage and effects, and the target may
-/// strike back.
+/// A melee attack: the owner walks next to the target and strikes it; the target may strike back.
 /// </summary>
 public class ActionMelee : LegacyCreatureAction
 {

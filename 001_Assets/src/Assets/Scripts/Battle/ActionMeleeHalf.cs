@@ -1,6 +1,5 @@
 /// <summary>
-/// A melee blow that takes half of the creatures of a stack (rounded up) whose leadership is at most leadershipFactor
-/// times the owner's.
+/// A melee blow that takes half of a stack whose leadership is at most leadershipFactor times the owner's.
 /// </summary>
 public class ActionMeleeHalf : ActionMelee
 {

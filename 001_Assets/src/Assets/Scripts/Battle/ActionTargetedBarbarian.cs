@@ -2,8 +2,7 @@ using System.Collections;
 using RalteNex;
 
 /// <summary>
-/// The owner charges in a straight line to the tile its targeting takes, then its blow goes on along that line through
-/// count tiles, each enemy there taking the damage divided by its place in the line.
+/// The owner charges in a straight line to the tile, and its blow carries on to the enemies of count tiles beyond.
 /// </summary>
 public class ActionTargetedBarbarian : TargetedCreatureAction
 {
@@ -29,12 +28,7 @@ public class ActionTargetedBarbarian : TargetedCreatureAction
 		int steps;
 		if (!stack || !ActionTargetingBarbarian.FindLine(stack.tile, target, out _direction, out steps))
 			yield break;
-		var move = MoveToTileState.Move(SingletonBehaviour<BattleScene>.current, stack, target, false);
-		while (move.MoveNext())
-			yield return move.Current;
-		if (stack.isDead)
-			yield break;
-		var logic = base.Logic(target);
+		var logic = MoveAndAct(target, false, target);
 		while (logic.MoveNext())
 			yield return logic.Current;
 	}

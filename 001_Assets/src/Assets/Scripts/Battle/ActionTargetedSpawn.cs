@@ -1,8 +1,7 @@
 using RalteNex;
 
 /// <summary>
-/// Brings spawnCount creatures of a kind onto the tile its targeting takes, on the owner's side; they act from the next
-/// round.
+/// Brings spawnCount creatures of a kind onto the tile its targeting takes, on the owner's side.
 /// </summary>
 public class ActionTargetedSpawn : TargetedCreatureAction
 {

@@ -50,10 +50,4 @@ public abstract class ActionTargeting : MonoBehaviour
 			};
 		}
 	}
-
-	/// <summary>Hexes between two tiles, whatever stands between them.</summary>
-	protected static int HexDistance(FieldTile a, FieldTile b)
-	{
-		return SingletonBehaviour<BattleScene>.current.GetDistance(a.index, b.index);
-	}
 }

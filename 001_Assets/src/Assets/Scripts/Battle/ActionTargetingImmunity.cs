@@ -1,6 +1,5 @@
 /// <summary>
-/// Takes creatures of the action's target type that the owner can reach within range hexes (range &lt; 0: anywhere),
-/// but those immune to it: a creature is immune when its attributes set the custom flag named by immunity.
+/// Takes creatures of the action's target type within range hexes but those whose custom flag immunity is set.
 /// </summary>
 public class ActionTargetingImmunity : ActionTargeting
 {
@@ -24,10 +23,6 @@ public class ActionTargetingImmunity : ActionTargeting
 
 	public override int GetDistanceToAct(FieldTile tile, out FieldTile from)
 	{
-		var stack = owner;
-		from = stack ? stack.tile : null;
-		if (range < 0)
-			return stack && tile ? 0 : -1;
-		return LegacyCreatureAction.GetWalkDistance(stack, tile, 0, range, out from);
+		return LegacyCreatureAction.GetWalkDistance(owner, tile, 0, range, out from);
 	}
 }

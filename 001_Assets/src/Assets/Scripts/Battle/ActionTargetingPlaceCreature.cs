@@ -2,8 +2,7 @@ using System.Collections.Generic;
 using RalteNex;
 
 /// <summary>
-/// Takes a free tile within range hexes of the owner (range &lt; 0: anywhere) where a creature can be put: the one the
-/// action spawns, or the owner itself.
+/// Takes a free tile within range hexes of the owner (range &lt; 0: anywhere) for the creature spawned, or the owner.
 /// </summary>
 public class ActionTargetingPlaceCreature : ActionTargeting
 {
@@ -16,7 +15,7 @@ public class ActionTargetingPlaceCreature : ActionTargeting
 			return ActionTargetCheckInfo.None;
 		var spawn = action as ActionTargetedSpawn;
 		var creature = spawn && spawn.creature ? spawn.creature : stack.creature;
-		if (!tile.IsFreeForCreature(creature) || (range >= 0 && HexDistance(stack.tile, tile) > range))
+		if (!tile.IsFreeForCreature(creature) || (range >= 0 && SingletonBehaviour<BattleScene>.current.GetDistance(stack.tile.index, tile.index) > range))
 			return ActionTargetCheckInfo.None;
 		return ActionTargetCheckInfo.Action;
 	}

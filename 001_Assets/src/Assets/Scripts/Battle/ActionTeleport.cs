@@ -1,5 +1,4 @@
 using RalteNex;
-using UnityEngine;
 
 /// <summary>
 /// Puts the owner on the tile its targeting takes, without walking, and springs what lies on that tile.
@@ -13,9 +12,6 @@ public class ActionTeleport : TargetedCreatureAction
 			return;
 		var scene = SingletonBehaviour<BattleScene>.current;
 		scene.field.AssignStackToTile(stack, target);
-		var position = target.transform.position;
-		position.z = scene.field.GetZForY(position.y);
-		stack.transform.position = position;
 		scene.AnimateTileActions(stack, animationSequence);
 	}
 }

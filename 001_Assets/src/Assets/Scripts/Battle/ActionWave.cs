@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using RalteNex;
 
 /// <summary>
-/// A blast at a tile: the creature there (of the target type) takes the damage and every enemy around it (every
-/// creature, with hitAllies) the splash, with the action's effects. With range 0 the owner walks to the tile and the
-/// blast goes off around it.
+/// A blast at a tile: the creature there takes the damage and the enemies around it the splash, with the effects.
 /// </summary>
 public class ActionWave : LegacyCreatureAction
 {

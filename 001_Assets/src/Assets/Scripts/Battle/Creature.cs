@@ -4,7 +4,6 @@ using UnityEngine;
 
 /// <summary>
 /// The visual creature of a stack: its base attributes and actions, where it looks and which animation it plays.
-/// It sits on the root of its kind's view beside the CreatureMetadata; in a battle it is a child of its stack.
 /// </summary>
 public abstract class Creature : MonoBehaviour
 {

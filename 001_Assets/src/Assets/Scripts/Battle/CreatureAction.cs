@@ -3,9 +3,7 @@ using RalteNex;
 using UnityEngine;
 
 /// <summary>
-/// An action of a creature: it waits out its cooldown over the stack's turns, has a number of charges in a battle
-/// (-1: no limit), is silenced with its owner when it is a special one, and walks the owner to where it can act on a
-/// target that is not next to it.
+/// An action of a creature, with its cooldown and charges (-1: no limit); the owner walks to where it can act.
 /// </summary>
 public abstract class CreatureAction : ActionBase
 {
@@ -14,8 +12,6 @@ public abstract class CreatureAction : ActionBase
 	public int cooldown;
 
 	public int charges = -1;
-
-	public bool endTurn = true;
 
 	private int _cooldownTurnsLeft;
 
@@ -45,7 +41,7 @@ public abstract class CreatureAction : ActionBase
 		_cooldownTurnsLeft = cooldown;
 		if (_chargesLeft > 0)
 			_chargesLeft--;
-		return endTurn;
+		return true;
 	}
 
 	public override bool IsAvailable()
@@ -89,17 +85,22 @@ public abstract class CreatureAction : ActionBase
 
 	public override IEnumerator Logic(FieldTile target)
 	{
-		var scene = SingletonBehaviour<BattleScene>.current;
 		var stack = owner;
 		FieldTile from;
 		if (stack && target && !IsNeighbour(stack.tile, target) && GetDistanceToAct(target, out from) > 0 && from && from != stack.tile)
-		{
-			var move = MoveToTileState.Move(scene, stack, from, true);
-			while (move.MoveNext())
-				yield return move.Current;
-			if (stack.isDead)
-				yield break;
-		}
+			return MoveAndAct(from, true, target);
+		return base.Logic(target);
+	}
+
+	/// <summary>Walks the owner to the tile, then acts on the target unless the owner died on the way.</summary>
+	protected IEnumerator MoveAndAct(FieldTile to, bool useActionPoints, FieldTile target)
+	{
+		var stack = owner;
+		var move = MoveToTileState.Move(SingletonBehaviour<BattleScene>.current, stack, to, useActionPoints);
+		while (move.MoveNext())
+			yield return move.Current;
+		if (stack.isDead)
+			yield break;
 		var logic = base.Logic(target);
 		while (logic.MoveNext())
 			yield return logic.Current;

@@ -1,6 +1,5 @@
 /// <summary>
-/// The effects an action puts on its target around its blow: decided before the damage, applied after it to a target
-/// that still lives.
+/// The effects an action puts on its target: decided before the blow, applied after it to a target that still lives.
 /// </summary>
 public static class CreatureActionExtensions
 {

@@ -5,7 +5,6 @@ using UnityEngine;
 
 /// <summary>
 /// The fighting values of one creature: the creature's own, or a stack's with its effects applied.
-/// Defenses are percents of damage taken away; the factors scale them and the damage dealt.
 /// </summary>
 [Serializable]
 public class CreatureAttributes

@@ -6,8 +6,7 @@ using RalteNex;
 using UnityEngine;
 
 /// <summary>
-/// The description of a creature kind, with the creature it makes. A kind's view is the resource Creatures/CLASSNAME,
-/// whose root holds this and the Creature.
+/// The description of a creature kind, with the creature it makes (the resource Creatures/CLASSNAME).
 /// </summary>
 public class CreatureMetadata : MonoBehaviour
 {
@@ -132,8 +131,7 @@ public class CreatureMetadata : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The morale of each creature of a set (from -4 to 4): the relations of its faction to the hero's (unless Unknown)
-	/// and to the factions of the others, summed.
+	/// The morale of each creature of a set (-4 to 4): the relations of its faction to the hero's and to the others'.
 	/// </summary>
 	public static void CalculateMorale(CreatureFaction heroFaction, object set, Func<int, object, CreatureMetadata> getter, int[] morale)
 	{

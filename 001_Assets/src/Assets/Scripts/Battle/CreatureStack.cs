@@ -5,8 +5,7 @@ using RalteNex;
 using UnityEngine;
 
 /// <summary>
-/// A stack of creatures of one kind fighting on the battle field: how many are left and the hit points of the top one,
-/// the effects on it, its turn, and the damage, healing and death it goes through. Its Creature is its child.
+/// A stack of creatures of one kind fighting on the battle field; its Creature is its child.
 /// </summary>
 public class CreatureStack : FieldObject, IBattleSceneActor
 {
@@ -450,9 +449,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 	}
 
 	/// <summary>
-	/// Takes the damage of an action done by count creatures of the source (the source may be gone, as for a burn):
-	/// rolled between the damage's bounds, with the effects of both sides, a critical hit and the defense.
-	/// Returns the hit points lost.
+	/// Takes the damage of an action of count creatures of the source (which may be gone); returns the hit points lost.
 	/// </summary>
 	public int TakeActionDamage(CreatureStack source, int count, ActionBase action, ActionDamage damage, float factor, AnimationSequence animationSequence)
 	{
@@ -542,8 +539,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 	}
 
 	/// <summary>
-	/// The damage an action of count creatures of the source would deal to the target, with the effects of both sides
-	/// (no critical hit): the least and the most.
+	/// The least and the most damage an action of count creatures of the source would deal the target (no critical hit).
 	/// </summary>
 	public static DamageData CalculateDamageDataWithEffects(CreatureStack target, CreatureStack source, int count, ActionBase action, DamageInput input)
 	{
@@ -605,8 +601,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 	}
 
 	/// <summary>
-	/// A per-creature damage for count creatures: times the input's and the source's damage factors, a critical hit's
-	/// factor, and less the target's defense of the damage's type (short of the piercing), at most MaxDefense percent.
+	/// The damage of count creatures with the damage factors and a critical hit, less the target's defense.
 	/// </summary>
 	private static int ComputeDamage(CreatureStack target, CreatureStack source, int count, int perCreature, DamageInput input, bool critical)
 	{
@@ -633,8 +628,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 	}
 
 	/// <summary>
-	/// Heals the top creature (Heal) or brings dead creatures of the stack back up to its start count (Resurrect),
-	/// a dead stack too. Returns the hit points given back.
+	/// Heals the top creature, or brings dead creatures back up to the start count; returns the hit points given back.
 	/// </summary>
 	public int TakeHealing(CreatureStack source, ActionBase action, int value, CreatureStackHealing mode, AnimationSequence animationSequence)
 	{
@@ -705,8 +699,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 	}
 
 	/// <summary>
-	/// The stack dies: its effects learn of it (and may ask for something after it, or forbid what comes after),
-	/// so do the effects of the others; it leaves its tile for the dead ones there and its army.
+	/// The stack dies: its effects and the others' learn of it; it leaves its tile for the dead ones there and its army.
 	/// </summary>
 	public void Die(AnimationSequence animationSequence, CreatureStack killer, ActionBase action, AfterDeathHandler afterDeath)
 	{
@@ -795,8 +788,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 	}
 
 	/// <summary>
-	/// The action the stack would strike back at an attacker with: its default action, when it can retaliate, once a
-	/// round (unless it always retaliates or checkConsumed is off), at the attacker's tile (or anywhere).
+	/// The action the stack would strike back at an attacker with: its default action, once a round.
 	/// </summary>
 	public CreatureAction CheckRetaliate(CreatureStack attacker, bool checkConsumed, bool anyDistance)
 	{

@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// What a stack shows at its creature's feet: the count, the health bar, the place in the initiative line, whether
-/// good or bad effects are on it, and the damage an attack would deal it.
+/// What a stack shows at its creature's feet: the count, the health bar, the order and the effects marks.
 /// </summary>
 public class CreatureStackIndication : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 /// <summary>
-/// The damage of one blow as the effects of both sides change it before it is rolled: its values, the factor on them,
-/// the critical chance and how much of the target's defense it pierces.
+/// The damage of one blow as the effects of both sides change it before it is rolled.
 /// </summary>
 public struct DamageInput
 {

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The battle field: a grid of hex tiles in rows, indexed so that Utilities.Directions are a tile's six neighbours
-/// (row y holds x = column + y / 2). Builds its tiles on awake and keeps which stack and objects stand on each.
+/// The battle field: a grid of hex tiles in rows (row y holds x = column + y / 2), built on awake.
 /// </summary>
 public class Field : SingletonBehaviour<Field>
 {

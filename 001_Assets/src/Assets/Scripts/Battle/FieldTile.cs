@@ -5,8 +5,7 @@ using BravelandOnline.Field;
 using UnityEngine;
 
 /// <summary>
-/// A tile of the battle field: the creature stack standing on it, the dead ones lying there, the objects placed on it;
-/// enumerating a tile gives its neighbours on the field.
+/// A tile of the battle field, with what stands and lies on it; enumerating a tile gives its neighbours.
 /// </summary>
 public class FieldTile : MonoBehaviour, IEnumerable<FieldTile>
 {

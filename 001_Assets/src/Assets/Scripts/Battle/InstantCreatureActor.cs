@@ -12,55 +12,25 @@ public class InstantCreatureActor : IBattleSceneActor
 
 	public CreatureStack stack { get; private set; }
 
-	public BattleSceneActorType type
-	{
-		get { return BattleSceneActorType.InstantCreature; }
-	}
+	public BattleSceneActorType type => BattleSceneActorType.InstantCreature;
 
-	public string name
-	{
-		get { return stack.name; }
-	}
+	public string name => stack.name;
 
-	public BattlePlayerBase player
-	{
-		get { return stack.player; }
-	}
+	public BattlePlayerBase player => stack.player;
 
-	public BattlePlayerBase startPlayer
-	{
-		get { return stack.startPlayer; }
-	}
+	public BattlePlayerBase startPlayer => stack.startPlayer;
 
-	public bool expired
-	{
-		get { return _finished || !stack || stack.isDead; }
-	}
+	public bool expired => _finished || !stack || stack.isDead;
 
-	public int initiative
-	{
-		get { return stack.initiative; }
-	}
+	public int initiative => stack.initiative;
 
-	public bool isWaitingOrder
-	{
-		get { return false; }
-	}
+	public bool isWaitingOrder => false;
 
-	public int speedOrder
-	{
-		get { return stack.speedOrder; }
-	}
+	public int speedOrder => stack.speedOrder;
 
-	public int powerOrder
-	{
-		get { return stack.powerOrder; }
-	}
+	public int powerOrder => stack.powerOrder;
 
-	public int randomOrder
-	{
-		get { return stack.randomOrder; }
-	}
+	public int randomOrder => stack.randomOrder;
 
 	public void StartTurn()
 	{

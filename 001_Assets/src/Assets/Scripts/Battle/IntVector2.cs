@@ -22,11 +22,6 @@ public struct IntVector2 : IEquatable<IntVector2>
 		return new IntVector2(a.x + b.x, a.y + b.y);
 	}
 
-	public static IntVector2 operator -(IntVector2 a, IntVector2 b)
-	{
-		return new IntVector2(a.x - b.x, a.y - b.y);
-	}
-
 	public static IntVector2 operator *(int k, IntVector2 a)
 	{
 		return new IntVector2(k * a.x, k * a.y);

@@ -5,10 +5,7 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-    /// <summary>
-    /// A dungeon battle started by a world-map event: the enemy of the dungeon's data (or the one saved for the event),
-    /// set out in the middle slots first; the node and event hear the outcome.
-    /// </summary>
+    /// <summary>A dungeon battle started by a world-map event, against the dungeon's enemy set out from the middle slot.</summary>
     public abstract class DungeonBattleConfiguration : BattleConfiguration
     {
         protected string _campaign;
@@ -71,8 +68,7 @@ namespace BravelandOnline
             return log;
         }
 
-        /// <summary>The slots of an army: the first unit in the middle slot, the next ones beside it, outwards.</summary>
-        public static Formation MakeFormation(List<BattleSlotConfiguration> army)
+        protected static Formation MakeFormation(List<BattleSlotConfiguration> army)
         {
             var slots = new int[BattlePlayerBase.SlotCount];
             for (int i = 0; i < slots.Length; i++)

@@ -2,10 +2,7 @@ using System.Collections;
 using RalteNex;
 using UnityEngine;
 
-/// <summary>
-/// A man in the city standing for an invited friend: hidden until CityInvites gives him a friend and calls Init.
-/// He can show a bubble over his head for a while.
-/// </summary>
+/// <summary>A man in the city standing for an invited friend, hidden until CityInvites calls Init.</summary>
 public class CityMan : MonoBehaviour
 {
     public bool isActive;
@@ -45,7 +42,6 @@ public class CityMan : MonoBehaviour
         return bubble;
     }
 
-    /// <summary>Shows the bubble over the man for the given seconds, then takes it away.</summary>
     public IEnumerator ShowStaticBubble(ManBubble bubble, float seconds)
     {
         yield return bubble.Fade(1.0f);

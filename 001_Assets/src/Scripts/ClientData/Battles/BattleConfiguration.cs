@@ -8,8 +8,7 @@ using UnityEngine.SceneManagement;
 namespace BravelandOnline
 {
 	/// <summary>
-	/// The set-up of a battle: the scene it is fought on, the armies of its slots, the players it makes, its result and
-	/// its log. StartBattle loads the scene; the scene's BattleScene takes the configuration when it first asks for it.
+	/// The set-up of a battle: its scene, the armies of its slots, the players it makes, its result and its log.
 	/// </summary>
 	public abstract class BattleConfiguration : IDisposable
 	{
@@ -120,8 +119,7 @@ namespace BravelandOnline
 		}
 
 		/// <summary>
-		/// The gold of the creatures killed (and of the field's rewards) times goldFactor, less the healing of the player's
-		/// own dead; the experience of the creatures killed times xpFactor.
+		/// The gold and experience of the creatures killed, less the healing of the player's own dead.
 		/// </summary>
 		public static void ConfigureBattleResultBase(BattleScene scene, float goldFactor, float xpFactor)
 		{

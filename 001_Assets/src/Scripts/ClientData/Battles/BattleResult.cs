@@ -11,8 +11,7 @@ namespace BravelandOnline
 	}
 
 	/// <summary>
-	/// The outcome of the last battle: who won and how, and what the player gets: gold (the gain less the losses),
-	/// experience, item resources; in duels the rating and prestige change and the result popup to show.
+	/// The outcome of the last battle: who won and how, and what the player gets.
 	/// </summary>
 	public static class BattleResult
 	{

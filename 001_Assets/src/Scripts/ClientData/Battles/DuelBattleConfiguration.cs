@@ -9,8 +9,7 @@ using UnityEngine;
 namespace BravelandOnline
 {
 	/// <summary>
-	/// How a duel or a raid boss battle comes about: its start popup, then matchDuel, then the duel socket that the
-	/// server answered: the player joins on it, and the server sends the battle's start once the other player has too.
+	/// How a duel or a raid boss battle comes about: its start popup, matchDuel, then the duel socket.
 	/// </summary>
 	public static class DuelBattleConfiguration
 	{
@@ -44,7 +43,7 @@ namespace BravelandOnline
 		}
 
 		/// <summary>The socket's address: the server's answer, relative to its API address, as ws://.</summary>
-		public static string GetSocketUrl(string url)
+		private static string GetSocketUrl(string url)
 		{
 			var uri = new Uri(new Uri(GameConfig.server.apiServers[0]), url);
 			var builder = new UriBuilder(uri) { Scheme = uri.Scheme == Uri.UriSchemeHttps ? "wss" : "ws", Port = uri.Port };
@@ -53,7 +52,7 @@ namespace BravelandOnline
 		}
 
 		/// <summary>Matches the duel (or the raid boss battle against bossArmy) and starts its battle.</summary>
-		public static IEnumerator Match(bool raidboss, string[] bossArmy)
+		private static IEnumerator Match(bool raidboss, string[] bossArmy)
 		{
 			var loader = LoadingPopup.Create(Localization.GetMessage("DuelBattleConfiguration.Searching"));
 			string url = null;

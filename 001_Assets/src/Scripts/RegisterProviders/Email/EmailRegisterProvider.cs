@@ -5,10 +5,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// An account of e-mail and password: the settings register the current game to it (RegisterEmailPopup), the lobby
-	/// signs in to its game (AuthenticateEmailPopup); afterwards the device signs in with the game's token.
-	/// </summary>
+	/// <summary>An account of e-mail and password.</summary>
 	public class EmailRegisterProvider : RegisterProvider
 	{
 		public override string trackingCode

@@ -4,12 +4,9 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-    /// <summary>
-    /// A chest the player can open for creatures, gold and more. The player keeps each kind, steps its timers and saves it.
-    /// </summary>
+    /// <summary>A chest the player can open for creatures, gold and more.</summary>
     public abstract class Chest
     {
-        /// <summary>Experience a chest gives per player level, times the chest's factor.</summary>
         protected const int XPPerLevel = 20;
 
         public abstract string id { get; }
@@ -20,7 +17,6 @@ namespace BravelandOnline.Core
 
         public abstract void WriteJson(JObject data);
 
-        /// <summary>Reads the saved state; null gives a new game's.</summary>
         public abstract void ReadJson(JObject data);
 
         public static void FillLog(JObject log, List<ChestResult> results)

@@ -3,11 +3,7 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-    /// <summary>
-    /// A chest opened through the server: its price, the server's generator ("lib": 0 takes the results the device drew)
-    /// and the results; the server fills them in when the device sends none. Applying it takes the price (offers paid
-    /// elsewhere have offerId) and gives the results.
-    /// </summary>
+    /// <summary>A chest opened through the server.</summary>
     public class ChestOperation : ExchangeOperation
     {
         public ChestType chestType { get; private set; }

@@ -10,7 +10,6 @@ namespace BravelandOnline.Core
 
         public abstract void Apply();
 
-        /// <summary>The icon of the result in the common UI bundle (a creature's own icon for units).</summary>
         public virtual PPSpriteBundle iconBundle
         {
             get { return CommonUI.current.commonUIBundle; }
@@ -18,7 +17,6 @@ namespace BravelandOnline.Core
 
         public abstract string iconSprite { get; }
 
-        /// <summary>What the result gives, for the player to read.</summary>
         public abstract string GetText();
 
         public virtual JObject ToJson()
@@ -26,8 +24,6 @@ namespace BravelandOnline.Core
             return new JObject { { "type", type } };
         }
 
-        /// <summary>A result from JSON: a unit the server drew by rareness ("rareness", "pick") gets its creature from the
-        /// creatures the player can have; null for an unknown kind or creature.</summary>
         public static ChestResult FromJson(JValue json)
         {
             return FromJson(json, null);
@@ -76,8 +72,6 @@ namespace BravelandOnline.Core
             return results;
         }
 
-        /// <summary>The pick among the creatures of that rareness the player can have and the chest has not given yet (of a
-        /// lower rareness when there are none).</summary>
         private static CreatureMetadata Pick(int rareness, int pick, List<CreatureMetadata> taken)
         {
             var player = Player.current;

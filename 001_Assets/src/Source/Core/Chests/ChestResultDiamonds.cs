@@ -2,16 +2,12 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-    public class ChestResultDiamonds : ChestResult
+    public class ChestResultDiamonds : ChestResultValue
     {
-        public int value { get; private set; }
-
-        /// <summary>What gave them, for the log.</summary>
         public string source { get; private set; }
 
-        public ChestResultDiamonds(int value, string source)
+        public ChestResultDiamonds(int value, string source) : base(value)
         {
-            this.value = value;
             this.source = source;
         }
 
@@ -39,7 +35,6 @@ namespace BravelandOnline.Core
         public override JObject ToJson()
         {
             var json = base.ToJson();
-            json.Add("value", value);
             json.Add("source", source);
             return json;
         }

@@ -1,14 +1,9 @@
-using LitJson;
-
 namespace BravelandOnline.Core
 {
-    public class ChestResultGold : ChestResult
+    public class ChestResultGold : ChestResultValue
     {
-        public int value { get; private set; }
-
-        public ChestResultGold(int value)
+        public ChestResultGold(int value) : base(value)
         {
-            this.value = value;
         }
 
         public override string type
@@ -29,13 +24,6 @@ namespace BravelandOnline.Core
         public override void Apply()
         {
             Player.current.AddGold(value);
-        }
-
-        public override JObject ToJson()
-        {
-            var json = base.ToJson();
-            json.Add("value", value);
-            return json;
         }
     }
 }

@@ -4,19 +4,15 @@ using RalteNex;
 namespace BravelandOnline.Core
 {
     /// <summary>An amount of one item resource (Tables.ItemResources).</summary>
-    public class ChestResultResources : ChestResult
+    public class ChestResultResources : ChestResultValue
     {
         public string id { get; private set; }
 
-        public int value { get; private set; }
-
-        public ChestResultResources(string id, int value)
+        public ChestResultResources(string id, int value) : base(value)
         {
             this.id = id;
-            this.value = value;
         }
 
-        /// <summary>The resource at that index of Tables.ItemResources.</summary>
         public ChestResultResources(int resource, int value) : this(Tables.ItemResources[resource].Id, value)
         {
         }
@@ -45,7 +41,6 @@ namespace BravelandOnline.Core
         {
             var json = base.ToJson();
             json.Add("id", id);
-            json.Add("value", value);
             return json;
         }
     }

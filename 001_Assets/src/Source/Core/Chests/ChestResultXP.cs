@@ -3,15 +3,12 @@ using LitJson;
 namespace BravelandOnline.Core
 {
     /// <summary>Experience for the hero; premium chests give theirs as premium experience.</summary>
-    public class ChestResultXP : ChestResult
+    public class ChestResultXP : ChestResultValue
     {
-        public int value { get; private set; }
-
         public bool premium { get; private set; }
 
-        public ChestResultXP(int value, bool premium)
+        public ChestResultXP(int value, bool premium) : base(value)
         {
-            this.value = value;
             this.premium = premium;
         }
 
@@ -38,7 +35,6 @@ namespace BravelandOnline.Core
         public override JObject ToJson()
         {
             var json = base.ToJson();
-            json.Add("value", value);
             json.Add("premium", premium);
             return json;
         }

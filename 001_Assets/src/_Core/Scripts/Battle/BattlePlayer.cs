@@ -5,8 +5,7 @@ using BravelandOnline.Core;
 namespace BravelandOnline
 {
     /// <summary>
-    /// The user's side: its stacks wait for the user's taps (or the AI plays them in an auto battle); its hero is the
-    /// player's, with a spell a round and a rune back each of the first rounds.
+    /// The user's side: its stacks wait for the user's taps (or the AI plays them in an auto battle).
     /// </summary>
     public class BattlePlayer : BattlePlayerBase
     {

@@ -24,7 +24,6 @@ public enum PlayerLocation
 
 /// <summary>
 /// One side of a battle: its army, its hero with runes and spells, and how its stacks decide their turns.
-/// The plain player is the neutral side: its stacks are the field's own and the AI plays them.
 /// </summary>
 public class BattlePlayerBase : MonoBehaviour
 {
@@ -233,7 +232,7 @@ public class BattlePlayerBase : MonoBehaviour
     }
 
     /// <summary>The start tile of slot index: the slots spread over the field's rows, at the side's edge of each row.</summary>
-    public virtual FieldTile GetSlotTile(int index)
+    private FieldTile GetSlotTile(int index)
     {
         var field = BattleScene.current.field;
         var rows = field.tilesHeight;

@@ -5,8 +5,7 @@ using UnityEngine;
 namespace BravelandOnline
 {
     /// <summary>
-    /// The user's choice for a stack: held while the tutorial holds; then the battle's buttons (wait, defend, surrender,
-    /// the special actions, the hero's spells) and the taps on tiles decide, each choice shown to the tutorial first.
+    /// The user's choice for a stack: the battle's buttons and the taps on tiles, each shown to the tutorial first.
     /// </summary>
     public class BattlePlayerInputState : BattleStateBase
     {
@@ -25,7 +24,7 @@ namespace BravelandOnline
             if (newCreature || (_player.selectedAction && !_player.selectedAction.IsAvailable()))
                 Select(scene, null);
 
-            // back for the same stack (after a move, or a choice the tutorial refused): the tap that decided is a frame old
+            // back for the same stack: the tap that decided is a frame old
             if (!newCreature)
                 yield return null;
 

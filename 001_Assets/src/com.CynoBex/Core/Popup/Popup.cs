@@ -1,12 +1,7 @@
 using System.Collections;
 using UnityEngine;
 
-/// <summary>
-/// A window over the screen. Spawn makes it from its prefab and calls OnPreConfigure; the caller then sets its fields;
-/// on its first frame it calls OnConfigure, waits while CheckLoading says so, fades in and calls OnOpen.
-/// Close fades it out (OnClose first) and destroys it (Destroy). The background sprite, when the view has one, shades
-/// the screen behind it up to backgroundOpacity.
-/// </summary>
+/// <summary>A window over the screen.</summary>
 public class Popup : PopupBase
 {
 	private const float FadeTime = 0.2f;
@@ -21,7 +16,6 @@ public class Popup : PopupBase
 
 	private bool _closing;
 
-	/// <summary>The popup is closing: taps on it no longer count.</summary>
 	protected bool _isDone
 	{
 		get { return _closing; }
@@ -34,7 +28,6 @@ public class Popup : PopupBase
 		get { return BravelandOnline.Core.Player.current; }
 	}
 
-	/// <summary>The touches over the popup: its own layer when the view has a TouchLayerArea.</summary>
 	public PPTouchLayer touchLayer
 	{
 		get
@@ -51,7 +44,6 @@ public class Popup : PopupBase
 		return popup;
 	}
 
-	/// <summary>Spawns the popup at depth z, in front of (smaller z) or behind the others.</summary>
 	public static Popup Spawn(Popup prototype, float z)
 	{
 		var popup = Spawn(prototype);
@@ -60,7 +52,6 @@ public class Popup : PopupBase
 		return popup;
 	}
 
-	/// <summary>Raises the popup's touch layer over those of the popups made before it.</summary>
 	protected virtual void Awake()
 	{
 		var area = GetComponent<TouchLayerArea>();

@@ -6,68 +6,50 @@ namespace RalteNex
     /// <summary>
     /// A list of listeners called in the order they were added; a listener may remove itself while it is called.
     /// </summary>
-    public class Event
+    public abstract class EventBase<TListener> where TListener : Delegate
     {
-        private readonly List<Action> _listeners = new List<Action>();
+        private readonly List<TListener> _listeners = new List<TListener>();
 
-        public void AddListener(Action listener)
+        public void AddListener(TListener listener)
         {
             if (listener != null)
                 _listeners.Add(listener);
         }
 
-        public void RemoveListener(Action listener)
+        public void RemoveListener(TListener listener)
         {
             _listeners.Remove(listener);
         }
 
+        protected TListener[] listeners
+        {
+            get { return _listeners.ToArray(); }
+        }
+    }
+
+    public class Event : EventBase<Action>
+    {
         public void Fire()
         {
-            foreach (var listener in _listeners.ToArray())
+            foreach (var listener in listeners)
                 listener();
         }
     }
 
-    public class Event<T>
+    public class Event<T> : EventBase<Action<T>>
     {
-        private readonly List<Action<T>> _listeners = new List<Action<T>>();
-
-        public void AddListener(Action<T> listener)
-        {
-            if (listener != null)
-                _listeners.Add(listener);
-        }
-
-        public void RemoveListener(Action<T> listener)
-        {
-            _listeners.Remove(listener);
-        }
-
         public void Fire(T value)
         {
-            foreach (var listener in _listeners.ToArray())
+            foreach (var listener in listeners)
                 listener(value);
         }
     }
 
-    public class Event<T1, T2>
+    public class Event<T1, T2> : EventBase<Action<T1, T2>>
     {
-        private readonly List<Action<T1, T2>> _listeners = new List<Action<T1, T2>>();
-
-        public void AddListener(Action<T1, T2> listener)
-        {
-            if (listener != null)
-                _listeners.Add(listener);
-        }
-
-        public void RemoveListener(Action<T1, T2> listener)
-        {
-            _listeners.Remove(listener);
-        }
-
         public void Fire(T1 value1, T2 value2)
         {
-            foreach (var listener in _listeners.ToArray())
+            foreach (var listener in listeners)
                 listener(value1, value2);
         }
     }

@@ -3,10 +3,7 @@ using UnityEngine;
 
 namespace RalteNex.Fibers
 {
-	/// <summary>
-	/// A persistent behaviour that runs the coroutines of objects that are not behaviours themselves, and steps them each
-	/// frame with the real time that passed.
-	/// </summary>
+	/// <summary>A persistent behaviour that runs the coroutines of objects that are not behaviours and steps them each frame.</summary>
 	public class FiberHost : MonoBehaviour
 	{
 		public Action<float> onStep;

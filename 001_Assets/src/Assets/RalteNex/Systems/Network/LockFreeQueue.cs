@@ -1,7 +1,6 @@
 using System.Threading;
 
 namespace BravelandOnline {
-  /// <summary>A queue that the socket's threads fill and the game's frame empties, without locks (Michael-Scott).</summary>
   public sealed class LockFreeQueue<T> {
     private sealed class Node {
       public T value;

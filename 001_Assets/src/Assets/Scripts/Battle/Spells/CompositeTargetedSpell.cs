@@ -4,8 +4,7 @@ using UnityEngine;
 namespace BravelandOnline
 {
 	/// <summary>
-	/// A spell made of parts, cast at one creature: the damage of its level, the effect builders on its object and its
-	/// applicators (as a splash).
+	/// A spell made of parts, cast at one creature: the damage of its level, its effect builders and its applicators.
 	/// </summary>
 	public class CompositeTargetedSpell : Spell
 	{

@@ -2,8 +2,7 @@ using RalteNex;
 using UnityEngine;
 
 /// <summary>
-/// A hero's spell, cast for runes at a target (or at none); it does not end the turn of the stack in play, and its
-/// cooldown counts rounds. Its view is Resources/Spells/&lt;className&gt; and its level comes from the hero's spell data.
+/// A hero's spell, cast for runes; it does not end the turn of the stack in play, and its cooldown counts rounds.
 /// </summary>
 public abstract class Spell : ActionBase
 {

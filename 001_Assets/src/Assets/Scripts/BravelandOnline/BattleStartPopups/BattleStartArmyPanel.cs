@@ -7,7 +7,6 @@ namespace BravelandOnline
     {
         public BattleStartUnit[] slots;
 
-        /// <summary>Calls update on each slot, as after the slots were set.</summary>
         public void UpdateSlots(Action<BattleStartUnit> update)
         {
             for (int i = 0; slots != null && i < slots.Length; i++)

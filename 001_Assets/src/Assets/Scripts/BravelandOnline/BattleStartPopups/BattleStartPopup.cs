@@ -5,10 +5,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>
-    /// The popup before a world-map battle: the player's army of the current preset (arrows pick the preset), the
-    /// enemy's army, what the army will be and what the battle pays. Start closes it and calls onStart.
-    /// </summary>
+    /// <summary>The popup before a world-map battle: the preset's army against the enemy's; Start calls onStart.</summary>
     public class BattleStartPopup : Popup
     {
         [SerializeField]
@@ -74,7 +71,6 @@ namespace BravelandOnline
                 presetLabel.text = (player.currentPreset + 1).ToString();
         }
 
-        /// <summary>The units of the current preset, as many as their morale lets fight.</summary>
         protected virtual void ConfigurePlayerPanel()
         {
             _playerPanel.UpdateSlots(slot =>
@@ -86,7 +82,7 @@ namespace BravelandOnline
             });
         }
 
-        protected virtual void ConfigureEnemyPanel()
+        private void ConfigureEnemyPanel()
         {
             if (!enemyPanel)
                 return;

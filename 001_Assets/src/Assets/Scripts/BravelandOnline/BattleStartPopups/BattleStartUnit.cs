@@ -16,12 +16,9 @@ namespace BravelandOnline
 
         public CreatureMetadata creature { get; private set; }
 
-        public int count { get; private set; }
-
         public virtual void Set(CreatureMetadata creature, int count, bool clickable)
         {
             this.creature = creature;
-            this.count = creature ? count : 0;
 
             if (icon)
             {

@@ -3,10 +3,7 @@ using LitJson;
 
 namespace BravelandOnline
 {
-    /// <summary>
-    /// The raid boss's wait bought with diamonds: the server frees the boss (to start a new battle, or to reconnect)
-    /// when it reserves the operation; applying it takes the price.
-    /// </summary>
+    /// <summary>The raid boss's wait bought with diamonds: the server frees the boss, applying it takes the price.</summary>
     public class RaidbossCooldownOperation : ExchangeOperation
     {
         public int cooldown { get; private set; }

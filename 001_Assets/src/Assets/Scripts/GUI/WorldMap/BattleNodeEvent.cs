@@ -5,10 +5,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>
-    /// A battle against the computer at a node: the map's battle start popup shows the enemy army (its counts grown
-    /// by the node's difficulty); starting it fights on the arena scene. A won battle finishes the event.
-    /// </summary>
+    /// <summary>A battle at a node against an army grown by the node's difficulty; a won battle finishes the event.</summary>
     public class BattleNodeEvent : NodeEvent
     {
         public string arena = "arena";
@@ -28,8 +25,7 @@ namespace BravelandOnline
             popup.enemy = army;
             bool start = false;
             popup.onStart = () => start = true;
-            while (popup)
-                yield return null;
+            yield return Utilities.WaitForPopup(popup);
 
             if (!start)
                 yield break;

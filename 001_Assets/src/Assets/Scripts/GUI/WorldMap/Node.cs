@@ -6,11 +6,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>
-    /// A place on the world map: its roads, its events (the NodeEvents below it, fired in their order) and scripts
-    /// (the NodeScripts below it), whether it is open, and whether the hero stands on it. Its state is kept in the
-    /// player's worldMapData, under "nodes" and its name.
-    /// </summary>
+    /// <summary>A place on the world map with its roads, events and scripts; its state is kept in the player's worldMapData.</summary>
     public class Node : MonoBehaviour
     {
         public bool isStartNode;
@@ -53,7 +49,6 @@ namespace BravelandOnline
             get { return isEnabled && gameObject.activeInHierarchy; }
         }
 
-        /// <summary>The first of the node's events that is not done yet.</summary>
         public NodeEvent currentEvent
         {
             get
@@ -98,7 +93,6 @@ namespace BravelandOnline
             return _scripts.TryGetValue(scriptName, out result) ? result : null;
         }
 
-        /// <summary>Takes the node's place on the map as the map starts: its saved state and how it shows.</summary>
         public void Activate()
         {
             CollectChildren();
@@ -110,7 +104,6 @@ namespace BravelandOnline
             Refresh();
         }
 
-        /// <summary>Shows the node as its state is now: open or not, and the mark of its current event.</summary>
         public void Refresh()
         {
             CollectChildren();

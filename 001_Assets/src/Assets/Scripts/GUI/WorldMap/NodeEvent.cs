@@ -6,11 +6,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>
-    /// Something that happens at a node (a battle, a reward...). The map fires it when the hero comes (Fire) and hands
-    /// it the notifications that other scenes left for it (ProcessNotification). Once done, it opens the nodes it leads
-    /// to and sets its variable; its state is kept in the node's data, under "events" and its name.
-    /// </summary>
+    /// <summary>Something that happens at a node (a battle, a reward...); once done it opens its nodes and sets its variable.</summary>
     public abstract class NodeEvent : MonoBehaviour
     {
         public static NodeEvent current { get; set; }
@@ -33,17 +29,17 @@ namespace BravelandOnline
             get { return name; }
         }
 
-        public virtual bool isAutoActivated
+        public bool isAutoActivated
         {
             get { return autoActivated; }
         }
 
-        public virtual bool isPassable
+        public bool isPassable
         {
             get { return passable; }
         }
 
-        public virtual bool isBlocking
+        public bool isBlocking
         {
             get { return blocking; }
         }
@@ -62,7 +58,7 @@ namespace BravelandOnline
 
         #region Functions
 
-        public virtual void Configure(JObject eventData)
+        public void Configure(JObject eventData)
         {
             isDone = eventData != null && eventData.Bool("done");
         }

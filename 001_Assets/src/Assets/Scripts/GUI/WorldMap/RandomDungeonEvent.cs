@@ -1,42 +1,22 @@
-using System.Collections;
-using LitJson;
 using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>
-    /// A random dungeon at a node: its start popup shows the reward and that the squad will be drawn; starting it
-    /// fights the dungeon with a squad drawn from the player's units. A won battle finishes the event.
-    /// </summary>
-    public class RandomDungeonEvent : NodeEvent
+    /// <summary>A random dungeon at a node: the battle's squad is drawn from the player's units.</summary>
+    public class RandomDungeonEvent : DungeonNodeEvent
     {
-        public const string PopupPath = "Prefabs/RandomDungeonBattleStartPopup";
-
-        public DungeonData dungeon;
         public RandomDungeonData randomData;
 
-        public override IEnumerator Fire()
+        protected override BattleStartPopup SpawnPopup()
         {
-            if (isDone)
-                yield break;
-
-            var popup = (RandomDungeonBattleStartPopup)Popup.Spawn(Resources.Load<RandomDungeonBattleStartPopup>(PopupPath));
+            var popup = (RandomDungeonBattleStartPopup)Popup.Spawn(Resources.Load<RandomDungeonBattleStartPopup>("Prefabs/RandomDungeonBattleStartPopup"));
             popup.data = randomData;
-            popup.enemy = dungeon.enemy;
-            var start = false;
-            popup.onStart = () => start = true;
-            while (popup)
-                yield return null;
-
-            if (start)
-                map.LoadBattle(new RandomDungeonBattleConfiguration(dungeon, this, null));
+            return popup;
         }
 
-        public override IEnumerator ProcessNotification(JValue notification)
+        protected override BattleConfiguration CreateConfiguration()
         {
-            if (notification.Bool("win"))
-                Finish();
-            return null;
+            return new RandomDungeonBattleConfiguration(dungeon, this, null);
         }
     }
 }

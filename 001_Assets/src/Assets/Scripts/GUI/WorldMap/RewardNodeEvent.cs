@@ -15,9 +15,7 @@ namespace BravelandOnline
         {
             Player.current.AddGold(gold);
             Finish();
-            var popup = RewardPopup.Create(string.Format(Localization.GetMessage("RewardNodeEvent.Gold"), gold), iconBundle, icon);
-            while (popup)
-                yield return null;
+            yield return Utilities.WaitForPopup(RewardPopup.Create(string.Format(Localization.GetMessage("RewardNodeEvent.Gold"), gold), iconBundle, icon));
         }
     }
 }

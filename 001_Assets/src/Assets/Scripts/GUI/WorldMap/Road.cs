@@ -2,10 +2,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>
-    /// A road between two nodes. bakedPath is its line as points from the "from" node's position; once visible it is
-    /// drawn as the map's road dots along that line.
-    /// </summary>
+    /// <summary>A road between two nodes, drawn as the map's road dots along bakedPath once visible.</summary>
     public class Road : MonoBehaviour
     {
         public Node from;

@@ -1,6 +1,6 @@
 namespace BravelandOnline
 {
-    /// <summary>When the map runs which of its script's coroutines: at a stage of its start, while the player's variable "trigger" is set.</summary>
+    /// <summary>Which coroutine of the map's script runs at a stage of the map's start while the variable "trigger" is set.</summary>
     [System.Serializable]
     public class ScriptTrigger
     {

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>The clips a hero skin plays in a place (the world map...), kept in Resources/Skins/&lt;place&gt;/&lt;skin&gt;.</summary>
+    /// <summary>The clips a hero skin plays in a place (the world map...).</summary>
     public class Skin : ScriptableObject
     {
         public FTRuntime.SwfClipAsset walkAnimation;

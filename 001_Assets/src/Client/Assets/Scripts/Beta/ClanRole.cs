@@ -1,10 +1,8 @@
 using System;
 
-namespace BravelandOnline.Core
-{
+namespace BravelandOnline.Core {
 	/// <summary>A clan member's rank, lowest first.</summary>
-	public enum ClanRole
-	{
+	public enum ClanRole {
 		Member,
 		Officer,
 		ViceLeader,
@@ -13,8 +11,7 @@ namespace BravelandOnline.Core
 
 	/// <summary>The roles allowed to act: a member's law is the flag of their role.</summary>
 	[Flags]
-	public enum ClanPermissions
-	{
+	public enum ClanPermissions {
 		NotAllowed = 0,
 		Member = 1 << (int)ClanRole.Member,
 		Officer = 1 << (int)ClanRole.Officer,

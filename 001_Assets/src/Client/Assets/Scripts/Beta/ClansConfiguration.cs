@@ -1,39 +1,30 @@
-namespace BravelandOnline.Core
-{
-	/// <summary>
-	/// Who may promote, demote and kick a member of each role (indexed by the member's ClanRole). Promoting the vice leader
-	/// hands over the leadership.
-	/// </summary>
-	public static class ClansConfiguration
-	{
+namespace BravelandOnline.Core {
+	/// <summary>Who may promote, demote and kick a member of each role (indexed by the member's ClanRole).</summary>
+	public static class ClansConfiguration {
 		public const int MaxMembers = 30;
 
-		public static readonly ClanPermissions[] PermissionPromote =
-		{
+		public static readonly ClanPermissions[] PermissionPromote = {
 			ClanPermissions.ViceLeader | ClanPermissions.Leader,
 			ClanPermissions.Leader,
 			ClanPermissions.Leader,
 			ClanPermissions.NotAllowed,
 		};
 
-		public static readonly ClanPermissions[] PermissionDemote =
-		{
+		public static readonly ClanPermissions[] PermissionDemote = {
 			ClanPermissions.NotAllowed,
 			ClanPermissions.ViceLeader | ClanPermissions.Leader,
 			ClanPermissions.Leader,
 			ClanPermissions.NotAllowed,
 		};
 
-		public static readonly ClanPermissions[] PermissionKick =
-		{
+		public static readonly ClanPermissions[] PermissionKick = {
 			ClanPermissions.Officer | ClanPermissions.ViceLeader | ClanPermissions.Leader,
 			ClanPermissions.ViceLeader | ClanPermissions.Leader,
 			ClanPermissions.Leader,
 			ClanPermissions.NotAllowed,
 		};
 
-		public static ClanPermissions LawOf(ClanRole role)
-		{
+		public static ClanPermissions LawOf(ClanRole role) {
 			return (ClanPermissions)(1 << (int)role);
 		}
 	}

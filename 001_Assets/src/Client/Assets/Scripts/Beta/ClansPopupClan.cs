@@ -5,14 +5,9 @@ using LitJson;
 using RalteNex;
 using UnityEngine;
 
-namespace BravelandOnline
-{
-	/// <summary>
-	/// The player's clan: its members by role, each opening the member's settings (promote, demote, kick as the player's
-	/// role allows), and the request for resources. A player without a clan may create one or join one of those listed.
-	/// </summary>
-	public class ClansPopupClan : Popup
-	{
+namespace BravelandOnline {
+	/// <summary>The player's clan and its members, or the clans to join.</summary>
+	public class ClansPopupClan : Popup {
 		public PPButtonBase closeButton;
 		public PPButtonBase askButton;
 		public PPButtonBase createButton;
@@ -30,29 +25,24 @@ namespace BravelandOnline
 		private long _lastMessageId;
 		private bool _loading;
 
-		private class Member
-		{
+		private class Member {
 			public int id;
 			public string name;
 			public ClanRole role;
 			public GameObject row;
 		}
 
-		public static ClansPopupClan Spawn()
-		{
+		public static ClansPopupClan Spawn() {
 			return (ClansPopupClan)Spawn(Resources.Load<Popup>("Prefabs/ClansPopupClan"));
 		}
 
-		protected override bool CheckLoading()
-		{
+		protected override bool CheckLoading() {
 			return _loading || base.CheckLoading();
 		}
 
-		protected override void OnConfigure()
-		{
+		protected override void OnConfigure() {
 			closeButton.Tap = CloseHandler;
-			askButton.Tap = b =>
-			{
+			askButton.Tap = b => {
 				var popup = (ClansAskResourcesPopup)Spawn(askPrototype);
 				popup.fromMessageId = _lastMessageId;
 			};
@@ -60,44 +50,36 @@ namespace BravelandOnline
 			StartCoroutine(Request(Remote.current.GetClan()));
 		}
 
-		/// <summary>Sends a clan request and shows the clan (or the clans to join) its answer gives.</summary>
-		private IEnumerator Request(RemoteRequestSecure request)
-		{
+		private IEnumerator Request(RemoteRequestSecure request) {
 			_loading = true;
-			using (request)
-			{
+			using (request) {
 				while (request.status == RemoteRequestStatus.Working)
 					yield return null;
 				_loading = false;
-				if (request.status != RemoteRequestStatus.Success)
-				{
+				if (request.status != RemoteRequestStatus.Success) {
 					AlertPopup.Create(Localization.GetMessage(request.error.code == "name_taken" ? "ClansPopupClan.NameTaken" : "ClansPopupClan.NetworkNotReachable"));
 					yield break;
 				}
 				var clan = request.result.Object("clan");
-				if (clan != null)
-				{
+				if (clan != null) {
 					ShowClan(clan);
 					yield break;
 				}
 			}
-			using (var list = Remote.current.ListClans(5, null, -1, false))
-			{
+			using (var list = Remote.current.ListClans(5, null, -1, false)) {
 				while (list.status == RemoteRequestStatus.Working)
 					yield return null;
 				ShowClans(list.status == RemoteRequestStatus.Success ? list.result.Array("clans") : null);
 			}
 		}
 
-		private void Clear()
-		{
+		private void Clear() {
 			foreach (Transform row in rows)
 				Destroy(row.gameObject);
 			_members.Clear();
 		}
 
-		private void ShowClans(JArray clans)
-		{
+		private void ShowClans(JArray clans) {
 			Clear();
 			titleLabel.text = Localization.GetMessage("ClansPopupClan.NoClan");
 			askButton.gameObject.SetActive(false);
@@ -105,16 +87,14 @@ namespace BravelandOnline
 			nameInput.gameObject.SetActive(true);
 			var position = Vector3.zero;
 			if (clans != null)
-				foreach (var clan in clans)
-				{
+				foreach (var clan in clans) {
 					var row = AddRow(clanPrototype, ref position, clan.String("name"), clan.Int("members") + "/" + ClansConfiguration.MaxMembers);
 					int id = clan.Int("id");
 					row.GetComponent<PPButtonBase>().Tap = b => StartCoroutine(Request(Remote.current.JoinClan(id)));
 				}
 		}
 
-		private void ShowClan(JObject clan)
-		{
+		private void ShowClan(JObject clan) {
 			Clear();
 			titleLabel.text = clan.String("name");
 			_lastMessageId = long.Parse(clan.String("lastMessageId") ?? "0");
@@ -122,8 +102,7 @@ namespace BravelandOnline
 			createButton.gameObject.SetActive(false);
 			nameInput.gameObject.SetActive(false);
 			var position = Vector3.zero;
-			foreach (var json in clan.Array("members"))
-			{
+			foreach (var json in clan.Array("members")) {
 				var member = new Member { id = json.Int("id"), name = json.String("name"), role = (ClanRole)json.Int("role") };
 				if (member.id == player.userId)
 					_role = member.role;
@@ -135,8 +114,7 @@ namespace BravelandOnline
 				ShowRole(member);
 		}
 
-		private GameObject AddRow(GameObject prototype, ref Vector3 position, string name, string info)
-		{
+		private GameObject AddRow(GameObject prototype, ref Vector3 position, string name, string info) {
 			var row = Instantiate(prototype);
 			row.name = name;
 			row.transform.AttachTo(rows, position);
@@ -147,15 +125,13 @@ namespace BravelandOnline
 			return row;
 		}
 
-		private void ShowRole(Member member)
-		{
+		private void ShowRole(Member member) {
 			var label = member.row.transform.Find("info").GetComponent<PPTextMesh>();
 			label.text = Localization.GetMessage("Common." + member.role);
 			label.color = Tables.ClansColorRole[(int)member.role];
 		}
 
-		private void OpenSetting(Member member)
-		{
+		private void OpenSetting(Member member) {
 			if (member.id == player.userId)
 				return;
 			var popup = (ClansPopupSetting)Spawn(settingPrototype);
@@ -167,9 +143,7 @@ namespace BravelandOnline
 			popup.law = ClansConfiguration.LawOf(_role);
 		}
 
-		/// <summary>Drops a member the server has kicked.</summary>
-		public void KickParticipants(int id)
-		{
+		public void KickParticipants(int id) {
 			var member = _members.Find(m => m.id == id);
 			if (member == null)
 				return;
@@ -177,9 +151,7 @@ namespace BravelandOnline
 			Destroy(member.row);
 		}
 
-		/// <summary>Shows a member's new role (the player's own too: it changes what the player may do).</summary>
-		public void UpdateParticipants(int id, int role)
-		{
+		public void UpdateParticipants(int id, int role) {
 			var member = _members.Find(m => m.id == id);
 			if (member == null)
 				return;

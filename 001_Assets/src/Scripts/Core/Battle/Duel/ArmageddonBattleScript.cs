@@ -4,12 +4,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// Ends a duel that drags on. After roundsBeforeCheck rounds, once the armies have lost nobody for
-	/// roundsWithoutDecrease rounds (or from round roundsBeforeForced on), every period rounds each creature of every
-	/// stack loses the armageddon level in hit points; the level grows by levelIncrement every levelIncrementRounds
-	/// rounds of armageddon, and the turn timer switches to its armageddon limits.
-	/// </summary>
+	/// <summary>Ends a duel that drags on: once the armies stop losing creatures, every stack takes damage each period.</summary>
 	public class ArmageddonBattleScript : BattleSceneScript
 	{
 		public int level;
@@ -23,22 +18,6 @@ namespace BravelandOnline
 		private int _lastCount = -1;
 		private int _roundsWithoutDecrease;
 		private int? _startRound;
-
-		public bool isActive
-		{
-			get { return _startRound.HasValue; }
-		}
-
-		public int currentLevel
-		{
-			get
-			{
-				if (!_startRound.HasValue)
-					return 0;
-				var rounds = SingletonBehaviour<BattleScene>.current.currentRound - _startRound.Value;
-				return level + levelIncrement * (rounds / Mathf.Max(1, levelIncrementRounds));
-			}
-		}
 
 		protected override IEnumerator OnStartRound()
 		{
@@ -61,7 +40,7 @@ namespace BravelandOnline
 			if (!_startRound.HasValue || (round - _startRound.Value) % Mathf.Max(1, period) != 0)
 				yield break;
 
-			var damage = Mathf.Max(1, currentLevel);
+			var damage = Mathf.Max(1, level + levelIncrement * ((round - _startRound.Value) / Mathf.Max(1, levelIncrementRounds)));
 			var animation = AnimationSequence.Acquire();
 			var stacks = scene.aliveCreatures.ToArray();
 			for (int i = 0; i < stacks.Length; i++)
@@ -69,9 +48,7 @@ namespace BravelandOnline
 				if (!stacks[i].isDead)
 					stacks[i].TakeRawDamage(null, null, damage * stacks[i].count, true, true, animation, null);
 			}
-			while (!animation.CheckFinished())
-				yield return null;
-			animation.Release();
+			yield return Utilities.WaitForAnimationAndRelease(animation);
 		}
 	}
 }

@@ -3,10 +3,7 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// The battle's dice from a seed both sides of a duel share, so both play the same battle. Draws that decide
-	/// something (while notDecide is off) go to the battle log with the tag.
-	/// </summary>
+	/// <summary>The battle's dice from the seed both sides of a duel share; draws that decide go to the battle log.</summary>
 	public class BattleRandom : IRandom
 	{
 		private readonly System.Random _random;

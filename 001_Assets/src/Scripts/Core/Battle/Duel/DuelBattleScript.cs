@@ -8,10 +8,6 @@ namespace BravelandOnline
 	/// <summary>The end of a duel as the server settles it.</summary>
 	public static class DuelBattleScript
 	{
-		/// <summary>
-		/// Reports the duel's outcome (BattleResult.win) to the server with endDuel and shows the rating change it
-		/// answers; the pending duel saved at the start, when it is this one, is settled.
-		/// </summary>
 		public static IEnumerator ConfigureBattleResult(int enemyId, int randomId, bool isOnline, bool ignoreRating, int kills)
 		{
 			var data = new RemoteEndDuelData

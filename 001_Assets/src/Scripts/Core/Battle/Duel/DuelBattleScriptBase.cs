@@ -5,10 +5,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// The scene script of a duel: the duel medals won for the duel chest (all of them for a win, a share of the
-	/// enemy's lost leadership for a loss), and the arena's obstacles laid out by the duel's seed.
-	/// </summary>
+	/// <summary>The scene script of a duel: the medals won for the duel chest and the arena's obstacles by the duel's seed.</summary>
 	public abstract class DuelBattleScriptBase : BattleSceneScript
 	{
 		public bool medalsEnabled = true;
@@ -58,7 +55,6 @@ namespace BravelandOnline
 			return base.OnConfigureBattleResult();
 		}
 
-		/// <summary>A duel arena's placeables hold its obstacle layouts, one a child: the seed keeps one.</summary>
 		private void ArrangeArena(int seed)
 		{
 			var layouts = SingletonBehaviour<BattleScene>.current.placeables;

@@ -6,11 +6,6 @@ namespace BravelandOnline.Battle
 	/// <summary>Duel rules on the client side.</summary>
 	public static class DuelsConfiguration
 	{
-		/// <summary>
-		/// The player's army for a duel, as the server hands it to the opponent: the units picked in the preset
-		/// (the current one when preset is negative), the player's level, runes and spells; with extra, the duel settings
-		/// (a friendly duel never trims leadership).
-		/// </summary>
 		public static JObject MakePlayerArmyJson(int preset, bool extra, bool friendlyPvp)
 		{
 			var player = Player.current;

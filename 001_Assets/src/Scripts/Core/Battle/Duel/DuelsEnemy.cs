@@ -48,7 +48,6 @@ namespace BravelandOnline
 			return null;
 		}
 
-		/// <summary>Reads one entry of "players"; trimToPreset keeps no more units than a preset holds.</summary>
 		public static DuelsEnemy Read(JValue json, bool trimToPreset)
 		{
 			var result = new DuelsEnemy

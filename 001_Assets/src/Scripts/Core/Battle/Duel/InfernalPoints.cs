@@ -4,10 +4,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// The battle field's infernal points: count free tiles away from the armies' edges, drawn once from a random
-	/// (the duel's shared one, so both sides get the same), where infernal creatures may appear or step.
-	/// </summary>
+	/// <summary>Free tiles away from the armies' edges, drawn once from the battle's random, where infernal creatures appear.</summary>
 	public class InfernalPoints : MonoBehaviour
 	{
 		public int count = 3;

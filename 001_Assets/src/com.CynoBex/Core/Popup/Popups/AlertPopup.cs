@@ -1,38 +1,30 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// A message with an OK button; onClose is called when it closes.
-/// </summary>
-public class AlertPopup : Popup
-{
+/// <summary>A message with an OK button.</summary>
+public class AlertPopup : Popup {
     public PPTextMesh message;
     public PPButtonBase okButton;
 
     public Action<AlertPopup> onClose;
 
-    public static AlertPopup Create(string text)
-    {
+    public static AlertPopup Create(string text) {
         var popup = (AlertPopup)Spawn(Resources.Load<AlertPopup>("Popups/AlertPopup"));
         popup.message.text = text;
         return popup;
     }
 
-    /// <summary>The alert at depth z.</summary>
-    public static AlertPopup Create(float z, string text)
-    {
+    public static AlertPopup Create(float z, string text) {
         var popup = (AlertPopup)Spawn(Resources.Load<AlertPopup>("Popups/AlertPopup"), z);
         popup.message.text = text;
         return popup;
     }
 
-    protected override void OnConfigure()
-    {
+    protected override void OnConfigure() {
         okButton.Tap = CloseHandler;
     }
 
-    protected override void OnClose()
-    {
+    protected override void OnClose() {
         if (onClose != null)
             onClose(this);
         onClose = null;

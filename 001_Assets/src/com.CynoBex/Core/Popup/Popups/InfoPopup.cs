@@ -1,14 +1,9 @@
 using System;
 using FTRuntime;
 using RalteNex;
-using UnityEngine;
 
-/// <summary>
-/// A description with a title and a picture: an icon from a sprite bundle, or a clip of a creature's swf; spells add
-/// their mana cost. Fill the fields after spawning; they are shown when it opens.
-/// </summary>
-public class InfoPopup : Popup
-{
+/// <summary>A description with a title and a picture.</summary>
+public class InfoPopup : Popup {
     public PPTextMesh titleLabel;
     public PPTextMesh descriptionLabel;
     public PPTextMesh commentLabel;
@@ -29,8 +24,7 @@ public class InfoPopup : Popup
     [NonSerialized] public string creatureSwf;
     [NonSerialized] public string assetName;
 
-    protected override void OnConfigure()
-    {
+    protected override void OnConfigure() {
         titleLabel.text = title ?? string.Empty;
         descriptionLabel.text = PPText.WrapRich(description ?? string.Empty, wrap);
         commentLabel.text = comment ?? string.Empty;
@@ -42,14 +36,11 @@ public class InfoPopup : Popup
 
         var swf = string.IsNullOrEmpty(creatureSwf) ? null : CreatureSwf.Find(creatureSwf);
         var asset = swf ? swf.FindClipAsset(assetName) : null;
-        if (asset != null)
-        {
+        if (asset != null) {
             image.opacity = 0f;
             clip.gameObject.SetActive(true);
             clip.clip = asset.asset;
-        }
-        else
-        {
+        } else {
             clip.gameObject.SetActive(false);
             if (iconSpriteBundle)
                 image.ChangeBundle(iconSpriteBundle);

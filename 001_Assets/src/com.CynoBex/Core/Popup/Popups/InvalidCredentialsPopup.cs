@@ -1,6 +1,3 @@
-/// <summary>
-/// Tells that the account's credentials were refused.
-/// </summary>
-public class InvalidCredentialsPopup : AlertPopup
-{
+/// <summary>Tells that the account's credentials were refused.</summary>
+public class InvalidCredentialsPopup : AlertPopup {
 }

@@ -1,29 +1,22 @@
 using UnityEngine;
 
-/// <summary>
-/// A "please wait" message over the screen, which takes the input until it is closed. It shows only after the delay,
-/// so a short wait does not flash it, at the given opacity.
-/// </summary>
-public class LoadingPopup : Popup
-{
+/// <summary>A "please wait" message over the screen, which takes the input until it is closed.</summary>
+public class LoadingPopup : Popup {
     public PPTextMesh messageLabel;
 
     private float _showTime;
     private float _opacity = 1f;
 
-    public string message
-    {
+    public string message {
         get { return messageLabel.text; }
         set { messageLabel.text = value; }
     }
 
-    public static LoadingPopup Create(string text)
-    {
+    public static LoadingPopup Create(string text) {
         return Create(text, 0f, 1f);
     }
 
-    public static LoadingPopup Create(string text, float delay, float opacity)
-    {
+    public static LoadingPopup Create(string text, float delay, float opacity) {
         var popup = (LoadingPopup)Spawn(Resources.Load<LoadingPopup>("Popups/LoadingPopup"));
         popup.message = text;
         popup._showTime = Time.unscaledTime + delay;
@@ -31,13 +24,11 @@ public class LoadingPopup : Popup
         return popup;
     }
 
-    protected override bool CheckLoading()
-    {
+    protected override bool CheckLoading() {
         return Time.unscaledTime < _showTime || base.CheckLoading();
     }
 
-    protected override void OnOpen()
-    {
+    protected override void OnOpen() {
         opacityController.opacity = _opacity;
     }
 }

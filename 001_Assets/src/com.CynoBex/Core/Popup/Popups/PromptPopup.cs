@@ -2,19 +2,14 @@ using System;
 using System.Collections;
 using UnityEngine;
 
-public enum PromptPopupResult
-{
+public enum PromptPopupResult {
     None,
     Yes,
     No,
 }
 
-/// <summary>
-/// A question with Yes and No buttons: result tells the answer (No when closed otherwise), onResult is called once.
-/// It shows at the given opacity, its shade at the background's.
-/// </summary>
-public class PromptPopup : Popup
-{
+/// <summary>A question with Yes and No buttons.</summary>
+public class PromptPopup : Popup {
     public PPTextMesh message;
     public PPButtonBase yesButton;
     public PPButtonBase noButton;
@@ -26,8 +21,7 @@ public class PromptPopup : Popup
 
     private float _opacity = 1f;
 
-    public static PromptPopup Create(string text, float opacity, float background)
-    {
+    public static PromptPopup Create(string text, float opacity, float background) {
         var popup = (PromptPopup)Spawn(Resources.Load<PromptPopup>("Popups/PromptPopup"));
         popup.message.text = text;
         popup._opacity = opacity;
@@ -35,45 +29,37 @@ public class PromptPopup : Popup
         return popup;
     }
 
-    /// <summary>The question at depth z, shown at once.</summary>
-    public static PromptPopup Create(float z, string text)
-    {
+    public static PromptPopup Create(float z, string text) {
         var popup = (PromptPopup)Spawn(Resources.Load<PromptPopup>("Popups/PromptPopup"), z);
         popup.message.text = text;
         return popup;
     }
 
-    public YieldInstruction WaitForResult()
-    {
+    public YieldInstruction WaitForResult() {
         return StartCoroutine(WaitForResultCoroutine());
     }
 
-    private IEnumerator WaitForResultCoroutine()
-    {
+    private IEnumerator WaitForResultCoroutine() {
         while (this && result == PromptPopupResult.None)
             yield return null;
     }
 
-    protected override void OnOpen()
-    {
+    protected override void OnOpen() {
         opacityController.opacity = _opacity;
     }
 
-    protected override void OnConfigure()
-    {
+    protected override void OnConfigure() {
         yesButton.Tap = b => Answer(PromptPopupResult.Yes);
         noButton.Tap = b => Answer(PromptPopupResult.No);
     }
 
-    private void Answer(PromptPopupResult answer)
-    {
+    private void Answer(PromptPopupResult answer) {
         if (result == PromptPopupResult.None)
             result = answer;
         Close();
     }
 
-    protected override void OnClose()
-    {
+    protected override void OnClose() {
         if (result == PromptPopupResult.None)
             result = PromptPopupResult.No;
         var callback = onResult;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using RalteNex;
 
 /// <summary>
 /// A node of the opacity tree: its effective opacity is its own opacity times its parent controller's,

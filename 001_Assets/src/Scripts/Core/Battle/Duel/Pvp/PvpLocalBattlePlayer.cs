@@ -5,12 +5,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// The user's side of a duel (or of a raid boss battle). The user decides as in any battle, against the turn timer
-	/// (when it runs out the stack defends); in auto-battle the AI decides. Each decision goes to the other side over
-	/// the socket; the decisions that the AI takes for a berserk stack are not sent, as both sides take them alike.
-	/// The user's hero opens the chat. At the end the outcome is checked with the server, which answers the rating.
-	/// </summary>
+	/// <summary>The user's side of a duel or raid boss battle: its decisions go to the other side over the socket.</summary>
 	public class PvpLocalBattlePlayer : PvpBattlePlayerBase, IWebSocketEventFilter
 	{
 		public const string ChatPopupPath = "Prefabs/PvpChatPopup";
@@ -50,7 +45,6 @@ namespace BravelandOnline
 			return popup;
 		}
 
-		/// <summary>A phrase of PvpBattleConfiguration.ChatMessages: the hero says it, and the other side hears it.</summary>
 		public void SendChat(int index)
 		{
 			if (_hero)
@@ -58,7 +52,6 @@ namespace BravelandOnline
 			Send(new JObject(2) { { "c", "chat" }, { "i", index } }, WebSocketConnection.ChatQueue);
 		}
 
-		/// <summary>The raid boss chat's own text.</summary>
 		public void SendChat(string text)
 		{
 			if (_hero)
@@ -131,7 +124,6 @@ namespace BravelandOnline
 				config.ReportDisconnect(PvpBattleOfflineMode.LocalDisconnect);
 		}
 
-		/// <summary>The server's answer to the end check: the rating change.</summary>
 		public bool Filter(ref WebSocketEvent e, WebSocketConnection connection)
 		{
 			if (e.type != WebSocketEventType.Message || e.jsonValue.String("c") != "result")
@@ -146,10 +138,6 @@ namespace BravelandOnline
 			return true;
 		}
 
-		/// <summary>
-		/// A turn of the user's stack: the turn timer counts down while the user (or, in auto-battle, the AI) decides;
-		/// when it runs out the stack defends. A disconnection notice shows first.
-		/// </summary>
 		private class UserState : BattleStateBase
 		{
 			private readonly PvpLocalBattlePlayer _player;
@@ -163,9 +151,7 @@ namespace BravelandOnline
 
 			public override IEnumerator Logic(bool newCreature)
 			{
-				var popup = _player.config.ShowOfflinePopup();
-				while (popup)
-					yield return null;
+				yield return Utilities.WaitForPopup(_player.config.ShowOfflinePopup());
 
 				var timer = scene.battleSceneTimer;
 				if (newCreature)

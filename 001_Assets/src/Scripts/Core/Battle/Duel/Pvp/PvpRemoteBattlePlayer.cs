@@ -6,11 +6,7 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// The other player of a duel (the opponent, or the ally against a raid boss). Its stacks take the decisions that
-	/// come over the socket, in order, while its turn timer counts down; its chat phrases show over its hero. When it
-	/// leaves, or the socket is lost, the AI plays its side; a berserk stack is the AI's on both sides alike.
-	/// </summary>
+	/// <summary>The other player of a duel (or the ally against a raid boss): its decisions come over the socket.</summary>
 	public class PvpRemoteBattlePlayer : PvpBattlePlayerBase, IWebSocketEventFilter
 	{
 		protected AILogicState _aiState;
@@ -79,10 +75,6 @@ namespace BravelandOnline
 			return _remoteState ?? (_remoteState = new RemoteState(this));
 		}
 
-		/// <summary>
-		/// A turn of the other player's stack: the next decision it sent, or, once it is offline, the AI's. An
-		/// opponent's surrender ends the duel; an ally's retreat leaves its stacks to the AI.
-		/// </summary>
 		private class RemoteState : BattleStateBase
 		{
 			private readonly PvpRemoteBattlePlayer _player;
@@ -103,9 +95,7 @@ namespace BravelandOnline
 
 				for (;;)
 				{
-					var popup = _player.config.ShowOfflinePopup();
-					while (popup)
-						yield return null;
+					yield return Utilities.WaitForPopup(_player.config.ShowOfflinePopup());
 
 					if (_player._decisions.Count > 0)
 					{

@@ -5,11 +5,6 @@ namespace BravelandOnline
 	/// <summary>The scene script of a raid boss battle: the two allies' socket as in a duel, without the league intro or duel medals.</summary>
 	public class RaidbossPvpBattleScript : PvpBattleScriptBase
 	{
-		public override int maxAmountMedals
-		{
-			get { return 0; }
-		}
-
 		protected override int CalculateMedals(bool win)
 		{
 			return 0;

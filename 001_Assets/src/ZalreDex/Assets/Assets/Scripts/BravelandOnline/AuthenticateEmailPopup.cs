@@ -6,10 +6,7 @@ using UnityEngine.UI;
 
 namespace BravelandOnline
 {
-    /// <summary>
-    /// Signs in to the game of an e-mail account: refused credentials show the invalid-credentials popup; a forgotten
-    /// password is sent again to the e-mail.
-    /// </summary>
+    /// <summary>Signs in to the game of an e-mail account.</summary>
     public class AuthenticateEmailPopup : Popup
     {
         [SerializeField]

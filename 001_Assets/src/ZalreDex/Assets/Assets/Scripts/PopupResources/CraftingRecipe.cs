@@ -13,7 +13,6 @@ namespace BravelandOnline.Core
         public string[] resources;
         public int[] amounts;
 
-        /// <summary>The resources as the player reads them: "3 Iron, 1 Crystal".</summary>
         public string GetResourcesText()
         {
             var text = new StringBuilder();

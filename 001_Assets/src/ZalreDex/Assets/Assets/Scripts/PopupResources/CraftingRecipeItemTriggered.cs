@@ -4,10 +4,7 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-    /// <summary>
-    /// The recipe a second copy of an item triggers: the copy converts into the recipe's resources
-    /// (Resources "Recipes/ITEM").
-    /// </summary>
+    /// <summary>The recipe a second copy of an item triggers.</summary>
     public class CraftingRecipeItemTriggered : CraftingRecipe
     {
         public static CraftingRecipeItemTriggered Find(string itemName)
@@ -25,7 +22,6 @@ namespace BravelandOnline.Core
             return string.Format(Localization.GetMessage("CraftingRecipe.Conversion2"), Localization.GetMessage("Items." + item.name + ".Title"));
         }
 
-        /// <summary>Gives the player the resources for the copy.</summary>
         public void ApplyConversion()
         {
             var player = Player.current;

@@ -1,14 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using RalteNex;
 using UnityEngine;
 
 namespace BravelandOnline {
-/// <summary>
-/// An offer popup that shows the offered creature in a small scripted fight against "Peasant" dummies: the display,
-/// the dispatcher that picks the creature's demo, and the helpers the demos share.
-/// </summary>
+/// <summary>An offer popup that shows the offered creature fighting "Peasant" dummies.</summary>
 public abstract partial class CreatureOfferAnimationPopup : IapSupportPopup {
 
 	static readonly Dictionary<string, Func<CreatureOfferAnimationPopup, Creature, IEnumerator>> Demos =
@@ -37,19 +33,12 @@ public abstract partial class CreatureOfferAnimationPopup : IapSupportPopup {
 	TrailRenderer _yetiTrail;
 	TrailRenderer _yetiTrail2;
 
-	/// <summary>The creature shown, once its demo has started.</summary>
 	public Creature creature { get; private set; }
 
-	/// <summary>Opens the player's offers, from the first.</summary>
 	public static CreatureOfferAnimationPopup SpawnOffers() {
 		return (CreatureOfferAnimationPopup)Spawn(Resources.Load<Popup>(ViewPath));
 	}
 
-	public static bool HasDemo(string creatureName) {
-		return creatureName != null && Demos.ContainsKey(creatureName);
-	}
-
-	/// <summary>Puts the creature in the display and starts its demo (none for a creature without one).</summary>
 	protected void ShowCreature(string creatureName) {
 		CreatureMetadata meta = Instantiate(CreatureMetadata.Find(creatureName));
 		creature = meta.creature;
@@ -73,7 +62,6 @@ public abstract partial class CreatureOfferAnimationPopup : IapSupportPopup {
 		figure.SetIdle();
 	}
 
-	/// <summary>A dummy to fight: hidden in the display at the position, looking at the creature.</summary>
 	void MakeEnemy(Creature enemy, CreatureMetadata enemyMeta, Vector3 position) {
 		MakeFigure(enemy, enemyMeta, position);
 		enemy.Look(true);
@@ -86,22 +74,10 @@ public abstract partial class CreatureOfferAnimationPopup : IapSupportPopup {
 		}
 	}
 
-	/// <summary>The figure falls dead, then fades out.</summary>
 	static IEnumerator MakeDead(Creature enemy) {
-		IAnimation dead = enemy.SetDead(false).Retain<IAnimation>();
-		while (!dead.isFinished) {
-			yield return null;
-		}
-		float time = 0.5f;
-		for (float t = 0f; t < time; t += Time.deltaTime) {
-			enemy.opacityController.opacityController.opacity = 1f - (t / time);
-			yield return null;
-		}
-		enemy.opacityController.opacityController.opacity = 0f;
-		dead.Release();
+		return BarbarianMakeDead(enemy);
 	}
 
-	/// <summary>The figure flinches: a short shake where it stands.</summary>
 	static IEnumerator EnemyDamaged(Creature enemy) {
 		Transform tr = enemy.transform;
 		Vector3 position = tr.localPosition;
@@ -113,7 +89,6 @@ public abstract partial class CreatureOfferAnimationPopup : IapSupportPopup {
 		tr.localPosition = position;
 	}
 
-	/// <summary>The figure fades out (with what hangs on it), to come back on the next round.</summary>
 	static IEnumerator EnemyHide(Creature enemy, PPOpacityController extra) {
 		float time = 0.5f;
 		for (float t = 0f; t < time; t += Time.deltaTime) {
@@ -138,7 +113,6 @@ public abstract partial class CreatureOfferAnimationPopup : IapSupportPopup {
 		vamp.gameObject.SetActive(false);
 	}
 
-	/// <summary>The cannon ball flies from the cannoneer to the dummy, which is hit.</summary>
 	IEnumerator CannoneerStunnedShot(ClipProjectile projectile, Creature c, Creature enemy) {
 		Transform tr = projectile.transform;
 		Vector3 from = tr.localPosition;
@@ -154,7 +128,6 @@ public abstract partial class CreatureOfferAnimationPopup : IapSupportPopup {
 		yield return StartCoroutine(EnemyDamaged(enemy));
 	}
 
-	/// <summary>A bolt flies to the dummy: the first two hit, the third kills.</summary>
 	IEnumerator ArbalesterShootCoroutine(SimpleClipAnimation projectile, Vector3 from, Vector3 to, Creature enemy, string fire) {
 		Transform tr = projectile.transform;
 		projectile.Play();
@@ -167,12 +140,10 @@ public abstract partial class CreatureOfferAnimationPopup : IapSupportPopup {
 		yield return StartCoroutine(fire == "!fire3" ? MakeDead(enemy) : EnemyDamaged(enemy));
 	}
 
-	/// <summary>The bolt's tail follows it along its flight.</summary>
 	static IEnumerator ArbalesterAimCoroutine(Vector3 from, Vector3 to, AnimationBase aim) {
 		yield return MoveEffect(from, to, aim, 0.2f);
 	}
 
-	/// <summary>The lightning jumps from one dummy to the next.</summary>
 	static IEnumerator WizardAimCoroutine(Vector3 from, Vector3 to, AnimationBase aim) {
 		yield return MoveEffect(from, to, aim, 0.3f);
 	}
@@ -192,7 +163,6 @@ public abstract partial class CreatureOfferAnimationPopup : IapSupportPopup {
 		effect.gameObject.SetActive(false);
 	}
 
-	/// <summary>The ogre's blow slows the dummy: the boot and the arrow show over it for a while; with hide it then goes.</summary>
 	IEnumerator MakeSlow(Creature enemy, PPSprite boot, PPSprite arrow, bool hide) {
 		boot.opacity = 1f;
 		arrow.opacity = 1f;

@@ -1,45 +1,38 @@
 using LitJson;
-using RalteNex;
 using UnityEngine;
 
-namespace BravelandOnline
-{
-	/// <summary>The offer of a creature: its demo, how many it gives, its price; the arrows go to the player's other offers.</summary>
-	public class CreatureOfferUnitPopup : CreatureOfferAnimationPopup
-	{
-		public PPButtonBase closeButton;
-		public PPButtonBase nextButton;
-		public PPButtonBase previousButton;
-		public PPTextMesh titleLabel;
-		public PPTextMesh amountLabel;
+namespace BravelandOnline {
+/// <summary>The offer of a creature: its demo, how many it gives, its price; the arrows go to the player's other offers.</summary>
+public class CreatureOfferUnitPopup : CreatureOfferAnimationPopup {
+	public PPButtonBase closeButton;
+	public PPButtonBase nextButton;
+	public PPButtonBase previousButton;
+	public PPTextMesh titleLabel;
+	public PPTextMesh amountLabel;
 
-		protected override void OnConfigure()
-		{
-			closeButton.Tap = CloseHandler;
-			nextButton.Tap = b => Show(1);
-			previousButton.Tap = b => Show(-1);
-			base.OnConfigure();
-		}
-
-		protected override void OnOffer(JObject offer)
-		{
-			var creatureName = offer.String("creature");
-			var meta = CreatureMetadata.Find(creatureName);
-			titleLabel.text = meta ? meta.title : creatureName;
-			amountLabel.text = "x" + offer.Int("amount");
-			if (meta)
-				ShowCreature(creatureName);
-		}
-
-		/// <summary>Shows the next (or previous) offer in a popup of its own.</summary>
-		private void Show(int step)
-		{
-			if (offer == null || offers.Count < 2)
-				return;
-			int index = (offers.IndexOf(offer.Int("id")) + step + offers.Count) % offers.Count;
-			var popup = (CreatureOfferUnitPopup)Spawn(Resources.Load<Popup>(ViewPath));
-			popup.StartAt(offers, index);
-			Close();
-		}
+	protected override void OnConfigure() {
+		closeButton.Tap = CloseHandler;
+		nextButton.Tap = b => Show(1);
+		previousButton.Tap = b => Show(-1);
+		base.OnConfigure();
 	}
+
+	protected override void OnOffer(JObject offer) {
+		var creatureName = offer.String("creature");
+		var meta = CreatureMetadata.Find(creatureName);
+		titleLabel.text = meta ? meta.title : creatureName;
+		amountLabel.text = "x" + offer.Int("amount");
+		if (meta)
+			ShowCreature(creatureName);
+	}
+
+	private void Show(int step) {
+		if (offer == null || offers.Count < 2)
+			return;
+		int index = (offers.IndexOf(offer.Int("id")) + step + offers.Count) % offers.Count;
+		var popup = (CreatureOfferUnitPopup)Spawn(Resources.Load<Popup>(ViewPath));
+		popup.StartAt(offers, index);
+		Close();
+	}
+}
 }

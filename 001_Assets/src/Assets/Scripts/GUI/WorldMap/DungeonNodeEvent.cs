@@ -1,0 +1,37 @@
+using System.Collections;
+using LitJson;
+
+namespace BravelandOnline
+{
+    /// <summary>A dungeon at a node: its start popup, then its battle; a won battle finishes the event.</summary>
+    public abstract class DungeonNodeEvent : NodeEvent
+    {
+        public DungeonData dungeon;
+
+        protected abstract BattleStartPopup SpawnPopup();
+
+        protected abstract BattleConfiguration CreateConfiguration();
+
+        public override IEnumerator Fire()
+        {
+            if (isDone)
+                yield break;
+
+            var popup = SpawnPopup();
+            popup.enemy = dungeon.enemy;
+            var start = false;
+            popup.onStart = () => start = true;
+            yield return Utilities.WaitForPopup(popup);
+
+            if (start)
+                map.LoadBattle(CreateConfiguration());
+        }
+
+        public override IEnumerator ProcessNotification(JValue notification)
+        {
+            if (notification.Bool("win"))
+                Finish();
+            return null;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using LitJson;
+
+namespace BravelandOnline.Core
+{
+    /// <summary>A result that gives an amount of something.</summary>
+    public abstract class ChestResultValue : ChestResult
+    {
+        public int value { get; private set; }
+
+        protected ChestResultValue(int value)
+        {
+            this.value = value;
+        }
+
+        public override JObject ToJson()
+        {
+            var json = base.ToJson();
+            json.Add("value", value);
+            return json;
+        }
+    }
+}
