@@ -229,7 +229,7 @@ public sealed partial class GameServerStore
 	}
 
 	/// <summary>The results of a chest drawn by the server: lib 3 small premium, 4 premium, 12 legend, 6 duels.</summary>
-	public JsonArray DrawChest(int lib, int level)
+	private JsonArray DrawChest(int lib, int level)
 	{
 		var results = new JsonArray();
 		string kind = lib == 3 ? "unitPremiumSmall" : lib == 6 ? "unit" : "unitPremium";

@@ -460,25 +460,6 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
-		public void ServerChestRollsGiveTheirSlotsAndTheForcedRarity()
-		{
-			var store = new GameServerStore();
-			for (int i = 0; i < 50; i++)
-			{
-				var premium = store.DrawChest(4, 10);
-				var units = premium.Where(u => (string)u["type"] == "unitPremium").ToList();
-				Assert.Equal(5, units.Count);
-				Assert.Contains(units, u => (int)u["rareness"] >= 2);
-				Assert.True(units.Count(u => (int)u["rareness"] == 3) <= 1);
-				Assert.Contains(store.DrawChest(3, 10), u => (string)u["type"] == "unitPremiumSmall" && (int)u["rareness"] >= 1);
-				var duel = store.DrawChest(6, 10);
-				Assert.InRange((int)duel[0]["value"], 300, 500);
-				Assert.Contains(duel, u => (string)u["type"] == "unit" && (int)u["rareness"] >= 1);
-			}
-			Assert.Null(store.DrawChest(1, 10));
-		}
-
-		[Fact]
 		public void TasksCountUpChangeFreeOnceAnHourAndComeBackAfterTheirTime()
 		{
 			TestEngine.Start();

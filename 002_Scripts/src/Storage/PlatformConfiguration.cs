@@ -5,6 +5,8 @@ namespace RalteNex {
 	public enum PlatformConfigurationFps {
 		Default,
 		Normal,
-		High
+		High,
+		DeviceLimit = Default,
+		Performance = High
 	}
 }

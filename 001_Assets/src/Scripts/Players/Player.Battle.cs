@@ -110,6 +110,11 @@ namespace BravelandOnline.Core
 
 		public int GetMaxRunes()
 		{
+			return GetMaxRunes(level);
+		}
+
+		public static int GetMaxRunes(int level)
+		{
 			return Tables.Levels[Mathf.Clamp(level - 1, 0, Tables.Levels.Length - 1)].Runes;
 		}
 
@@ -164,6 +169,7 @@ namespace BravelandOnline.Core
 				unitsAvailable.Add(new PlayerUnitData(creature.className, amount));
 			else
 				unit.amount += amount;
+			onUnitsPickedChanged.Fire(this);
 		}
 
 		/// <summary>Puts the creature's unit in the first free slot of the current preset, unless it is there already.</summary>
@@ -174,8 +180,10 @@ namespace BravelandOnline.Core
 				return;
 
 			var slot = System.Array.IndexOf(preset, null);
-			if (slot >= 0)
-				preset[slot] = creature.className;
+			if (slot < 0)
+				return;
+			preset[slot] = creature.className;
+			onUnitsPickedChanged.Fire(this);
 		}
 
 		/// <summary>The unit picked in the slot of the preset (negative: the current one), with its morale in that army.</summary>

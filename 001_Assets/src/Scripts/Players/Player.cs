@@ -94,7 +94,7 @@ namespace BravelandOnline.Core
 
 		public PlayerUnitData GetPickedUnit(int slot, int preset)
 		{
-			var name = _presets[preset][slot];
+			var name = slot < PresetSlots ? _presets[preset][slot] : null;
 			return name == null ? null : GetAvaliableUnit(name);
 		}
 

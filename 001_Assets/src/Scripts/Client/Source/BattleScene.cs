@@ -1087,7 +1087,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
     {
         Screen.sleepTimeout = SleepTimeout.SystemSetting;
         Time.timeScale = 1f;
-        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
+        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
 
 		if (_preloadedSounds != null)
 		{
@@ -1837,7 +1837,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
                     if (this.ui.speedButton.isSelected)
                         Time.timeScale = 2;
 
-                    RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
+                    RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
 
                     yield return null;
 
@@ -1848,7 +1848,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
                         yield return null;
 
                     Time.timeScale = 1f;
-                    RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
+                    RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
                 }
                 yield break;
             }
@@ -1871,14 +1871,14 @@ public class BattleScene : SingletonBehaviour<BattleScene>
             if (this.ui.speedButton.isSelected)
                 Time.timeScale = 2;
 
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
 
             yield return null;
 
             yield return StartCoroutine(action.Logic(this.currentStack.tile));
 
             Time.timeScale = 1f;
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
 
             defenseSpell.actionAnimation = old;
 
@@ -1893,7 +1893,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
             if (this.ui.speedButton.isSelected)
                 Time.timeScale = 2;
 
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
 
             yield return null;
 
@@ -1914,7 +1914,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
             }
 
             Time.timeScale = 1f;
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
             yield break;
         }
 
@@ -1940,7 +1940,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
             if (this.ui.speedButton.isSelected)
                 Time.timeScale = 2;
 
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
 
             yield return null;
 
@@ -1966,7 +1966,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
 			}
 
             Time.timeScale = 1f;
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
 
             _logicEndTurn = true;
             yield break;
@@ -1993,7 +1993,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
             if (this.ui.speedButton.isSelected)
                 Time.timeScale = 2;
 
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
 
             yield return null;
 
@@ -2012,7 +2012,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
 			}
 
             Time.timeScale = 1f;
-            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
+            RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
 
             UpdateInitiativeLine();
             yield break;
@@ -2814,7 +2814,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
 
 	private System.Collections.IEnumerator ProcessCommand(BattleImmediateCommand command)
 	{
-		if (command.type == BattleImmediateCommandType.BuyMana)
+		if (command.type == BattleImmediateCommandType.Mana)
 		{
 			var an = AnimationSequence.Acquire();
 			this.currentPlayer.AddRunes(command.intValue, true, an);
@@ -2869,7 +2869,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         if (this.ui.speedButton.isSelected)
             Time.timeScale = 2;
 
-        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
+        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
 
         yield return null;
 
@@ -2894,7 +2894,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         s.Release();
 
         Time.timeScale = 1f;
-        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
+        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
     }
 
     private System.Collections.IEnumerator Kill(CreatureStack stack)
@@ -2902,7 +2902,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         if (this.ui.speedButton.isSelected)
             Time.timeScale = 2;
 
-        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.High);
+        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Performance);
 
         yield return null;
 
@@ -2925,7 +2925,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         s.Release();
 
         Time.timeScale = 1f;
-        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.Default);
+        RalteNex.PlatformConfiguration.current.SetFps(RalteNex.PlatformConfigurationFps.DeviceLimit);
     }
 
     private BattlePlayerBase CheckWinConditions()

@@ -30,7 +30,7 @@ namespace BravelandOnline
 
 		public int GetMaxRunes()
 		{
-			return Tables.Levels[Math.Max(0, Math.Min(level - 1, Tables.Levels.Length - 1))].Runes;
+			return Player.GetMaxRunes(level);
 		}
 
 		public int GetMaxRuneRecoveryRound()

@@ -4,5 +4,6 @@
 public enum BattleImmediateCommandType
 {
     None,
-    BuyMana
+    BuyMana,
+    Mana = BuyMana
 }
