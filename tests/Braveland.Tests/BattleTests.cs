@@ -34,6 +34,13 @@ namespace Braveland.Tests
 			EngineLoop.Frames(10);
 		}
 
+		/// <summary>The clip a part of the stack's creature shows (its figure, or an action's clip), and whether it plays.</summary>
+		static string Clip(CreatureStack stack, string part)
+		{
+			var clip = stack.creature.transform.Find(part).GetComponent<FTRuntime.SwfClipController>();
+			return (clip.clip.clip ? clip.clip.clip.name : "-") + (clip.isPlaying ? " playing" : "");
+		}
+
 		static GameObject Message()
 		{
 			return EngineLoop.Roots.FirstOrDefault(r => r.name == "TutorialMessageWait(Clone)" || r.name == "TutorialMessageCenter(Clone)" || r.name == "Chat(Clone)");
@@ -92,9 +99,11 @@ namespace Braveland.Tests
 				var archer = Stack(Scene.userPlayer, "Archer");
 				var skeleton = Stack(Scene.cpuPlayer, "Skeleton");
 
-				// round 1: the knight (initiative 13) walks up; the archers (11) wait, so the skeletons (9) go first
+				// round 1: the knight (initiative 13) walks up; the archers (11) wait, so the skeletons (9) go first;
+				// the stacks stand in their idle clip from the start
 				WaitTurn(knight);
 				Assert.Equal(1, Scene.currentRound);
+				Assert.Equal("idle playing", Clip(skeleton, "Clip"));
 				TapTile(Field.current.GetTileAtIndex(5, 0));
 				WaitTurn(archer);
 				Assert.Equal("Tile_5_0", knight.tile.name);

@@ -92,6 +92,8 @@ public class Field : SingletonBehaviour<Field>
 		var position = tile.transform.position;
 		position.z = GetZForY(position.y);
 		stack.transform.position = position;
+		if (!stack.isDead)
+			stack.creature.SetIdle();
 	}
 
 	/// <summary>Puts each stack of the battle on the free tile nearest to where it stands.</summary>
