@@ -110,18 +110,22 @@ namespace Braveland.Tests
 				TestEngine.Tap("waitButton");
 				Assert.True(EngineLoop.RunUntil(() => Current() == skeleton, 600));
 
-				// the waiting archers shoot last in the round, with no retaliation from afar
+				// the waiting archers shoot last in the round, with no retaliation from afar; the shot hits as their attack
+				// clip plays, then they stand idle
 				WaitTurn(archer);
 				Assert.Equal(1, Scene.currentRound);
 				var archerHitPoints = archer.totalHitPoints;
 				var skeletonHitPoints = skeleton.totalHitPoints;
 				TapTile(skeleton.tile);
 				Assert.True(EngineLoop.RunUntil(() => skeleton.totalHitPoints < skeletonHitPoints, 300));
+				Assert.Equal("attack playing", Clip(archer, "Attack"));
 				Assert.Equal(archerHitPoints, archer.totalHitPoints);
 
 				// round 2: the knight strikes the skeletons and takes their retaliation; the archers defend
 				WaitTurn(knight);
 				Assert.Equal(2, Scene.currentRound);
+				Assert.Equal("attack", Clip(archer, "Attack"));
+				Assert.Equal("idle playing", Clip(archer, "Clip"));
 				var knightHitPoints = knight.totalHitPoints;
 				skeletonHitPoints = skeleton.totalHitPoints;
 				TapTile(skeleton.tile);
