@@ -43,6 +43,12 @@ namespace Braveland.Host
 			var label = go.GetComponent<PPTextLabel>();
 			if (label != null && !string.IsNullOrEmpty(label.text))
 				sb.Append(": \"").Append(label.text).Append('"');
+			var swf = go.GetComponent<FTRuntime.SwfClip>();
+			if (swf != null)
+				sb.Append(" clip=").Append(swf.clip != null ? swf.clip.name : "-");
+			var player = go.GetComponent<FTRuntime.SwfClipController>();
+			if (player != null && player.isPlaying)
+				sb.Append(" (playing)");
 			sb.Append('\n');
 			foreach (Transform child in t)
 				Write(sb, child, depth + 1);
