@@ -34,6 +34,12 @@ namespace Braveland.Tests
 			EngineLoop.Frames(10);
 		}
 
+		/// <summary>The count the stack shows; null while its indication is hidden.</summary>
+		static string Count(CreatureStack stack)
+		{
+			return stack.indication.gameObject.activeInHierarchy ? stack.indication.countLabel.text : null;
+		}
+
 		static GameObject Message()
 		{
 			return EngineLoop.Roots.FirstOrDefault(r => r.name == "TutorialMessageWait(Clone)" || r.name == "TutorialMessageCenter(Clone)" || r.name == "Chat(Clone)");
@@ -95,6 +101,7 @@ namespace Braveland.Tests
 				// round 1: the knight (initiative 13) walks up; the archers (11) wait, so the skeletons (9) go first
 				WaitTurn(knight);
 				Assert.Equal(1, Scene.currentRound);
+				Assert.Equal(new[] { "2", "5", "6" }, new[] { knight, archer, skeleton }.Select(Count));
 				TapTile(Field.current.GetTileAtIndex(5, 0));
 				WaitTurn(archer);
 				Assert.Equal("Tile_5_0", knight.tile.name);
@@ -119,6 +126,8 @@ namespace Braveland.Tests
 				WaitTurn(archer);
 				Assert.True(skeleton.totalHitPoints < skeletonHitPoints);
 				Assert.True(knight.totalHitPoints < knightHitPoints, "the skeletons retaliate");
+				Assert.True(skeleton.count < 6);
+				Assert.Equal(skeleton.count.ToString(), Count(skeleton));
 				TestEngine.Tap("defenseButton");
 				Assert.True(EngineLoop.RunUntil(() => archer.effects.Any(e => e.id == "StandardDefense"), 100));
 

@@ -2210,6 +2210,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
 
         yield return new WaitForSeconds(0.5f);
         this.zoomIn = true;
+        this.ShowIndication();
         yield return new WaitForSeconds(0.5f);
 
         var save = SaveManager.current.Save(Player.current, true);
