@@ -224,6 +224,28 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
+		public void MoraleGivesCriticalBlowsOnTheMapButNotInDuels()
+		{
+			// the swordsmen of a Knights' hero have morale: a critical blow at a roll under 5% in a battle of the map, not on the duels' arena
+			var lost = new List<int>();
+			foreach (var arena in new[] { "n2_battle", Tables.Leagues[0].Arena })
+			{
+				using (var server = new TestServer())
+				{
+					var scene = StartArena(server, () => new WorldMapBattleConfiguration(arena, Enemy()), ("Swordsman", 10));
+					var swordsmen = Stack(scene.userPlayer, "Swordsman");
+					var peasants = Stack(scene.cpuPlayer, "Peasant");
+					WaitForTurn(scene, swordsmen);
+					Arrange(scene, (swordsmen, 4, 1), (peasants, 5, 1));
+					var hitPoints = peasants.totalHitPoints;
+					Act(swordsmen, peasants.tile, 0.04f);
+					lost.Add(hitPoints - peasants.totalHitPoints);
+				}
+			}
+			Assert.Equal(Mathf.RoundToInt(lost[1] * CreatureStack.CriticalFactor), lost[0]);
+		}
+
+		[Fact]
 		public void ShotsBeyondTheAccurateRangeDealHalfAndAreNotStruckBack()
 		{
 			using (var server = new TestServer())

@@ -199,11 +199,11 @@ namespace Braveland.Tests
 				return server.Store.Players[0].Log + Player.current.LogDump(out cookie);
 		}
 
-		/// <summary>Starts the battle from the popup, checks its start was logged, then surrenders it.</summary>
-		static void FightAndSurrender(TestServer server, string category)
+		/// <summary>Starts the battle from the popup on its scene, checks its start was logged, then surrenders it.</summary>
+		static void FightAndSurrender(TestServer server, string category, string scene)
 		{
 			TestEngine.Tap("startButton");
-			TestEngine.RunTo("arena");
+			TestEngine.RunTo(scene);
 			Assert.True(Pump(() => BattleScene.current.currentRound == 1));
 			Assert.Contains("battle." + category + ".start", Log(server));
 			Assert.True(Pump(() =>
@@ -227,7 +227,7 @@ namespace Braveland.Tests
 				Assert.Equal(string.Format(Localization("RandomDungeonBattleStartPopup.GoldPercent"), 150), TestEngine.Text("rewardLabel"));
 				Assert.Equal(string.Empty, TestEngine.Text("count", "slot0"));
 
-				FightAndSurrender(server, "random_dungeon");
+				FightAndSurrender(server, "random_dungeon", "arena");
 				var squad = BattleScene.current.userPlayer.totalArmy;
 				Assert.Equal(5, squad.Count);
 				Assert.Equal(ev.randomData.amountPlayerShooter, squad.Count(s => s.creature.metadata.creature.isShooter));
@@ -245,7 +245,7 @@ namespace Braveland.Tests
 				Assert.Equal(0f, TestEngine.Find("slot2").transform.Find("lock").GetComponent<PPSprite>().opacity);
 				Assert.Equal(1f, TestEngine.Find("slot3").transform.Find("lock").GetComponent<PPSprite>().opacity);
 
-				FightAndSurrender(server, "restrictedSquad_dungeon");
+				FightAndSurrender(server, "restrictedSquad_dungeon", "n6_squad");
 				Assert.Equal(new[] { "Archer", "Crossbowman", "Peasant" }, BattleScene.current.userPlayer.totalArmy.Select(s => s.creature.metadata.className).OrderBy(n => n));
 			}
 		}

@@ -153,15 +153,41 @@ namespace Braveland.Tests
 				Assert.True(EngineLoop.RunUntil(() => Shown("BattleStartPopup(Clone)"), 600), "the battle's start popup opens");
 				EngineLoop.Frames(15);
 				TestEngine.Tap("startButton");
-				TestEngine.RunTo("arena");
+				TestEngine.RunTo("n2_battle");
 				Assert.Equal("n2_battle", BattleScene.nodeName);
 				Assert.Equal("battle", BattleScene.eventName);
 				UnityEngine.Random.InitState(1);
 				while (EngineLoop.RunUntil(() => Shown("UnitInfoFullPopup(Clone)"), 60))
 					CloseMessage(); // the enemies, seen for the first time
 
-				TestEngine.Tap("aiBattleButton");
-				Assert.True(EngineLoop.RunUntil(() => Shown("BattleEndPopup(Clone)"), 6000), "the battle ends");
+				// the special tutorial asks for the shipboys' special shot at one enemy and takes nothing else
+				var scene = BattleScene.current;
+				var shipboys = scene.userPlayer.totalArmy[0];
+				var skeletons = scene.cpuPlayer.totalArmy[0];
+				var archers = scene.cpuPlayer.totalArmy[1];
+				var skeletonHitPoints = skeletons.totalHitPoints;
+				Assert.True(EngineLoop.RunUntil(() => Shown("TutorialMessageWait(Clone)"), 600), "the special tutorial starts");
+				Assert.Equal(RalteNex.Localization.GetMessage("Tutorial.Special.1"), TestEngine.Find("TutorialMessageWait(Clone)").GetComponentInChildren<TextMesh>().text);
+				TestEngine.Tap("TutorialMessageWait(Clone)");
+				EngineLoop.Frames(15);
+				TestEngine.Tap("defenseButton");
+				TestEngine.Tap("specialButton0");
+				EngineLoop.Frames(15);
+				TestBattle.TapTile(skeletons.tile);
+				EngineLoop.Frames(15);
+				Assert.Null(shipboys.FindEffect("StandardDefense"));
+				Assert.Equal(skeletonHitPoints, skeletons.totalHitPoints);
+				TestBattle.TapTile(archers.tile);
+				Assert.True(EngineLoop.RunUntil(() => archers.FindEffect("ShipboyShot") != null, 300), "the special shot is taken");
+
+				for (var i = 0; i < 300 && !Shown("BattleEndPopup(Clone)"); i++)
+				{
+					if (Shown("TutorialMessageWait(Clone)"))
+						TestEngine.Tap("TutorialMessageWait(Clone)");
+					else if (scene.currentPlayer == scene.userPlayer && scene.decision.type == BattleDecisionType.None)
+						TestBattle.TapTile(scene.cpuPlayer.aliveArmy[0].tile);
+					EngineLoop.Frames(30);
+				}
 				Assert.True(BattleResult.win);
 				Assert.True(EngineLoop.RunUntil(() => TestEngine.Find("BattleEndPopup(Clone)").GetComponent<Popup>().isReady, 100));
 				TestEngine.Tap("okButton");
