@@ -179,6 +179,44 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
+		public void SpellTutorialTeachesTheHerosSpellWhichCostsARuneOnceARound()
+		{
+			using (var server = new TestServer())
+			{
+				ContinueInTheCity(server);
+				Player.current.spells.Add(new PlayerSpellData(SpellTutorial.SpellKnights, 0));
+				BattleConfiguration.StartBattle(new WorldMapBattleConfiguration("n5_dungeon", new[] { Slot("Skeleton", 6) }));
+				TestEngine.RunTo("n5_dungeon");
+				var user = Scene.userPlayer;
+				var knight = Stack(user, "Knight");
+				var skeleton = Stack(Scene.cpuPlayer, "Skeleton");
+
+				TapMessage(RalteNex.Localization.GetMessage("Tutorial.Spells.1"));
+				TapMessage(RalteNex.Localization.GetMessage("Tutorial.Spells.2"));
+				TestEngine.Tap("rageButton");
+				TapMessage(RalteNex.Localization.GetMessage("Tutorial.Spells.4Knights"));
+				TestEngine.Tap(TestEngine.Find("slots").transform.Find(SpellTutorial.SpellKnights).gameObject);
+				EngineLoop.Frames(10);
+				var runes = user.runes;
+				var skeletonHitPoints = skeleton.totalHitPoints;
+				TapTile(skeleton.tile);
+				Assert.True(EngineLoop.RunUntil(() => skeleton.totalHitPoints < skeletonHitPoints, 300), "the cannon hits the skeletons");
+				Assert.Equal(runes - 1, user.runes);
+
+				// once a round: the stacks go on without it; the next round gives a rune back and the spell again
+				WaitTurn(knight);
+				Assert.False(Scene.ui.rageButton.IsEnabled);
+				TestEngine.Tap("defenseButton");
+				WaitTurn(Stack(user, "Archer"));
+				TestEngine.Tap("defenseButton");
+				WaitTurn(knight);
+				Assert.Equal(2, Scene.currentRound);
+				Assert.True(Scene.ui.rageButton.IsEnabled);
+				Assert.Equal(runes, user.runes);
+			}
+		}
+
+		[Fact]
 		public void DecisionsSentInDuelsReadBackAsWritten()
 		{
 			var decisions = new[]

@@ -227,7 +227,7 @@ namespace Braveland.Tests
 				Assert.Equal(string.Format(Localization("RandomDungeonBattleStartPopup.GoldPercent"), 150), TestEngine.Text("rewardLabel"));
 				Assert.Equal(string.Empty, TestEngine.Text("count", "slot0"));
 
-				FightAndSurrender(server, "random_dungeon", "arena");
+				FightAndSurrender(server, "random_dungeon", "n5_dungeon");
 				var squad = BattleScene.current.userPlayer.totalArmy;
 				Assert.Equal(5, squad.Count);
 				Assert.Equal(ev.randomData.amountPlayerShooter, squad.Count(s => s.creature.metadata.creature.isShooter));

@@ -91,10 +91,17 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
-				OpenMap(server, "\"level\":8,\"variables\":{\"firstVictory\":true,\"mapUnlocked\":true},"
+				var saved = ContinueInCity(server, "\"level\":8,\"variables\":{\"firstVictory\":true,\"mapUnlocked\":true},"
 					+ "\"tasks\":{\"slots\":[{\"kind\":\"OpenChests\",\"level\":1,\"currency\":\"Diamonds\",\"value\":1}]},"
-					+ "\"worldMap\":{\"heroNode\":\"n2_battle\",\"heroNodePrev\":\"n1_camp\",\"nodes\":{" + BattleWon + "}}", false);
-				Assert.True(EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 600), "the start trigger's script runs");
+					+ "\"worldMap\":{\"heroNode\":\"n2_battle\",\"heroNodePrev\":\"n1_camp\",\"nodes\":{" + BattleWon + "}}");
+				OpenMap(false);
+
+				// the first victory brings the hero the faction's spell, shown and saved
+				Assert.True(EngineLoop.RunUntil(() => Shown("InfoPopup(Clone)"), 600), "the start triggers' scripts run");
+				Assert.Equal(Spell.Find(SpellTutorial.SpellKnights).title, TestEngine.Text("title"));
+				Assert.True(EngineLoop.RunUntil(() => saved.Data["spells"].ToJsonString() == "[{\"name\":\"Courage.Cannon\",\"level\":0}]", 300));
+				CloseMessage();
+				Assert.True(EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 600));
 				var map = WorldMap.current;
 				Assert.Equal("n2_battle", map.hero.node.name);
 				Assert.Equal("n1_camp", map.hero.prevNode.name);

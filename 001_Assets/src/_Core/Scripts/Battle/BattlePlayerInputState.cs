@@ -42,6 +42,12 @@ namespace BravelandOnline
                 {
                     yield return taps.Current;
 
+                    // the tutorial goes on while the spells are open
+                    if (_player.currentSpellsPopup && scene.tutorial != null)
+                    {
+                        scene.tutorial.ProcessDecisionPhase(scene, BattleTutorialDecisionPhase.SpecialPopupStart, ref decision);
+                    }
+
                     if (_player.isAiBattleSupported)
                         scene.SetAiBattle(scene.ui.aiBattleButton.isSelected);
                     if (scene.aiBattleActivated)

@@ -13,6 +13,21 @@ namespace BravelandOnline
             yield break;
         }
 
+        private IEnumerator GrantSpell(string trigger)
+        {
+            Player player = Player.current;
+            string spell = player.faction == CreatureFaction.Northern ? SpellTutorial.SpellWizard
+                : player.faction == CreatureFaction.Pirates ? SpellTutorial.SpellPirates : SpellTutorial.SpellKnights;
+            if (player.GetAvailableSpell(spell) != null)
+            {
+                yield break;
+            }
+
+            player.spells.Add(new PlayerSpellData(spell, 0));
+            player.Save(false);
+            yield return map.ShowSpellInfo(spell, 0);
+        }
+
         private IEnumerator TellNews(string trigger)
         {
             Player.current.variables[trigger] = false;
