@@ -41,6 +41,12 @@ namespace Braveland.Tests
 			return (clip.clip.clip ? clip.clip.clip.name : "-") + (clip.isPlaying ? " playing" : "");
 		}
 
+		/// <summary>The count the stack shows; null while its indication is hidden.</summary>
+		static string Count(CreatureStack stack)
+		{
+			return stack.indication.gameObject.activeInHierarchy ? stack.indication.countLabel.text : null;
+		}
+
 		static GameObject Message()
 		{
 			return EngineLoop.Roots.FirstOrDefault(r => r.name == "TutorialMessageWait(Clone)" || r.name == "TutorialMessageCenter(Clone)" || r.name == "Chat(Clone)");
@@ -104,6 +110,7 @@ namespace Braveland.Tests
 				WaitTurn(knight);
 				Assert.Equal(1, Scene.currentRound);
 				Assert.Equal("idle playing", Clip(skeleton, "Clip"));
+				Assert.Equal(new[] { "2", "5", "6" }, new[] { knight, archer, skeleton }.Select(Count));
 				TapTile(Field.current.GetTileAtIndex(5, 0));
 				WaitTurn(archer);
 				Assert.Equal("Tile_5_0", knight.tile.name);
@@ -132,6 +139,8 @@ namespace Braveland.Tests
 				WaitTurn(archer);
 				Assert.True(skeleton.totalHitPoints < skeletonHitPoints);
 				Assert.True(knight.totalHitPoints < knightHitPoints, "the skeletons retaliate");
+				Assert.True(skeleton.count < 6);
+				Assert.Equal(skeleton.count.ToString(), Count(skeleton));
 				TestEngine.Tap("defenseButton");
 				Assert.True(EngineLoop.RunUntil(() => archer.effects.Any(e => e.id == "StandardDefense"), 100));
 
@@ -179,6 +188,44 @@ namespace Braveland.Tests
 				Assert.Equal(RalteNex.Localization.GetMessage("BattleEndPopup.Defeat"), TestEngine.Text("title"));
 				Assert.Equal(100, Player.current.gold);
 				Assert.Equal(0, Player.current.xp);
+			}
+		}
+
+		[Fact]
+		public void SpellTutorialTeachesTheHerosSpellWhichCostsARuneOnceARound()
+		{
+			using (var server = new TestServer())
+			{
+				ContinueInTheCity(server);
+				Player.current.spells.Add(new PlayerSpellData(SpellTutorial.SpellKnights, 0));
+				BattleConfiguration.StartBattle(new WorldMapBattleConfiguration("n5_dungeon", new[] { Slot("Skeleton", 6) }));
+				TestEngine.RunTo("n5_dungeon");
+				var user = Scene.userPlayer;
+				var knight = Stack(user, "Knight");
+				var skeleton = Stack(Scene.cpuPlayer, "Skeleton");
+
+				TapMessage(RalteNex.Localization.GetMessage("Tutorial.Spells.1"));
+				TapMessage(RalteNex.Localization.GetMessage("Tutorial.Spells.2"));
+				TestEngine.Tap("rageButton");
+				TapMessage(RalteNex.Localization.GetMessage("Tutorial.Spells.4Knights"));
+				TestEngine.Tap(TestEngine.Find("slots").transform.Find(SpellTutorial.SpellKnights).gameObject);
+				EngineLoop.Frames(10);
+				var runes = user.runes;
+				var skeletonHitPoints = skeleton.totalHitPoints;
+				TapTile(skeleton.tile);
+				Assert.True(EngineLoop.RunUntil(() => skeleton.totalHitPoints < skeletonHitPoints, 300), "the cannon hits the skeletons");
+				Assert.Equal(runes - 1, user.runes);
+
+				// once a round: the stacks go on without it; the next round gives a rune back and the spell again
+				WaitTurn(knight);
+				Assert.False(Scene.ui.rageButton.IsEnabled);
+				TestEngine.Tap("defenseButton");
+				WaitTurn(Stack(user, "Archer"));
+				TestEngine.Tap("defenseButton");
+				WaitTurn(knight);
+				Assert.Equal(2, Scene.currentRound);
+				Assert.True(Scene.ui.rageButton.IsEnabled);
+				Assert.Equal(runes, user.runes);
 			}
 		}
 

@@ -91,10 +91,17 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
-				OpenMap(server, "\"level\":8,\"variables\":{\"firstVictory\":true,\"mapUnlocked\":true},"
+				var saved = ContinueInCity(server, "\"level\":8,\"variables\":{\"firstVictory\":true,\"mapUnlocked\":true},"
 					+ "\"tasks\":{\"slots\":[{\"kind\":\"OpenChests\",\"level\":1,\"currency\":\"Diamonds\",\"value\":1}]},"
-					+ "\"worldMap\":{\"heroNode\":\"n2_battle\",\"heroNodePrev\":\"n1_camp\",\"nodes\":{" + BattleWon + "}}", false);
-				Assert.True(EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 600), "the start trigger's script runs");
+					+ "\"worldMap\":{\"heroNode\":\"n2_battle\",\"heroNodePrev\":\"n1_camp\",\"nodes\":{" + BattleWon + "}}");
+				OpenMap(false);
+
+				// the first victory brings the hero the faction's spell, shown and saved
+				Assert.True(EngineLoop.RunUntil(() => Shown("InfoPopup(Clone)"), 600), "the start triggers' scripts run");
+				Assert.Equal(Spell.Find(SpellTutorial.SpellKnights).title, TestEngine.Text("title"));
+				Assert.True(EngineLoop.RunUntil(() => saved.Data["spells"].ToJsonString() == "[{\"name\":\"Courage.Cannon\",\"level\":0}]", 300));
+				CloseMessage();
+				Assert.True(EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 600));
 				var map = WorldMap.current;
 				Assert.Equal("n2_battle", map.hero.node.name);
 				Assert.Equal("n1_camp", map.hero.prevNode.name);
@@ -153,15 +160,41 @@ namespace Braveland.Tests
 				Assert.True(EngineLoop.RunUntil(() => Shown("BattleStartPopup(Clone)"), 600), "the battle's start popup opens");
 				EngineLoop.Frames(15);
 				TestEngine.Tap("startButton");
-				TestEngine.RunTo("arena");
+				TestEngine.RunTo("n2_battle");
 				Assert.Equal("n2_battle", BattleScene.nodeName);
 				Assert.Equal("battle", BattleScene.eventName);
 				UnityEngine.Random.InitState(1);
 				while (EngineLoop.RunUntil(() => Shown("UnitInfoFullPopup(Clone)"), 60))
 					CloseMessage(); // the enemies, seen for the first time
 
-				TestEngine.Tap("aiBattleButton");
-				Assert.True(EngineLoop.RunUntil(() => Shown("BattleEndPopup(Clone)"), 6000), "the battle ends");
+				// the special tutorial asks for the shipboys' special shot at one enemy and takes nothing else
+				var scene = BattleScene.current;
+				var shipboys = scene.userPlayer.totalArmy[0];
+				var skeletons = scene.cpuPlayer.totalArmy[0];
+				var archers = scene.cpuPlayer.totalArmy[1];
+				var skeletonHitPoints = skeletons.totalHitPoints;
+				Assert.True(EngineLoop.RunUntil(() => Shown("TutorialMessageWait(Clone)"), 600), "the special tutorial starts");
+				Assert.Equal(RalteNex.Localization.GetMessage("Tutorial.Special.1"), TestEngine.Find("TutorialMessageWait(Clone)").GetComponentInChildren<TextMesh>().text);
+				TestEngine.Tap("TutorialMessageWait(Clone)");
+				EngineLoop.Frames(15);
+				TestEngine.Tap("defenseButton");
+				TestEngine.Tap("specialButton0");
+				EngineLoop.Frames(15);
+				TestBattle.TapTile(skeletons.tile);
+				EngineLoop.Frames(15);
+				Assert.Null(shipboys.FindEffect("StandardDefense"));
+				Assert.Equal(skeletonHitPoints, skeletons.totalHitPoints);
+				TestBattle.TapTile(archers.tile);
+				Assert.True(EngineLoop.RunUntil(() => archers.FindEffect("ShipboyShot") != null, 300), "the special shot is taken");
+
+				for (var i = 0; i < 300 && !Shown("BattleEndPopup(Clone)"); i++)
+				{
+					if (Shown("TutorialMessageWait(Clone)"))
+						TestEngine.Tap("TutorialMessageWait(Clone)");
+					else if (scene.currentPlayer == scene.userPlayer && scene.decision.type == BattleDecisionType.None)
+						TestBattle.TapTile(scene.cpuPlayer.aliveArmy[0].tile);
+					EngineLoop.Frames(30);
+				}
 				Assert.True(BattleResult.win);
 				Assert.True(EngineLoop.RunUntil(() => TestEngine.Find("BattleEndPopup(Clone)").GetComponent<Popup>().isReady, 100));
 				TestEngine.Tap("okButton");
