@@ -244,6 +244,11 @@ namespace Braveland.Tests
 				Assert.Equal(string.Format(Localization("RestrictedSquadDungeonBattleStartPopup.WinUsingOnly"), 3, Localization("Common.SquadGenitive")), TestEngine.Text("refillText"));
 				Assert.Equal(0f, TestEngine.Find("slot2").transform.Find("lock").GetComponent<PPSprite>().opacity);
 				Assert.Equal(1f, TestEngine.Find("slot3").transform.Find("lock").GetComponent<PPSprite>().opacity);
+				TestEngine.Tap("slot0");
+				Assert.Equal(CreatureMetadata.Find("Archer").title, TestEngine.Text("title", "UnitInfoShortPopup(Clone)"));
+				EngineLoop.Frames(15);
+				TestEngine.Tap("okButton");
+				EngineLoop.Frames(15);
 
 				FightAndSurrender(server, "restrictedSquad_dungeon");
 				Assert.Equal(new[] { "Archer", "Crossbowman", "Peasant" }, BattleScene.current.userPlayer.totalArmy.Select(s => s.creature.metadata.className).OrderBy(n => n));

@@ -152,6 +152,9 @@ namespace Braveland.Tests
 				TestEngine.Tap("n2_battle");
 				Assert.True(EngineLoop.RunUntil(() => Shown("BattleStartPopup(Clone)"), 600), "the battle's start popup opens");
 				EngineLoop.Frames(15);
+				TestEngine.Tap("slot0");
+				Assert.Equal(first.title, TestEngine.Text("title", "UnitInfoShortPopup(Clone)"));
+				CloseMessage();
 				TestEngine.Tap("startButton");
 				TestEngine.RunTo("arena");
 				Assert.Equal("n2_battle", BattleScene.nodeName);
