@@ -104,7 +104,7 @@ namespace Braveland.Tests
 				Assert.Equal(1f, TestEngine.Find("taskIndicator").GetComponent<PPSprite>().opacity);
 
 				Assert.Equal(RalteNex.Localization.GetMessage("AdventureMapScript.firstVictory"), TestEngine.Text("message"));
-				Assert.False(Player.current.variables.Bool("firstVictory"));
+				Assert.False(SaveManager.current.Load().Data.Object("variables").Bool("firstVictory")); // the next start tells no news
 				Assert.True(map.FindNode("n6_squad").isEnabled);
 			}
 		}

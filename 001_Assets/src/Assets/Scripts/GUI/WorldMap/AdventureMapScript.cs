@@ -16,6 +16,7 @@ namespace BravelandOnline
         private IEnumerator TellNews(string trigger)
         {
             Player.current.variables[trigger] = false;
+            Player.current.Save(false);
             yield return map.ShowMessage(Localization.GetMessage("AdventureMapScript." + trigger));
         }
     }
