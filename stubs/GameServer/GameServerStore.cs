@@ -150,7 +150,7 @@ public sealed partial class GameServerStore
 			Sessions.Remove(oldSession);
 		OpenSession(player);
 		return new JsonObject { ["session"] = player.Session, ["userId"] = player.UserId, ["data"] = player.Data.DeepClone(),
-			["token"] = player.Token, ["registerType"] = player.RegisterType };
+			["token"] = player.Token, ["registerType"] = player.RegisterType, ["name"] = player.Name };
 	}
 
 	private JsonObject Secure(string action, GameServerSettings settings, GameServerPlayer player, IDictionary<string, string> form, IDictionary<string, byte[]> files)

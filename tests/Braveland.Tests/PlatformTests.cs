@@ -122,6 +122,7 @@ namespace Braveland.Tests
 				Tap("okButton");
 				Assert.Equal(("alex@example.com", "secret1", "Alex"), (player.Email, player.Password, player.Name));
 				Assert.Equal(RegisterProviderType.Email, Player.current.cache.registerType);
+				Assert.Equal("Alex", SaveManager.current.LoadCache().name);
 				Assert.Null(TestEngine.Find("RegisterEmailPopup(Clone)"));
 			}
 		}
@@ -145,7 +146,7 @@ namespace Braveland.Tests
 				Tap("signInButton");
 				TestEngine.RunTo("main");
 				Assert.Equal((player.UserId, 4, CreatureFaction.Knights), (Player.current.userId, Player.current.level, Player.current.faction));
-				Assert.Equal(RegisterProviderType.Email, Player.current.cache.registerType);
+				Assert.Equal((RegisterProviderType.Email, player.Name), (Player.current.cache.registerType, Player.current.cache.name));
 			}
 		}
 

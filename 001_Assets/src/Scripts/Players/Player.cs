@@ -173,6 +173,7 @@ namespace BravelandOnline.Core
 			cache.userId = userId.ToString();
 			cache.registerType = (RegisterProviderType)request.result.Int("registerType", (int)cache.registerType);
 			cache.remoteToken = request.result.String("token", cache.remoteToken);
+			cache.name = request.result.String("name", cache.name);
 			SaveManager.current.SaveCache(this);
 			isOnline = true;
 			yield return PlayerLoginResult.Success;

@@ -22,6 +22,7 @@ namespace BravelandOnline
 			{
 				isProcessing = false;
 				Player.current.cache.name = p.nameInput;
+				SaveManager.current.SaveCache(Player.current);
 				PlatformExtrasManager.current.TrackRegister();
 				result.IsSuccessful = true;
 				result.IsCompleted = true;
