@@ -372,6 +372,9 @@ namespace Braveland.Tests
 				TestEngine.Tap("clansButton");
 				EngineLoop.Frames(30);
 				Assert.Equal(Message("ClansPopupClan.NoClan"), Text("ClansPopupClan(Clone)/title"));
+				Tap("ClansPopupClan(Clone)/createButton", 30);
+				Assert.Equal(Message("RegisterEmailPopup.EnterName"), Text("AlertPopup(Clone)/message"));
+				Tap("AlertPopup(Clone)/okButton");
 				Tap("ClansPopupClan(Clone)/nameInput");
 				Input.FeedString("Lions\n");
 				EngineLoop.Frames(2);

@@ -57,7 +57,8 @@ namespace BravelandOnline {
 					yield return null;
 				_loading = false;
 				if (request.status != RemoteRequestStatus.Success) {
-					AlertPopup.Create(Localization.GetMessage(request.error.code == "name_taken" ? "ClansPopupClan.NameTaken" : "ClansPopupClan.NetworkNotReachable"));
+					AlertPopup.Create(Localization.GetMessage(request.error.code == "name_taken" ? "ClansPopupClan.NameTaken"
+						: request.error.code == "invalid_input" ? "RegisterEmailPopup.EnterName" : "ClansPopupClan.NetworkNotReachable"));
 					yield break;
 				}
 				var clan = request.result.Object("clan");
