@@ -294,12 +294,13 @@ public sealed partial class GameServerStore
 		var meta = MetaOf(player);
 		var confirmed = new JsonArray();
 		if (player.Data["exchangeOperations"] is JsonArray operations)
-			foreach (var operation in operations.OfType<JsonObject>())
+			foreach (var operation in operations.OfType<JsonObject>().ToList())
 			{
 				var reserved = meta.Reserved.Find(o => IntOf(o["id"]) == IntOf(operation["id"]) && o["ts"]?.ToJsonString() == operation["ts"]?.ToJsonString());
 				if (reserved == null)
 					continue;
 				meta.Reserved.Remove(reserved);
+				operations.Remove(operation);
 				confirmed.Add(new JsonObject { ["id"] = reserved["id"]?.DeepClone(), ["ts"] = reserved["ts"]?.DeepClone() });
 			}
 		answer["exchangeOperations"] = confirmed;

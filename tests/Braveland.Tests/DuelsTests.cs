@@ -367,6 +367,24 @@ namespace Braveland.Tests
 			}
 		}
 
+		[Fact]
+		public void RaidbossCooldownSkippedWithDiamondsLeavesTheRaidReadyToStart()
+		{
+			using (var server = new TestServer())
+			{
+				var player = server.AddPlayer();
+				server.Store.DuelRecords[player.UserId] = new GameServerStore.DuelRecord { RaidbossAvailable = DateTime.UtcNow.AddHours(4) };
+				TestEngine.ContinueInTheCity(server, player, "{\"version\":1,\"faction\":\"Knights\",\"level\":5,\"diamonds\":50," + TestEngine.Army(("Knight", 2)) + "}");
+				DuelBattleConfiguration.OpenRaidbossStartPopup();
+				Assert.True(Pump(() => TestEngine.Find("yesButton") != null));
+				EngineLoop.Frames(15);
+				TestEngine.Tap("yesButton");
+				Assert.True(Pump(() => TestEngine.Find("enemyUnits") is GameObject units && units.GetComponentsInChildren<BattleStartUnit>().Length == 7), "the raid is ready to start");
+				Assert.Equal(2, Player.current.diamonds);
+				Assert.Equal(0, Player.current.pendingExchangeOperations);
+			}
+		}
+
 		static string Localization(string key)
 		{
 			return RalteNex.Localization.GetMessage(key);

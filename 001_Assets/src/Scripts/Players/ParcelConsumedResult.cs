@@ -73,7 +73,7 @@ namespace BravelandOnline.Core
 			}
 			if (results.Count == 0)
 				yield break;
-			var save = SaveManager.current.Save(Player.current);
+			var save = SaveManager.current.Save(Player.current, false);
 			while (!save.IsCompleted)
 				yield return null;
 		}

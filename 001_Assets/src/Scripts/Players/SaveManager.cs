@@ -63,7 +63,7 @@ namespace BravelandOnline.Core
 
 		public event Action<RemoteRequestSecure> OnStatusChanged;
 
-		public ISaveManagerSaveResult Save(Player player, bool wait = false)
+		public ISaveManagerSaveResult Save(Player player, bool wait = true)
 		{
 			var result = new SaveResult();
 			var data = player.WriteJson();
