@@ -244,6 +244,11 @@ namespace Braveland.Tests
 				Assert.Equal(string.Format(Localization("RestrictedSquadDungeonBattleStartPopup.WinUsingOnly"), 3, Localization("Common.SquadGenitive")), TestEngine.Text("refillText"));
 				Assert.Equal(0f, TestEngine.Find("slot2").transform.Find("lock").GetComponent<PPSprite>().opacity);
 				Assert.Equal(1f, TestEngine.Find("slot3").transform.Find("lock").GetComponent<PPSprite>().opacity);
+				TestEngine.Tap("slot0");
+				Assert.Equal(CreatureMetadata.Find("Archer").title, TestEngine.Text("title", "UnitInfoShortPopup(Clone)"));
+				EngineLoop.Frames(15);
+				TestEngine.Tap("okButton");
+				EngineLoop.Frames(15);
 
 				FightAndSurrender(server, "restrictedSquad_dungeon", "n6_squad");
 				Assert.Equal(new[] { "Archer", "Crossbowman", "Peasant" }, BattleScene.current.userPlayer.totalArmy.Select(s => s.creature.metadata.className).OrderBy(n => n));
@@ -359,6 +364,24 @@ namespace Braveland.Tests
 				{
 					crossbowman.level = 2;
 				}
+			}
+		}
+
+		[Fact]
+		public void RaidbossCooldownSkippedWithDiamondsLeavesTheRaidReadyToStart()
+		{
+			using (var server = new TestServer())
+			{
+				var player = server.AddPlayer();
+				server.Store.DuelRecords[player.UserId] = new GameServerStore.DuelRecord { RaidbossAvailable = DateTime.UtcNow.AddHours(4) };
+				TestEngine.ContinueInTheCity(server, player, "{\"version\":1,\"faction\":\"Knights\",\"level\":5,\"diamonds\":50," + TestEngine.Army(("Knight", 2)) + "}");
+				DuelBattleConfiguration.OpenRaidbossStartPopup();
+				Assert.True(Pump(() => TestEngine.Find("yesButton") != null));
+				EngineLoop.Frames(15);
+				TestEngine.Tap("yesButton");
+				Assert.True(Pump(() => TestEngine.Find("enemyUnits") is GameObject units && units.GetComponentsInChildren<BattleStartUnit>().Length == 7), "the raid is ready to start");
+				Assert.Equal(2, Player.current.diamonds);
+				Assert.Equal(0, Player.current.pendingExchangeOperations);
 			}
 		}
 

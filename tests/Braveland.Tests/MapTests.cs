@@ -111,7 +111,7 @@ namespace Braveland.Tests
 				Assert.Equal(1f, TestEngine.Find("taskIndicator").GetComponent<PPSprite>().opacity);
 
 				Assert.Equal(RalteNex.Localization.GetMessage("AdventureMapScript.firstVictory"), TestEngine.Text("message"));
-				Assert.False(Player.current.variables.Bool("firstVictory"));
+				Assert.False(SaveManager.current.Load().Data.Object("variables").Bool("firstVictory")); // the next start tells no news
 				Assert.True(map.FindNode("n6_squad").isEnabled);
 			}
 		}
@@ -159,6 +159,9 @@ namespace Braveland.Tests
 				TestEngine.Tap("n2_battle");
 				Assert.True(EngineLoop.RunUntil(() => Shown("BattleStartPopup(Clone)"), 600), "the battle's start popup opens");
 				EngineLoop.Frames(15);
+				TestEngine.Tap("slot0");
+				Assert.Equal(first.title, TestEngine.Text("title", "UnitInfoShortPopup(Clone)"));
+				CloseMessage();
 				TestEngine.Tap("startButton");
 				TestEngine.RunTo("n2_battle");
 				Assert.Equal("n2_battle", BattleScene.nodeName);
