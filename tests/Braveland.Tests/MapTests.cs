@@ -175,6 +175,25 @@ namespace Braveland.Tests
 				Assert.Equal(BattleResult.xp, Player.current.xp);
 				CloseMessage();
 				Assert.Null(Player.current.worldMapData.Object("nodes").Object("n2_battle").Object("events").Object("battle").Value("notifications"));
+
+				// the dungeon's battle, surrendered, is told to its own node only
+				while (EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 300))
+					CloseMessage(); // the first victory's news
+				Assert.True(EngineLoop.RunUntil(() => map.mapControlsEnabled, 900), "the map takes the player's taps");
+				TestEngine.Tap("n5_dungeon");
+				Assert.True(EngineLoop.RunUntil(() => Shown("RandomDungeonBattleStartPopup(Clone)"), 900), "the dungeon's popup opens");
+				EngineLoop.Frames(15);
+				TestEngine.Tap("startButton");
+				TestEngine.RunTo("arena");
+				while (EngineLoop.RunUntil(() => Shown("UnitInfoFullPopup(Clone)"), 60))
+					CloseMessage();
+				Assert.True(EngineLoop.RunUntil(() => { TestEngine.Tap("exitButton"); return Shown("yesButton"); }, 900), "the user's turn comes");
+				EngineLoop.Frames(15);
+				TestEngine.Tap("yesButton");
+				Assert.True(EngineLoop.RunUntil(() => Shown("BattleEndPopup(Clone)"), 900), "the dungeon's battle ends");
+				var nodes = Player.current.worldMapData.Object("nodes");
+				Assert.NotNull(nodes.Object("n5_dungeon").Object("events").Object("dungeon").Value("notifications"));
+				Assert.Null(nodes.Object("n2_battle").Object("events").Object("battle").Value("notifications"));
 			}
 		}
 

@@ -36,6 +36,7 @@ namespace BravelandOnline
 
 			s_pending = configuration;
 			BattleScene.previousScene = SceneManager.GetActiveScene().name;
+			BattleScene.nodeName = BattleScene.eventName = null;
 			Loader.LoadLevel(configuration.scene);
 		}
 

@@ -35,9 +35,9 @@ namespace BravelandOnline
             {
                 slots[i] = new BattleSlotConfiguration { creature = CreatureMetadata.Find(army[i].type), count = army[i].count };
             }
+            map.LoadBattle(new WorldMapBattleConfiguration(arena, slots));
             BattleScene.nodeName = node.name;
             BattleScene.eventName = eventName;
-            map.LoadBattle(new WorldMapBattleConfiguration(arena, slots));
         }
 
         public override IEnumerator ProcessNotification(JValue notification)
