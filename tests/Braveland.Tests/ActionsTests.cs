@@ -159,7 +159,8 @@ namespace Braveland.Tests
 				AILogicState.instance.random = new HighestRandom();
 				try
 				{
-					var scene = StartArena(server, () => new HeroBattle(Enemy().Append(new BattleSlotConfiguration { creature = CreatureMetadata.Find("Ogre"), count = 3 }).ToArray()));
+					var scene = StartArena(server, () => new HeroBattle(Enemy().Append(new BattleSlotConfiguration { creature = CreatureMetadata.Find("Ogre"), count = 3 })
+						.Append(new BattleSlotConfiguration { creature = CreatureMetadata.Find("Calypso"), count = 3 }).ToArray()));
 					var cpu = scene.cpuPlayer;
 					var peasants = Stack(cpu, "Peasant");
 					var ogres = Stack(cpu, "Ogre");

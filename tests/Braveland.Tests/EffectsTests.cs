@@ -312,10 +312,11 @@ namespace Braveland.Tests
 				Assert.True(inspiration.CanAffect(bow));
 				Assert.True(inspiration.CanAffect(priest));
 				Assert.False(inspiration.CanAffect(knights));
-				var hypnosis = ((ActionBuff)calypso.creature.specialActions[0]).effect;
+				var hypnosis = ((ActionBuff)calypso.creature.specialActions[0]).effect2.effect;
 				Assert.True(hypnosis.CanAffect(peasants));
 				Assert.False(hypnosis.CanAffect(skeletons));
 				Assert.False(hypnosis.CanAffect(knights));
+				Assert.False(calypso.creature.specialActions[0].CanTarget(knights.tile), "the hypnosis targets none it cannot hold");
 				Assert.NotNull(Cast(scene, hypnosis, peasants));
 			}
 		}

@@ -18,6 +18,8 @@ public class ActionBuff : LegacyCreatureAction
 			return ActionTargetCheckInfo.None;
 		if (effect && damage.maxValue <= 0 && !effect.CanAffect(target.creature))
 			return ActionTargetCheckInfo.None;
+		if (effect2 != null && effect2.effect && damage.maxValue <= 0 && !effect2.effect.CanAffect(target.creature))
+			return ActionTargetCheckInfo.None;
 		return result;
 	}
 
