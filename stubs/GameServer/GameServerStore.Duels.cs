@@ -1,7 +1,8 @@
 // Stand-in for the game server: duels and the raid boss. The actions getDuelStatus, matchDuel, endDuel, getLadder and
 // getRaidbossBattle, and the duel socket /duel/{match}: it pairs the two players that matchDuel matched, sends each the
 // battle's start once both joined (their first message, {"c":"join"}), relays each one's messages to the other, keeps
-// the battle log and stats, and settles the rating when both report the end ("check").
+// the battle log and stats, and settles the rating when both report the end ("check"); a side that surrenders reports
+// its end by endDuel instead, and a duel surrendered before round 6 (the client's offlineRound) is not rated.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,6 +19,7 @@ public sealed partial class GameServerStore
 {
 	public const int StartRating = 1000;
 	public const int RatingFactor = 32;
+	public const int OfflineRound = 6;
 	public static readonly TimeSpan RaidbossCooldown = TimeSpan.FromHours(4);
 
 	private static readonly string[] RaidbossBosses = { "Ghost" };
@@ -38,6 +40,7 @@ public sealed partial class GameServerStore
 		public readonly SemaphoreSlim SendLock = new SemaphoreSlim(1, 1);
 		public JsonObject Stats;
 		public bool? Win;
+		public int? SurrenderRound;
 		public bool Joined, Left, Settled;
 	}
 
@@ -335,6 +338,13 @@ public sealed partial class GameServerStore
 					Check(match, replies);
 					break;
 				default:
+					// Exit or CancelBattle (BattleDecisionType 4, 5): the side surrenders and settles by endDuel.
+					if (command == "d" && json["t"] is JsonValue t && t.TryGetValue(out int type) && (type == 4 || type == 5))
+					{
+						side.Win = false;
+						side.Settled = true;
+						side.SurrenderRound = json["r"] is JsonValue r && r.TryGetValue(out int round) ? round : 0;
+					}
 					var other = Other(match, side);
 					if (other != null && !other.Left)
 						replies.Add((other, message));
@@ -371,7 +381,7 @@ public sealed partial class GameServerStore
 		{
 			var other = Other(match, side);
 			var agreed = other == null || other.Win == null || other.Win != side.Win;
-			return match.Raidboss || match.ClanDuelId != null || !agreed ? 0
+			return match.Raidboss || match.ClanDuelId != null || !agreed || other?.SurrenderRound < OfflineRound ? 0
 				: RatingDelta(RecordOf(side.Player).Rating, other == null ? StartRating : RecordOf(other.Player).Rating, side.Win.Value);
 		}).ToList();
 		for (int i = 0; i < present.Count; i++)

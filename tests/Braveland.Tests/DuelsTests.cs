@@ -96,7 +96,7 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
-		public void DuelRelaysTheTurnsAndEndsWithTheRatingBothReport()
+		public void DuelRelaysTheTurnsAndASurrenderInRoundOneRatesNeitherSide()
 		{
 			using (var server = new TestServer())
 			{
@@ -112,17 +112,18 @@ namespace Braveland.Tests
 				Send(socket, new JObject { { "c", "chat" }, { "i", 1 } });
 				Assert.True(Pump(() => TestEngine.Find("HeroRight").GetComponentsInChildren<TextMesh>().Any(t => t.text == Localization("BattlePhrases.GoodLuck.Text"))),
 					"the phrase shows over the other hero");
-				Send(socket, new JObject { { "c", "d" }, { "t", (int)BattleDecisionType.Exit } });
-				Send(socket, new JObject { { "c", "check" }, { "win", false } });
+				Send(socket, new JObject { { "c", "d" }, { "r", 1 }, { "t", (int)BattleDecisionType.Exit } });
 
-				Assert.True(Pump(() => BattleResult.isPvpBattle && TestEngine.Find("BattleEndDuelPopup(Clone)") != null));
+				// The surrendering side reports by endDuel, not "check": the user's result comes without waiting for it.
+				Assert.True(Pump(() => BattleResult.isPvpBattle && TestEngine.Find("BattleEndDuelPopup(Clone)") != null, 150));
 				Assert.True(BattleResult.win);
 				Assert.Equal(BattleWinMode.Surrender, BattleResult.winMode);
-				Assert.Equal(16, BattleResult.ratingDelta);
+				Assert.Equal(0, BattleResult.ratingDelta);
 				Assert.Null(Player.current.pendingDuel);
-				Assert.Equal(1016, server.Store.DuelRecords[1].Rating);
-				Assert.Equal(984, server.Store.DuelRecords[2].Rating);
 				socket.Dispose();
+				Assert.True(Pump(() => server.Store.DuelMatches[0].Sides[1].Left));
+				Assert.Equal((1000, 1), (server.Store.DuelRecords[1].Rating, server.Store.DuelRecords[1].Wins));
+				Assert.Equal(1000, server.Store.DuelRecords[2].Rating);
 			}
 		}
 
@@ -251,7 +252,7 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
-		public void DuelStartPopupPagesThroughTenPresetsAndTogglesTheTrim()
+		public void StartPopupsPageThroughNinePresetsAndTheDuelsTogglesTheTrim()
 		{
 			using (var server = new TestServer())
 			{
@@ -265,8 +266,8 @@ namespace Braveland.Tests
 				Assert.Contains(">4<", TestEngine.Find("units").transform.GetChild(0).GetComponentInChildren<TextMesh>().text);
 				for (int i = 0; i < 12; i++)
 					TestEngine.Tap("rightArrow");
-				Assert.Equal("10", TestEngine.Text("presetPage"));
-				Assert.Equal(9, Player.current.currentPreset);
+				Assert.Equal("9", TestEngine.Text("presetPage"));
+				Assert.Equal(8, Player.current.currentPreset);
 				TestEngine.Tap("startButton");
 				Assert.Equal(Localization("ArmySelectPopup.EmptyPreset"), TestEngine.Text("message"));
 				Assert.False(started);
@@ -276,6 +277,12 @@ namespace Braveland.Tests
 				Assert.False(Player.current.duelSettings.pvpTrimLeadership);
 				TestEngine.Tap("trimLeadership");
 				Assert.True(Player.current.duelSettings.pvpTrimLeadership);
+
+				// the world map's battle start popup stops at the same last preset
+				var battlePopup = Popup.Spawn(Resources.Load<BattleStartPopup>("Prefabs/BattleStartPopup"));
+				EngineLoop.Frames(30);
+				TestEngine.Tap(battlePopup.transform.Find("rightArrow").gameObject);
+				Assert.Equal("9", TestEngine.Text("presetLabel"));
 			}
 		}
 

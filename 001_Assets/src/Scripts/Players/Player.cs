@@ -14,7 +14,7 @@ namespace BravelandOnline.Core
 
 		public const int PresetSlots = 5;
 
-		public const int PresetCount = 10;
+		public const int PresetCount = 9;
 
 		private readonly StringBuilder _log = new StringBuilder();
 		private int _logCookie;

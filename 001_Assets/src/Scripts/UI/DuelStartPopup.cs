@@ -106,7 +106,7 @@ namespace BravelandOnline
 		private void PreparePresetPage ()
 		{
 			leftArrow.IsEnabled = _currentPage > 0;
-			rightArrow.IsEnabled = _currentPage < 9;
+			rightArrow.IsEnabled = _currentPage < 8;
 			player.currentPreset = _currentPage;
 
 			foreach (Transform t in unitContainer.transform)
