@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// The button of a special action of the stack whose turn it is; the user's player selects the action with it.
-/// </summary>
 public class ActionButton : PPSpriteButton
 {
     [System.NonSerialized]
@@ -17,7 +14,6 @@ public class ActionButton : PPSpriteButton
         set { keepPressed = value; }
     }
 
-    /// <summary>Shows the action, usable only when the button is not disabled and the action is available.</summary>
     public void Refresh(out YieldInstruction yi)
     {
         yi = null;

@@ -3,9 +3,6 @@ using BravelandOnline;
 using RalteNex;
 using UnityEngine;
 
-/// <summary>
-/// The battle's result: victory or defeat, the gold and experience won (the rating in duels); OK goes on.
-/// </summary>
 public class BattleEndPopup : Popup
 {
     public PPTextMesh titleLabel;

@@ -1,9 +1,6 @@
 using System.Collections;
 using UnityEngine;
 
-/// <summary>
-/// A hero's speech bubble; unless kept, it goes after a few seconds.
-/// </summary>
 public class BattleHeroBubble : MonoBehaviour
 {
     public PPTextMesh label;

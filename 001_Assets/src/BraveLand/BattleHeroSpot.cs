@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Where a side's hero stands beside the field: it casts the side's spells and says its lines in bubbles.
-/// </summary>
 public class BattleHeroSpot : MonoBehaviour
 {
     public PlayerLocation location;
@@ -30,13 +27,11 @@ public class BattleHeroSpot : MonoBehaviour
             hero.TryPlay(castSprite);
     }
 
-    /// <summary>Says the line of the key in a bubble; a kept bubble stays until the next line.</summary>
     public void Say(string key, bool keep)
     {
         SayText(RalteNex.Localization.GetMessage(key), keep);
     }
 
-    /// <summary>Says the text as it is (a player's own chat message) in a bubble.</summary>
     public void SayText(string text, bool keep)
     {
         if (_bubble)

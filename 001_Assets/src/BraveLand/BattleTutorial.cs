@@ -22,9 +22,6 @@ public enum BattleTutorialDecisionPhase
     SpecialPopupEnd
 }
 
-/// <summary>
-/// Runs a tutorial's logic along the battle: each phase and each choice of the user goes to the current state.
-/// </summary>
 public class BattleTutorial
 {
     private readonly BattleTutorialLogic _logic;
@@ -89,43 +86,36 @@ public class BattleTutorial
         return _state;
     }
 
-    /// <summary>Holds the battle for a while.</summary>
     public static BattleTutorialState Wait(float seconds)
     {
         return new WaitState { seconds = seconds };
     }
 
-    /// <summary>Skips every turn until the stack's own.</summary>
     public static BattleTutorialState SkipUntil(CreatureStack stack)
     {
         return new UntilState { stack = stack, skip = true };
     }
 
-    /// <summary>Skips every turn until the stack's own, then waits for the user's choice to reach the phase.</summary>
     public static BattleTutorialState SkipUntil(CreatureStack stack, BattleTutorialDecisionPhase phase)
     {
         return new UntilState { stack = stack, skip = true, phase = phase };
     }
 
-    /// <summary>Lets the battle go on until the stack's turn reaches the user's choice phase.</summary>
     public static BattleTutorialState WaitUntil(CreatureStack stack, BattleTutorialDecisionPhase phase)
     {
         return new UntilState { stack = stack, phase = phase };
     }
 
-    /// <summary>Makes the decision for the current stack in place of its player.</summary>
     public static BattleTutorialState Command(BattleDecision decision)
     {
         return new CommandState { decision = decision };
     }
 
-    /// <summary>Takes only the user's decision of that type on that tile; with lockSelection the user can't pick another action.</summary>
     public static BattleTutorialState WaitForUser(BattleDecisionType type, FieldTile tile, bool lockSelection = false)
     {
         return new WaitForUserState { type = type, tile = tile, lockSelection = lockSelection };
     }
 
-    /// <summary>Takes only the user's picking of that action.</summary>
     public static BattleTutorialState WaitForUserSelect(BattleDecisionType type, ActionBase action)
     {
         return new WaitForUserSelectState { type = type, action = action };

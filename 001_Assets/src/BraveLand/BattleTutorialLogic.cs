@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// A scripted battle lesson: Logic yields the states the battle waits on, one after another.
-/// </summary>
 public abstract class BattleTutorialLogic : MonoBehaviour
 {
     [System.NonSerialized]

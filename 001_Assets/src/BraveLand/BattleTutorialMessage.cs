@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A tutorial's text shown over the battle field.
-/// </summary>
 public class BattleTutorialMessage : MonoBehaviour
 {
     public PPTextMesh label;

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A tutorial's bubble pointing with a corner at a place; the user taps it away, or it goes when its time is over.
-/// </summary>
 public class BattleTutorialMessageCorner : BattleTutorialMessage
 {
     public PPButtonBase button;
@@ -31,7 +28,6 @@ public class BattleTutorialMessageCorner : BattleTutorialMessage
             button.Tap = b => Close();
     }
 
-    /// <summary>The body sits on the side of the pointed place that down and right choose.</summary>
     private void Place()
     {
         if (!body)
@@ -40,7 +36,6 @@ public class BattleTutorialMessageCorner : BattleTutorialMessage
         body.localPosition = new Vector3(_right ? -offset.x : offset.x, _down ? offset.y : -offset.y, body.localPosition.z);
     }
 
-    /// <summary>Holds the battle until the message is closed, at most time seconds.</summary>
     public BattleTutorialState WaitTutorial(float time)
     {
         return new WaitState { message = this, time = time };

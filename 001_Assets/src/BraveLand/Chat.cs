@@ -1,9 +1,6 @@
 using System.Collections;
 using UnityEngine;
 
-/// <summary>
-/// A conversation over the screen: a face on the left says a line, the user taps to go on.
-/// </summary>
 public class Chat : MonoBehaviour
 {
     public static bool skipChats;

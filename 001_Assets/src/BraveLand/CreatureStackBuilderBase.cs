@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A creature placed in a battle scene under an army's object: the stack it starts the battle as.
-/// </summary>
 public class CreatureStackBuilderBase : MonoBehaviour
 {
     public int count = 1;
@@ -14,7 +11,6 @@ public class CreatureStackBuilderBase : MonoBehaviour
         return stack;
     }
 
-    /// <summary>A stack object named by the creature's class, holding the creature, in the player's army.</summary>
     public static CreatureStack CreateStack(BattlePlayerBase player, Creature creature, int count, Vector3 position)
     {
         var stackObject = new GameObject(creature.metadata.className);

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A toggle of the battle's corner (help, eye, speed, auto battle), kept in the prefs under prefsKey.
-/// </summary>
 public class HelpButton : PPSpriteButton
 {
     public string prefsKey;

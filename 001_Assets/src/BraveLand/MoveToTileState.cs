@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using RalteNex;
 using UnityEngine;
 
-/// <summary>
-/// Walks the current stack along the shortest path to the tile of the scene's decision; a trap on the way stops it.
-/// </summary>
 public class MoveToTileState : BattleStateBase
 {
     public static readonly MoveToTileState instance = new MoveToTileState();

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// The hero's rage button: shows the runes of the player whose turn it is and opens the user's spells.
-/// </summary>
 public class SpellsButton : PPSpriteButton
 {
     public PPTextMesh runesLabel;

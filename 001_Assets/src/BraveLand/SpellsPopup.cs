@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// The user's hero's spells: a slot for each, the ones the runes can pay for enabled; the choice (or none) goes to onResult.
-/// </summary>
 public class SpellsPopup : Popup
 {
     public Transform slots;

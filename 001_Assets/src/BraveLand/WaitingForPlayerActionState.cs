@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using RalteNex;
 using UnityEngine;
 
-/// <summary>
-/// The user's pick of a tile for the current stack: it marks the tiles and turns the next tap into the decision.
-/// </summary>
 public class WaitingForPlayerActionState : BattleStateBase
 {
     public static readonly WaitingForPlayerActionState instance = new WaitingForPlayerActionState();
 
-    /// <summary>The tiles on the edge of the picked action's range.</summary>
     private readonly List<FieldTile> _perimeter = new List<FieldTile>();
 
     public override IEnumerator Logic(bool newCreature)
@@ -41,7 +37,6 @@ public class WaitingForPlayerActionState : BattleStateBase
         scene.field.ClearAccents();
     }
 
-    /// <summary>Gathers the tiles range hexes away from the center.</summary>
     public void BuildPerimeter(IntVector2 center, int range)
     {
         var field = scene.field;

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A behaviour whose animations run on the time controller of its group (see TimeManager).
-/// </summary>
 public class TimeControlledBehaviour : MonoBehaviour
 {
     public TimeGroupEnum timeGroup = TimeGroupEnum.Game;

@@ -1,6 +1,3 @@
-/// <summary>
-/// The defense an effect changes; None is both.
-/// </summary>
 public enum Defense
 {
     None,

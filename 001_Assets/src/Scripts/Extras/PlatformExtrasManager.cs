@@ -9,7 +9,6 @@ using UnityEngine;
 
 namespace RalteNex
 {
-	/// <summary>The device's language and country, the install referrer, and the game's analytics and install tracking.</summary>
 	public class PlatformExtrasManager : GlobalSingleton2<PlatformExtrasManager, PlatformExtrasManager.Helper>
 	{
 		public class Helper : GlobalSingletonHelper2<PlatformExtrasManager, Helper>

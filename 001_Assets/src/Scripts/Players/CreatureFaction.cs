@@ -1,4 +1,3 @@
-/// <summary>The side a player plays for.</summary>
 public enum CreatureFaction
 {
 	Unknown,

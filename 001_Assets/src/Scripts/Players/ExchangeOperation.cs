@@ -3,7 +3,6 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>A trade the server reserves first, which the player then applies and keeps until a save confirms it.</summary>
 	public abstract class ExchangeOperation
 	{
 		public long timestamp { get; private set; }

@@ -2,7 +2,6 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>Waits for the save that confirms an exchange operation.</summary>
 	public abstract class ExchangeOperationSaveHandler
 	{
 		protected readonly ExchangeOperation operation;

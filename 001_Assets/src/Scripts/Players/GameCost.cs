@@ -8,7 +8,6 @@ namespace BravelandOnline.Core
 		Diamonds,
 	}
 
-	/// <summary>A price: an amount of one currency.</summary>
 	public struct GameCost
 	{
 		public GameCurrency currency;

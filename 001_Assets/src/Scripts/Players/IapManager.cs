@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>In-app purchases.</summary>
 	public class IapManager : GlobalSingleton<IapManager>
 	{
 		public const float VerifySeconds = 20f;

@@ -21,7 +21,6 @@ namespace BravelandOnline.Core
 		Failed,
 	}
 
-	/// <summary>One purchase of a product, from the store's payment to the parcels the server delivers for it.</summary>
 	public class IapPurchase
 	{
 		public string ProductId { get; private set; }

@@ -3,7 +3,6 @@ using RalteNex.GooglePlay.Billing;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>The store's offer of the game's products (Tables.IapProducts), asked for when made.</summary>
 	public class IapShowcase : IRefCountObject
 	{
 		private int _refCount = 1;

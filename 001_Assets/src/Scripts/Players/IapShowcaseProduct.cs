@@ -2,7 +2,6 @@ using RalteNex.GooglePlay.Billing;
 
 namespace BravelandOnline
 {
-	/// <summary>A product the game sells: the diamonds it gives (and the bonus), and the store's offer of it.</summary>
 	public struct IapShowcaseProduct
 	{
 		public string Id;

@@ -1,6 +1,5 @@
 namespace BravelandOnline.Core
 {
-	/// <summary>An amount of one item resource (an id of Tables.ItemResources).</summary>
 	public struct ItemResource
 	{
 		public string id;

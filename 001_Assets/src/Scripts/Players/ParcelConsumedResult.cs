@@ -14,7 +14,6 @@ namespace BravelandOnline.Core
 		ForegroundPurchase,
 	}
 
-	/// <summary>A parcel the server kept for the player (a purchase, a gift), once taken.</summary>
 	public class ParcelConsumedResult
 	{
 		private const string BlessingClip = "Prefabs/Offers/BlessingClip";

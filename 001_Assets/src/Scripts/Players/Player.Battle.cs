@@ -4,9 +4,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>
-	/// The player in battle: the hero (runes, spells) and what battles bring (gold, experience, item resources).
-	/// </summary>
 	public partial class Player : IPlayerProvider
 	{
 		public int gold { get; private set; }
@@ -17,7 +14,6 @@ namespace BravelandOnline.Core
 
 		public List<ItemResource> itemResources { get; private set; }
 
-		/// <summary>The creatures (and field objects) whose description the player has seen.</summary>
 		public List<string> seenUnits { get; private set; }
 
 		public IList<PlayerSpellData> spells { get; private set; }
@@ -158,7 +154,6 @@ namespace BravelandOnline.Core
 			return Tables.SecondaryXPFactor;
 		}
 
-		/// <summary>Adds creatures of a kind to those the player has.</summary>
 		public void AddUnits(CreatureMetadata creature, int amount)
 		{
 			if (!creature || amount <= 0)
@@ -172,7 +167,6 @@ namespace BravelandOnline.Core
 			onUnitsPickedChanged.Fire(this);
 		}
 
-		/// <summary>Puts the creature's unit in the first free slot of the current preset, unless it is there already.</summary>
 		public void AddUnitToSquad(CreatureMetadata creature)
 		{
 			var preset = _presets[currentPreset];
@@ -186,7 +180,6 @@ namespace BravelandOnline.Core
 			onUnitsPickedChanged.Fire(this);
 		}
 
-		/// <summary>The unit picked in the slot of the preset (negative: the current one), with its morale in that army.</summary>
 		public PlayerUnitData GetPickedUnit(int slot, out int morale, int preset = -1)
 		{
 			if (preset < 0)
@@ -205,7 +198,6 @@ namespace BravelandOnline.Core
 			return GetPickedUnit(slot, preset);
 		}
 
-		/// <summary>Notes the battle's outcome for the server and saves the game with its rewards.</summary>
 		public void ReportBattleFinish(BattleScene scene)
 		{
 			var configuration = scene.configuration;

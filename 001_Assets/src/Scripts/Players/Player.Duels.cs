@@ -3,7 +3,6 @@ using RalteNex;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>The player in duels: the duel under way (saved as lost until it ends), the mana check's verdict.</summary>
 	public partial class Player
 	{
 		public PlayerPendingDuel pendingDuel { get; set; }

@@ -3,7 +3,6 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>The player's items: the ones owned, at their levels, and which are equipped for battle.</summary>
 	public partial class Player
 	{
 		private readonly List<PlayerItemData> _items = new List<PlayerItemData>();
@@ -18,7 +17,6 @@ namespace BravelandOnline.Core
 			return item ? _items.Find(i => i.name == item.name) : null;
 		}
 
-		/// <summary>Adds the effects that the equipped items give at their levels.</summary>
 		public void GetEquippedItemEffects(List<ItemEffect> effects)
 		{
 			foreach (var data in _items)

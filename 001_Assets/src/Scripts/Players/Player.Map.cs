@@ -4,15 +4,12 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>The player's world map: the map's state, the story variables, the army checks and the level-ups.</summary>
 	public partial class Player
 	{
-		/// <summary>The map's saved state: "nodes" (each node's state and its events'), the hero's node, "difficulty".</summary>
 		public JObject worldMapData { get; private set; }
 
 		public JObject variables { get; private set; }
 
-		/// <summary>How many times the map has offered to top up the army after a lost battle.</summary>
 		public int totalNodeChecks { get; set; }
 
 		public bool needCheckNode { get; set; }

@@ -7,7 +7,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>The player's metagame.</summary>
 	public partial class Player
 	{
 		public const int StartDiamonds = 50;

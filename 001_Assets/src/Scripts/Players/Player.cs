@@ -7,7 +7,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>The player's saved game and device cache, and the operations that start, load, log in and save a game.</summary>
 	public partial class Player : GlobalSingleton<Player>
 	{
 		public const int DataVersion = 1;

@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>The premium blessing: it lasts the seconds granted to it; onChangeState fires when it starts or ends.</summary>
 	public class PlayerBlessing
 	{
 		public readonly Event onChangeState = new Event();

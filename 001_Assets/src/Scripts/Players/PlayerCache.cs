@@ -3,7 +3,6 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>What the device keeps about the player between sessions, apart from the game save.</summary>
 	public class PlayerCache
 	{
 		public RegisterProviderType registerType;

@@ -2,7 +2,6 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>The game's tunable values, kept in the player cache; the server's "vars" replace the defaults.</summary>
 	public class PlayerCacheVars
 	{
 		public int chestNormalCostGoldLimit = 5000;

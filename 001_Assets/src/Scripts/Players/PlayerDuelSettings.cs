@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>The player's choices for duels, and the duels won today (each more brings less gold).</summary>
 	public class PlayerDuelSettings
 	{
 		public bool pvpTrimLeadership;

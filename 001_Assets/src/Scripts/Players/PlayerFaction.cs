@@ -1,6 +1,5 @@
 namespace BravelandOnline.Core
 {
-	/// <summary>The faction the player plays for, as the screens show it: its hero skin and its own sprite bundles.</summary>
 	public class PlayerFaction
 	{
 		public readonly CreatureFaction faction;

@@ -1,6 +1,5 @@
 namespace BravelandOnline.Core
 {
-	/// <summary>An item the player owns, at its level; equipped ones act in battle.</summary>
 	public class PlayerItemData : IPlayerItemData
 	{
 		public string name;

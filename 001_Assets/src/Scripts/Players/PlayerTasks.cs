@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>The daily tasks.</summary>
 	public class PlayerTasks
 	{
 		public const int Slots = 3;

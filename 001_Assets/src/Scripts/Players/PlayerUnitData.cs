@@ -1,6 +1,5 @@
 namespace BravelandOnline.Core
 {
-	/// <summary>Creatures of one kind that the player has.</summary>
 	public class PlayerUnitData
 	{
 		public string name;

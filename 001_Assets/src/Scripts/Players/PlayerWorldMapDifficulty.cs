@@ -2,7 +2,6 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>How hard the world map's fights are between its start and finish nodes.</summary>
 	public class PlayerWorldMapDifficulty
 	{
 		public string startNode;

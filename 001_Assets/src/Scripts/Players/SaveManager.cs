@@ -6,7 +6,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>Keeps the game and the player cache on the device, and sends saves to the server.</summary>
 	public class SaveManager : GlobalSingleton<SaveManager>
 	{
 		private const string SaveFile = "save.json";

@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>What a daily task counts.</summary>
 	public enum TaskKind
 	{
 		OpenChests,
@@ -19,7 +18,6 @@ namespace BravelandOnline.Core
 		Diamonds,
 	}
 
-	/// <summary>One daily task.</summary>
 	public class TasksProgress
 	{
 		private static readonly int[] TargetPerLevel = { 1, 20, 2, 500 };

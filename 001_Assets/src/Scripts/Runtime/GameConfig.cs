@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>The client's build facts and what the server's configuration answer says about it.</summary>
 	public static class GameConfig
 	{
 		public const int CLIENT_API_VERSION = 7;

@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>Where the game server is.</summary>
 	public class GameServerConfiguration : ScriptableObject
 	{
 		public string[] apiServers;

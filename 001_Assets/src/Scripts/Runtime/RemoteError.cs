@@ -2,7 +2,6 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>Why a request to the game server failed.</summary>
 	public class RemoteError
 	{
 		public string code { get; private set; }

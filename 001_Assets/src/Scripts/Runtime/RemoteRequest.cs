@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>A call of one action of the game server.</summary>
 	public class RemoteRequest : IDisposable
 	{
 		private readonly string[] _hosts;

@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>A request that signs the player in; the session it answers with is used by the following requests.</summary>
 	public class RemoteRequestAuth : RemoteRequest
 	{
 		public RemoteRequestAuth(string[] hosts, string action, WWWForm form) : base(hosts, action, form)

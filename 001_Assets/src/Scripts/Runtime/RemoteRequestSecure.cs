@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>A request made within the player's session.</summary>
 	public class RemoteRequestSecure : RemoteRequest
 	{
 		public string sessionToken { get; private set; }

@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>The city, the game's main screen, with a button for each place.</summary>
     public class CityScreen : MetagameScreen
     {
         public static bool isStartGame;

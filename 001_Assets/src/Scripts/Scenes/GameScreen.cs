@@ -3,7 +3,6 @@ using BravelandOnline.Core;
 
 namespace BravelandOnline
 {
-    /// <summary>The screen a scene shows; its controls are locked while a popup is over it.</summary>
     public class GameScreen : SingletonBehaviour<GameScreen>
     {
         private bool _lockedByPopups;

@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-/// <summary>The loading screen between scenes: LoadLevel shows it, the new scene hides it once ready.</summary>
 public class Loader : MonoBehaviour
 {
     private static Loader s_current;

@@ -6,7 +6,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>The lobby: a new game, the sign-in with an account, or why the last sign-in failed.</summary>
     public class LobbyScreen : SingletonBehaviour<LobbyScreen>
     {
         public static string error;

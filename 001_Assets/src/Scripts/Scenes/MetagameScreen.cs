@@ -2,7 +2,6 @@ using BravelandOnline.Core;
 
 namespace BravelandOnline
 {
-    /// <summary>A screen of the metagame (the city, the world map), from which the game can be saved to the server.</summary>
     public class MetagameScreen : GameScreen
     {
         public static new MetagameScreen current

@@ -1,6 +1,5 @@
 namespace BravelandOnline
 {
-    /// <summary>Why the update screen is shown.</summary>
     public enum UpdateGameScreenStatus
     {
         UpdateAvailable = 0,

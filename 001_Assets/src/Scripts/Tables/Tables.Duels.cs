@@ -4,7 +4,6 @@ namespace BravelandOnline.Core
 {
 	public static partial class Tables
 	{
-		/// <summary>The turn timer of a duel, in seconds.</summary>
 		public struct TurnTimeData
 		{
 			public int Initial;
@@ -35,7 +34,6 @@ namespace BravelandOnline.Core
 			ArmageddonIncrement = 3,
 		};
 
-		/// <summary>The gold factor of a duel by the duels already won today (the last one holds for more).</summary>
 		public static readonly float[] DuelWinCountGoldFactors = { 1f, 1f, 1f, 1f, 1f, 0.75f, 0.5f, 0.25f };
 
 		public class DuelLeague

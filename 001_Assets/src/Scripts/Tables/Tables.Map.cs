@@ -2,12 +2,10 @@ using System.Collections.Generic;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>The world map's fixed data, and the hero's attributes by level.</summary>
 	public static partial class Tables
 	{
 		public static readonly string[] WorldMapMusic = { "Music/map_day", "Music/map_evening" };
 
-		/// <summary>Hero skins whose walk clip plays faster or slower on the map: the clip's speed factor.</summary>
 		public static readonly Dictionary<string, float> ExtraWalkingSkin = new Dictionary<string, float>
 		{
 			{ "northern", 1.5f },

@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-	/// <summary>The kinds of amulets (accessory items).</summary>
 	public enum AmuletKind
 	{
 		Attack,
@@ -14,7 +13,6 @@ namespace BravelandOnline.Core
 		Magic,
 	}
 
-	/// <summary>The metagame's fixed data: chests, duel cooldown prices, clans, amulets, number format.</summary>
 	public static partial class Tables
 	{
 		public static readonly int[] AvailableChestFreeResources = { 0, 1 };

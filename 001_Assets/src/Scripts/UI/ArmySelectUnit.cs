@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace BravelandOnline.GUI
 {
-	/// <summary>A slot of an army preset in the duel start popup: the unit's icon, count and stars; a tap selects it.</summary>
 	public class ArmySelectUnit : MonoBehaviour
 	{
 		public PPOpacityController opacityController;

@@ -3,7 +3,6 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-	/// <summary>What crafting an amulet gives: the amulet at the level it reaches, from the level it is crafted at.</summary>
 	public class CraftAmuletInfoPopup : ItemInfoPopup
 	{
 		public PPTextMesh craftLabel;

@@ -12,7 +12,6 @@ namespace BravelandOnline
 		No,
 	}
 
-	/// <summary>Offers the gold the player lacks for diamonds, at Tables.GoldPerDiamond; Yes once the gold is bought.</summary>
 	public class GoldBuyDirectlyPopup : Popup
 	{
 		public PPTextMesh message;

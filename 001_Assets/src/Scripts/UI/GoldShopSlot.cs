@@ -3,7 +3,6 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-	/// <summary>A gold shop slot that sells its lot for diamonds.</summary>
 	public class GoldShopSlot : CurrencyShopSlot
 	{
 		public override void OnBuy()

@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>An amulet's info: all its effects from startLevelShow on, with a glow when showParticle.</summary>
 	public class ItemAccessoryInfoPopup : ItemInfoPopup
 	{
 		public GameObject particle;

@@ -4,7 +4,6 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-	/// <summary>An item's info with what a copy of it converts into.</summary>
 	public class ItemConversionPopup : ItemInfoPopup
 	{
 		public PPTextMesh conversionLabel;

@@ -6,7 +6,6 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-	/// <summary>An item's icon, level and effects at that level.</summary>
 	public class ItemInfoPopup : Popup
 	{
 		public PPTextMesh titleLabel;

@@ -2,7 +2,6 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-	/// <summary>Tells the player of a new level; spawning it takes the next level earned.</summary>
 	public class LevelUpPopup : Popup
 	{
 		public PPTextMesh levelLabel;

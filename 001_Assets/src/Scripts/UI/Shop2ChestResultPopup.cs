@@ -6,7 +6,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>What a chest (or a parcel, a reward) gave: a row for each result, with its icon and text.</summary>
 	public class Shop2ChestResultPopup : Popup
 	{
 		public PPButtonBase okButton;

@@ -5,7 +5,6 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-	/// <summary>The shop of chests.</summary>
 	public class Shop2Popup : Popup
 	{
 		public PPButtonBase closeButton;

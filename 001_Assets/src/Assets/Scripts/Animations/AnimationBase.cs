@@ -2,10 +2,6 @@ using System.Collections.Generic;
 using RalteNex;
 using UnityEngine;
 
-/// <summary>
-/// An animation on a view of the battle, played by an owner stack at a target tile. GetAnimation gives the prototype itself
-/// when it is on the scene, else a copy from the prototype's pool; Release gives the copy back.
-/// </summary>
 public abstract class AnimationBase : MonoBehaviour, IAnimation, IRefCountObject
 {
 	private static readonly Dictionary<AnimationBase, Stack<AnimationBase>> _pools = new Dictionary<AnimationBase, Stack<AnimationBase>>();

@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using RalteNex;
 
-/// <summary>
-/// Animations played together: the sequence is finished when every one of them is. It gathers their events as they come,
-/// holds the extra parameters of the action that plays it, and gives back the pooled animations it played when released.
-/// </summary>
 public sealed class AnimationSequence : PooledObject<AnimationSequence, object>
 {
 	private readonly List<IAnimation> _animations = new List<IAnimation>();
@@ -44,7 +40,6 @@ public sealed class AnimationSequence : PooledObject<AnimationSequence, object>
 		animation.Play();
 	}
 
-	/// <summary>Collects the events that the animations have come to since the last scan; true if there are any.</summary>
 	public bool ScanEvents()
 	{
 		_currentEvents.Clear();

@@ -2,10 +2,6 @@ using FTRuntime;
 using RalteNex;
 using UnityEngine;
 
-/// <summary>
-/// A swf clip that its controller plays, watched as an animation: finished when a clip played once has ended or another
-/// clip has been set; its events are the labels of the frames it comes to.
-/// </summary>
 public sealed class ClipAnimation : PooledObject<ClipAnimation, SwfClipController>, IAnimation
 {
 	private SwfClipController _controller;

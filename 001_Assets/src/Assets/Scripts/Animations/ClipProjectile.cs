@@ -1,9 +1,6 @@
 using FTRuntime;
 using UnityEngine;
 
-/// <summary>
-/// A projectile drawn by a looping swf clip, shown while it flies.
-/// </summary>
 public class ClipProjectile : MonoBehaviour
 {
 	public SwfClipController clip;

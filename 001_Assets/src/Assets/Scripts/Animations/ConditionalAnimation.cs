@@ -1,6 +1,3 @@
-/// <summary>
-/// Plays its animation only when its condition holds as it starts; else it is finished at once.
-/// </summary>
 public abstract class ConditionalAnimation : AnimationBase
 {
 	public AnimationBase animation;

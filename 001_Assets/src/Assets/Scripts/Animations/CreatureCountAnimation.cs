@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A stack's count label running from one number to another.
-/// </summary>
 public class CreatureCountAnimation : CreatureIndicationAnimation
 {
 	private int _from;

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A stack's health bar running from one share of its top creature's hit points to another.
-/// </summary>
 public class CreatureHitAnimation : CreatureIndicationAnimation
 {
 	private float _from;

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A stack's indication running from one value to another over its time; it removes itself when its sequence lets it go.
-/// </summary>
 public abstract class CreatureIndicationAnimation : AnimationBase
 {
 	public float time = 0.5f;

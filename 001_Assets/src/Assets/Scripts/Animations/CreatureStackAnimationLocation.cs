@@ -1,15 +1,9 @@
-/// <summary>
-/// Where an animation is placed on its target: at the creature's feet, or on top of it.
-/// </summary>
 public enum CreatureStackAnimationLocation
 {
 	Bottom,
 	Top
 }
 
-/// <summary>
-/// Which way an animation faces: as drawn, or as its owner or its target looks.
-/// </summary>
 public enum CreatureStackAnimationOrientation
 {
 	None,
@@ -17,9 +11,6 @@ public enum CreatureStackAnimationOrientation
 	AsTarget
 }
 
-/// <summary>
-/// Where a configured animation takes its owner or target from.
-/// </summary>
 public enum CreatureStackAnimationConfigureSource
 {
 	Owner,

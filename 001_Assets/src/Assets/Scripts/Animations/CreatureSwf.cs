@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using FTRuntime;
 using UnityEngine;
 
-/// <summary>
-/// The clips of a creature's swf by animation name, as a resource at CreatureSwf/NAME.
-/// </summary>
 public class CreatureSwf : ScriptableObject
 {
 	public const string ResourcePath = "CreatureSwf/";
@@ -28,9 +25,6 @@ public class CreatureSwf : ScriptableObject
 	}
 }
 
-/// <summary>
-/// A clip of a creature's swf and how it plays.
-/// </summary>
 [Serializable]
 public class ClipAssetInfo
 {

@@ -1,6 +1,3 @@
-/// <summary>
-/// An arrow over a tile showing that an effect raised or lowered a stat of the stack there.
-/// </summary>
 public class EffectFieldTileIndicator : FieldTileIndicator
 {
 	public UnityEngine.GameObject[] types;

@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A number or mark shown over a tile (damage, healing, a miss): put in place by FieldTile.AddIndicator, it rises and
-/// fades over its time, then removes itself.
-/// </summary>
 public class FieldTileIndicator : MonoBehaviour
 {
 	public PPTextLabel value;

@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Something thrown out of a tile (a broken shield, a coin): put in place by FieldTile.AddFlyOut, it flies off and falls,
-/// fading, then removes itself.
-/// </summary>
 public class FlyOut : MonoBehaviour
 {
 	public Vector3 velocity = new Vector3(60f, 160f, 0f);

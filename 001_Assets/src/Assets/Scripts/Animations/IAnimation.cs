@@ -1,7 +1,3 @@
-/// <summary>
-/// An animation that an AnimationSequence plays and waits for: played by an owner stack at a target tile, it reports the
-/// events of its moments (such as the hit of an attack) and when it is finished.
-/// </summary>
 public interface IAnimation
 {
 	bool isFinished { get; }

@@ -1,9 +1,6 @@
 using System.Collections;
 using UnityEngine;
 
-/// <summary>
-/// The intro of a duel: shows the arena's league for a while, then removes itself.
-/// </summary>
 public class LeagueAnimation : MonoBehaviour
 {
 	public int league;

@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Circles its object along an ellipse around where it starts, going behind the center on the far half (stars over a
-/// stunned head); on a popup it moves in its parent's space, else in the world's.
-/// </summary>
 public class MoveElliptic : MonoBehaviour
 {
 	public Vector2 radius = new Vector2(20f, 6f);

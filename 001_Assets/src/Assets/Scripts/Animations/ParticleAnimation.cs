@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A particle effect as an animation: finished when its particles are gone.
-/// </summary>
 public class ParticleAnimation : AnimationBase
 {
 	public ParticleSystem particles;

@@ -1,8 +1,5 @@
 using FTRuntime;
 
-/// <summary>
-/// Plays the swf clip set on its controller once, as an animation.
-/// </summary>
 public class SimpleClipAnimation : AnimationBase
 {
 	public SwfClipController clip;

@@ -52,9 +52,6 @@ public struct ActionTarget
 	public FieldTile positionToAct;
 }
 
-/// <summary>
-/// What a creature or a hero does in a battle at a target tile: the targets it takes, and how it plays out.
-/// </summary>
 public abstract class ActionBase : MonoBehaviour
 {
 	public string className;
@@ -128,13 +125,11 @@ public abstract class ActionBase : MonoBehaviour
 	{
 	}
 
-	/// <summary>Pays for the action as it is taken; true when it ends the stack's turn.</summary>
 	public virtual bool Consume()
 	{
 		return true;
 	}
 
-	/// <summary>Brings what the action knows about its owner's surroundings up to date.</summary>
 	public virtual void UpdateState()
 	{
 	}
@@ -174,7 +169,6 @@ public abstract class ActionBase : MonoBehaviour
 		return false;
 	}
 
-	/// <summary>How the action takes the tile: not at all, fully, or at a half (shown so to the user).</summary>
 	public virtual ActionTargetCheckInfo MarkTarget(FieldTile target, bool retaliation)
 	{
 		if (targetType == ActionTargetType.None)
@@ -184,7 +178,6 @@ public abstract class ActionBase : MonoBehaviour
 		return IsTargetType(target.creature) ? ActionTargetCheckInfo.Action : ActionTargetCheckInfo.None;
 	}
 
-	/// <summary>Steps the owner has to walk before it can act on the tile (0: from where it stands), -1 if it can't.</summary>
 	public virtual int GetDistanceToAct(FieldTile tile, out FieldTile from)
 	{
 		var stack = owner;
@@ -266,7 +259,6 @@ public abstract class ActionBase : MonoBehaviour
 		startActionAnimation = ResolveAnimation();
 	}
 
-	/// <summary>Lets the action aim elsewhere than the tile it was given.</summary>
 	protected virtual void ProcessTarget(ref FieldTile target)
 	{
 	}
@@ -276,7 +268,6 @@ public abstract class ActionBase : MonoBehaviour
 		return AnimationBase.GetAnimation(actionAnimation);
 	}
 
-	/// <summary>The owner turns to the target, and its effects see the action start.</summary>
 	protected virtual void PreAnimate(FieldTile target)
 	{
 		var stack = owner;
@@ -290,12 +281,10 @@ public abstract class ActionBase : MonoBehaviour
 			stack.effects[i].OnActionAnimationStart(this, animationSequence);
 	}
 
-	/// <summary>The action's own chance to fail before the owner's and the target's effects have theirs.</summary>
 	protected virtual void BeforeAction(FieldTile target, ref ActionState state)
 	{
 	}
 
-	/// <summary>Applies the action unless it misses or the target evades it.</summary>
 	protected virtual bool TryApply(FieldTile target)
 	{
 		var scene = SingletonBehaviour<BattleScene>.current;
@@ -338,7 +327,6 @@ public abstract class ActionBase : MonoBehaviour
 		startActionAnimation = null;
 	}
 
-	/// <summary>Whether the stack is of the kind the action aims at (an enemy, an ally or any) for its owner or player.</summary>
 	public bool IsTargetType(CreatureStack stack)
 	{
 		var scene = SingletonBehaviour<BattleScene>.current;

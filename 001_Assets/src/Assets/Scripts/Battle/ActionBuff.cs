@@ -1,8 +1,5 @@
 using RalteNex;
 
-/// <summary>
-/// Puts an effect on one stack (and a second one with its chance), dealing its damage first when it has any.
-/// </summary>
 public class ActionBuff : LegacyCreatureAction
 {
 	public CreatureStackEffectBuilder effect;

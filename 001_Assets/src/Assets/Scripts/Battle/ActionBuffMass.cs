@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 
-/// <summary>
-/// Puts its effects on several stacks at once; the owner aims it at its own tile.
-/// </summary>
 public abstract class ActionBuffMass : CreatureAction
 {
 	public ActionEffect[] effects;
@@ -36,10 +33,8 @@ public abstract class ActionBuffMass : CreatureAction
 		_targets.Clear();
 	}
 
-	/// <summary>The stacks the effects go to.</summary>
 	protected abstract void FillTargets(List<CreatureStack> targets);
 
-	/// <summary>The owner's allies of the target types (any of them when there are no types) that some effect suits.</summary>
 	protected void FillCandidates(List<CreatureStack> targets)
 	{
 		var army = player ? player.aliveArmy : null;

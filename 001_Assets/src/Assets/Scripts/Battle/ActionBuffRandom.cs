@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using RalteNex;
 
-/// <summary>
-/// Puts its effects on a few allied stacks of its target types, drawn at random.
-/// </summary>
 public class ActionBuffRandom : ActionBuffMass
 {
 	public int count = 1;

@@ -12,9 +12,6 @@ public enum ActionDamageFlags
 	ProfessionBonusFlag = 1
 }
 
-/// <summary>
-/// The damage an action deals: a range of values for each creature of the attacking stack and its critical chance.
-/// </summary>
 [System.Serializable]
 public struct ActionDamage
 {

@@ -1,6 +1,3 @@
-/// <summary>
-/// An ability shown among a creature's specials that is never used in a battle (its effect works on its own).
-/// </summary>
 public class ActionDummy : CreatureAction
 {
 	public override bool IsAvailable()

@@ -1,8 +1,5 @@
 using RalteNex;
 
-/// <summary>
-/// An effect that an action puts on the creature it hits, with a chance of success in percent.
-/// </summary>
 [System.Serializable]
 public class ActionEffect
 {
@@ -10,7 +7,6 @@ public class ActionEffect
 
 	public int successPercent = 100;
 
-	/// <summary>Whether the effect can take hold on the stack: it lives, the effect suits it and nothing on it resists.</summary>
 	public bool CanApply(CreatureStack target)
 	{
 		if (!target || target.isDead || !effect || !effect.CanAffect(target))
@@ -26,7 +22,6 @@ public class ActionEffect
 		return true;
 	}
 
-	/// <summary>Rolls the chance of success.</summary>
 	public bool Roll()
 	{
 		return successPercent >= 100 || SingletonBehaviour<BattleScene>.current.random.Range(0, 100) < successPercent;

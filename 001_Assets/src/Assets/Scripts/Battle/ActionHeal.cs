@@ -4,9 +4,6 @@ public enum CreatureStackHealing
 	Resurrect
 }
 
-/// <summary>
-/// Restores value hit points for each creature of the owner to a wounded stack, or resurrects its fallen ones.
-/// </summary>
 public class ActionHeal : LegacyCreatureAction
 {
 	public int value;
@@ -26,7 +23,6 @@ public class ActionHeal : LegacyCreatureAction
 		Heal(this, target.creature, value, mode, animationSequence);
 	}
 
-	/// <summary>Hit points the stack can get back: its last creature's wounds, or all it lost when it is resurrected.</summary>
 	public static int GetMissingHitPoints(CreatureStack stack, CreatureStackHealing mode)
 	{
 		if (!stack || stack.isDead || stack.GetEffectiveAttributes().custom.Bool("cantHeal"))

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using RalteNex;
 
-/// <summary>
-/// A bolt that strikes its target, then leaps to an enemy within radius hexes of it, and from there to another one.
-/// </summary>
 public class ActionLightningBolt : LegacyCreatureAction
 {
 	public ActionDamage[] damage = new ActionDamage[3];

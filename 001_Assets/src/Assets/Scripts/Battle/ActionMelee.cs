@@ -1,6 +1,3 @@
-/// <summary>
-/// A melee attack: the owner walks next to the target and strikes it; the target may strike back.
-/// </summary>
 public class ActionMelee : LegacyCreatureAction
 {
 	public ActionDamage damage;

@@ -1,6 +1,3 @@
-/// <summary>
-/// A melee blow that takes half of a stack whose leadership is at most leadershipFactor times the owner's.
-/// </summary>
 public class ActionMeleeHalf : ActionMelee
 {
 	public float leadershipFactor = 1f;

@@ -1,6 +1,3 @@
-/// <summary>
-/// A shot whose damage heals (and raises) the owner by factorVampiric of what it took from the target.
-/// </summary>
 public class ActionRangedVampiricHeal : ActionRanged
 {
 	public float factorVampiric = 0.5f;

@@ -1,9 +1,6 @@
 using System.Collections;
 using RalteNex;
 
-/// <summary>
-/// The owner charges in a straight line to the tile, and its blow carries on to the enemies of count tiles beyond.
-/// </summary>
 public class ActionTargetedBarbarian : TargetedCreatureAction
 {
 	public int count = 2;

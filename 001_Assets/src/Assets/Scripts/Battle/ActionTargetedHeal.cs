@@ -1,6 +1,3 @@
-/// <summary>
-/// Heals or resurrects a wounded stack that its targeting takes, by value for each creature of the owner.
-/// </summary>
 public class ActionTargetedHeal : TargetedCreatureAction
 {
 	public int value;

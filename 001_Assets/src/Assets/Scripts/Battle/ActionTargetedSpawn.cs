@@ -1,8 +1,5 @@
 using RalteNex;
 
-/// <summary>
-/// Brings spawnCount creatures of a kind onto the tile its targeting takes, on the owner's side.
-/// </summary>
 public class ActionTargetedSpawn : TargetedCreatureAction
 {
 	public Creature creature;

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using RalteNex;
 using UnityEngine;
 
-/// <summary>
-/// Where a targeted creature action may be aimed: which tiles it takes, acted on from where the owner stands.
-/// </summary>
 public abstract class ActionTargeting : MonoBehaviour
 {
 	private TargetedCreatureAction _action;

@@ -1,8 +1,5 @@
 using RalteNex;
 
-/// <summary>
-/// Takes a tile the owner can charge to in a straight line, one to maxRange hexes away, over tiles it can pass.
-/// </summary>
 public class ActionTargetingBarbarian : ActionTargeting
 {
 	public int maxRange = 3;
@@ -24,7 +21,6 @@ public class ActionTargetingBarbarian : ActionTargeting
 		return ActionTargetCheckInfo.Action;
 	}
 
-	/// <summary>The direction and the number of steps of a straight line from one tile to another, if they are on one.</summary>
 	public static bool FindLine(FieldTile from, FieldTile to, out int direction, out int steps)
 	{
 		var delta = new IntVector2(to.tileX - from.tileX, to.tileY - from.tileY);

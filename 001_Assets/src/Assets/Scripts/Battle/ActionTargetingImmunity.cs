@@ -1,6 +1,3 @@
-/// <summary>
-/// Takes creatures of the action's target type within range hexes but those whose custom flag immunity is set.
-/// </summary>
 public class ActionTargetingImmunity : ActionTargeting
 {
 	public int range = -1;

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using RalteNex;
 
-/// <summary>
-/// Takes the free spots of the battle's infernal points.
-/// </summary>
 public class ActionTargetingInfernalPoints : ActionTargeting
 {
 	private readonly List<FieldTile> _currentTargets = new List<FieldTile>();

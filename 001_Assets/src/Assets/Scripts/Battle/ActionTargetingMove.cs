@@ -1,8 +1,5 @@
 using RalteNex;
 
-/// <summary>
-/// Takes a free tile the owner can get to along a path of at most range steps.
-/// </summary>
 public class ActionTargetingMove : ActionTargeting
 {
 	public int range = 2;

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using RalteNex;
 
-/// <summary>
-/// Takes a free tile within range hexes of the owner (range &lt; 0: anywhere) for the creature spawned, or the owner.
-/// </summary>
 public class ActionTargetingPlaceCreature : ActionTargeting
 {
 	public int range = -1;

@@ -1,8 +1,5 @@
 using RalteNex;
 
-/// <summary>
-/// Puts the owner on the tile its targeting takes, without walking, and springs what lies on that tile.
-/// </summary>
 public class ActionTeleport : TargetedCreatureAction
 {
 	protected override void Apply(FieldTile target)

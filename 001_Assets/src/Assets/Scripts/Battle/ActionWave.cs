@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using RalteNex;
 
-/// <summary>
-/// A blast at a tile: the creature there takes the damage and the enemies around it the splash, with the effects.
-/// </summary>
 public class ActionWave : LegacyCreatureAction
 {
 	public ActionDamage damage;

@@ -1,6 +1,3 @@
-/// <summary>
-/// A blast at a creature: it takes the damage, and those around it the smaller splash damage.
-/// </summary>
 public class ActionWaveSplash : ActionWave
 {
 	public ActionDamage splashDamage;

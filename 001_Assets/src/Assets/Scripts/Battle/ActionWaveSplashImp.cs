@@ -1,6 +1,3 @@
-/// <summary>
-/// A splash blow struck by hand: the owner walks next to its target, and the target may strike back.
-/// </summary>
 public class ActionWaveSplashImp : ActionWaveSplash
 {
 	public override bool isTouchAttack => true;

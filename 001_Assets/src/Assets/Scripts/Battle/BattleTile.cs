@@ -1,6 +1,3 @@
-/// <summary>
-/// What the current stack can do on a tile of the field this turn, as the battle's action map keeps it.
-/// </summary>
 public struct BattleTile
 {
 	public BattleTileType type;
@@ -9,7 +6,6 @@ public struct BattleTile
 
 	public bool marked;
 
-	/// <summary>The steps to the tile from the current stack (-1: out of reach).</summary>
 	public int value;
 }
 

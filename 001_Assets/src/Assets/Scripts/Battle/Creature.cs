@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// The visual creature of a stack: its base attributes and actions, where it looks and which animation it plays.
-/// </summary>
 public abstract class Creature : MonoBehaviour
 {
 	public const string IdleAnimation = "e_unit_idle";
@@ -19,18 +16,14 @@ public abstract class Creature : MonoBehaviour
 
 	public CreatureAction[] specialActions = new CreatureAction[0];
 
-	/// <summary>Waits and defends without showing an animation.</summary>
 	public bool hideWaitAndDefend;
 
-	/// <summary>The height of the creature's figure: marks and numbers go over it.</summary>
 	public float visualHeight = 60f;
 
-	/// <summary>How fast it walks, in units a second.</summary>
 	public float moveSpeed = 200f;
 
 	public PPOpacityController opacityController;
 
-	/// <summary>The part that turns when the creature looks the other way (its own transform when none is given).</summary>
 	public Transform visual;
 
 	[NonSerialized]
@@ -69,7 +62,6 @@ public abstract class Creature : MonoBehaviour
 		}
 	}
 
-	/// <summary>Whether the creature may walk over a tile: no other stack stands on it and nothing placed there bars it.</summary>
 	public bool CanPassThroughTile(FieldTile tile)
 	{
 		if (tile == null || (tile.creature && tile.creature != stack))
@@ -93,7 +85,6 @@ public abstract class Creature : MonoBehaviour
 		t.localScale = scale;
 	}
 
-	/// <summary>Looks at the other side of the field: stacks of the right and of the middle look left.</summary>
 	public void LookDefault()
 	{
 		var player = stack ? stack.player : null;
@@ -101,7 +92,6 @@ public abstract class Creature : MonoBehaviour
 			Look(player.location == PlayerLocation.Right || player.location == PlayerLocation.Center);
 	}
 
-	/// <summary>The idle animation and the one it plays now and then instead.</summary>
 	public void SetIdleAnimation(string idle, string rare)
 	{
 		idleAnimation = string.IsNullOrEmpty(idle) ? IdleAnimation : idle;
@@ -116,12 +106,9 @@ public abstract class Creature : MonoBehaviour
 
 	public abstract void SetAlive();
 
-	/// <summary>Plays the death, or shows the creature dead at once.</summary>
 	public abstract IAnimation SetDead(bool immediate);
 
-	/// <summary>Plays an animation by name once; the creature goes back to idle after it.</summary>
 	public abstract IAnimation SetAction(string name);
 
-	/// <summary>The opacity controller the creature's figure follows.</summary>
 	public abstract void SetOpacityController(PPOpacityController controller);
 }

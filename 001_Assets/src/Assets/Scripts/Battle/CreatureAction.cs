@@ -2,9 +2,6 @@ using System.Collections;
 using RalteNex;
 using UnityEngine;
 
-/// <summary>
-/// An action of a creature, with its cooldown and charges (-1: no limit); the owner walks to where it can act.
-/// </summary>
 public abstract class CreatureAction : ActionBase
 {
 	public int initialCooldown;
@@ -76,7 +73,6 @@ public abstract class CreatureAction : ActionBase
 		return null;
 	}
 
-	/// <summary>The action's text for the creature's info, with its damage.</summary>
 	public virtual string GetDescription(CreatureMetadata creature, CreatureStack stack)
 	{
 		var damage = GetDamageDisplayInfo();
@@ -92,7 +88,6 @@ public abstract class CreatureAction : ActionBase
 		return base.Logic(target);
 	}
 
-	/// <summary>Walks the owner to the tile, then acts on the target unless the owner died on the way.</summary>
 	protected IEnumerator MoveAndAct(FieldTile to, bool useActionPoints, FieldTile target)
 	{
 		var stack = owner;
@@ -106,7 +101,6 @@ public abstract class CreatureAction : ActionBase
 			yield return logic.Current;
 	}
 
-	/// <summary>A special action can't be used while its owner is silenced; the default one can.</summary>
 	protected bool IsSilenced()
 	{
 		var stack = owner;

@@ -1,6 +1,3 @@
-/// <summary>
-/// The effects an action puts on its target: decided before the blow, applied after it to a target that still lives.
-/// </summary>
 public static class CreatureActionExtensions
 {
 	public static ActionEffectApplyData[] PreAnimate(ActionEffect[] effects, CreatureStack target, AnimationSequence animationSequence)

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using LitJson;
 using UnityEngine;
 
-/// <summary>
-/// The fighting values of one creature: the creature's own, or a stack's with its effects applied.
-/// </summary>
 [Serializable]
 public class CreatureAttributes
 {
@@ -28,13 +25,11 @@ public class CreatureAttributes
 	[NonSerialized]
 	private JObject _custom;
 
-	/// <summary>Counters the effects set by name ("berserk", "cantMove", "skipTurn"...): a name is on while its count is not 0.</summary>
 	public JObject custom
 	{
 		get { return _custom ?? (_custom = new JObject()); }
 	}
 
-	/// <summary>The tiles the creature may walk in a turn.</summary>
 	public int effectiveSpeed
 	{
 		get { return custom.Bool("cantMove") ? 0 : Mathf.Max(0, speed); }

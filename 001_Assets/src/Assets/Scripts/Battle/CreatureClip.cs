@@ -2,9 +2,6 @@ using System;
 using FTRuntime;
 using UnityEngine;
 
-/// <summary>
-/// A creature drawn by a swf clip: its animations are the clips of its CreatureSwf, played by name.
-/// </summary>
 public class CreatureClip : Creature
 {
 	private enum State
@@ -21,7 +18,6 @@ public class CreatureClip : Creature
 
 	public SwfClipOpacity clipOpacity;
 
-	/// <summary>About how often the rare idle animation comes, in seconds.</summary>
 	public float rareIdleInterval = 8f;
 
 	private State _state;
@@ -75,7 +71,6 @@ public class CreatureClip : Creature
 			controller.Register(clipOpacity);
 	}
 
-	/// <summary>Sets the depth of the creature's figure in the world, or moves it by z.</summary>
 	public void SetZ(float z, bool offset)
 	{
 		var position = transform.position;

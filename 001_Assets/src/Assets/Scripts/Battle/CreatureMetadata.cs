@@ -5,17 +5,12 @@ using BravelandOnline.Core;
 using RalteNex;
 using UnityEngine;
 
-/// <summary>
-/// The description of a creature kind, with the creature it makes (the resource Creatures/CLASSNAME).
-/// </summary>
 public class CreatureMetadata : MonoBehaviour
 {
 	public const string ResourcePath = "Creatures";
 
-	/// <summary>The share of the army a stack keeps at a morale from -4 to 4 (index morale + 4): lost below 0.</summary>
 	public static readonly float[] MoraleAmountPenalty = { -0.4f, -0.3f, -0.2f, -0.1f, 0f, 0f, 0f, 0f, 0f };
 
-	/// <summary>The damage factor an attacker of a profession gets over a target of a profession (attacker, target).</summary>
 	public static readonly float[,] ProfessionAttackBalance =
 	{
 		{ 0f, 0.1f, 0f, -0.1f },
@@ -24,7 +19,6 @@ public class CreatureMetadata : MonoBehaviour
 		{ 0.1f, 0f, -0.1f, 0f }
 	};
 
-	/// <summary>The hero's attribute that leads creatures of each profession.</summary>
 	public static readonly PlayerAttribute[] LeadershipAttributes =
 	{
 		PlayerAttribute.LeadershipInfantry,
@@ -39,7 +33,6 @@ public class CreatureMetadata : MonoBehaviour
 
 	public string className;
 
-	/// <summary>The creature's stars.</summary>
 	public int level = 1;
 
 	public CreatureFaction faction;
@@ -50,10 +43,8 @@ public class CreatureMetadata : MonoBehaviour
 
 	public CreatureRareness rareness;
 
-	/// <summary>The leadership one creature of the kind takes.</summary>
 	public int leadership = 10;
 
-	/// <summary>The player's level from which the kind can be had.</summary>
 	public int minLevel = 1;
 
 	public bool isBoss;
@@ -74,13 +65,11 @@ public class CreatureMetadata : MonoBehaviour
 		get { return Localization.GetMessageDefault("Creatures." + className + ".Description", string.Empty); }
 	}
 
-	/// <summary>The most creatures of the kind the player's leadership leads.</summary>
 	public int GetMaxCreatures()
 	{
 		return Mathf.Max(1, Player.current.GetLeadership(profession) / Mathf.Max(1, leadership));
 	}
 
-	/// <summary>An amount of the kind, marked when the player's leadership does not lead all of it.</summary>
 	public string GetAmountLabel(int amount, string color, string overColor)
 	{
 		var max = GetMaxCreatures();
@@ -98,13 +87,11 @@ public class CreatureMetadata : MonoBehaviour
 		return Resources.Load<CreatureMetadata>(ResourcePath + "/" + className);
 	}
 
-	/// <summary>Every creature kind.</summary>
 	public static List<CreatureMetadata> FindAll()
 	{
 		return new List<CreatureMetadata>(Resources.LoadAll<CreatureMetadata>(ResourcePath));
 	}
 
-	/// <summary>The kinds that pass the filter, in the given order (by stars, then class name, when none is given).</summary>
 	public static List<CreatureMetadata> FindFilterSortAvailable(Predicate<CreatureMetadata> filter, Comparison<CreatureMetadata> sort = null)
 	{
 		var result = FindAll().FindAll(c => filter == null || filter(c));
@@ -112,7 +99,6 @@ public class CreatureMetadata : MonoBehaviour
 		return result;
 	}
 
-	/// <summary>The kinds a player may come to own (no bosses) that pass the filter, in the given order.</summary>
 	public static List<CreatureMetadata> FindFilterSortUnlocked(Predicate<CreatureMetadata> filter, Comparison<CreatureMetadata> sort = null)
 	{
 		return FindFilterSortAvailable(c => !c.isBoss && (filter == null || filter(c)), sort);
@@ -123,16 +109,12 @@ public class CreatureMetadata : MonoBehaviour
 		return a.level != b.level ? a.level - b.level : string.CompareOrdinal(a.className, b.className);
 	}
 
-	/// <summary>How many of an amount of creatures fight at a morale.</summary>
 	public static int ApplyMoralePenalty(int amount, int morale)
 	{
 		var penalty = MoraleAmountPenalty[Mathf.Clamp(morale, -4, 4) + 4];
 		return Mathf.Max(1, Mathf.RoundToInt(amount * (1f + penalty)));
 	}
 
-	/// <summary>
-	/// The morale of each creature of a set (-4 to 4): the relations of its faction to the hero's and to the others'.
-	/// </summary>
 	public static void CalculateMorale(CreatureFaction heroFaction, object set, Func<int, object, CreatureMetadata> getter, int[] morale)
 	{
 		for (var i = 0; i < morale.Length; ++i)
@@ -157,9 +139,6 @@ public class CreatureMetadata : MonoBehaviour
 	}
 }
 
-/// <summary>
-/// A passive skill of a creature kind, shown in its info by id.
-/// </summary>
 [Serializable]
 public class CreaturePassive
 {

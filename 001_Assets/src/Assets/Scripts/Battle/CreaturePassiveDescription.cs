@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A value of a creature's passive skill put into the skill's description in place of a mark (as #VALUE#).
-/// </summary>
 public class CreaturePassiveDescription : MonoBehaviour
 {
 	public string passiveId;

@@ -1,11 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// A creature drawn by a PP sprite: its animations are those of the sprite's bundle, played by name.
-/// </summary>
 public class CreatureSprite : Creature
 {
-	/// <summary>A sprite animation playing, watched as an animation.</summary>
 	private sealed class SpriteAnimation : IAnimation
 	{
 		private readonly PPSpriteAnimationCookie _cookie;

@@ -4,35 +4,26 @@ using BravelandOnline.Field;
 using RalteNex;
 using UnityEngine;
 
-/// <summary>
-/// A stack of creatures of one kind fighting on the battle field; its Creature is its child.
-/// </summary>
 public class CreatureStack : FieldObject, IBattleSceneActor
 {
-	/// <summary>A critical hit deals this much more.</summary>
 	public const float CriticalFactor = 1.5f;
 
-	/// <summary>The most damage (in percent) a defense takes away.</summary>
 	public const int MaxDefense = 75;
 
-	/// <summary>Logs how each damage is computed.</summary>
 	public static bool debugDamage;
 
 	[NonSerialized]
 	public int startCount;
 
-	/// <summary>The army slot the stack comes from.</summary>
 	[NonSerialized]
 	public int? originalIndex;
 
 	[NonSerialized]
 	public bool isDead;
 
-	/// <summary>Has put its turn off to the end of the round.</summary>
 	[NonSerialized]
 	public bool isWaiting;
 
-	/// <summary>Ends its turn after the current action.</summary>
 	[NonSerialized]
 	public bool skipTurn;
 
@@ -42,17 +33,14 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 	[NonSerialized]
 	public int actionPointsSpent;
 
-	/// <summary>How many times the stack has been damaged since its last turn began.</summary>
 	[NonSerialized]
 	public int consequentDamagesTaken;
 
 	[NonSerialized]
 	public List<CreatureStackEffect> effects;
 
-	/// <summary>What scripts and the AI keep about the stack for the whole battle.</summary>
 	public readonly Dictionary<string, object> scriptData = new Dictionary<string, object>();
 
-	/// <summary>What effects keep about the stack's current turn (cleared when its turn starts).</summary>
 	public readonly Dictionary<string, object> perActionData = new Dictionary<string, object>();
 
 	private readonly Dictionary<CreatureStackEffectVisual, object> _visuals = new Dictionary<CreatureStackEffectVisual, object>();
@@ -104,7 +92,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		}
 	}
 
-	/// <summary>The hit points of the top creature.</summary>
 	public int hitPoints
 	{
 		get
@@ -126,7 +113,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		get { return count > 0 ? (count - 1) * GetEffectiveAttributes().maxHitPoints + hitPoints : 0; }
 	}
 
-	/// <summary>The leadership the stack's creatures take.</summary>
 	public int power
 	{
 		get { return count * creature.metadata.leadership; }
@@ -200,7 +186,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		InitializeActions();
 	}
 
-	/// <summary>Lets the creature's actions set themselves up, once the stack is on the field.</summary>
 	private void InitializeActions()
 	{
 		if (_actionsInitialized || !creature)
@@ -216,7 +201,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		}
 	}
 
-	/// <summary>The creature's attributes with the stack's effects applied, computed again once they are dirty.</summary>
 	public CreatureAttributes GetEffectiveAttributes()
 	{
 		if (_attributesDirty && creature)
@@ -233,7 +217,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		_attributesDirty = true;
 	}
 
-	/// <summary>Applies the stack's active effects of the given types to attributes.</summary>
 	public void ApplyEffectsToAttributes(CreatureAttributes attributes, CreatureStackEffectType types)
 	{
 		if (effects == null)
@@ -273,7 +256,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		return null;
 	}
 
-	/// <summary>The player the stack acts for while an effect controls it (null: its own again); it stays in its own army.</summary>
 	public void SetEffectivePlayer(BattlePlayerBase effectivePlayer)
 	{
 		if (!effectivePlayer)
@@ -286,7 +268,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 			creature.LookDefault();
 	}
 
-	/// <summary>Shows whether the effects on the stack are good or bad, and the visuals of those that have one.</summary>
 	public void RefreshEffectIndication()
 	{
 		SetAttributesDirty();
@@ -329,7 +310,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 			indication.SetEffects(result);
 	}
 
-	/// <summary>A new round: the stack may retaliate again, and its scripts and actions count the round.</summary>
 	public void NewTurn()
 	{
 		_retaliated = false;
@@ -352,7 +332,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		}
 	}
 
-	/// <summary>Takes a place in the round's initiative line: the orders that break ties of initiative.</summary>
 	public void ResetTurn()
 	{
 		isWaiting = false;
@@ -362,7 +341,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		randomOrder = random.Range(0, 1 << 20);
 	}
 
-	/// <summary>The stack's own turn begins (not again when it comes back after waiting).</summary>
 	public void InitializeTurn()
 	{
 		actionPointsSpent = 0;
@@ -384,14 +362,12 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 			indication.SetCurrent(false);
 	}
 
-	/// <summary>Another stack's turn begins.</summary>
 	public void NextCreatureTurn(CreatureStack current)
 	{
 		if (indication)
 			indication.SetCurrent(current == this);
 	}
 
-	/// <summary>The steps the stack may still walk this turn.</summary>
 	public int GetActionPoints()
 	{
 		return Mathf.Max(0, GetEffectiveAttributes().effectiveSpeed - actionPointsSpent);
@@ -425,7 +401,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 			indication.SetBarVisible(false);
 	}
 
-	/// <summary>The stack's place in the initiative line, as shown on it.</summary>
 	public void SetOrder(string order)
 	{
 		if (indication)
@@ -448,9 +423,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		return TakeActionDamage(source, source ? source.count : 1, action, damage, factor, animationSequence);
 	}
 
-	/// <summary>
-	/// Takes the damage of an action of count creatures of the source (which may be gone); returns the hit points lost.
-	/// </summary>
 	public int TakeActionDamage(CreatureStack source, int count, ActionBase action, ActionDamage damage, float factor, AnimationSequence animationSequence)
 	{
 		if (isDead)
@@ -470,7 +442,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		return ApplyDamage(source, action, value, critical, true, animationSequence, null);
 	}
 
-	/// <summary>Takes a number of hit points away, past defenses and damage effects.</summary>
 	public int TakeRawDamage(CreatureStack source, ActionBase action, int value, bool showNumber, bool notifyEffects, AnimationSequence animationSequence, GameObject indicatorPrototype)
 	{
 		if (isDead)
@@ -538,9 +509,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		return dealt;
 	}
 
-	/// <summary>
-	/// The least and the most damage an action of count creatures of the source would deal the target (no critical hit).
-	/// </summary>
 	public static DamageData CalculateDamageDataWithEffects(CreatureStack target, CreatureStack source, int count, ActionBase action, DamageInput input)
 	{
 		ApplyDamageEffects(target, source, action, ref input);
@@ -600,9 +568,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		}
 	}
 
-	/// <summary>
-	/// The damage of count creatures with the damage factors and a critical hit, less the target's defense.
-	/// </summary>
 	private static int ComputeDamage(CreatureStack target, CreatureStack source, int count, int perCreature, DamageInput input, bool critical)
 	{
 		var value = (float)perCreature * Mathf.Max(0, count) * input.damageFactor;
@@ -627,9 +592,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		return value > 0f ? Mathf.Max(1, Mathf.RoundToInt(value)) : 0;
 	}
 
-	/// <summary>
-	/// Heals the top creature, or brings dead creatures back up to the start count; returns the hit points given back.
-	/// </summary>
 	public int TakeHealing(CreatureStack source, ActionBase action, int value, CreatureStackHealing mode, AnimationSequence animationSequence)
 	{
 		if (value <= 0 || (isDead && mode != CreatureStackHealing.Resurrect))
@@ -698,9 +660,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 			battle.SetCreatureAlive(this);
 	}
 
-	/// <summary>
-	/// The stack dies: its effects and the others' learn of it; it leaves its tile for the dead ones there and its army.
-	/// </summary>
 	public void Die(AnimationSequence animationSequence, CreatureStack killer, ActionBase action, AfterDeathHandler afterDeath)
 	{
 		if (isDead)
@@ -778,7 +737,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		}
 	}
 
-	/// <summary>The action the stack strikes back at an attacker with, now used up for the round (null: none).</summary>
 	public CreatureAction Retaliate(CreatureStack attacker, bool checkConsumed)
 	{
 		var action = CheckRetaliate(attacker, checkConsumed, false);
@@ -787,9 +745,6 @@ public class CreatureStack : FieldObject, IBattleSceneActor
 		return action;
 	}
 
-	/// <summary>
-	/// The action the stack would strike back at an attacker with: its default action, once a round.
-	/// </summary>
 	public CreatureAction CheckRetaliate(CreatureStack attacker, bool checkConsumed, bool anyDistance)
 	{
 		if (isDead || !attacker || attacker.isDead || !creature)

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// What a stack shows at its creature's feet: the count, the health bar, the order and the effects marks.
-/// </summary>
 public class CreatureStackIndication : MonoBehaviour
 {
 	public PPTextLabel countLabel;
@@ -11,14 +8,12 @@ public class CreatureStackIndication : MonoBehaviour
 
 	public GameObject bar;
 
-	/// <summary>Scaled in x to the share of the top creature's hit points.</summary>
 	public Transform barFill;
 
 	public GameObject positiveMark;
 
 	public GameObject negativeMark;
 
-	/// <summary>Shown while it is the stack's turn.</summary>
 	public GameObject currentMark;
 
 	public CreatureStackDamageIndicator damageIndicator;

@@ -1,6 +1,3 @@
-/// <summary>
-/// The damage a blow deals to a stack once attack, defense and effects are counted: the lowest and highest outcome.
-/// </summary>
 public struct DamageData
 {
 	public float minValue;

@@ -1,6 +1,3 @@
-/// <summary>
-/// The damage of one blow as the effects of both sides change it before it is rolled.
-/// </summary>
 public struct DamageInput
 {
 	public ActionDamageType type;

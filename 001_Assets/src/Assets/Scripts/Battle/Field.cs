@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// The battle field: a grid of hex tiles in rows (row y holds x = column + y / 2), built on awake.
-/// </summary>
 public class Field : SingletonBehaviour<Field>
 {
 	public int rows = 5;
@@ -15,7 +12,6 @@ public class Field : SingletonBehaviour<Field>
 
 	public float tileHeight = 70f;
 
-	/// <summary>How far in depth one tile height of the field goes: lower rows are nearer.</summary>
 	public float depthPerRow = 2f;
 
 	public FieldTile tilePrototype;
@@ -65,13 +61,11 @@ public class Field : SingletonBehaviour<Field>
 		return GetTileAtIndex(index.x, index.y);
 	}
 
-	/// <summary>The tile under a point of the world, or null off the field.</summary>
 	public FieldTile GetTileAtPosition(Vector3 position)
 	{
 		return FindNearestTile(position, null, 0.6f * tileWidth);
 	}
 
-	/// <summary>The depth for something standing at height y on the field.</summary>
 	public float GetZForY(float y)
 	{
 		return transform.position.z + (y - transform.position.y) * depthPerRow / tileHeight;
@@ -96,7 +90,6 @@ public class Field : SingletonBehaviour<Field>
 			stack.creature.SetIdle();
 	}
 
-	/// <summary>Puts each stack of the battle on the free tile nearest to where it stands.</summary>
 	public void AssignStacks()
 	{
 		var stacks = SingletonBehaviour<BattleScene>.current.totalCreatures;
@@ -133,7 +126,6 @@ public class Field : SingletonBehaviour<Field>
 		placeable.transform.position = position;
 	}
 
-	/// <summary>Puts each placeable object under the given root on the tile nearest to it.</summary>
 	public void AssignPlaceables(Transform root)
 	{
 		var placeables = root.GetComponentsInChildren<Placeable>();

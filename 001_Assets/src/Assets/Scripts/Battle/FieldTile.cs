@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using BravelandOnline.Field;
 using UnityEngine;
 
-/// <summary>
-/// A tile of the battle field, with what stands and lies on it; enumerating a tile gives its neighbours.
-/// </summary>
 public class FieldTile : MonoBehaviour, IEnumerable<FieldTile>
 {
 	[NonSerialized]
@@ -15,10 +12,8 @@ public class FieldTile : MonoBehaviour, IEnumerable<FieldTile>
 	[NonSerialized]
 	public readonly List<Placeable> placeables = new List<Placeable>();
 
-	/// <summary>Shown while the tile is marked (as a move or a target).</summary>
 	public GameObject accentObject;
 
-	/// <summary>Pulses when a tile is pointed out (the target of an enemy's spell).</summary>
 	public PPSprite pulseSprite;
 
 	public Color enemyPulseColor = new Color(1f, 0.3f, 0.3f);
@@ -54,7 +49,6 @@ public class FieldTile : MonoBehaviour, IEnumerable<FieldTile>
 			pulseSprite.gameObject.SetActive(false);
 	}
 
-	/// <summary>Whether the object (a stack, a placeable; null: anything) may stand here.</summary>
 	public bool IsFreeFor(FieldObject obj)
 	{
 		if (creature && creature != obj)
@@ -75,7 +69,6 @@ public class FieldTile : MonoBehaviour, IEnumerable<FieldTile>
 		return IsFreeFor(creature ? creature.stack : null);
 	}
 
-	/// <summary>Whether a stack walking over the tile has to stop on it (a trap catches it).</summary>
 	public bool shouldStop(CreatureStack stack)
 	{
 		var activatable = GetActivatable();
@@ -114,7 +107,6 @@ public class FieldTile : MonoBehaviour, IEnumerable<FieldTile>
 		_deadCreatures.Remove(stack);
 	}
 
-	/// <summary>Shows an indicator (a number, a mark) at a height over the tile, over those still shown there.</summary>
 	public void AddIndicator(FieldTileIndicator indicator, float height)
 	{
 		if (!indicator)
@@ -144,7 +136,6 @@ public class FieldTile : MonoBehaviour, IEnumerable<FieldTile>
 		flyOut.gameObject.SetActive(true);
 	}
 
-	/// <summary>Pulses the tile for a time, red for an enemy's, green for an ally's.</summary>
 	public IEnumerator SetPulse(bool enemy, float time)
 	{
 		if (pulseSprite)
@@ -164,7 +155,6 @@ public class FieldTile : MonoBehaviour, IEnumerable<FieldTile>
 			pulseSprite.gameObject.SetActive(false);
 	}
 
-	/// <summary>Marks the tile as the current stack's action map has it (None clears the mark).</summary>
 	public void SetAccent(BattleTileType type)
 	{
 		if (accentObject)

@@ -1,6 +1,3 @@
-/// <summary>
-/// Something that takes a turn in the battle's initiative line: a creature stack, or a stack's extra instant turn.
-/// </summary>
 public interface IBattleSceneActor
 {
 	BattleSceneActorType type { get; }
@@ -11,7 +8,6 @@ public interface IBattleSceneActor
 
 	BattlePlayerBase startPlayer { get; }
 
-	/// <summary>Out of the line: dead, or its turn used up.</summary>
 	bool expired { get; }
 
 	int initiative { get; }

@@ -1,6 +1,3 @@
-/// <summary>
-/// An extra turn for a stack that goes before every ordinary turn of the line (as a creature just brought into the battle).
-/// </summary>
 public class InstantCreatureActor : IBattleSceneActor
 {
 	private bool _finished;

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-/// <summary>
-/// A position on the battle field grid.
-/// </summary>
 public struct IntVector2 : IEquatable<IntVector2>
 {
 	public static readonly IEqualityComparer<IntVector2> equalityComparer = EqualityComparer<IntVector2>.Default;

@@ -1,9 +1,6 @@
 using RalteNex;
 using UnityEngine;
 
-/// <summary>
-/// A creature action on creatures of its target type rangeMin to range hexes away (range &lt; 0: anywhere).
-/// </summary>
 public abstract class LegacyCreatureAction : CreatureAction
 {
 	public int range = -1;
@@ -29,7 +26,6 @@ public abstract class LegacyCreatureAction : CreatureAction
 		return ActionTargetCheckInfo.Action;
 	}
 
-	/// <summary>Steps to the nearest tile the stack can stop on minRange to maxRange hexes from the tile (-1: none).</summary>
 	public static int GetWalkDistance(CreatureStack stack, FieldTile tile, int minRange, int maxRange, out FieldTile from)
 	{
 		from = null;

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 
-/// <summary>
-/// A creature action whose targets a targeting component decides: tiles, not only creatures.
-/// </summary>
 public abstract class TargetedCreatureAction : CreatureAction
 {
 	public ActionTargeting targeting;

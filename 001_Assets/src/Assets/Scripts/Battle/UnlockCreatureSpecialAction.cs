@@ -1,9 +1,6 @@
 using BravelandOnline.Core;
 using UnityEngine;
 
-/// <summary>
-/// Keeps a special action of the creature locked until the player reaches a level.
-/// </summary>
 public class UnlockCreatureSpecialAction : MonoBehaviour
 {
 	public CreatureAction action;

@@ -5,7 +5,6 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-    /// <summary>A dungeon battle started by a world-map event, against the dungeon's enemy set out from the middle slot.</summary>
     public abstract class DungeonBattleConfiguration : BattleConfiguration
     {
         protected string _campaign;

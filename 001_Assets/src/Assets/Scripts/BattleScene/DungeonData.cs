@@ -2,7 +2,6 @@ using System;
 
 namespace BravelandOnline
 {
-    /// <summary>A dungeon battle of a campaign: its names for the log, its scene and the enemy's army.</summary>
     [Serializable]
     public class DungeonData
     {

@@ -2,7 +2,6 @@ using System;
 
 namespace BravelandOnline
 {
-    /// <summary>A restricted-squad dungeon: only the first amountSquad slots of the player's army fight.</summary>
     [Serializable]
     public class RestrictedSquadDungeonData
     {

@@ -2,7 +2,6 @@ using System.Collections;
 using RalteNex;
 using UnityEngine;
 
-/// <summary>A man in the city standing for an invited friend, hidden until CityInvites calls Init.</summary>
 public class CityMan : MonoBehaviour
 {
     public bool isActive;

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 
-/// <summary>A speech bubble over a city man, with a text and a button.</summary>
 public class ManBubble : MonoBehaviour
 {
     public PPTextMesh text;

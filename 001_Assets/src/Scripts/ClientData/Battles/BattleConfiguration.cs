@@ -7,16 +7,12 @@ using UnityEngine.SceneManagement;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// The set-up of a battle: its scene, the armies of its slots, the players it makes, its result and its log.
-	/// </summary>
 	public abstract class BattleConfiguration : IDisposable
 	{
 		private static BattleConfiguration s_pending;
 
 		public abstract string category { get; }
 
-		/// <summary>The battle's scene.</summary>
 		public string scene { get; protected set; }
 
 		public virtual bool disableTasks
@@ -40,7 +36,6 @@ namespace BravelandOnline
 			Loader.LoadLevel(configuration.scene);
 		}
 
-		/// <summary>The configuration StartBattle left for the scene, taken once.</summary>
 		public static BattleConfiguration GrabConfiguration(BattleScene scene)
 		{
 			var configuration = s_pending;
@@ -48,7 +43,6 @@ namespace BravelandOnline
 			return configuration;
 		}
 
-		/// <summary>The player's army: the units picked in the current preset, as many as their morale allows.</summary>
 		public virtual bool GetPlayerSlot(int index, out BattleSlotConfiguration slot)
 		{
 			int morale = 0;
@@ -72,7 +66,6 @@ namespace BravelandOnline
 			return false;
 		}
 
-		/// <summary>The player for a place of the field, or null for the scene's own.</summary>
 		public virtual BattlePlayerBase CreateBattlePlayer(PlayerLocation location, GameObject host)
 		{
 			return null;
@@ -91,7 +84,6 @@ namespace BravelandOnline
 			ConfigureBattleResultBase(scene, 1f, 1f);
 		}
 
-		/// <summary>The log of a battle the AI fought for the player; null when the configuration keeps none.</summary>
 		public virtual string FillAutoBattleLog(JObject log)
 		{
 			log["category"] = category;
@@ -119,9 +111,6 @@ namespace BravelandOnline
 		{
 		}
 
-		/// <summary>
-		/// The gold and experience of the creatures killed, less the healing of the player's own dead.
-		/// </summary>
 		public static void ConfigureBattleResultBase(BattleScene scene, float goldFactor, float xpFactor)
 		{
 			var killed = scene.cpuPlayer ? CalcDeadLeadership(scene.cpuPlayer.totalArmy) : 0f;
@@ -141,7 +130,6 @@ namespace BravelandOnline
 			}
 		}
 
-		/// <summary>The leadership the army started with.</summary>
 		public static float CalcFullLeadership(List<CreatureStack> army)
 		{
 			var result = 0f;
@@ -150,7 +138,6 @@ namespace BravelandOnline
 			return result;
 		}
 
-		/// <summary>The leadership of the army's dead creatures.</summary>
 		public static float CalcDeadLeadership(List<CreatureStack> army)
 		{
 			var result = 0f;
@@ -189,7 +176,6 @@ namespace BravelandOnline
 			return log;
 		}
 
-		/// <summary>The battle's outcome for the log: result, rounds, time, rewards and what is left of both armies.</summary>
 		public static void FillBattleEndLog(BattleScene scene, JObject log)
 		{
 			log["win"] = BattleResult.win;

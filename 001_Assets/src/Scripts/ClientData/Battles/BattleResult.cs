@@ -10,9 +10,6 @@ namespace BravelandOnline
 		CancelBattle
 	}
 
-	/// <summary>
-	/// The outcome of the last battle: who won and how, and what the player gets.
-	/// </summary>
 	public static class BattleResult
 	{
 		public static bool isConfigured;

@@ -8,18 +8,13 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// How a duel or a raid boss battle comes about: its start popup, matchDuel, then the duel socket.
-	/// </summary>
 	public static class DuelBattleConfiguration
 	{
 		public const string DuelStartPopupPath = "Prefabs/DuelStartPopup";
 		public const string RaidbossStartPopupPath = "Prefabs/RaidbossBattleStartPopup";
 
-		/// <summary>How long to wait for the other player before giving up.</summary>
 		public const float MatchTimeout = 60f;
 
-		/// <summary>A duel (not a raid) ended: the battle scene and whether the user won.</summary>
 		public static readonly Event<BattleScene, bool> onReportDuelFinish = new Event<BattleScene, bool>();
 
 		public static DuelStartPopup OpenDuelStartPopup()
@@ -42,7 +37,6 @@ namespace BravelandOnline
 			return popup;
 		}
 
-		/// <summary>The socket's address: the server's answer, relative to its API address, as ws://.</summary>
 		private static string GetSocketUrl(string url)
 		{
 			var uri = new Uri(new Uri(GameConfig.server.apiServers[0]), url);
@@ -51,7 +45,6 @@ namespace BravelandOnline
 			return builder.Uri.ToString();
 		}
 
-		/// <summary>Matches the duel (or the raid boss battle against bossArmy) and starts its battle.</summary>
 		private static IEnumerator Match(bool raidboss, string[] bossArmy)
 		{
 			var loader = LoadingPopup.Create(Localization.GetMessage("DuelBattleConfiguration.Searching"));

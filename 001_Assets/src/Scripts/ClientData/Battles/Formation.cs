@@ -1,6 +1,5 @@
 namespace BravelandOnline
 {
-	/// <summary>Which unit of an army stands in each slot of the field (-1: none).</summary>
 	public class Formation
 	{
 		private readonly int[] _slots;

@@ -2,7 +2,6 @@ using LitJson;
 
 namespace BravelandOnline
 {
-	/// <summary>A clan's friendly duel: played as any duel, for no rating, medals, gold, experience or cooldown.</summary>
 	public class FriendlyPvpBattleConfiguration : PvpBattleConfiguration
 	{
 		public FriendlyPvpBattleConfiguration(WebSocketConnection connection, JValue message)

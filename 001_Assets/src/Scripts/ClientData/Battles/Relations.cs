@@ -1,6 +1,5 @@
 namespace BravelandOnline
 {
-	/// <summary>How two factions get on: 1 the same, 0 neutral, below 0 in conflict.</summary>
 	public static class Relations
 	{
 		public static float GetValueOfRelation(CreatureFaction a, CreatureFaction b)

@@ -2,7 +2,6 @@ using BravelandOnline.Core;
 
 namespace BravelandOnline
 {
-	/// <summary>An ordinary battle of the world map against the computer: the player's preset against a node's army.</summary>
 	public class WorldMapBattleConfiguration : BattleConfiguration
 	{
 		private readonly BattleSlotConfiguration[] _enemy;

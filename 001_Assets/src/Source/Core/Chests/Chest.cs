@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-    /// <summary>A chest the player can open for creatures, gold and more.</summary>
     public abstract class Chest
     {
         protected const int XPPerLevel = 20;

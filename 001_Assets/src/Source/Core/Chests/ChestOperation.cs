@@ -3,7 +3,6 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-    /// <summary>A chest opened through the server.</summary>
     public class ChestOperation : ExchangeOperation
     {
         public ChestType chestType { get; private set; }

@@ -3,7 +3,6 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-    /// <summary>One thing a chest gives; Apply hands it to the player. "type" names each kind in JSON.</summary>
     public abstract class ChestResult
     {
         public abstract string type { get; }

@@ -3,7 +3,6 @@ using RalteNex;
 
 namespace BravelandOnline.Core
 {
-    /// <summary>An amount of one item resource (Tables.ItemResources).</summary>
     public class ChestResultResources : ChestResultValue
     {
         public string id { get; private set; }

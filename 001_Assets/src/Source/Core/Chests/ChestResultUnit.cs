@@ -2,7 +2,6 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-    /// <summary>Creatures of one kind: as many as the level.</summary>
     public class ChestResultUnit : ChestResult
     {
         public CreatureMetadata creature { get; private set; }
@@ -49,7 +48,6 @@ namespace BravelandOnline.Core
         }
     }
 
-    /// <summary>Creatures from a premium chest.</summary>
     public class ChestResultUnitPremium : ChestResultUnit
     {
         public ChestResultUnitPremium(CreatureMetadata creature, int level) : base(creature, level)
@@ -62,7 +60,6 @@ namespace BravelandOnline.Core
         }
     }
 
-    /// <summary>Creatures from a small premium chest.</summary>
     public class ChestResultUnitPremiumSmall : ChestResultUnit
     {
         public ChestResultUnitPremiumSmall(CreatureMetadata creature, int level) : base(creature, level)

@@ -2,7 +2,6 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-    /// <summary>A result that gives an amount of something.</summary>
     public abstract class ChestResultValue : ChestResult
     {
         public int value { get; private set; }

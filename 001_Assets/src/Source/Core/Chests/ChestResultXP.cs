@@ -2,7 +2,6 @@ using LitJson;
 
 namespace BravelandOnline.Core
 {
-    /// <summary>Experience for the hero; premium chests give theirs as premium experience.</summary>
     public class ChestResultXP : ChestResultValue
     {
         public bool premium { get; private set; }

@@ -10,7 +10,6 @@ namespace BravelandOnline.Core
         Duel,
     }
 
-    /// <summary>Where the results a result popup shows come from.</summary>
     public enum ChestResultType
     {
         Chest,

@@ -1,23 +1,22 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>What all popups share: the count of those open (spawned and not yet destroyed).</summary>
 public class PopupBase : MonoBehaviour
 {
-	private static readonly List<PopupBase> s_open = new List<PopupBase>();
+    private static readonly List<PopupBase> s_open = new List<PopupBase>();
 
-	public static int popupsCount
-	{
-		get
-		{
-			s_open.RemoveAll(p => !p);
-			return s_open.Count;
-		}
-	}
+    public static int popupsCount
+    {
+        get
+        {
+            s_open.RemoveAll(p => !p);
+            return s_open.Count;
+        }
+    }
 
-	protected static void Register(PopupBase popup)
-	{
-		if (!s_open.Contains(popup))
-			s_open.Add(popup);
-	}
+    protected static void Register(PopupBase popup)
+    {
+        if (!s_open.Contains(popup))
+            s_open.Add(popup);
+    }
 }

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Hands out quad meshes and takes them back.
-/// </summary>
 public static class PPQuadMeshFactory
 {
     public static PPQuadMesh Acquire(Rect spriteArea, Vector2 scale, Vector2 shift, Rect uvArea, IPPTextureEventListener listener)

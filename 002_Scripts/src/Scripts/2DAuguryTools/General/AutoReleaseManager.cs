@@ -2,9 +2,6 @@ using System.Collections.Generic;
 
 namespace RalteNex
 {
-    /// <summary>
-    /// Releases the objects registered with it at the end of the frame (see PooledObject.AutoRelease).
-    /// </summary>
     public class AutoReleaseManager : GlobalSingletonWithBehaviour<AutoReleaseManager, AutoReleaseManager.Helper>
     {
         public class Helper : GlobalSingletonHelper<AutoReleaseManager, Helper>

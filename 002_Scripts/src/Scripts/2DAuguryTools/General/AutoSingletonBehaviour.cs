@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A scene singleton that may be placed in the scene; when it is asked for and none is there,
-/// it creates itself on a GameObject of its own, which goes away with the scene.
-/// </summary>
 public class AutoSingletonBehaviour<T> : SingletonBehaviour<T> where T : AutoSingletonBehaviour<T>
 {
     public static new T current

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 
 namespace RalteNex
 {
-    /// <summary>
-    /// A list of listeners called in the order they were added; a listener may remove itself while it is called.
-    /// </summary>
     public abstract class EventBase<TListener> where TListener : Delegate
     {
         private readonly List<TListener> _listeners = new List<TListener>();

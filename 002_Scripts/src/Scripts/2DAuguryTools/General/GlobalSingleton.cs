@@ -1,10 +1,6 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// A plain object that exists once for the whole application. It is created the first time it is asked for,
-/// or by Initialize(), and dropped when the application quits.
-/// </summary>
 public class GlobalSingleton<T> where T : class
 {
     private static T s_current;

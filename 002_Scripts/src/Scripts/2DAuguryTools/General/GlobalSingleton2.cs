@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A global singleton whose helper MonoBehaviour the subclass chooses (AddHelper) and names (ResolveHelperName),
-/// so that plug-ins can send messages to it by GameObject name.
-/// </summary>
 public class GlobalSingleton2<T, B> : GlobalSingleton<T>
     where T : GlobalSingleton2<T, B>
     where B : GlobalSingletonHelper2<T, B>

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// The MonoBehaviour side of a GlobalSingleton2. _singleton is null when the helper was not made by its singleton.
-/// </summary>
 public class GlobalSingletonHelper2<T, B> : MonoBehaviour
     where T : GlobalSingleton2<T, B>
     where B : GlobalSingletonHelper2<T, B>

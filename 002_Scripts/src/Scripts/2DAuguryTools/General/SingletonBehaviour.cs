@@ -1,9 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A MonoBehaviour placed once in a scene; current is that instance while it lives, null otherwise.
-/// Subclasses use DoAwake/DoDestroy instead of Awake/OnDestroy.
-/// </summary>
 public class SingletonBehaviour<T> : MonoBehaviour where T : SingletonBehaviour<T>
 {
     protected static T s_current;

@@ -1,8 +1,5 @@
 using RalteNex;
 
-/// <summary>
-/// Charges the stack's charged shot (ActionRangedCharged.charge) until the shot is fired or the effect wears off.
-/// </summary>
 public class ChargeEffect : CreatureStackEffectBuilder
 {
 	public const string Id = "Charge";

@@ -1,8 +1,5 @@
 using System;
 
-/// <summary>
-/// Where an effect comes from: cast on the stack, or its own mechanics (highlighted ones are shown to the player); a mask.
-/// </summary>
 [Flags]
 public enum CreatureStackEffectType
 {
@@ -12,9 +9,6 @@ public enum CreatureStackEffectType
 	All = Casted | MechanicsHighlighted
 }
 
-/// <summary>
-/// Whether an effect is good or bad for its stack, as its marks show it.
-/// </summary>
 public enum CreatureStackEffectIndication
 {
 	None,

@@ -3,9 +3,6 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// A composite spell cast at no tile: it falls on up to maxTargets enemies drawn at random.
-	/// </summary>
 	public class CompositeRandomTargetedSpell : CompositeTargetedSpell
 	{
 		public int maxTargets = 3;

@@ -3,9 +3,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>
-	/// A spell made of parts, cast at one creature: the damage of its level, its effect builders and its applicators.
-	/// </summary>
 	public class CompositeTargetedSpell : Spell
 	{
 		public ActionDamage[] damage;
@@ -45,7 +42,6 @@ namespace BravelandOnline
 				Hit(target, 1f);
 		}
 
-		/// <summary>The spell's damage (times the factor) on the creature at the tile; a full blow also brings its effects and applicators.</summary>
 		public void Hit(FieldTile target, float factor)
 		{
 			var creature = target.creature;

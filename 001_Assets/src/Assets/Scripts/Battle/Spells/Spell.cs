@@ -1,9 +1,6 @@
 using RalteNex;
 using UnityEngine;
 
-/// <summary>
-/// A hero's spell, cast for runes; it does not end the turn of the stack in play, and its cooldown counts rounds.
-/// </summary>
 public abstract class Spell : ActionBase
 {
 	public const string ResourcesFolder = "Spells/";
@@ -39,7 +36,6 @@ public abstract class Spell : ActionBase
 		return Localization.GetMessageFormat("Spells." + className + ".Description", level + 1, playerLevel);
 	}
 
-	/// <summary>Sets the spell's effects up for its level; the cooldown starts with the battle.</summary>
 	public override void Initialize()
 	{
 		_castRound = 0;
@@ -48,7 +44,6 @@ public abstract class Spell : ActionBase
 			configurators[i].Configure(level);
 	}
 
-	/// <summary>Rounds to wait before the spell can be cast again.</summary>
 	public int GetCooldownRounds()
 	{
 		var round = SingletonBehaviour<BattleScene>.current.currentRound;

@@ -1,6 +1,3 @@
-/// <summary>
-/// Sets the damage bonus of the spell's AttackEffect for its level.
-/// </summary>
 public class SpellAttackEffectConfigurator : SpellEffectConfigurator
 {
 	public float[] levels;

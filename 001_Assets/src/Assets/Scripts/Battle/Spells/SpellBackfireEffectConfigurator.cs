@@ -1,6 +1,3 @@
-/// <summary>
-/// Sets the part of the damage sent back of the spell's BackfireEffect for its level.
-/// </summary>
 public class SpellBackfireEffectConfigurator : SpellEffectConfigurator
 {
 	public float[] levels;

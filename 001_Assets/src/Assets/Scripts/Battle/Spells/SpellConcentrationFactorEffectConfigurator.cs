@@ -1,6 +1,3 @@
-/// <summary>
-/// Sets how far the least damage comes to the most of the spell's ConcentrationFactorEffect for its level.
-/// </summary>
 public class SpellConcentrationFactorEffectConfigurator : SpellEffectConfigurator
 {
 	public float[] levels;

@@ -1,6 +1,3 @@
-/// <summary>
-/// Sets the damage taken bonus of the spell's CurseEffect for its level.
-/// </summary>
 public class SpellCurseEffectConfigurator : SpellEffectConfigurator
 {
 	public float[] levels;

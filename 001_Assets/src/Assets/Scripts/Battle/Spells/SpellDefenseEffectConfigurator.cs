@@ -1,6 +1,3 @@
-/// <summary>
-/// Sets the physical and magical defense bonus of the spell's DefenseEffect for its level.
-/// </summary>
 public class SpellDefenseEffectConfigurator : SpellEffectConfigurator
 {
 	[System.Serializable]

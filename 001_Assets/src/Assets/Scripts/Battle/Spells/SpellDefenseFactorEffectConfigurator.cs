@@ -1,6 +1,3 @@
-/// <summary>
-/// Sets the defense factor of the spell's DefenseFactorEffect for its level.
-/// </summary>
 public class SpellDefenseFactorEffectConfigurator : SpellEffectConfigurator
 {
 	public float[] levels;

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Sets an effect of its spell for the spell's level, from the values it holds for each level.
-/// </summary>
 public abstract class SpellEffectConfigurator : MonoBehaviour
 {
 	public abstract void Configure(int level);

@@ -1,6 +1,3 @@
-/// <summary>
-/// Sets the factor of the spell's SpellRageTranceEffect for its level.
-/// </summary>
 public class SpellRageTranceEffectConfigurator : SpellEffectConfigurator
 {
 	public float[] levels;

@@ -1,8 +1,5 @@
 using RalteNex;
 
-/// <summary>
-/// The spell's blow splashes percentToNeighbours of its damage onto the stacks next to its target that are on its side.
-/// </summary>
 public class SpellSplashDamageApplicator : SpellApplicator
 {
 	public float percentToNeighbours = 0.5f;

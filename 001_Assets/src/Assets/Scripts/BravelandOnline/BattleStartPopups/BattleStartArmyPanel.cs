@@ -2,7 +2,6 @@ using System;
 
 namespace BravelandOnline
 {
-    /// <summary>The army slots of a battle start popup, in slot order.</summary>
     public class BattleStartArmyPanel : UnityEngine.MonoBehaviour
     {
         public BattleStartUnit[] slots;

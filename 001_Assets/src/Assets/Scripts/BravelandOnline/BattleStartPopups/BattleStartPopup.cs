@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>The popup before a world-map battle: the preset's army against the enemy's; Start calls onStart.</summary>
     public class BattleStartPopup : Popup
     {
         [SerializeField]

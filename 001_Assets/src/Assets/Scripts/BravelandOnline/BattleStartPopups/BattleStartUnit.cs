@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>A unit shown in a battle start popup: its icon, count and level stars; an empty slot shows nothing.</summary>
     public class BattleStartUnit : MonoBehaviour
     {
         public PPOpacityController opacityController;

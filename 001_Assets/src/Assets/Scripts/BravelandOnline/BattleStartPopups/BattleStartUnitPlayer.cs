@@ -2,7 +2,6 @@ using BravelandOnline.Core;
 
 namespace BravelandOnline
 {
-    /// <summary>A slot of the player's army in a battle start popup: a tap on its unit tells what the unit is.</summary>
     public class BattleStartUnitPlayer : BattleStartUnit
     {
         public UnitInfoShortPopup unitInfoPopupPrototype;

@@ -3,7 +3,6 @@ using LitJson;
 
 namespace BravelandOnline
 {
-    /// <summary>The raid boss's wait bought with diamonds: the server frees the boss, applying it takes the price.</summary>
     public class RaidbossCooldownOperation : ExchangeOperation
     {
         public int cooldown { get; private set; }

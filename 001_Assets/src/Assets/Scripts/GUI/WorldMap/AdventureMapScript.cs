@@ -4,7 +4,6 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-    /// <summary>The adventure map's story: the coroutines its triggers run.</summary>
     public class AdventureMapScript : WorldMapScript
     {
         private IEnumerator OpenMap(string trigger)

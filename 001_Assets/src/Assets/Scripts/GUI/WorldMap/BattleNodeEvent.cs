@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>A battle at a node against an army grown by the node's difficulty; a won battle finishes the event.</summary>
     public class BattleNodeEvent : NodeEvent
     {
         public string arena = "arena";

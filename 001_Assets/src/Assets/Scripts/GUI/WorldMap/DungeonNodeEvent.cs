@@ -3,7 +3,6 @@ using LitJson;
 
 namespace BravelandOnline
 {
-    /// <summary>A dungeon at a node: its start popup, then its battle; a won battle finishes the event.</summary>
     public abstract class DungeonNodeEvent : NodeEvent
     {
         public DungeonData dungeon;

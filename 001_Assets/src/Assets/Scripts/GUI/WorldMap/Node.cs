@@ -6,7 +6,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>A place on the world map with its roads, events and scripts; its state is kept in the player's worldMapData.</summary>
     public class Node : MonoBehaviour
     {
         public bool isStartNode;

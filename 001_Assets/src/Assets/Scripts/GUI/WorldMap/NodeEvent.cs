@@ -6,7 +6,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>Something that happens at a node (a battle, a reward...); once done it opens its nodes and sets its variable.</summary>
     public abstract class NodeEvent : MonoBehaviour
     {
         public static NodeEvent current { get; set; }

@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>A random dungeon at a node: the battle's squad is drawn from the player's units.</summary>
     public class RandomDungeonEvent : DungeonNodeEvent
     {
         public RandomDungeonData randomData;

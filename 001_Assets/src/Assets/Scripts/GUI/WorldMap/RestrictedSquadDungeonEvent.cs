@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>A restricted-squad dungeon at a node: only the preset's units in the open slots fight.</summary>
     public class RestrictedSquadDungeonEvent : DungeonNodeEvent
     {
         public RestrictedSquadDungeonData restricteSquadData;

@@ -4,7 +4,6 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-    /// <summary>Gold lying at a node: the hero takes it when he comes, and the event is done.</summary>
     public class RewardNodeEvent : NodeEvent
     {
         public int gold;

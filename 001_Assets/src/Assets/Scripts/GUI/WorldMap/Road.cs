@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>A road between two nodes, drawn as the map's road dots along bakedPath once visible.</summary>
     public class Road : MonoBehaviour
     {
         public Node from;

@@ -1,6 +1,5 @@
 namespace BravelandOnline
 {
-    /// <summary>Which coroutine of the map's script runs at a stage of the map's start while the variable "trigger" is set.</summary>
     [System.Serializable]
     public class ScriptTrigger
     {

@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>The clips a hero skin plays in a place (the world map...).</summary>
     public class Skin : ScriptableObject
     {
         public FTRuntime.SwfClipAsset walkAnimation;

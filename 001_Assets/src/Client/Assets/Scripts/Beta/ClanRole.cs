@@ -1,7 +1,6 @@
 using System;
 
 namespace BravelandOnline.Core {
-	/// <summary>A clan member's rank, lowest first.</summary>
 	public enum ClanRole {
 		Member,
 		Officer,
@@ -9,7 +8,6 @@ namespace BravelandOnline.Core {
 		Leader,
 	}
 
-	/// <summary>The roles allowed to act: a member's law is the flag of their role.</summary>
 	[Flags]
 	public enum ClanPermissions {
 		NotAllowed = 0,

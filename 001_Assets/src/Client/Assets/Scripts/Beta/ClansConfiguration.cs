@@ -1,5 +1,4 @@
 namespace BravelandOnline.Core {
-	/// <summary>Who may promote, demote and kick a member of each role (indexed by the member's ClanRole).</summary>
 	public static class ClansConfiguration {
 		public const int MaxMembers = 30;
 

@@ -6,7 +6,6 @@ using RalteNex;
 using UnityEngine;
 
 namespace BravelandOnline {
-	/// <summary>The player's clan and its members, or the clans to join.</summary>
 	public class ClansPopupClan : Popup {
 		public PPButtonBase closeButton;
 		public PPButtonBase askButton;

@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>Ends a duel that drags on: once the armies stop losing creatures, every stack takes damage each period.</summary>
 	public class ArmageddonBattleScript : BattleSceneScript
 	{
 		public int level;

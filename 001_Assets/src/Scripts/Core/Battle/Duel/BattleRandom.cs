@@ -3,7 +3,6 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-	/// <summary>The battle's dice from the seed both sides of a duel share; draws that decide go to the battle log.</summary>
 	public class BattleRandom : IRandom
 	{
 		private readonly System.Random _random;

@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>The end of a duel as the server settles it.</summary>
 	public static class DuelBattleScript
 	{
 		public static IEnumerator ConfigureBattleResult(int enemyId, int randomId, bool isOnline, bool ignoreRating, int kills)

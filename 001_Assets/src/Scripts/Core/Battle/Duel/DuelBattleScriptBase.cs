@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>The scene script of a duel: the medals won for the duel chest and the arena's obstacles by the duel's seed.</summary>
 	public abstract class DuelBattleScriptBase : BattleSceneScript
 	{
 		public bool medalsEnabled = true;

@@ -3,7 +3,6 @@ using LitJson;
 
 namespace BravelandOnline.Battle
 {
-	/// <summary>Duel rules on the client side.</summary>
 	public static class DuelsConfiguration
 	{
 		public static JObject MakePlayerArmyJson(int preset, bool extra, bool friendlyPvp)

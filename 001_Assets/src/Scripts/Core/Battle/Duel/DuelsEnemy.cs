@@ -5,7 +5,6 @@ using LitJson;
 
 namespace BravelandOnline
 {
-	/// <summary>A side of a duel as the server describes it: who it is, its rating, mana, level and army.</summary>
 	public struct DuelsEnemy : IPlayerProvider
 	{
 		public struct Unit

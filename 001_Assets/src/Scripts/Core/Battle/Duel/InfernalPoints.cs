@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>Free tiles away from the armies' edges, drawn once from the battle's random, where infernal creatures appear.</summary>
 	public class InfernalPoints : MonoBehaviour
 	{
 		public int count = 3;

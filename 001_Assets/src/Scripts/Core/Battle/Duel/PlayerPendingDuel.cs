@@ -2,7 +2,6 @@ using LitJson;
 
 namespace BravelandOnline
 {
-	/// <summary>A duel saved before it is played, so that leaving the game in the middle reports it as lost.</summary>
 	public class PlayerPendingDuel
 	{
 		public int enemyId;

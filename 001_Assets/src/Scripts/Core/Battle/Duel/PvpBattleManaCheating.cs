@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 namespace BravelandOnline
 {
-	/// <summary>The mana and diamonds of the user in a duel, from start to end, for the mana cheating check.</summary>
 	public class PvpBattleManaCheating
 	{
 		public int manaStart;

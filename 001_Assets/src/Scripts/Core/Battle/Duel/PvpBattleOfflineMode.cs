@@ -2,7 +2,6 @@ using System;
 
 namespace BravelandOnline
 {
-	/// <summary>How a duel went on without the socket: which side dropped or surrendered.</summary>
 	[Flags]
 	public enum PvpBattleOfflineMode
 	{

@@ -1,6 +1,5 @@
 namespace BravelandOnline.Battle
 {
-	/// <summary>The outcome of a duel, as it is reported to the server.</summary>
 	public struct RemoteEndDuelData
 	{
 		public int enemyId;

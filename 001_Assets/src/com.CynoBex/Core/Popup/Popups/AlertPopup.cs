@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-/// <summary>A message with an OK button.</summary>
 public class AlertPopup : Popup {
     public PPTextMesh message;
     public PPButtonBase okButton;

@@ -2,7 +2,6 @@ using System;
 using FTRuntime;
 using RalteNex;
 
-/// <summary>A description with a title and a picture.</summary>
 public class InfoPopup : Popup {
     public PPTextMesh titleLabel;
     public PPTextMesh descriptionLabel;

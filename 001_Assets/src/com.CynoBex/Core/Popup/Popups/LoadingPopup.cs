@@ -1,6 +1,5 @@
 using UnityEngine;
 
-/// <summary>A "please wait" message over the screen, which takes the input until it is closed.</summary>
 public class LoadingPopup : Popup {
     public PPTextMesh messageLabel;
 

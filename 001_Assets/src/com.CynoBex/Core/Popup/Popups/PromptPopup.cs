@@ -8,7 +8,6 @@ public enum PromptPopupResult {
     No,
 }
 
-/// <summary>A question with Yes and No buttons.</summary>
 public class PromptPopup : Popup {
     public PPTextMesh message;
     public PPButtonBase yesButton;

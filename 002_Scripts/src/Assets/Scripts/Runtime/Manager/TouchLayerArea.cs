@@ -1,10 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Gives its object and everything below it a touch layer of their own: touches inside the area
-/// (the whole screen when the area is empty) go to this layer before the layers below it. With cancelOutside the layer
-/// takes every touch, and one outside the area cancels it (a tap beside a popup).
-/// </summary>
 public class TouchLayerArea : MonoBehaviour
 {
     public Rect area;

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Limits for fitting a camera to the screen; the graphics core configures the camera once.
-/// </summary>
 [AddComponentMenu("PP Graphics/Camera")]
 [RequireComponent(typeof(Camera))]
 public class PPCamera : MonoBehaviour

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// A PPMaterial with its own Material instance, whose textures can be set or reconfigured after creation.
-/// </summary>
 public class PPInstanceMaterial : PPMaterial
 {
     public PPInstanceMaterial(IPPMaterialFactory factory, Material material, string path, string alphaPath, PPTextureStorage storage, PPTextureLoadingMode loadingMode)
@@ -15,9 +12,6 @@ public class PPInstanceMaterial : PPMaterial
     {
     }
 
-    /// <summary>
-    /// Hands the material to another factory, with that factory's textures in place of the current ones.
-    /// </summary>
     public void Reconfigure(IPPMaterialFactory factory, string path, string alphaPath, PPTextureStorage storage, PPTextureLoadingMode loadingMode)
     {
         ReleaseTextures();
@@ -27,9 +21,6 @@ public class PPInstanceMaterial : PPMaterial
             SetTexture("_AlphaTex", alphaPath, storage, loadingMode);
     }
 
-    /// <summary>
-    /// Sets a texture loaded from a URL.
-    /// </summary>
     public void SetTexture(string property, string url)
     {
         SetTexture(property, url, PPTextureStorage.WWW, PPTextureLoadingMode.Default);

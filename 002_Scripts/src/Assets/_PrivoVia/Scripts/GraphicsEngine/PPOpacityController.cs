@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-/// <summary>
-/// A node of the opacity tree: its effective opacity is its own opacity times its parent controller's,
-/// pushed to every IPPOpacityControllable registered with it.
-/// </summary>
 [AddComponentMenu("PP Graphics/Opacity Controller")]
 public class PPOpacityController : MonoBehaviour, IPPOpacityControllable, IPPOpaque
 {

@@ -1,6 +1,3 @@
-/// <summary>
-/// The defense an item raises; Unknown is both.
-/// </summary>
 public enum CreatureDefenseItemEffectType
 {
     Unknown,

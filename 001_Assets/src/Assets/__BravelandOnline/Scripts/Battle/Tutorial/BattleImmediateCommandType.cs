@@ -1,6 +1,3 @@
-/// <summary>
-/// A command a player gives in the middle of its turn; the values go over the wire in duels.
-/// </summary>
 public enum BattleImmediateCommandType
 {
     None,

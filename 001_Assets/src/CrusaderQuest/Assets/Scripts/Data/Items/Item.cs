@@ -3,10 +3,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-    /// <summary>
-    /// An item a player can own and equip: its icon by level and the effects (ItemEffect components of its view at
-    /// Items/NAME) that each level gives the stacks in battle.
-    /// </summary>
     public class Item : MonoBehaviour
     {
         public const string ResourcePath = "Items/";

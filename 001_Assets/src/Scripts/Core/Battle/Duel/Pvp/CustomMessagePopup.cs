@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>The raid boss chat's own message: typed, then sent to the ally by the user's player.</summary>
 	public class CustomMessagePopup : Popup
 	{
 		public const int MaxLength = 60;

@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>The duel opponent's profile: name, rating, level and faction.</summary>
 	public class HeroProfilePopup : Popup
 	{
 		public PPTextMesh nameLabel;

@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>The user's side of a duel or raid boss battle: its decisions go to the other side over the socket.</summary>
 	public class PvpLocalBattlePlayer : PvpBattlePlayerBase, IWebSocketEventFilter
 	{
 		public const string ChatPopupPath = "Prefabs/PvpChatPopup";

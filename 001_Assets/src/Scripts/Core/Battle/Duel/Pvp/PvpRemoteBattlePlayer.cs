@@ -6,7 +6,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-	/// <summary>The other player of a duel (or the ally against a raid boss): its decisions come over the socket.</summary>
 	public class PvpRemoteBattlePlayer : PvpBattlePlayerBase, IWebSocketEventFilter
 	{
 		protected AILogicState _aiState;

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 
 namespace BravelandOnline
 {
-    /// <summary>Signs in to the game of an e-mail account.</summary>
     public class AuthenticateEmailPopup : Popup
     {
         [SerializeField]

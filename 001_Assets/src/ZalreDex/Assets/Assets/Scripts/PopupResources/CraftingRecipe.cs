@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-    /// <summary>A recipe about an item: the item resources (Tables.ItemResources ids) that go with it, and how many.</summary>
     public class CraftingRecipe : ScriptableObject
     {
         public const string ResourcePath = "Recipes/";

@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace BravelandOnline.Core
 {
-    /// <summary>The recipe a second copy of an item triggers.</summary>
     public class CraftingRecipeItemTriggered : CraftingRecipe
     {
         public static CraftingRecipeItemTriggered Find(string itemName)

@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>The game's credits, rolling up the screen until they have passed or the player closes them.</summary>
     public class CreditsPopupBase : Popup
     {
         public PPButtonBase closeButton;

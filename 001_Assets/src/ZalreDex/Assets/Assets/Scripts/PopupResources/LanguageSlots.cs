@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace CynoBex.UI
 {
-    /// <summary>Lays out a LanguageSlot for each language the game is translated into (flag sprite "flag_CODE").</summary>
     public class LanguageSlots : MonoBehaviour
     {
         public LanguageSlot slotPrototype;

@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace BravelandOnline
 {
-    /// <summary>The game's community: join the game's group on the player's network, or register the game with one.</summary>
     public class SocialPopup : Popup
     {
         [SerializeField]

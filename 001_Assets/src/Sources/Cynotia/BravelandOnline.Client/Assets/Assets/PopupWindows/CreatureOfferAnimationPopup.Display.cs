@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 namespace BravelandOnline {
-/// <summary>An offer popup that shows the offered creature fighting "Peasant" dummies.</summary>
 public abstract partial class CreatureOfferAnimationPopup : IapSupportPopup {
 
 	static readonly Dictionary<string, Func<CreatureOfferAnimationPopup, Creature, IEnumerator>> Demos =

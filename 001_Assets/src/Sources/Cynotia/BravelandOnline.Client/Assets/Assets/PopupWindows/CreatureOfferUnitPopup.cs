@@ -2,7 +2,6 @@ using LitJson;
 using UnityEngine;
 
 namespace BravelandOnline {
-/// <summary>The offer of a creature: its demo, how many it gives, its price; the arrows go to the player's other offers.</summary>
 public class CreatureOfferUnitPopup : CreatureOfferAnimationPopup {
 	public PPButtonBase closeButton;
 	public PPButtonBase nextButton;

@@ -5,7 +5,6 @@ using LitJson;
 using RalteNex;
 
 namespace BravelandOnline {
-/// <summary>A popup that sells the server's offers.</summary>
 public abstract class IapSupportPopup : Popup {
 	public PPButtonBase buyButton;
 	public PPTextMesh priceLabel;
