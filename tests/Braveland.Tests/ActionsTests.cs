@@ -58,7 +58,7 @@ namespace Braveland.Tests
 			Player.current.seenUnits.AddRange(CreatureMetadata.FindAll().Select(c => c.className));
 			UnityEngine.Random.InitState(1); // the CPU's choices
 			BattleConfiguration.StartBattle(configuration());
-			Assert.True(EngineLoop.RunUntil(() => BattleScene.current && BattleScene.current.currentRound > 0, 3000));
+			Assert.True(TestEngine.RunUntil(() => BattleScene.current && BattleScene.current.currentRound > 0, 3000));
 			return BattleScene.current;
 		}
 
@@ -84,14 +84,14 @@ namespace Braveland.Tests
 		/// <summary>Runs until the stack's turn waits for the user.</summary>
 		static void WaitForTurn(BattleScene scene, CreatureStack stack)
 		{
-			Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) == stack && scene.decision.type == BattleDecisionType.None, 3000), "no turn for " + stack.name);
+			Assert.True(TestEngine.RunUntil(() => TestBattle.Current(scene) == stack && scene.decision.type == BattleDecisionType.None, 3000), "no turn for " + stack.name);
 			EngineLoop.Frames(5);
 		}
 
 		/// <summary>Runs until a stack of the user waits for the user's decision.</summary>
 		static CreatureStack WaitForUser(BattleScene scene)
 		{
-			Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) && TestBattle.Current(scene).player == scene.userPlayer && scene.decision.type == BattleDecisionType.None, 3000), "no turn for the user");
+			Assert.True(TestEngine.RunUntil(() => TestBattle.Current(scene) && TestBattle.Current(scene).player == scene.userPlayer && scene.decision.type == BattleDecisionType.None, 3000), "no turn for the user");
 			EngineLoop.Frames(5);
 			return TestBattle.Current(scene);
 		}
@@ -130,7 +130,7 @@ namespace Braveland.Tests
 			if (special)
 				TestEngine.Tap("specialButton0");
 			TestBattle.TapTile(tile);
-			Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) != stack, 3000), "the turn of " + stack.name + " does not end");
+			Assert.True(TestEngine.RunUntil(() => TestBattle.Current(scene) != stack, 3000), "the turn of " + stack.name + " does not end");
 		}
 
 		/// <summary>Plays the user's turns: a stack with steps left takes its next one on its turn, the others defend.</summary>
@@ -145,7 +145,7 @@ namespace Braveland.Tests
 					queue.Dequeue()(stack);
 				else
 					TestEngine.Tap("defenseButton");
-				Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) != stack, 3000), "the turn of " + stack.name + " does not end");
+				Assert.True(TestEngine.RunUntil(() => TestBattle.Current(scene) != stack, 3000), "the turn of " + stack.name + " does not end");
 			}
 			Assert.All(left.Values, Assert.Empty);
 			Assert.Empty(EngineLoop.Errors);
@@ -169,9 +169,9 @@ namespace Braveland.Tests
 					var userHitPoints = scene.userPlayer.totalArmy.Sum(s => s.totalHitPoints);
 					scene.ui.aiBattleButton.isSelected = true;
 
-					Assert.True(EngineLoop.RunUntil(() => cpu.runes < 6, 3000), "the CPU's hero cast no spell");
-					Assert.True(EngineLoop.RunUntil(() => peasants.tile != start || peasants.isDead, 3000), "the CPU's peasants did not move");
-					Assert.True(EngineLoop.RunUntil(() =>
+					Assert.True(TestEngine.RunUntil(() => cpu.runes < 6, 3000), "the CPU's hero cast no spell");
+					Assert.True(TestEngine.RunUntil(() => peasants.tile != start || peasants.isDead, 3000), "the CPU's peasants did not move");
+					Assert.True(TestEngine.RunUntil(() =>
 					{
 						raged |= ogres.FindEffect("OgreRage") != null;
 						return cpu.aliveArmy.Count == 0 || scene.userPlayer.aliveArmy.Count == 0;
@@ -215,7 +215,7 @@ namespace Braveland.Tests
 					var hitPoints = attacker.totalHitPoints;
 					var peasantsHitPoints = peasants.totalHitPoints;
 					TestBattle.TapTile(peasants.tile);
-					Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) != attacker, 3000));
+					Assert.True(TestEngine.RunUntil(() => TestBattle.Current(scene) != attacker, 3000));
 					Assert.True(peasants.totalHitPoints < peasantsHitPoints);
 					struckBack.Add(attacker.totalHitPoints < hitPoints);
 				}
@@ -270,7 +270,7 @@ namespace Braveland.Tests
 				var hitPoints = archers.totalHitPoints;
 				var skeletonsHitPoints = skeletons.totalHitPoints;
 				TestBattle.TapTile(skeletons.tile);
-				Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) != archers, 3000));
+				Assert.True(TestEngine.RunUntil(() => TestBattle.Current(scene) != archers, 3000));
 				var lost = skeletonsHitPoints - skeletons.totalHitPoints;
 				Assert.InRange(lost, 1, 10 * 3 / 2);
 				Assert.Equal(hitPoints, archers.totalHitPoints);
@@ -293,7 +293,7 @@ namespace Braveland.Tests
 				WaitForTurn(scene, swordsmen);
 				Assert.True(archers.isWaiting);
 				TestEngine.Tap("defenseButton");
-				Assert.True(EngineLoop.RunUntil(() => TestBattle.Current(scene) != swordsmen, 3000));
+				Assert.True(TestEngine.RunUntil(() => TestBattle.Current(scene) != swordsmen, 3000));
 				Assert.NotNull(swordsmen.FindEffect("StandardDefense"));
 				Assert.Equal(defense + 30, swordsmen.GetEffectiveAttributes().physicalDefense);
 
@@ -459,7 +459,7 @@ namespace Braveland.Tests
 							var ogresHitPoints = ogres.totalHitPoints;
 							TestEngine.Tap("specialButton0");
 							TestBattle.TapTile(ogres.tile);
-							Assert.True(EngineLoop.RunUntil(() => ogres.totalHitPoints < ogresHitPoints, 600));
+							Assert.True(TestEngine.RunUntil(() => ogres.totalHitPoints < ogresHitPoints, 600));
 							Assert.Equal(hitPoints + Mathf.RoundToInt((ogresHitPoints - ogres.totalHitPoints) * drain.factorVampiric), v.totalHitPoints);
 						},
 					}),

@@ -30,7 +30,7 @@ namespace Braveland.Tests
 		/// <summary>Runs until it is the stack's turn and the user's taps are taken.</summary>
 		static void WaitTurn(CreatureStack stack)
 		{
-			Assert.True(EngineLoop.RunUntil(() => Current() == stack && Scene.decision.type == BattleDecisionType.None && Message() == null, 3000), "no turn of " + stack.name);
+			Assert.True(TestEngine.RunUntil(() => Current() == stack && Scene.decision.type == BattleDecisionType.None && Message() == null, 3000), "no turn of " + stack.name);
 			EngineLoop.Frames(10);
 		}
 
@@ -54,7 +54,7 @@ namespace Braveland.Tests
 
 		static void TapMessage(string text)
 		{
-			Assert.True(EngineLoop.RunUntil(() => Message() != null && Message().GetComponentsInChildren<TextMesh>().Any(t => t.text == text), 3000), "no message: " + text);
+			Assert.True(TestEngine.RunUntil(() => Message() != null && Message().GetComponentsInChildren<TextMesh>().Any(t => t.text == text), 3000), "no message: " + text);
 			TestEngine.Tap(Message().name);
 			EngineLoop.Frames(5);
 		}
@@ -115,7 +115,7 @@ namespace Braveland.Tests
 				WaitTurn(archer);
 				Assert.Equal("Tile_5_0", knight.tile.name);
 				TestEngine.Tap("waitButton");
-				Assert.True(EngineLoop.RunUntil(() => Current() == skeleton, 600));
+				Assert.True(TestEngine.RunUntil(() => Current() == skeleton, 600));
 
 				// the waiting archers shoot last in the round, with no retaliation from afar; the shot hits as their attack
 				// clip plays, then they stand idle
@@ -124,7 +124,7 @@ namespace Braveland.Tests
 				var archerHitPoints = archer.totalHitPoints;
 				var skeletonHitPoints = skeleton.totalHitPoints;
 				TapTile(skeleton.tile);
-				Assert.True(EngineLoop.RunUntil(() => skeleton.totalHitPoints < skeletonHitPoints, 300));
+				Assert.True(TestEngine.RunUntil(() => skeleton.totalHitPoints < skeletonHitPoints, 300));
 				Assert.Equal("attack playing", Clip(archer, "Attack"));
 				Assert.Equal(archerHitPoints, archer.totalHitPoints);
 
@@ -142,11 +142,11 @@ namespace Braveland.Tests
 				Assert.True(skeleton.count < 6);
 				Assert.Equal(skeleton.count.ToString(), Count(skeleton));
 				TestEngine.Tap("defenseButton");
-				Assert.True(EngineLoop.RunUntil(() => archer.effects.Any(e => e.id == "StandardDefense"), 100));
+				Assert.True(TestEngine.RunUntil(() => archer.effects.Any(e => e.id == "StandardDefense"), 100));
 
 				// the auto battle ends it
 				TestEngine.Tap("aiBattleButton");
-				Assert.True(EngineLoop.RunUntil(() => TestEngine.Find("BattleEndPopup(Clone)") != null, 6000), "the battle ends");
+				Assert.True(TestEngine.RunUntil(() => TestEngine.Find("BattleEndPopup(Clone)") != null, 6000), "the battle ends");
 				Assert.True(BattleResult.win);
 				Assert.Equal(RalteNex.Localization.GetMessage("BattleEndPopup.Victory"), TestEngine.Text("title"));
 
@@ -160,11 +160,11 @@ namespace Braveland.Tests
 				Assert.Equal(killed, BattleResult.xp);
 				Assert.Equal(100 + BattleResult.gold, Player.current.gold);
 				Assert.Equal(killed, Player.current.xp);
-				Assert.True(EngineLoop.RunUntil(() => saved.Data != null && (int)saved.Data["xp"] == killed, 300), "the rewards are saved to the server");
+				Assert.True(TestEngine.RunUntil(() => saved.Data != null && (int)saved.Data["xp"] == killed, 300), "the rewards are saved to the server");
 				Assert.Equal(100 + BattleResult.gold, (int)saved.Data["gold"]);
 				Assert.Contains("battle.finish", saved.Log.ToString());
 
-				Assert.True(EngineLoop.RunUntil(() => TestEngine.Find("BattleEndPopup(Clone)").GetComponent<Popup>().isReady, 100));
+				Assert.True(TestEngine.RunUntil(() => TestEngine.Find("BattleEndPopup(Clone)").GetComponent<Popup>().isReady, 100));
 				TestEngine.Tap("okButton");
 				TestEngine.RunTo("main");
 			}
@@ -180,9 +180,9 @@ namespace Braveland.Tests
 				TestEngine.RunTo("arena");
 				WaitTurn(Stack(Scene.userPlayer, "Knight"));
 				TestEngine.Tap("exitButton");
-				Assert.True(EngineLoop.RunUntil(() => TestEngine.Find("PromptPopup(Clone)") && TestEngine.Find("PromptPopup(Clone)").GetComponent<Popup>().isReady, 100));
+				Assert.True(TestEngine.RunUntil(() => TestEngine.Find("PromptPopup(Clone)") && TestEngine.Find("PromptPopup(Clone)").GetComponent<Popup>().isReady, 100));
 				TestEngine.Tap("yesButton");
-				Assert.True(EngineLoop.RunUntil(() => TestEngine.Find("BattleEndPopup(Clone)") != null, 300));
+				Assert.True(TestEngine.RunUntil(() => TestEngine.Find("BattleEndPopup(Clone)") != null, 300));
 				Assert.False(BattleResult.win);
 				Assert.Equal(BattleWinMode.Surrender, BattleResult.winMode);
 				Assert.Equal(RalteNex.Localization.GetMessage("BattleEndPopup.Defeat"), TestEngine.Text("title"));
@@ -213,7 +213,7 @@ namespace Braveland.Tests
 				var runes = user.runes;
 				var skeletonHitPoints = skeleton.totalHitPoints;
 				TapTile(skeleton.tile);
-				Assert.True(EngineLoop.RunUntil(() => skeleton.totalHitPoints < skeletonHitPoints, 300), "the cannon hits the skeletons");
+				Assert.True(TestEngine.RunUntil(() => skeleton.totalHitPoints < skeletonHitPoints, 300), "the cannon hits the skeletons");
 				Assert.Equal(runes - 1, user.runes);
 
 				// once a round: the stacks go on without it; the next round gives a rune back and the spell again
@@ -277,7 +277,7 @@ namespace Braveland.Tests
 			var ghostHitPoints = ghost.totalHitPoints;
 			EngineLoop.Frames(10);
 			TapTile(ghost.tile);
-			Assert.True(EngineLoop.RunUntil(() => ghost.totalHitPoints < ghostHitPoints, 300), "the peasants attack the ghost");
+			Assert.True(TestEngine.RunUntil(() => ghost.totalHitPoints < ghostHitPoints, 300), "the peasants attack the ghost");
 
 			TapMessage(RalteNex.Localization.GetMessage("Tutorial.Basics.7"));
 			TapMessage(RalteNex.Localization.GetMessage("Tutorial.Basics.8"));
@@ -293,7 +293,7 @@ namespace Braveland.Tests
 			EngineLoop.Frames(10);
 			var skeletonHitPoints = skeleton.totalHitPoints;
 			TapTile(skeleton.tile);
-			Assert.True(EngineLoop.RunUntil(() => skeleton.totalHitPoints < skeletonHitPoints, 300), "the archers shoot");
+			Assert.True(TestEngine.RunUntil(() => skeleton.totalHitPoints < skeletonHitPoints, 300), "the archers shoot");
 
 			PlayOn("new_game");
 			Assert.True(BattleResult.win);

@@ -28,7 +28,7 @@ namespace Braveland.Tests
 		/// <summary>Frames with a little real time each, for the sockets.</summary>
 		static bool Pump(Func<bool> condition, int maxFrames = 3000)
 		{
-			return EngineLoop.RunUntil(() =>
+			return TestEngine.RunUntil(() =>
 			{
 				Thread.Sleep(1);
 				return condition();
@@ -388,7 +388,7 @@ namespace Braveland.Tests
 				TestEngine.Tap("yesButton");
 				Assert.True(Pump(() => TestEngine.Find("enemyUnits") is GameObject units && units.GetComponentsInChildren<BattleStartUnit>().Length == 7), "the raid is ready to start");
 				Assert.Equal(2, Player.current.diamonds);
-				Assert.Equal(0, Player.current.pendingExchangeOperations);
+				Assert.Empty(Player.current.WriteJson().Array("exchangeOperations"));
 			}
 		}
 

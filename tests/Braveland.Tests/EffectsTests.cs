@@ -19,7 +19,7 @@ namespace Braveland.Tests
 				+ ",\"seenUnits\":[" + seen + "]" + save + "}");
 			BattleConfiguration.StartBattle(new WorldMapBattleConfiguration("arena",
 				enemy.Select(u => new BattleSlotConfiguration { creature = CreatureMetadata.Find(u.name), count = u.count }).ToArray()));
-			Assert.True(EngineLoop.RunUntil(() => BattleScene.current && BattleScene.current.currentPlayer, 3000));
+			Assert.True(TestEngine.RunUntil(() => BattleScene.current && BattleScene.current.currentPlayer, 3000));
 			return BattleScene.current;
 		}
 
@@ -58,7 +58,7 @@ namespace Braveland.Tests
 		static FieldTileIndicator Indicator(FieldTile tile, string name)
 		{
 			FieldTileIndicator found = null;
-			EngineLoop.RunUntil(() => (found = tile.GetComponentsInChildren<FieldTileIndicator>().FirstOrDefault(i => i.name == name + "(Clone)")) != null, 300);
+			TestEngine.RunUntil(() => (found = tile.GetComponentsInChildren<FieldTileIndicator>().FirstOrDefault(i => i.name == name + "(Clone)")) != null, 300);
 			return found;
 		}
 
@@ -205,9 +205,9 @@ namespace Braveland.Tests
 				var back = Indicator(barbarian.tile, "BackfireIndicator");
 				Assert.NotNull(back);
 				Assert.Equal(Mathf.Max(1, Mathf.RoundToInt((hitPoints - peasants.totalHitPoints) * 0.3f)).ToString(), back.value.text);
-				Assert.True(EngineLoop.RunUntil(() => !IsCurrent(barbarian), 600));
+				Assert.True(TestEngine.RunUntil(() => !IsCurrent(barbarian), 600));
 				hitPoints = peasants.totalHitPoints;
-				Assert.True(EngineLoop.RunUntil(() => peasants.totalHitPoints < hitPoints, 3000), "the poison burns");
+				Assert.True(TestEngine.RunUntil(() => peasants.totalHitPoints < hitPoints, 3000), "the poison burns");
 				Assert.InRange(hitPoints - peasants.totalHitPoints, 4, 6);
 
 				RunToTurn(scene, barbarian, 1);
@@ -242,7 +242,7 @@ namespace Braveland.Tests
 
 				RunToTurn(scene, bow, 3);
 				TestBattle.TapTile(peasants.tile);
-				Assert.True(EngineLoop.RunUntil(() => peasants.totalHitPoints < hitPoints, 600));
+				Assert.True(TestEngine.RunUntil(() => peasants.totalHitPoints < hitPoints, 600));
 			}
 		}
 
@@ -263,14 +263,14 @@ namespace Braveland.Tests
 				EngineLoop.Frames(30);
 				Assert.Same(scene.cpuPlayer, swordsmen.player);
 				TestBattle.TapTile(peasants.tile);
-				Assert.True(EngineLoop.RunUntil(() => peasants.player == scene.userPlayer, 300));
+				Assert.True(TestEngine.RunUntil(() => peasants.player == scene.userPlayer, 300));
 
 				// the peasants' next turn is the user's to play; then they go back
 				RunToTurn(scene, peasants);
 				Assert.Same(scene.userPlayer, scene.currentPlayer);
 				Assert.True(scene.IsEnemy(peasants, null, swordsmen));
 				TestEngine.Tap("defenseButton");
-				Assert.True(EngineLoop.RunUntil(() => peasants.player == scene.cpuPlayer, 600));
+				Assert.True(TestEngine.RunUntil(() => peasants.player == scene.cpuPlayer, 600));
 				Assert.Null(peasants.FindEffect("CalypsoHypnosis"));
 			}
 		}
@@ -358,7 +358,7 @@ namespace Braveland.Tests
 				Assert.Equal(1f, ogre.GetEffectiveAttributes().damageFactor, 3);
 				ogre.TakeRawDamage(null, null, ogre.GetEffectiveAttributes().maxHitPoints, true, true, sequence, null);
 				Assert.Equal(1.25f, ogre.GetEffectiveAttributes().damageFactor, 3);
-				Assert.True(EngineLoop.RunUntil(sequence.CheckFinished, 300));
+				Assert.True(TestEngine.RunUntil(sequence.CheckFinished, 300));
 				sequence.Release();
 			}
 		}
@@ -402,7 +402,7 @@ namespace Braveland.Tests
 				peasant.TakeActionDamage(calypso, calypso.creature.defaultAction, new ActionDamage { type = ActionDamageType.Physical, minValue = 50, maxValue = 50 }, 1f, sequence);
 				Assert.True(peasant.isDead);
 				Assert.Equal(Mathf.Round(calypsoBlow * 1.1f), Blow(calypso, bat), 1f);
-				Assert.True(EngineLoop.RunUntil(sequence.CheckFinished, 300));
+				Assert.True(TestEngine.RunUntil(sequence.CheckFinished, 300));
 				sequence.Release();
 
 				// the bat evades a shot of a low stack
@@ -416,9 +416,9 @@ namespace Braveland.Tests
 				global::Field.current.AssignStackToTile(monk, global::Field.current.GetTileAtIndex(ghosts.tile.tileX - 1, ghosts.tile.tileY));
 				hitPoints = ghosts.totalHitPoints;
 				TestBattle.TapTile(ghosts.tile);
-				Assert.True(EngineLoop.RunUntil(() => ghosts.totalHitPoints < hitPoints, 600));
+				Assert.True(TestEngine.RunUntil(() => ghosts.totalHitPoints < hitPoints, 600));
 				hitPoints = ghosts.totalHitPoints;
-				Assert.True(EngineLoop.RunUntil(() => ghosts.totalHitPoints < hitPoints, 600), "a second punch");
+				Assert.True(TestEngine.RunUntil(() => ghosts.totalHitPoints < hitPoints, 600), "a second punch");
 
 				// the thorns wither away after three rounds
 				Play(scene, () => thorns.isDead || scene.currentRound > 3);
@@ -485,7 +485,7 @@ namespace Braveland.Tests
 				Assert.NotNull(visual);
 				var clip = visual.GetComponentInChildren<FTRuntime.SwfClipController>();
 				Assert.True(clip.isPlaying);
-				Assert.True(EngineLoop.RunUntil(() => !clip.isPlaying, 300));
+				Assert.True(TestEngine.RunUntil(() => !clip.isPlaying, 300));
 				Assert.True(visual);
 
 				// the poison's particles go off over the enemy as it burns
@@ -497,9 +497,9 @@ namespace Braveland.Tests
 				// removed with the effect (the clip fades out first); the poison ends with the enemy's death
 				scene.RemoveEffect(shield);
 				Assert.True(visual);
-				Assert.True(EngineLoop.RunUntil(() => !visual, 60));
+				Assert.True(TestEngine.RunUntil(() => !visual, 60));
 				peasants.TakeRawDamage(null, null, peasants.totalHitPoints, true, true, null, null);
-				Assert.True(EngineLoop.RunUntil(() => !particles, 60));
+				Assert.True(TestEngine.RunUntil(() => !particles, 60));
 			}
 		}
 	}

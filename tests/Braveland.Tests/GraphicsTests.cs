@@ -96,7 +96,7 @@ namespace Braveland.Tests
 			sprite.startSprite = "hit";
 			go.SetActive(true);
 
-			var material = go.GetComponent<CanvasRenderer>().GetMaterial(0);
+			var material = go.GetComponent<MeshRenderer>().material;
 			Assert.Equal("RalteNex/Sprite Maskable Alpha R", material.shader.name);
 			Assert.Equal("SpriteBundles/Atlases/TestAtlas", material.mainTexture.name);
 			Assert.Equal(new Vector3(-8, -8, 0), go.GetComponent<MeshFilter>().sharedMesh.vertices[0]);

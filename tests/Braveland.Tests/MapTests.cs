@@ -29,7 +29,7 @@ namespace Braveland.Tests
 			TestEngine.Tap("mapButton");
 			TestEngine.RunTo("adventure");
 			if (wait)
-				Assert.True(EngineLoop.RunUntil(() => WorldMap.current.mapControlsEnabled, 900), "the map takes the player's taps");
+				Assert.True(TestEngine.RunUntil(() => WorldMap.current.mapControlsEnabled, 900), "the map takes the player's taps");
 			return WorldMap.current;
 		}
 
@@ -97,11 +97,11 @@ namespace Braveland.Tests
 				OpenMap(false);
 
 				// the first victory brings the hero the faction's spell, shown and saved
-				Assert.True(EngineLoop.RunUntil(() => Shown("InfoPopup(Clone)"), 600), "the start triggers' scripts run");
+				Assert.True(TestEngine.RunUntil(() => Shown("InfoPopup(Clone)"), 600), "the start triggers' scripts run");
 				Assert.Equal(Spell.Find(SpellTutorial.SpellKnights).title, TestEngine.Text("title"));
-				Assert.True(EngineLoop.RunUntil(() => saved.Data["spells"].ToJsonString() == "[{\"name\":\"Courage.Cannon\",\"level\":0}]", 300));
+				Assert.True(TestEngine.RunUntil(() => saved.Data["spells"].ToJsonString() == "[{\"name\":\"Courage.Cannon\",\"level\":0}]", 300));
 				CloseMessage();
-				Assert.True(EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 600));
+				Assert.True(TestEngine.RunUntil(() => Shown("AlertPopup(Clone)"), 600));
 				var map = WorldMap.current;
 				Assert.Equal("n2_battle", map.hero.node.name);
 				Assert.Equal("n1_camp", map.hero.prevNode.name);
@@ -124,9 +124,9 @@ namespace Braveland.Tests
 				var map = OpenMap(server, "\"level\":3,\"worldMap\":{\"nodes\":{" + BattleWon + ",\"n3_gold\":{\"enabled\":true}}}");
 				var gold = Player.current.gold;
 				TestEngine.Tap("n3_gold");
-				Assert.True(EngineLoop.RunUntil(() => map.hero.node.name == "n3_gold", 600), "the hero walks to the tapped node");
+				Assert.True(TestEngine.RunUntil(() => map.hero.node.name == "n3_gold", 600), "the hero walks to the tapped node");
 				Assert.Equal("n2_battle", map.hero.prevNode.name);
-				Assert.True(EngineLoop.RunUntil(() => Shown("RewardPopup(Clone)"), 60), "the node's reward is given");
+				Assert.True(TestEngine.RunUntil(() => Shown("RewardPopup(Clone)"), 60), "the node's reward is given");
 				Assert.Equal(gold + 150, Player.current.gold);
 				Assert.True(map.FindEvent("n3_gold", "gold").isDone);
 				Assert.Equal("n3_gold", Player.current.worldMapData.String("heroNode"));
@@ -157,7 +157,7 @@ namespace Braveland.Tests
 
 				var map = OpenMap();
 				TestEngine.Tap("n2_battle");
-				Assert.True(EngineLoop.RunUntil(() => Shown("BattleStartPopup(Clone)"), 600), "the battle's start popup opens");
+				Assert.True(TestEngine.RunUntil(() => Shown("BattleStartPopup(Clone)"), 600), "the battle's start popup opens");
 				EngineLoop.Frames(15);
 				TestEngine.Tap("slot0");
 				Assert.Equal(first.title, TestEngine.Text("title", "UnitInfoShortPopup(Clone)"));
@@ -167,7 +167,7 @@ namespace Braveland.Tests
 				Assert.Equal("n2_battle", BattleScene.nodeName);
 				Assert.Equal("battle", BattleScene.eventName);
 				UnityEngine.Random.InitState(1);
-				while (EngineLoop.RunUntil(() => Shown("UnitInfoFullPopup(Clone)"), 60))
+				while (TestEngine.RunUntil(() => Shown("UnitInfoFullPopup(Clone)"), 60))
 					CloseMessage(); // the enemies, seen for the first time
 
 				// the special tutorial asks for the shipboys' special shot at one enemy and takes nothing else
@@ -176,7 +176,7 @@ namespace Braveland.Tests
 				var skeletons = scene.cpuPlayer.totalArmy[0];
 				var archers = scene.cpuPlayer.totalArmy[1];
 				var skeletonHitPoints = skeletons.totalHitPoints;
-				Assert.True(EngineLoop.RunUntil(() => Shown("TutorialMessageWait(Clone)"), 600), "the special tutorial starts");
+				Assert.True(TestEngine.RunUntil(() => Shown("TutorialMessageWait(Clone)"), 600), "the special tutorial starts");
 				Assert.Equal(RalteNex.Localization.GetMessage("Tutorial.Special.1"), TestEngine.Find("TutorialMessageWait(Clone)").GetComponentInChildren<TextMesh>().text);
 				TestEngine.Tap("TutorialMessageWait(Clone)");
 				EngineLoop.Frames(15);
@@ -188,7 +188,7 @@ namespace Braveland.Tests
 				Assert.Null(shipboys.FindEffect("StandardDefense"));
 				Assert.Equal(skeletonHitPoints, skeletons.totalHitPoints);
 				TestBattle.TapTile(archers.tile);
-				Assert.True(EngineLoop.RunUntil(() => archers.FindEffect("ShipboyShot") != null, 300), "the special shot is taken");
+				Assert.True(TestEngine.RunUntil(() => archers.FindEffect("ShipboyShot") != null, 300), "the special shot is taken");
 
 				for (var i = 0; i < 300 && !Shown("BattleEndPopup(Clone)"); i++)
 				{
@@ -199,10 +199,10 @@ namespace Braveland.Tests
 					EngineLoop.Frames(30);
 				}
 				Assert.True(BattleResult.win);
-				Assert.True(EngineLoop.RunUntil(() => TestEngine.Find("BattleEndPopup(Clone)").GetComponent<Popup>().isReady, 100));
+				Assert.True(TestEngine.RunUntil(() => TestEngine.Find("BattleEndPopup(Clone)").GetComponent<Popup>().isReady, 100));
 				TestEngine.Tap("okButton");
 				TestEngine.RunTo("adventure");
-				Assert.True(EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 600), "the battle's outcome is told");
+				Assert.True(TestEngine.RunUntil(() => Shown("AlertPopup(Clone)"), 600), "the battle's outcome is told");
 				Assert.Equal(RalteNex.Localization.GetMessage("BattleNodeEvent.Win"), TestEngine.Text("message"));
 				map = WorldMap.current;
 				Assert.True(map.FindEvent("n2_battle", "battle").isDone);
@@ -213,20 +213,20 @@ namespace Braveland.Tests
 				Assert.Null(Player.current.worldMapData.Object("nodes").Object("n2_battle").Object("events").Object("battle").Value("notifications"));
 
 				// the dungeon's battle, surrendered, is told to its own node only
-				while (EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)") || Shown("InfoPopup(Clone)"), 300))
+				while (TestEngine.RunUntil(() => Shown("AlertPopup(Clone)") || Shown("InfoPopup(Clone)"), 300))
 					CloseMessage(); // the first victory's spell and news
-				Assert.True(EngineLoop.RunUntil(() => map.mapControlsEnabled, 900), "the map takes the player's taps");
+				Assert.True(TestEngine.RunUntil(() => map.mapControlsEnabled, 900), "the map takes the player's taps");
 				TestEngine.Tap("n5_dungeon");
-				Assert.True(EngineLoop.RunUntil(() => Shown("RandomDungeonBattleStartPopup(Clone)"), 900), "the dungeon's popup opens");
+				Assert.True(TestEngine.RunUntil(() => Shown("RandomDungeonBattleStartPopup(Clone)"), 900), "the dungeon's popup opens");
 				EngineLoop.Frames(15);
 				TestEngine.Tap("startButton");
 				TestEngine.RunTo("n5_dungeon");
-				while (EngineLoop.RunUntil(() => Shown("UnitInfoFullPopup(Clone)"), 60))
+				while (TestEngine.RunUntil(() => Shown("UnitInfoFullPopup(Clone)"), 60))
 					CloseMessage();
-				Assert.True(EngineLoop.RunUntil(() => { TestEngine.Tap("exitButton"); return Shown("yesButton"); }, 900), "the user's turn comes");
+				Assert.True(TestEngine.RunUntil(() => { TestEngine.Tap("exitButton"); return Shown("yesButton"); }, 900), "the user's turn comes");
 				EngineLoop.Frames(15);
 				TestEngine.Tap("yesButton");
-				Assert.True(EngineLoop.RunUntil(() => Shown("BattleEndPopup(Clone)"), 900), "the dungeon's battle ends");
+				Assert.True(TestEngine.RunUntil(() => Shown("BattleEndPopup(Clone)"), 900), "the dungeon's battle ends");
 				var nodes = Player.current.worldMapData.Object("nodes");
 				Assert.NotNull(nodes.Object("n5_dungeon").Object("events").Object("dungeon").Value("notifications"));
 				Assert.Null(nodes.Object("n2_battle").Object("events").Object("battle").Value("notifications"));
@@ -239,14 +239,14 @@ namespace Braveland.Tests
 			using (var server = new TestServer())
 			{
 				OpenMap(server, "\"level\":1,\"xp\":" + Tables.Levels[2].XP + ",\"variables\":{\"tutorial2\":true}", false);
-				Assert.True(EngineLoop.RunUntil(() => Shown("LevelUpPopup(Clone)"), 600), "the level-up popup opens");
+				Assert.True(TestEngine.RunUntil(() => Shown("LevelUpPopup(Clone)"), 600), "the level-up popup opens");
 				Assert.Equal(2, Player.current.level);
 				Assert.Equal("2", TestEngine.Text("levelLabel"));
 				CloseMessage();
-				Assert.True(EngineLoop.RunUntil(() => Shown("LevelUpPopup(Clone)"), 60), "the next level-up follows");
+				Assert.True(TestEngine.RunUntil(() => Shown("LevelUpPopup(Clone)"), 60), "the next level-up follows");
 				Assert.Equal(3, Player.current.level);
 				CloseMessage();
-				Assert.True(EngineLoop.RunUntil(() => WorldMap.current.mapControlsEnabled, 300));
+				Assert.True(TestEngine.RunUntil(() => WorldMap.current.mapControlsEnabled, 300));
 				Assert.Equal(0, Player.current.ShouldLevelUp());
 			}
 		}
@@ -257,9 +257,9 @@ namespace Braveland.Tests
 			using (var server = new TestServer())
 			{
 				OpenMap(server, "\"level\":1,\"xp\":" + Tables.Levels[1].XP, false);
-				Assert.True(EngineLoop.RunUntil(() => Shown("LevelUpPopup(Clone)"), 600), "the level-up popup opens");
+				Assert.True(TestEngine.RunUntil(() => Shown("LevelUpPopup(Clone)"), 600), "the level-up popup opens");
 				CloseMessage();
-				Assert.True(EngineLoop.RunUntil(() => Shown("RewardPopup(Clone)"), 60), "the new squad is shown");
+				Assert.True(TestEngine.RunUntil(() => Shown("RewardPopup(Clone)"), 60), "the new squad is shown");
 				Assert.Equal(RalteNex.Localization.GetMessage("WorldMap.JoinNewSquad"), TestEngine.Text("text", "RewardPopup(Clone)"));
 				var peasants = Player.GetAttributeValue(PlayerAttribute.LeadershipBase, 2) / CreatureMetadata.Find("Peasant").leadership;
 				Assert.Equal(peasants, Player.current.GetPickedUnit(0).amount);
@@ -274,18 +274,18 @@ namespace Braveland.Tests
 			{
 				var map = OpenMap(server, "\"level\":3");
 				var tree = TestEngine.Find("tree0").GetComponent<PPSprite>();
-				Assert.True(EngineLoop.RunUntil(() => Plays(tree, "tree_rare"), 9 * 30), "the rare animation plays");
-				Assert.True(EngineLoop.RunUntil(() => Plays(tree, "tree"), 30), "and goes back");
+				Assert.True(TestEngine.RunUntil(() => Plays(tree, "tree_rare"), 9 * 30), "the rare animation plays");
+				Assert.True(TestEngine.RunUntil(() => Plays(tree, "tree"), 30), "and goes back");
 
 				var node = map.FindNode("n3_gold");
-				var fade = (WorldMapOpacityController)node.opacityController;
-				Assert.Equal(0f, fade.effectiveOpacity);
+				var mesh = node.GetComponent<MeshFilter>().sharedMesh;
+				Assert.Equal(0, mesh.colors32[0].a);
 				node.isEnabled = true;
 				map.Refresh();
 				EngineLoop.Frames(15);
-				Assert.InRange(fade.effectiveOpacity, 0.3f, 0.7f);
+				Assert.InRange(mesh.colors32[0].a, 77, 178);
 				EngineLoop.Frames(30);
-				Assert.Equal(1f, fade.effectiveOpacity);
+				Assert.Equal(255, mesh.colors32[0].a);
 			}
 		}
 
@@ -298,7 +298,7 @@ namespace Braveland.Tests
 			{
 				var map = OpenMap(server, "\"level\":3," + TestEngine.Army(("Peasant", 40), ("Archer", 20)) + ",\"worldMap\":{\"nodes\":{\"n4_fork\":{\"enabled\":true}}}");
 				TestEngine.Tap("n4_fork");
-				Assert.True(EngineLoop.RunUntil(() => Shown("BattleStartPopup(Clone)"), 600), "the army's battle starts");
+				Assert.True(TestEngine.RunUntil(() => Shown("BattleStartPopup(Clone)"), 600), "the army's battle starts");
 				Assert.Equal("n2_battle", map.hero.node.name);
 				EngineLoop.Frames(15);
 				TestEngine.Tap("closeButton");
@@ -309,7 +309,7 @@ namespace Braveland.Tests
 				EngineLoop.Frames(60);
 				Assert.Equal("n2_battle", map.hero.node.name);
 				TestEngine.Tap("n1_camp");
-				Assert.True(EngineLoop.RunUntil(() => map.hero.node.name == "n1_camp", 600), "the hero goes back the way he came");
+				Assert.True(TestEngine.RunUntil(() => map.hero.node.name == "n1_camp", 600), "the hero goes back the way he came");
 			}
 		}
 
@@ -325,9 +325,9 @@ namespace Braveland.Tests
 				TestEngine.Tap("n6_squad");
 				EngineLoop.Frames(3);
 				Assert.Equal(1.2f, map.hero.GetComponent<FTRuntime.SwfClipController>().rateScale, 3);
-				Assert.True(EngineLoop.RunUntil(() => map.hero.node.name == "n6_squad", 900), "the hero reaches the node");
+				Assert.True(TestEngine.RunUntil(() => map.hero.node.name == "n6_squad", 900), "the hero reaches the node");
 				Assert.Equal("n4_fork", map.hero.prevNode.name);
-				Assert.True(EngineLoop.RunUntil(() => Shown("RestrictedSquadDungeonBattleStartPopup(Clone)"), 60), "the dungeon's popup opens");
+				Assert.True(TestEngine.RunUntil(() => Shown("RestrictedSquadDungeonBattleStartPopup(Clone)"), 60), "the dungeon's popup opens");
 			}
 		}
 
@@ -343,10 +343,10 @@ namespace Braveland.Tests
 				EngineLoop.Frames(3);
 				Assert.Equal(1.2f * 1.5f, clip.rateScale, 3);
 				TestEngine.Tap("n3_gold");
-				Assert.True(EngineLoop.RunUntil(() => map.hero.node.name == "n2_battle", 600));
+				Assert.True(TestEngine.RunUntil(() => map.hero.node.name == "n2_battle", 600));
 				EngineLoop.Frames(3);
 				Assert.Equal(1.5f, clip.rateScale, 3);
-				Assert.True(EngineLoop.RunUntil(() => map.hero.node.name == "n3_gold", 600), "the hero takes the new way");
+				Assert.True(TestEngine.RunUntil(() => map.hero.node.name == "n3_gold", 600), "the hero takes the new way");
 			}
 		}
 
@@ -398,10 +398,10 @@ namespace Braveland.Tests
 				WorldMap.NotifyEvent("n2_battle", "battle", new LitJson.JObject { { "win", false }, { "round", 0 }, { "id", 5 } });
 				WorldMap.NotifyEvent("n2_battle", "battle", new LitJson.JObject { { "win", false }, { "round", 4 }, { "id", 5 } });
 				OpenMap(false);
-				Assert.True(EngineLoop.RunUntil(() => Shown("AlertPopup(Clone)"), 600), "the battle's outcome is told");
+				Assert.True(TestEngine.RunUntil(() => Shown("AlertPopup(Clone)"), 600), "the battle's outcome is told");
 				Assert.Equal(string.Format(RalteNex.Localization.GetMessage("BattleNodeEvent.Lose"), 4), TestEngine.Text("message"));
 				CloseMessage();
-				Assert.True(EngineLoop.RunUntil(() => WorldMap.current.mapControlsEnabled, 300));
+				Assert.True(TestEngine.RunUntil(() => WorldMap.current.mapControlsEnabled, 300));
 				Assert.False(Shown("AlertPopup(Clone)"));
 				Assert.False(WorldMap.current.FindEvent("n2_battle", "battle").isDone);
 				Assert.False(WorldMap.current.FindNode("n4_fork").isEnabled);

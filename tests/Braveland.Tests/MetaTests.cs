@@ -81,7 +81,7 @@ namespace Braveland.Tests
 
 				Tap("SettingsPopup(Clone)/exitButton");
 				Answer(true);
-				Assert.True(EngineLoop.RunUntil(() => EngineLoop.QuitRequested, 100), "saved and quit");
+				Assert.True(TestEngine.RunUntil(() => EngineLoop.QuitRequested, 100), "saved and quit");
 
 				Tap("SettingsPopup(Clone)/languages/ru");
 				TestEngine.RunTo("lobby");
@@ -170,9 +170,9 @@ namespace Braveland.Tests
 				Tap("RewardItemConversionPopup(Clone)/button");
 				Answer(true);
 				Answer(true);
-				Assert.Equal(3, Player.current.GetItemResource("iron"));
-				Assert.Equal(5, Player.current.GetItemResource("wood"));
-				Assert.True(EngineLoop.RunUntil(() => { lock (server.Store.Sync) return record.Parcels.Count == 0; }, 300), "the consumed parcels leave the server");
+				Assert.Equal(3, Player.current.itemResources.Find(r => r.id == "iron").count);
+				Assert.Equal(5, Player.current.itemResources.Find(r => r.id == "wood").count);
+				Assert.True(TestEngine.RunUntil(() => { lock (server.Store.Sync) return record.Parcels.Count == 0; }, 300), "the consumed parcels leave the server");
 			}
 		}
 
@@ -183,7 +183,7 @@ namespace Braveland.Tests
 			{
 				City(server, "{\"version\":1,\"faction\":\"Knights\",\"level\":3," + TestEngine.Army(("Knight", 2)) + "}");
 				BattleConfiguration.StartBattle(new ArenaBattle("Skeleton"));
-				Assert.True(EngineLoop.RunUntil(() => At("UnitInfoFullPopup(Clone)") != null, 3000), "the encountered enemy is shown");
+				Assert.True(TestEngine.RunUntil(() => At("UnitInfoFullPopup(Clone)") != null, 3000), "the encountered enemy is shown");
 				EngineLoop.Frames(15);
 				Assert.Equal(CreatureMetadata.Find("Skeleton").title, Text("UnitInfoFullPopup(Clone)/title"));
 				Tap("UnitInfoFullPopup(Clone)/speedButton", 2);
@@ -273,7 +273,7 @@ namespace Braveland.Tests
 				Tap("Shop2Popup(Clone)/premiumSmall", 60);
 				Assert.Equal(diamonds - 70, player.diamonds);
 				Assert.Equal(5, At("Shop2ChestResultPopup(Clone)/rows").transform.childCount - 1);
-				Assert.True(EngineLoop.RunUntil(() => player.pendingExchangeOperations == 0, 300), "the save confirms the exchange");
+				Assert.True(TestEngine.RunUntil(() => player.WriteJson().Array("exchangeOperations").Count == 0, 300), "the save confirms the exchange");
 				Tap("Shop2ChestResultPopup(Clone)/okButton");
 
 				Tap("Shop2Popup(Clone)/premium");
@@ -301,13 +301,13 @@ namespace Braveland.Tests
 
 				var iap = GlobalSingleton<IapManager>.current;
 				var showcase = iap.GetShowcase();
-				Assert.True(EngineLoop.RunUntil(() => showcase.IsLoaded, 30));
+				Assert.True(TestEngine.RunUntil(() => showcase.IsLoaded, 30));
 				var purchase = iap.Purchase(showcase, "diamonds_500", 0);
 				lock (server.Store.Sync)
 					server.Store.DeliverPurchase(1, "diamonds_500", "order-1");
 				var paid = new GooglePlayBillingPurchase { ProductId = "diamonds_500", OrderId = "order-1", PurchaseToken = "token-1" };
 				player.hostBehaviour.StartCoroutine(GlobalSingleton<GooglePlayBillingManager>.current.PurchaseCompleted(paid));
-				Assert.True(EngineLoop.RunUntil(() => purchase.IsCompleted, 300));
+				Assert.True(TestEngine.RunUntil(() => purchase.IsCompleted, 300));
 				Assert.Equal(IapPurchaseResult.Completed, purchase.Result);
 				Assert.Equal(100 + 550, player.diamonds);
 				Assert.True(paid.IsApplied && paid.IsConsumed);
@@ -334,7 +334,7 @@ namespace Braveland.Tests
 				{
 					var popup = (CreatureOfferAnimationPopup)Popup.Spawn(Resources.Load<Popup>(CreatureOfferAnimationPopup.ViewPath));
 					popup.StartAt(offers, i);
-					Assert.True(EngineLoop.RunUntil(() => popup.creature != null, 100), GameServerStore.Offers[i].Creature);
+					Assert.True(TestEngine.RunUntil(() => popup.creature != null, 100), GameServerStore.Offers[i].Creature);
 					var enemies = popup.displayContainer.GetComponentsInChildren<CreatureMetadata>().Where(m => m.className == "Peasant").ToList();
 					var shown = new bool[enemies.Count];
 					var gone = new bool[enemies.Count];

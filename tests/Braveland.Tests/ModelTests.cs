@@ -53,7 +53,7 @@ namespace Braveland.Tests
 				BattleConfiguration.StartBattle(new WorldMapBattleConfiguration("arena", new[] {
 					new BattleSlotConfiguration { creature = CreatureMetadata.Find("Peasant"), count = 20 },
 					new BattleSlotConfiguration { creature = CreatureMetadata.Find("SkeletonArcher"), count = 8 } }));
-				Assert.True(EngineLoop.RunUntil(() => BattleScene.current && BattleScene.current.currentPlayer == BattleScene.current.userPlayer, 3000));
+				Assert.True(TestEngine.RunUntil(() => BattleScene.current && BattleScene.current.currentPlayer == BattleScene.current.userPlayer, 3000));
 				_scene = BattleScene.current;
 				test();
 				Assert.Empty(EngineLoop.Errors);

@@ -18,7 +18,6 @@ namespace Braveland.Tests
 			var sprite = TestScene.Sprite("Test", "walk");
 			sprite.opacityController = panel;
 			EngineLoop.Frame();
-			Assert.Equal(0.25f, panel.effectiveOpacity);
 			Assert.Equal(64, sprite.GetComponent<MeshFilter>().sharedMesh.colors32[0].a);
 
 			window.opacity = 0;

@@ -169,7 +169,7 @@ namespace Braveland.Tests
 
 				var friends = new List<MyFriends>();
 				var op = RegisterProvider.GetRegisterProvider(RegisterProviderType.FB).GetAppUsersFriends(friends, Player.current.hostBehaviour);
-				Assert.True(EngineLoop.RunUntil(() => op.IsCompleted, 300) && op.IsSuccessful);
+				Assert.True(TestEngine.RunUntil(() => op.IsCompleted, 300) && op.IsSuccessful);
 				Assert.Equal(new[] { ("Maria", maria.UserId), ("Ivan Frost", 0) }, friends.Select(f => (f.name, f.id)));
 			}
 		}
@@ -228,7 +228,7 @@ namespace Braveland.Tests
 				var log = Path.Combine(PlatformUtilities.saveDataDirectory, "Errors-1.log");
 				Debug.LogError("the city fell");
 				Assert.True(File.Exists(log));
-				Assert.True(EngineLoop.RunUntil(() => !File.Exists(log), 300));
+				Assert.True(TestEngine.RunUntil(() => !File.Exists(log), 300));
 				Assert.Contains("the city fell", server.Store.ErrorReports.Single());
 				Assert.Contains(GA_Debug.SubmittedErrors, e => e.Value.StartsWith("the city fell"));
 			}
@@ -282,9 +282,9 @@ namespace Braveland.Tests
 				City(server);
 				var iap = GlobalSingleton<IapManager>.current;
 				var showcase = iap.GetShowcase();
-				Assert.True(EngineLoop.RunUntil(() => showcase.IsLoaded, 100) && showcase.IsSuccessful);
+				Assert.True(TestEngine.RunUntil(() => showcase.IsLoaded, 100) && showcase.IsSuccessful);
 				var purchase = iap.Purchase(showcase, "diamonds_100", 0);
-				Assert.True(EngineLoop.RunUntil(() => purchase.IsCompleted, 100));
+				Assert.True(TestEngine.RunUntil(() => purchase.IsCompleted, 100));
 				Assert.Equal(IapPurchaseResult.NotAvailable, purchase.Result);
 
 				var recovered = false;
@@ -321,7 +321,7 @@ namespace Braveland.Tests
 				Assert.Empty(AndroidPlugins.Notifications);
 
 				var attribution = Remote.current.ReportAdjustAttribution(new com.adjust.sdk.AdjustAttribution { network = "Organic" });
-				Assert.True(EngineLoop.RunUntil(() => attribution.status != RemoteRequestStatus.Working, 100));
+				Assert.True(TestEngine.RunUntil(() => attribution.status != RemoteRequestStatus.Working, 100));
 				Assert.Equal("Organic", server.Store.Attributions[GameConfig.installationId]["network"]);
 			}
 		}
@@ -454,7 +454,7 @@ namespace Braveland.Tests
 				Debug.LogError("first");
 				Debug.LogError("second");
 				Assert.Contains("second", File.ReadAllText(log));
-				Assert.True(EngineLoop.RunUntil(() => server.Store.ErrorReports.Count == 2 && !File.Exists(log), 300));
+				Assert.True(TestEngine.RunUntil(() => server.Store.ErrorReports.Count == 2 && !File.Exists(log), 300));
 				Assert.Contains("\"first\"", server.Store.ErrorReports[0]);
 				Assert.DoesNotContain("second", server.Store.ErrorReports[0]);
 				Assert.Contains("\"second\"", server.Store.ErrorReports[1]);
@@ -470,7 +470,7 @@ namespace Braveland.Tests
 				FreshDevice(server);
 				var request = WapSmsKeyTracking.Visit();
 				Player.current.hostBehaviour.StartCoroutine(request);
-				Assert.True(EngineLoop.RunUntil(() => request.IsCompleted, 300));
+				Assert.True(TestEngine.RunUntil(() => request.IsCompleted, 300));
 				Assert.Equal("invalid_signature", request.Result.String("error"));
 				Assert.Empty(server.Store.TrackedEvents);
 			}

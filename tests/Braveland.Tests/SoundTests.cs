@@ -14,7 +14,7 @@ namespace Braveland.Tests
 			TestEngine.Start();
 			var sounds = PPSoundManager.current;
 			var miss = sounds.RequestSound("ui_miss");
-			Assert.True(EngineLoop.RunUntil(() => !sounds.isLoading, 5));
+			Assert.True(TestEngine.RunUntil(() => !sounds.isLoading, 5));
 			Assert.Null(sounds.RequestSound("miss"));
 
 			for (int i = 0; i < 6; i++)

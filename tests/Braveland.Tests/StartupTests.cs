@@ -77,7 +77,7 @@ namespace Braveland.Tests
 				TestEngine.ContinueInTheCity(server, player, "{\"version\":1,\"faction\":\"Pirates\",\"level\":3}");
 				Assert.True(Player.current.isOnline);
 				Assert.Equal(3, Player.current.level);
-				Assert.True(EngineLoop.RunUntil(() => player.Data != null, 100), "the continued game is saved to the server");
+				Assert.True(TestEngine.RunUntil(() => player.Data != null, 100), "the continued game is saved to the server");
 				Assert.Equal("Pirates", (string)player.Data["faction"]);
 			}
 		}
@@ -170,7 +170,7 @@ namespace Braveland.Tests
 				{
 					TestEngine.StartGame("http://127.0.0.1:" + ((IPEndPoint)hanging.LocalEndpoint).Port + "/api/", server.Api);
 					var r = Remote.current.GetConfig();
-					Assert.True(EngineLoop.RunUntil(() => r.status != RemoteRequestStatus.Working, 1000));
+					Assert.True(TestEngine.RunUntil(() => r.status != RemoteRequestStatus.Working, 1000));
 					Assert.Equal(RemoteRequestStatus.Success, r.status);
 					Assert.True(Time.realtimeSinceStartup >= Remote.PrimaryRequestTimeout);
 					Assert.Equal(new[] { 7 }, r.result.Array("apiVersions").Select(v => v.Int()).ToArray());
@@ -193,7 +193,7 @@ namespace Braveland.Tests
 				Remote.current.SetRemoteSession(GameServerCrypto.NewSession());
 				Assert.True(Remote.current.isAuthenticated);
 				var r = Remote.current.RefreshStatus();
-				Assert.True(EngineLoop.RunUntil(() => r.status != RemoteRequestStatus.Working, 100));
+				Assert.True(TestEngine.RunUntil(() => r.status != RemoteRequestStatus.Working, 100));
 				Assert.Equal(Remote.ErrorNotAuthenticated, r.error.code);
 				Assert.False(Remote.current.isAuthenticated);
 			}

@@ -33,6 +33,17 @@ namespace Braveland.Tests
 			return DataPath;
 		}
 
+		/// <summary>Runs frames until the condition holds; false if it did not within maxFrames.</summary>
+		public static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
+		{
+			for (int i = 0; i < maxFrames; i++)
+			{
+				if (condition()) return true;
+				EngineLoop.Frame();
+			}
+			return condition();
+		}
+
 		static string FindRoot()
 		{
 			var dir = AppContext.BaseDirectory;
@@ -134,7 +145,7 @@ namespace Braveland.Tests
 		/// <summary>Runs frames until the scene is active and has had a second to settle.</summary>
 		public static void RunTo(string scene, int maxFrames = 3000)
 		{
-			Assert.True(EngineLoop.RunUntil(() => Scene == scene, maxFrames), "still in " + Scene + ", not " + scene);
+			Assert.True(TestEngine.RunUntil(() => Scene == scene, maxFrames), "still in " + Scene + ", not " + scene);
 			EngineLoop.Frames(30);
 		}
 

@@ -21,8 +21,6 @@ namespace UnityEngine
 			m_Materials[index] = material;
 		}
 
-		public Material GetMaterial(int index) { return index >= 0 && index < m_Materials.Length ? m_Materials[index] : null; }
-
 		public void Clear() { m_Mesh = null; }
 	}
 }

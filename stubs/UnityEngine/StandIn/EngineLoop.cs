@@ -106,17 +106,6 @@ namespace UnityEngine.StandIn
 			for (int i = 0; i < count; i++) Frame();
 		}
 
-		/// <summary>Runs frames until the condition holds; false if it did not within maxFrames.</summary>
-		public static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
-		{
-			for (int i = 0; i < maxFrames; i++)
-			{
-				if (condition()) return true;
-				Frame();
-			}
-			return condition();
-		}
-
 		public static void Frame()
 		{
 			WebRequests.WaitPending(Settings.NetworkGraceMilliseconds);

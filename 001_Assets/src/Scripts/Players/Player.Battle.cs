@@ -93,12 +93,6 @@ namespace BravelandOnline.Core
 				itemResources[index] = new ItemResource(id, Mathf.Max(0, itemResources[index].count + count));
 		}
 
-		public int GetItemResource(string id)
-		{
-			var index = itemResources.FindIndex(r => r.id == id);
-			return index < 0 ? 0 : itemResources[index].count;
-		}
-
 		public void SpendRunes(int value)
 		{
 			runes = Mathf.Max(0, runes - value);

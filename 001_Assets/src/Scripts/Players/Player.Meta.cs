@@ -67,11 +67,6 @@ namespace BravelandOnline.Core
 			get { return new Chest[] { chestNormal, chestPremium, chestPremiumSmall, chestFree, chestDuels }; }
 		}
 
-		public int pendingExchangeOperations
-		{
-			get { return _exchangeOperations.Count; }
-		}
-
 		partial void ResetMeta()
 		{
 			diamonds = StartDiamonds;

@@ -32,11 +32,6 @@ public class PPOpacityController : MonoBehaviour, IPPOpacityControllable, IPPOpa
         }
     }
 
-    public float effectiveOpacity
-    {
-        get { return _started ? _effectiveOpacity : PPUtilities.Mul01(_parentOpacity, _opacity); }
-    }
-
     public virtual void Start()
     {
         if (_started)
