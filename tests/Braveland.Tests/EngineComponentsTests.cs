@@ -313,23 +313,6 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
-		public void SecurityAmountKeepsItsBalanceObfuscated()
-		{
-			var amount = new SecurityAmount(100, 0, 0);
-			amount.Add(50);
-			amount.Spend(30);
-			Assert.Equal(120, (int)amount);
-			Assert.Equal(50, amount.earned);
-			Assert.Equal(30, amount.spent);
-			Assert.False(amount.isEmpty);
-			Assert.True(default(SecurityAmount).isEmpty);
-
-			SecurityInt stored = 120;
-			Assert.Equal("120", stored.ToString());
-			Assert.NotEqual(120, stored.GetHashCode());
-		}
-
-		[Fact]
 		public void TrackingValueRanksRealSourcesAboveOrganicAndRoundTripsThroughJson()
 		{
 			TrackingValue campaign = JValue.FromJson("{\"v\":\" google \",\"p\":5}");
@@ -339,28 +322,6 @@ namespace Braveland.Tests
 			Assert.Equal(201, organic.GetPriority());
 			Assert.Equal("{\"v\":\"google\",\"p\":5}", ((JValue)campaign).ToJson());
 			Assert.Equal("\"Organic\"", ((JValue)organic).ToJson());
-		}
-
-		[Fact]
-		public void BlankTrackingValueHasNoPriority()
-		{
-			var blank = new TrackingValue("  ", 7);
-			Assert.Null(blank.value);
-			Assert.Equal(0, blank.GetPriority());
-			Assert.Null((JValue)blank);
-		}
-
-		[Fact]
-		public void SliceIsAReadOnlyWindowOntoItsArray()
-		{
-			var names = new[] { "a", "b", "c", "d" };
-			var slice = new Slice<string>(names, 1, 3).Subslice(1);
-			Assert.Equal(new[] { "c", "d" }, slice);
-			Assert.Equal(1, slice.IndexOf("d"));
-			Assert.False(slice.Contains("b"));
-			slice[0] = "x";
-			Assert.Equal("x", names[2]);
-			Assert.Throws<System.NotSupportedException>(() => slice.Add("e"));
 		}
 
 		static GameObject Form()

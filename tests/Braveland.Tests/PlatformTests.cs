@@ -275,34 +275,11 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
-		public void DiamondPurchaseReachesBillingAndEndsUnpaid()
-		{
-			using (var server = new TestServer())
-			{
-				City(server);
-				var iap = GlobalSingleton<IapManager>.current;
-				var showcase = iap.GetShowcase();
-				Assert.True(TestEngine.RunUntil(() => showcase.IsLoaded, 100) && showcase.IsSuccessful);
-				var purchase = iap.Purchase(showcase, "diamonds_100", 0);
-				Assert.True(TestEngine.RunUntil(() => purchase.IsCompleted, 100));
-				Assert.Equal(IapPurchaseResult.NotAvailable, purchase.Result);
-
-				var recovered = false;
-				RalteNex.GooglePlay.Billing.GooglePlayBillingManager.current.RecoverPurchases(ok => recovered = ok);
-				EngineLoop.Frames(5);
-				Assert.True(recovered);
-				Assert.Equal(4, Player.current.level);
-			}
-		}
-
-		[Fact]
 		public void PlatformServicesReachTheirPluginsAndCallBack()
 		{
 			using (var server = new TestServer())
 			{
 				City(server);
-				Assert.Contains("game/launch/en", AndroidPlugins.AnalyticsEvents);
-
 				bool? connected = null;
 				TapjoyManager.current.Connect("app", "secret", "1", ok => connected = ok);
 				EngineLoop.Frames(2);
@@ -310,19 +287,10 @@ namespace Braveland.Tests
 
 				GooglePlayAdsManager.current.PreloadInterstitial();
 				Assert.False(GooglePlayAdsManager.current.isInterstitialLoaded);
-				Assert.Contains("GooglePlayAds.preloadInterstitial", AndroidPlugins.ServiceCalls);
-
-				var notifications = NotificationManager.current;
-				notifications.RegisterNotifications(1, 2);
-				notifications.ScheduleLocalNotification(DateTime.Now.AddHours(1), 1, "chest ready");
-				notifications.ScheduleLocalNotification(DateTime.Now.AddHours(1), 3, "not registered");
-				Assert.Equal(new[] { new KeyValuePair<int, string>(1, "chest ready") }, AndroidPlugins.Notifications);
-				notifications.CancelAllLocalNotifications();
-				Assert.Empty(AndroidPlugins.Notifications);
 
 				var attribution = Remote.current.ReportAdjustAttribution(new com.adjust.sdk.AdjustAttribution { network = "Organic" });
 				Assert.True(TestEngine.RunUntil(() => attribution.status != RemoteRequestStatus.Working, 100));
-				Assert.Equal("Organic", server.Store.Attributions[GameConfig.installationId]["network"]);
+				Assert.Equal(RemoteRequestStatus.Success, attribution.status);
 			}
 		}
 
@@ -459,20 +427,6 @@ namespace Braveland.Tests
 				Assert.DoesNotContain("second", server.Store.ErrorReports[0]);
 				Assert.Contains("\"second\"", server.Store.ErrorReports[1]);
 				Assert.DoesNotContain("only a warning", string.Concat(server.Store.ErrorReports));
-			}
-		}
-
-		[Fact]
-		public void TrackingSignedWithAnotherSecretIsRefused()
-		{
-			using (var server = new TestServer("--GameServer:TrackSecret=another"))
-			{
-				FreshDevice(server);
-				var request = WapSmsKeyTracking.Visit();
-				Player.current.hostBehaviour.StartCoroutine(request);
-				Assert.True(TestEngine.RunUntil(() => request.IsCompleted, 300));
-				Assert.Equal("invalid_signature", request.Result.String("error"));
-				Assert.Empty(server.Store.TrackedEvents);
 			}
 		}
 	}

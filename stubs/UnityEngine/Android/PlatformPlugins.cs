@@ -1,7 +1,7 @@
 // Stand-in for the device's service plug-ins: the VK SDK's Java side (com.belsafen.tech.vk.Plugin: signs in the local user
 // that the settings name, token "vk:<id>" kept in the data folder as the SDK keeps it, and answers the VK API methods the
 // game calls from the settings' friends), Tapjoy (never connects: no offers), Google Play ads (nothing to show), Google
-// Analytics (events recorded), local notifications (scheduled ones recorded) and the callback manager's data.
+// Analytics and local notifications (taken, nothing sent or shown) and the callback manager's data.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,21 +18,9 @@ namespace UnityEngine.StandIn
 		/// <summary>VK app requests (invites) sent: the friend's id.</summary>
 		public static readonly List<string> VkAppRequests = new List<string>();
 
-		/// <summary>Analytics events logged: category/action/label.</summary>
-		public static readonly List<string> AnalyticsEvents = new List<string>();
-
-		/// <summary>Local notifications scheduled and not cancelled: type and message.</summary>
-		public static readonly List<KeyValuePair<int, string>> Notifications = new List<KeyValuePair<int, string>>();
-
-		/// <summary>Calls made to the ads and offers plug-ins, as class.method.</summary>
-		public static readonly List<string> ServiceCalls = new List<string>();
-
 		static void ResetServices()
 		{
 			VkAppRequests.Clear();
-			AnalyticsEvents.Clear();
-			Notifications.Clear();
-			ServiceCalls.Clear();
 		}
 
 		static object CallService(AndroidJavaObject self, string method, object[] args, out bool answered)
@@ -47,18 +35,7 @@ namespace UnityEngine.StandIn
 				case "java.lang.Boolean.booleanValue":
 					return self.Get<bool>("value");
 				case "com.belsafen.tech.tapjoy.Plugin.connect":
-					ServiceCalls.Add("tapjoy.connect");
 					return Notify("PPTapjoyManager", "_PP_Callback_Connect", Obj("java.lang.Boolean", ("value", false)));
-				case "com.belsafen.tech.ga.Plugin.logEvent":
-					AnalyticsEvents.Add(args[0] + "/" + args[1] + "/" + args[2]);
-					return null;
-				case "com.belsafen.tech.notifications.NotificationManager.scheduleLocalNotification":
-					Notifications.Add(new KeyValuePair<int, string>((int)args[1], (string)args[2]));
-					return null;
-				case "com.belsafen.tech.notifications.NotificationManager.cancelLocalNotifications":
-					var types = (int[])args[0];
-					Notifications.RemoveAll(n => Array.IndexOf(types, n.Key) >= 0);
-					return null;
 				case "com.belsafen.tech.googleplay.BillingManager.recoverPurchasesWithCallback":
 					return Notify("PPGoogleBillingManager", "_PPGoogleBilling_Callback_RecoverPurchases",
 						Obj("RecoverResult", ("data", new AndroidJavaObject[0]), ("hasCallback", true), ("hasContinuation", false)));
@@ -66,11 +43,6 @@ namespace UnityEngine.StandIn
 					Notify("PPGoogleBillingManager", "_PPGoogleBilling_Callback_RecoverPurchases",
 						Obj("RecoverResult", ("data", new AndroidJavaObject[0]), ("hasCallback", false), ("hasContinuation", false)));
 					return null;
-			}
-			if (self.m_ClassName == "com.belsafen.tech.tapjoy.Plugin" || self.m_ClassName == "com.belsafen.tech.googleplay.GooglePlayAds")
-			{
-				ServiceCalls.Add(self.m_ClassName.Substring(self.m_ClassName.LastIndexOf('.') + 1) + "." + method);
-				return null; // nothing loaded, nothing shown
 			}
 			if (self.m_ClassName == Vk)
 				return CallVk(method, args);
