@@ -13,22 +13,22 @@ namespace RalteNex.VK {
         {
             void _PPVK_Callback_WakeUpSession(string notificationId)
             {
-                using(var result = _singleton._plugin.CallStatic<AndroidJavaObject>("getResult", notificationId)) {
+                using(AndroidJavaObject result = _singleton._plugin.CallStatic<AndroidJavaObject>("getResult", notificationId)) {
                     _singleton.receivedSessionWakeUp.Invoke((VKAuthorizationState)result.Get<int>("state"));
                 }
             }
 
             void _PPVK_Callback_ReceivedNewToken(string notificationId)
             {
-                using(var result = _singleton._plugin.CallStatic<AndroidJavaObject>("getResult", notificationId)) {
+                using(AndroidJavaObject result = _singleton._plugin.CallStatic<AndroidJavaObject>("getResult", notificationId)) {
                     _singleton.receivedNewToken.Invoke(MakeToken(result));
                 }
             }
 
             void _PPVK_Callback_UserDeniedAccess(string notificationId)
             {
-                var error = new VKError();
-                using(var result = _singleton._plugin.CallStatic<AndroidJavaObject>("getResult", notificationId)) {
+                VKError error = new VKError();
+                using(AndroidJavaObject result = _singleton._plugin.CallStatic<AndroidJavaObject>("getResult", notificationId)) {
                     error.Code = (VKErrorCode)result.Get<int>("errorCode");
                     error.Reason = result.Get<string>("errorReason");
                     error.Message = result.Get<string>("errorMessage");
@@ -38,16 +38,17 @@ namespace RalteNex.VK {
 
             void _PPVK_Callback_Request(string notificationId)
             {
-                var callback = UnityPluginManager.ExtractCallback<Action<VKRequestResult>>(notificationId);
-                var r = new VKRequestResult();
-                using(var result = _singleton._plugin.CallStatic<AndroidJavaObject>("getResult", notificationId)) {
+                Action<VKRequestResult> callback = UnityPluginManager.ExtractCallback<Action<VKRequestResult>>(notificationId);
+                VKRequestResult r = new VKRequestResult();
+                using(AndroidJavaObject result = _singleton._plugin.CallStatic<AndroidJavaObject>("getResult", notificationId)) {
                     r.ErrorCode = (VKErrorCode)result.Get<int>("errorCode");
                     r.Error = result.Get<string>("errorMessage");
-                    var response = result.Get<string>("response");
+                    string response = result.Get<string>("response");
                     r.Response = string.IsNullOrEmpty(response) ? null : JValue.FromJson(response);
                 }
-                if(callback != null)
+                if(callback != null) {
                     callback(r);
+                }
             }
         }
 
@@ -96,9 +97,10 @@ namespace RalteNex.VK {
 
         public bool GetCurrentToken(ref VKToken token)
         {
-            using(var result = _plugin.CallStatic<AndroidJavaObject>("getCurrentToken")) {
-                if(result == null)
+            using(AndroidJavaObject result = _plugin.CallStatic<AndroidJavaObject>("getCurrentToken")) {
+                if(result == null) {
                     return false;
+                }
                 token = MakeToken(result);
                 return true;
             }

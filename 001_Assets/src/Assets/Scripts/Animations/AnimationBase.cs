@@ -47,15 +47,21 @@ public abstract class AnimationBase : MonoBehaviour, IAnimation, IRefCountObject
 	public static AnimationBase GetAnimation(AnimationBase prototype)
 	{
 		if (!prototype)
+		{
 			return null;
+		}
 		if (prototype.gameObject.activeInHierarchy)
+		{
 			return prototype;
+		}
 		AnimationBase result = null;
 		Stack<AnimationBase> pool;
 		if (_pools.TryGetValue(prototype, out pool))
 		{
 			while (!result && pool.Count > 0)
+			{
 				result = pool.Pop();
+			}
 		}
 		if (!result)
 		{
@@ -76,16 +82,22 @@ public abstract class AnimationBase : MonoBehaviour, IAnimation, IRefCountObject
 	public void Release()
 	{
 		if (_refCount == 0 || --_refCount > 0)
+		{
 			return;
+		}
 		Stop();
 		if (!isPooled || !this)
+		{
 			return;
+		}
 		owner = null;
 		target = null;
 		gameObject.SetActive(false);
 		Stack<AnimationBase> pool;
 		if (!_pools.TryGetValue(_prototype, out pool))
+		{
 			_pools[_prototype] = pool = new Stack<AnimationBase>();
+		}
 		pool.Push(this);
 	}
 }

@@ -24,7 +24,9 @@ public sealed class AnimationSequence : PooledObject<AnimationSequence, object>
 	public void Monitor(IAnimation animation)
 	{
 		if (animation == null)
+		{
 			return;
+		}
 		animation.SetAnimationSequence(this);
 		_animations.Add(animation);
 		_lastEvents.Add(null);
@@ -33,7 +35,9 @@ public sealed class AnimationSequence : PooledObject<AnimationSequence, object>
 	public void Play(IAnimation animation, CreatureStack owner, FieldTile target)
 	{
 		if (animation == null)
+		{
 			return;
+		}
 		Monitor(animation);
 		animation.SetOwner(owner);
 		animation.SetTarget(target);
@@ -45,12 +49,16 @@ public sealed class AnimationSequence : PooledObject<AnimationSequence, object>
 		_currentEvents.Clear();
 		for (int i = 0; i < _animations.Count; i++)
 		{
-			var e = _animations[i].currentEvent;
+			string e = _animations[i].currentEvent;
 			if (e == _lastEvents[i])
+			{
 				continue;
+			}
 			_lastEvents[i] = e;
 			if (!string.IsNullOrEmpty(e))
+			{
 				_currentEvents.Add(e);
+			}
 		}
 		return _currentEvents.Count > 0;
 	}
@@ -71,7 +79,9 @@ public sealed class AnimationSequence : PooledObject<AnimationSequence, object>
 		for (int i = 0; i < _animations.Count; i++)
 		{
 			if (!_animations[i].isFinished)
+			{
 				return false;
+			}
 		}
 		return true;
 	}
@@ -81,9 +91,11 @@ public sealed class AnimationSequence : PooledObject<AnimationSequence, object>
 		for (int i = 0; i < _animations.Count; i++)
 		{
 			_animations[i].ReleaseAnimationSequence(this);
-			var pooled = _animations[i] as AnimationBase;
+			AnimationBase pooled = _animations[i] as AnimationBase;
 			if (pooled != null && pooled.isPooled)
+			{
 				pooled.Release();
+			}
 		}
 		_animations.Clear();
 		_lastEvents.Clear();

@@ -38,7 +38,9 @@ public sealed class ClipAnimation : PooledObject<ClipAnimation, SwfClipControlle
 	protected override void Cleanup()
 	{
 		if (_clip)
+		{
 			_clip.OnChangeClipEvent -= OnChangeClip;
+		}
 		_controller = null;
 		_clip = null;
 	}
@@ -58,8 +60,10 @@ public sealed class ClipAnimation : PooledObject<ClipAnimation, SwfClipControlle
 		get
 		{
 			if (_changed || !_clip || !_clip.clip || _clip.clip.Sequences.Count == 0)
+			{
 				return null;
-			var frame = _clip.currentFrame;
+			}
+			int frame = _clip.currentFrame;
 			if (frame != _lastFrame)
 			{
 				_event = FindLabel(_clip.clip.Sequences[0], _lastFrame, frame);
@@ -72,15 +76,19 @@ public sealed class ClipAnimation : PooledObject<ClipAnimation, SwfClipControlle
 
 	private static string FindLabel(SwfClipAsset.Sequence sequence, int from, int to)
 	{
-		var count = sequence.Frames.Count;
+		int count = sequence.Frames.Count;
 		for (int i = from + 1; count > 0; i++)
 		{
-			var index = i % count;
-			var labels = sequence.Frames[index].Labels;
+			int index = i % count;
+			string[] labels = sequence.Frames[index].Labels;
 			if (labels != null && labels.Length > 0)
+			{
 				return labels[0];
+			}
 			if (index == to)
+			{
 				break;
+			}
 		}
 		return null;
 	}

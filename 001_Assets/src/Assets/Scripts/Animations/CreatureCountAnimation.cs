@@ -15,8 +15,10 @@ public class CreatureCountAnimation : CreatureIndicationAnimation
 
 	protected override void Show(float t)
 	{
-		var indication = owner ? owner.indication : null;
+		CreatureStackIndication indication = owner ? owner.indication : null;
 		if (indication && indication.countLabel)
+		{
 			indication.countLabel.text = Mathf.RoundToInt(Mathf.Lerp(_from, _to, t)).ToString();
+		}
 	}
 }

@@ -15,8 +15,10 @@ public class CreatureHitAnimation : CreatureIndicationAnimation
 
 	protected override void Show(float t)
 	{
-		var indication = owner ? owner.indication : null;
+		CreatureStackIndication indication = owner ? owner.indication : null;
 		if (indication && indication.barFill)
+		{
 			indication.barFill.localScale = new Vector3(Mathf.Clamp01(Mathf.Lerp(_from, _to, t)), 1f, 1f);
+		}
 	}
 }

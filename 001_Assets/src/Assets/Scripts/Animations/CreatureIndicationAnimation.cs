@@ -35,12 +35,16 @@ public abstract class CreatureIndicationAnimation : AnimationBase
 	private void Update()
 	{
 		if (!_playing)
+		{
 			return;
+		}
 		_elapsed += Time.deltaTime;
-		var t = Mathf.Clamp01(_elapsed / Mathf.Max(time, 0.01f));
+		float t = Mathf.Clamp01(_elapsed / Mathf.Max(time, 0.01f));
 		Show(t);
 		if (t >= 1f)
+		{
 			_playing = false;
+		}
 	}
 
 	protected abstract void Show(float t);

@@ -19,7 +19,9 @@ public class CreatureSwf : ScriptableObject
 		for (int i = 0; i < clips.Count; i++)
 		{
 			if (clips[i].name == animation)
+			{
 				return clips[i];
+			}
 		}
 		return null;
 	}

@@ -11,7 +11,9 @@ public class EffectFieldTileIndicator : FieldTileIndicator
 		for (int i = 0; types != null && i < types.Length; i++)
 		{
 			if (types[i])
+			{
 				types[i].SetActive(i == (int)type);
+			}
 		}
 	}
 

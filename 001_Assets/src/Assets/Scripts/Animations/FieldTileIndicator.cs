@@ -26,12 +26,16 @@ public class FieldTileIndicator : MonoBehaviour
 	protected virtual void Update()
 	{
 		_elapsed += Time.deltaTime * speed;
-		var t = Mathf.Clamp01(_elapsed / Mathf.Max(time, 0.01f));
+		float t = Mathf.Clamp01(_elapsed / Mathf.Max(time, 0.01f));
 		transform.position = _start + new Vector3(0f, distance * t * direction, 0f);
 		if (opacityController)
+		{
 			opacityController.opacity = 1f - t;
+		}
 		if (t >= 1f)
+		{
 			Finish();
+		}
 	}
 
 	protected virtual void Finish()

@@ -21,13 +21,17 @@ public class FlyOut : MonoBehaviour
 
 	private void Update()
 	{
-		var dt = Time.deltaTime;
+		float dt = Time.deltaTime;
 		_elapsed += dt;
 		_velocity.y -= gravity * dt;
 		transform.position += _velocity * dt;
 		if (opacityController)
+		{
 			opacityController.opacity = 1f - Mathf.Clamp01(_elapsed / Mathf.Max(time, 0.01f));
+		}
 		if (_elapsed >= time)
+		{
 			Destroy(gameObject);
+		}
 	}
 }

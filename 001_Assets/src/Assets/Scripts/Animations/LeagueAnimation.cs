@@ -14,10 +14,14 @@ public class LeagueAnimation : MonoBehaviour
 		for (int i = 0; leagues != null && i < leagues.Length; i++)
 		{
 			if (leagues[i])
+			{
 				leagues[i].SetActive(i == league);
+			}
 		}
 		for (float t = 0f; t < time; t += Time.unscaledDeltaTime)
+		{
 			yield return null;
+		}
 		Destroy(gameObject);
 	}
 }

@@ -25,14 +25,18 @@ public class MoveElliptic : MonoBehaviour
 	private void Update()
 	{
 		_time += Time.deltaTime;
-		var angle = 2f * Mathf.PI * _time / Mathf.Max(period, 0.01f);
-		var p = _center;
+		float angle = 2f * Mathf.PI * _time / Mathf.Max(period, 0.01f);
+		Vector3 p = _center;
 		p.x += Mathf.Cos(angle) * radius.x;
 		p.y += Mathf.Sin(angle) * radius.y;
 		p.z += Mathf.Sin(angle) * depth;
 		if (onPopup)
+		{
 			transform.localPosition = p;
+		}
 		else
+		{
 			transform.position = p;
+		}
 	}
 }

@@ -30,7 +30,9 @@ namespace BravelandOnline
         public override void Configure()
         {
             if (player == null)
+            {
                 player = Player.current;
+            }
 
             base.Configure();
         }
@@ -41,7 +43,9 @@ namespace BravelandOnline
 
             var round = BattleScene.current.currentRound;
             if (round > 1 && round <= spellProvider.GetMaxRuneRecoveryRound())
+            {
                 AddRunes(1, false, null);
+            }
 
             yield break;
         }
@@ -51,7 +55,9 @@ namespace BravelandOnline
         {
             var owner = player as Player;
             if (owner == null)
+            {
                 return null;
+            }
             var effects = new List<ItemEffect>();
             owner.GetEquippedItemEffects(effects);
             return effects.ConvertAll<ICreatureStackEffectBuilder>(e => e);
@@ -68,7 +74,9 @@ namespace BravelandOnline
             scene.SetAiBattle(scene.ui.aiBattleButton.isSelected);
 
             if (requireAi || scene.aiBattleActivated)
+            {
                 return AILogicState.instance;
+            }
 
             return _inputState ?? (_inputState = new BattlePlayerInputState(this));
         }

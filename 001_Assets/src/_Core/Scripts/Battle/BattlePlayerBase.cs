@@ -110,7 +110,9 @@ public class BattlePlayerBase : MonoBehaviour
         {
             var prototype = data[i] != null ? Spell.Find(data[i].name) : null;
             if (!prototype)
+            {
                 continue;
+            }
 
             var spell = Instantiate(prototype, owner.transform);
             spell.name = prototype.name;
@@ -131,7 +133,9 @@ public class BattlePlayerBase : MonoBehaviour
         for (var i = 0; availableSpells != null && i < availableSpells.Length; i++)
         {
             if (availableSpells[i] && availableSpells[i].className == name)
+            {
                 return availableSpells[i];
+            }
         }
 
         return null;
@@ -140,7 +144,9 @@ public class BattlePlayerBase : MonoBehaviour
     public virtual void ConsumeSpell(Spell spell)
     {
         if (unlimitedSpells)
+        {
             return;
+        }
 
         runes = Mathf.Max(0, runes - spell.runeCost);
         consumedRunes += spell.runeCost;
@@ -150,14 +156,20 @@ public class BattlePlayerBase : MonoBehaviour
     public void AddRunes(int value, bool refill, AnimationSequence animations)
     {
         if (!refill)
+        {
             value = Mathf.Min(maxRunes - runes, value);
+        }
 
         if (value <= 0)
+        {
             return;
+        }
 
         runes += value;
         if (refill)
+        {
             refillMana.Add(value);
+        }
 
         RefreshSpecialButton();
     }
@@ -166,7 +178,9 @@ public class BattlePlayerBase : MonoBehaviour
     {
         var scene = BattleScene.current;
         if (scene && scene.ui)
+        {
             scene.ui.rageButton.UpdatePlayer(this);
+        }
     }
 
     public virtual IEnumerator StartNewTurn()
@@ -184,7 +198,9 @@ public class BattlePlayerBase : MonoBehaviour
         if (placed.Length > 0)
         {
             for (var i = 0; i < placed.Length; i++)
+            {
                 placed[i].Build(this);
+            }
         }
         else
         {
@@ -193,11 +209,15 @@ public class BattlePlayerBase : MonoBehaviour
             {
                 BattleSlotConfiguration slot;
                 if (!GetSlot(configuration, i, out slot) || !slot.creature || slot.count <= 0)
+                {
                     continue;
+                }
 
                 var tile = GetSlotTile(i);
                 if (tile == null)
+                {
                     continue;
+                }
 
                 var creature = Instantiate(slot.creature.creature);
                 creature.name = slot.creature.creature.name;
@@ -212,7 +232,9 @@ public class BattlePlayerBase : MonoBehaviour
     protected virtual void ProcessLoadedArmy(List<CreatureStack> army)
     {
         for (var i = 0; i < army.Count; i++)
+        {
             army[i].startCount = army[i].count;
+        }
     }
 
     private bool GetSlot(BattleConfiguration configuration, int index, out BattleSlotConfiguration slot)
@@ -244,12 +266,18 @@ public class BattlePlayerBase : MonoBehaviour
         {
             var tile = field.GetTileAtIndex(x, y);
             if (tile == null)
+            {
                 continue;
+            }
 
             if (location == PlayerLocation.Right)
+            {
                 result = tile;
+            }
             else if (skip-- == 0)
+            {
                 return tile;
+            }
         }
 
         return result;
@@ -262,7 +290,9 @@ public class BattlePlayerBase : MonoBehaviour
         stack.transform.SetParent(transform, true);
         totalArmy.Add(stack);
         if (!stack.isDead)
+        {
             aliveArmy.Add(stack);
+        }
     }
 
     /// <summary>Adds the player's own effects (the hero's items) to a stack.</summary>
@@ -272,7 +302,9 @@ public class BattlePlayerBase : MonoBehaviour
         for (var i = 0; effects != null && i < effects.Count; i++)
         {
             if (effects[i] != null && effects[i].CanAffect(stack))
+            {
                 stack.AddEffectToList(effects[i].CreateEffect());
+            }
         }
     }
 
@@ -289,14 +321,18 @@ public class BattlePlayerBase : MonoBehaviour
     public void CastSpellAnimation()
     {
         if (_hero)
+        {
             _hero.Cast();
+        }
     }
 
     public virtual PPSpriteBundle GetSpriteBundle(string name)
     {
         var provider = player;
         if (provider == null || provider.faction == CreatureFaction.Unknown)
+        {
             return null;
+        }
 
         return PPSpriteBundle.Load(name + "_" + provider.faction);
     }

@@ -22,15 +22,21 @@ namespace BravelandOnline
         {
             var scene = this.scene;
             if (newCreature || (_player.selectedAction && !_player.selectedAction.IsAvailable()))
+            {
                 Select(scene, null);
+            }
 
             // back for the same stack: the tap that decided is a frame old
             if (!newCreature)
+            {
                 yield return null;
+            }
 
             var decision = new BattlePlayerDecision();
             while (scene.tutorial != null && scene.tutorial.ProcessDecisionPhase(scene, BattleTutorialDecisionPhase.SelectStart, ref decision))
+            {
                 yield return null;
+            }
 
             Listen(scene);
             try
@@ -49,9 +55,13 @@ namespace BravelandOnline
                     }
 
                     if (_player.isAiBattleSupported)
+                    {
                         scene.SetAiBattle(scene.ui.aiBattleButton.isSelected);
+                    }
                     if (scene.aiBattleActivated)
+                    {
                         break;
+                    }
                 }
             }
             finally
@@ -63,7 +73,9 @@ namespace BravelandOnline
         private static bool CheckTutorial(BattleScene scene, BattleTutorialDecisionPhase phase, BattleDecisionType type, ActionBase action)
         {
             if (scene.tutorial == null)
+            {
                 return true;
+            }
 
             var decision = new BattlePlayerDecision { type = type, action = action };
             scene.tutorial.ProcessDecisionPhase(scene, phase, ref decision);
@@ -78,11 +90,15 @@ namespace BravelandOnline
             ui.exitButton.Tap = b => PromptPopup.Create(20, Localization.GetMessage("BattleScene.SurrenderPrompt")).onResult = p =>
             {
                 if (p.result == PromptPopupResult.Yes && scene.currentPlayer == _player && scene.decision.type == BattleDecisionType.None)
+                {
                     scene.SetDecision(BattleDecision.Exit);
+                }
             };
 
             for (var i = 0; i < ui.specialButton.Length; i++)
+            {
                 ui.specialButton[i].Tap = b => SelectSpecial(scene, (ActionButton)b);
+            }
 
             ui.rageButton.Tap = b => OpenSpells(scene);
         }
@@ -94,11 +110,15 @@ namespace BravelandOnline
             ui.defenseButton.Tap = null;
             ui.exitButton.Tap = null;
             for (var i = 0; i < ui.specialButton.Length; i++)
+            {
                 ui.specialButton[i].Tap = null;
+            }
             ui.rageButton.Tap = null;
 
             if (_player.currentSpellsPopup)
+            {
                 _player.currentSpellsPopup.Close();
+            }
         }
 
         private void SelectSpecial(BattleScene scene, ActionButton button)
@@ -106,25 +126,33 @@ namespace BravelandOnline
             var select = !button.isSelected;
             var type = select ? BattleDecisionType.SpecialAction : BattleDecisionType.DefaultAction;
             if (CheckTutorial(scene, BattleTutorialDecisionPhase.SelectSwitch, type, select ? button.action : null))
+            {
                 Select(scene, select ? button.action : null);
+            }
         }
 
         private void OpenSpells(BattleScene scene)
         {
             if (_player.currentSpellsPopup || !_player.isSpecialButtonAvailable)
+            {
                 return;
+            }
 
             if (!CheckTutorial(scene, BattleTutorialDecisionPhase.SpecialPopupStart, BattleDecisionType.SpellAction, null))
+            {
                 return;
+            }
 
             var popup = SpellsPopup.Open(Resources.Load<SpellsPopup>(SpellsPopupPrefab), _player, _player.GetAvailableSpells());
             _player.currentSpellsPopup = popup;
             popup.onResult = spell =>
             {
                 _player.currentSpellsPopup = null;
-                if (spell && CheckTutorial(scene, BattleTutorialDecisionPhase.SpecialPopupEnd, BattleDecisionType.SpellAction, spell)
-                    && CheckTutorial(scene, BattleTutorialDecisionPhase.SelectSwitch, BattleDecisionType.SpellAction, spell))
+                if (spell && CheckTutorial(scene, BattleTutorialDecisionPhase.SpecialPopupEnd, BattleDecisionType.SpellAction, spell) &&
+                    CheckTutorial(scene, BattleTutorialDecisionPhase.SelectSwitch, BattleDecisionType.SpellAction, spell))
+                {
                     Select(scene, spell);
+                }
             };
         }
 
@@ -134,7 +162,9 @@ namespace BravelandOnline
 
             var ui = scene.ui;
             for (var i = 0; i < ui.specialButton.Length; i++)
+            {
                 ui.specialButton[i].isSelected = action && ui.specialButton[i].action == action;
+            }
 
             ui.rageButton.isSelected = action is Spell;
         }

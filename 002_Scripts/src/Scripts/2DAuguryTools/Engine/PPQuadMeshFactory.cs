@@ -4,7 +4,7 @@ public static class PPQuadMeshFactory
 {
     public static PPQuadMesh Acquire(Rect spriteArea, Vector2 scale, Vector2 shift, Rect uvArea, IPPTextureEventListener listener)
     {
-        var mesh = new PPQuadMesh();
+        PPQuadMesh mesh = new PPQuadMesh();
         mesh.Adjust(spriteArea, scale, shift, uvArea);
         return mesh;
     }
@@ -12,6 +12,8 @@ public static class PPQuadMeshFactory
     public static void Release(PPQuadMesh mesh)
     {
         if (mesh != null)
+        {
             mesh.Dispose();
+        }
     }
 }

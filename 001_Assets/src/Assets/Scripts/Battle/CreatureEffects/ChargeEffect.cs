@@ -56,14 +56,18 @@ public class ChargeEffect : CreatureStackEffectBuilder
 		{
 			var action = shot;
 			if (action)
+			{
 				action.charge = this;
+			}
 		}
 
 		public override void Deactivate()
 		{
 			var action = shot;
 			if (action && action.charge == this)
+			{
 				action.charge = null;
+			}
 		}
 	}
 

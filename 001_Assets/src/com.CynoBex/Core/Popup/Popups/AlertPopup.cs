@@ -24,8 +24,9 @@ public class AlertPopup : Popup {
     }
 
     protected override void OnClose() {
-        if (onClose != null)
+        if (onClose != null) {
             onClose(this);
+        }
         onClose = null;
     }
 }

@@ -30,8 +30,9 @@ public class InfoPopup : Popup {
         bool mana = !string.IsNullOrEmpty(costMana);
         manaLabel.text = mana ? costMana : string.Empty;
         manaIcon.opacity = mana ? 1f : 0f;
-        if (mana && !string.IsNullOrEmpty(iconMana))
+        if (mana && !string.IsNullOrEmpty(iconMana)) {
             manaIcon.Play(iconMana);
+        }
 
         var swf = string.IsNullOrEmpty(creatureSwf) ? null : CreatureSwf.Find(creatureSwf);
         var asset = swf ? swf.FindClipAsset(assetName) : null;
@@ -41,12 +42,14 @@ public class InfoPopup : Popup {
             clip.clip = asset.asset;
         } else {
             clip.gameObject.SetActive(false);
-            if (iconSpriteBundle)
+            if (iconSpriteBundle) {
                 image.ChangeBundle(iconSpriteBundle);
-            if (!string.IsNullOrEmpty(iconSprite))
+            }
+            if (!string.IsNullOrEmpty(iconSprite)) {
                 image.Play(iconSprite);
-            else
+            } else {
                 image.opacity = 0f;
+            }
         }
         okButton.Tap = CloseHandler;
     }

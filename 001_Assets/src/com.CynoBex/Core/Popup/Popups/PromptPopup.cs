@@ -39,8 +39,9 @@ public class PromptPopup : Popup {
     }
 
     private IEnumerator WaitForResultCoroutine() {
-        while (this && result == PromptPopupResult.None)
+        while (this && result == PromptPopupResult.None) {
             yield return null;
+        }
     }
 
     protected override void OnOpen() {
@@ -53,17 +54,20 @@ public class PromptPopup : Popup {
     }
 
     private void Answer(PromptPopupResult answer) {
-        if (result == PromptPopupResult.None)
+        if (result == PromptPopupResult.None) {
             result = answer;
+        }
         Close();
     }
 
     protected override void OnClose() {
-        if (result == PromptPopupResult.None)
+        if (result == PromptPopupResult.None) {
             result = PromptPopupResult.No;
+        }
         var callback = onResult;
         onResult = null;
-        if (callback != null)
+        if (callback != null) {
             callback(this);
+        }
     }
 }

@@ -40,7 +40,7 @@ public class PPInstanceMaterial : PPMaterial
         if (string.IsNullOrEmpty(path))
             return;
 
-        var info = new TextureInfo();
+        TextureInfo info = new TextureInfo();
         info.texture = PPTextureManager.current.RequestTexture(path, storage, this, out info.handle, loadingMode);
         info.storage = storage;
         info.property = property;

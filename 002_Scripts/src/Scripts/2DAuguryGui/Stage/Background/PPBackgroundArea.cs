@@ -23,7 +23,9 @@ public class PPBackgroundArea : PPBackground
     protected override void Start()
     {
         if (!_uvAreaChanged)
+        {
             uvRect = startUVArea;
+        }
         base.Start();
     }
 }
