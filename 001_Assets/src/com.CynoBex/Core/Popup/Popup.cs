@@ -54,7 +54,8 @@ public class Popup : PopupBase
     protected virtual void Awake()
     {
         var area = GetComponent<TouchLayerArea>();
-        if (area) {
+        if (area)
+        {
             area.zIndex -= ++s_order * 0.001f; // the touch manager asks the smallest zIndex first
         }
     }
@@ -92,26 +93,31 @@ public class Popup : PopupBase
     private IEnumerator Start()
     {
         Register(this);
-        if (opacityController) {
+        if (opacityController)
+        {
             opacityController.opacity = 0f;
         }
         SetBackground(0f);
         OnConfigure();
-        while (CheckLoading()) {
+        while (CheckLoading())
+        {
             yield return null;
         }
         for (float t = 0f; t < FadeTime && !_closing; t += Time.unscaledDeltaTime)
         {
-            if (opacityController) {
+            if (opacityController)
+            {
                 opacityController.opacity = t / FadeTime;
             }
             SetBackground(t / FadeTime);
             yield return null;
         }
-        if (_closing) {
+        if (_closing)
+        {
             yield break;
         }
-        if (opacityController) {
+        if (opacityController)
+        {
             opacityController.opacity = 1f;
         }
         SetBackground(1f);
@@ -121,14 +127,16 @@ public class Popup : PopupBase
 
     private void SetBackground(float k)
     {
-        if (backgroundSprite) {
+        if (backgroundSprite)
+        {
             backgroundSprite.opacity = k * backgroundOpacity;
         }
     }
 
     public void Close()
     {
-        if (_closing) {
+        if (_closing)
+        {
             return;
         }
         _closing = true;
@@ -147,7 +155,8 @@ public class Popup : PopupBase
         float start = opacityController ? opacityController.opacity : 1f;
         for (float t = FadeTime; t > 0f; t -= Time.unscaledDeltaTime)
         {
-            if (opacityController) {
+            if (opacityController)
+            {
                 opacityController.opacity = start * t / FadeTime;
             }
             SetBackground(start * t / FadeTime);

@@ -16,7 +16,8 @@ public class PopupBase : MonoBehaviour
 
     protected static void Register(PopupBase popup)
     {
-        if (!s_open.Contains(popup)) {
+        if (!s_open.Contains(popup))
+        {
             s_open.Add(popup);
         }
     }
