@@ -31,7 +31,9 @@ namespace BravelandOnline.Core
 		{
 			var json = new JObject { { "type", type }, { "ts", timestamp } };
 			if (id != 0)
+			{
 				json.Add("id", id);
+			}
 			return json;
 		}
 
@@ -41,12 +43,16 @@ namespace BravelandOnline.Core
 		{
 			var confirmed = answer == null ? null : answer.Array("exchangeOperations");
 			if (confirmed == null)
+			{
 				return null;
+			}
 			foreach (var op in confirmed)
 			{
 				var o = op as JObject;
 				if (o != null && o.Int("id") == id && o.String("ts") == timestamp.ToString())
+				{
 					return o;
+				}
 			}
 			return null;
 		}

@@ -14,10 +14,14 @@ namespace BravelandOnline.Core
 		public void StatusChangedHandler(RemoteRequestSecure request)
 		{
 			if (request.status != RemoteRequestStatus.Success)
+			{
 				return;
+			}
 			var confirmation = operation.FindConfirmation(request.result);
 			if (confirmation == null)
+			{
 				return;
+			}
 			SaveManager.current.OnStatusChanged -= StatusChangedHandler;
 			OnOperationSuccess(request, confirmation);
 		}

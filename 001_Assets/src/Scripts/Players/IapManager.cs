@@ -58,7 +58,9 @@ namespace BravelandOnline.Core
 		private IEnumerator OnPurchaseError(int errorCode)
 		{
 			if (_current == null)
+			{
 				return null;
+			}
 			switch (errorCode)
 			{
 				case GooglePlayBillingManager.ResultUserCanceled:
@@ -87,21 +89,27 @@ namespace BravelandOnline.Core
 				var results = new List<ParcelConsumedResult>();
 				var received = ParcelConsumedResult.Receive(false, results);
 				while (received.MoveNext())
+				{
 					yield return received.Current;
+				}
 				foreach (var result in results)
 				{
 					purchase.ParcelResults.Add(result);
 					delivered |= result.orderId == paid.OrderId;
 				}
 				if (delivered || waited >= VerifySeconds)
+				{
 					break;
+				}
 				yield return new WaitForSecondsRealtime(PollSeconds);
 			}
 			paid.IsApplied = delivered;
 			paid.IsConsumed = delivered;
 			purchase.Finish(delivered ? IapPurchaseResult.Completed : IapPurchaseResult.Waiting);
 			if (_current == purchase)
+			{
 				_current = null;
+			}
 		}
 	}
 }

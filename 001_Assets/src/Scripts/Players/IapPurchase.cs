@@ -51,7 +51,9 @@ namespace BravelandOnline.Core
 		public void ConfigureLoadingPopup(LoadingPopup loading)
 		{
 			if (loading)
+			{
 				loading.Close();
+			}
 			switch (Result)
 			{
 				case IapPurchaseResult.Waiting:

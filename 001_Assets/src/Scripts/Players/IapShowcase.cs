@@ -21,7 +21,9 @@ namespace BravelandOnline.Core
 			Products = (IapShowcaseProduct[])Tables.IapProducts.Clone();
 			var ids = new string[Products.Length];
 			for (int i = 0; i < ids.Length; i++)
+			{
 				ids[i] = Products[i].Id;
+			}
 			billing.RequestProducts(OnProducts, ids);
 		}
 
@@ -29,21 +31,31 @@ namespace BravelandOnline.Core
 		{
 			IsSuccessful = products != null;
 			if (products != null)
+			{
 				for (int i = 0; i < Products.Length; i++)
+				{
 					foreach (var product in products)
+					{
 						if (product.Id == Products[i].Id)
 						{
 							Products[i].Product = product;
 							Products[i].IsAvailable = true;
 						}
+					}
+				}
+			}
 			IsLoaded = true;
 		}
 
 		public int IndexOf(string id)
 		{
 			for (int i = 0; i < Products.Length; i++)
+			{
 				if (Products[i].Id == id)
+				{
 					return i;
+				}
+			}
 			return -1;
 		}
 
@@ -61,7 +73,9 @@ namespace BravelandOnline.Core
 		public void Release()
 		{
 			if (_refCount > 0)
+			{
 				_refCount--;
+			}
 		}
 	}
 }

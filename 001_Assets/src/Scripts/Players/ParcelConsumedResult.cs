@@ -47,7 +47,9 @@ namespace BravelandOnline.Core
 			using (var r = Remote.current.GetParcels(openingCity))
 			{
 				while (r.status == RemoteRequestStatus.Working)
+				{
 					yield return null;
+				}
 				var vars = r.status == RemoteRequestStatus.Success ? r.result.Object("vars") : null;
 				if (vars != null)
 				{
@@ -58,23 +60,35 @@ namespace BravelandOnline.Core
 				}
 				var ids = r.status == RemoteRequestStatus.Success ? r.result.Array("offers") : null;
 				if (ids != null && offers != null)
+				{
 					foreach (var id in ids)
+					{
 						offers.Add(id.Int());
+					}
+				}
 				var parcels = r.status == RemoteRequestStatus.Success ? r.result.Array("parcels") : null;
 				if (parcels == null)
+				{
 					yield break;
+				}
 				foreach (var parcel in parcels)
 				{
 					var result = Consume(parcel);
 					if (result != null)
+					{
 						results.Add(result);
+					}
 				}
 			}
 			if (results.Count == 0)
+			{
 				yield break;
+			}
 			var save = SaveManager.current.Save(Player.current, false);
 			while (!save.IsCompleted)
+			{
 				yield return null;
+			}
 		}
 
 		public static IEnumerator ReceiveAndShow(bool openingCity)
@@ -82,19 +96,25 @@ namespace BravelandOnline.Core
 			var results = new List<ParcelConsumedResult>();
 			var received = Receive(openingCity, results);
 			while (received.MoveNext())
+			{
 				yield return received.Current;
+			}
 			foreach (var result in results)
 			{
 				var display = result.Display(ParcelConsumedResultDisplayMode.Foreground);
 				while (display.MoveNext())
+				{
 					yield return display.Current;
+				}
 			}
 		}
 
 		public static ParcelConsumedResult Consume(JValue parcel)
 		{
 			if (!Player.current.ConsumeParcel(parcel.Int("id")))
+			{
 				return null;
+			}
 			var result = new ParcelConsumedResult(parcel);
 			result.Apply();
 			return result;
@@ -123,11 +143,17 @@ namespace BravelandOnline.Core
 				case "item":
 					var owned = player.GetItem(Item.Find(name));
 					if (owned == null)
+					{
 						player.items.Add(new PlayerItemData { name = name, level = level });
+					}
 					else if (CraftingRecipeItemTriggered.Find(name) != null)
+					{
 						_duplicate = true;
+					}
 					else
+					{
 						owned.level++;
+					}
 					break;
 			}
 			player.LogAction("parcel", new JObject { { "id", id }, { "type", type }, { "value", value }, { "name", name } });
@@ -136,7 +162,9 @@ namespace BravelandOnline.Core
 		public IEnumerator Display(ParcelConsumedResultDisplayMode mode)
 		{
 			if (mode == ParcelConsumedResultDisplayMode.Background)
+			{
 				yield break;
+			}
 			string text = Localization.GetMessage(mode == ParcelConsumedResultDisplayMode.ForegroundPurchase ? "Parcels.Purchased" : "Parcels.Received");
 			var bundle = CommonUI.current.commonUIBundle;
 			Popup popup = null;
@@ -167,7 +195,9 @@ namespace BravelandOnline.Core
 					break;
 			}
 			while (popup)
+			{
 				yield return null;
+			}
 		}
 	}
 }

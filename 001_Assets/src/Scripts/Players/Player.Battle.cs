@@ -35,15 +35,21 @@ namespace BravelandOnline.Core
 			data["runes"] = runes;
 			var resources = new JObject();
 			foreach (var resource in itemResources)
+			{
 				resources[resource.id] = resource.count;
+			}
 			data["itemResources"] = resources;
 			var seen = new JArray(seenUnits.Count);
 			foreach (var name in seenUnits)
+			{
 				seen.Add(name);
+			}
 			data["seenUnits"] = seen;
 			var spellsJson = new JArray(spells.Count);
 			foreach (var spell in spells)
+			{
 				spellsJson.Add(new JObject { { "name", spell.name }, { "level", spell.level } });
+			}
 			data["spells"] = spellsJson;
 		}
 
@@ -54,29 +60,45 @@ namespace BravelandOnline.Core
 			runes = json.Int("runes", GetMaxRunes());
 			var resources = json.Object("itemResources");
 			if (resources != null)
+			{
 				foreach (var pair in resources)
+				{
 					itemResources.Add(new ItemResource(pair.Key, pair.Value.Int()));
+				}
+			}
 			var seen = json.Array("seenUnits");
 			if (seen != null)
+			{
 				foreach (var name in seen)
+				{
 					seenUnits.Add(name.String());
+				}
+			}
 			var spellsJson = json.Array("spells");
 			if (spellsJson != null)
+			{
 				foreach (var spell in spellsJson)
+				{
 					spells.Add(new PlayerSpellData(spell.String("name"), spell.Int("level")));
+				}
+			}
 		}
 
 		public void AddGold(int value)
 		{
 			gold = Mathf.Max(0, gold + value);
 			if (value > 0)
+			{
 				tasks.Report(TaskKind.EarnGold, value);
+			}
 		}
 
 		public void AddXP(int value)
 		{
 			if (value > 0)
+			{
 				xp += value;
+			}
 		}
 
 		public void AddItemResource(ItemResource resource)
@@ -88,9 +110,13 @@ namespace BravelandOnline.Core
 		{
 			var index = itemResources.FindIndex(r => r.id == id);
 			if (index < 0)
+			{
 				itemResources.Add(new ItemResource(id, Mathf.Max(0, count)));
+			}
 			else
+			{
 				itemResources[index] = new ItemResource(id, Mathf.Max(0, itemResources[index].count + count));
+			}
 		}
 
 		public void SpendRunes(int value)
@@ -118,7 +144,9 @@ namespace BravelandOnline.Core
 			foreach (var spell in spells)
 			{
 				if (spell.name == name)
+				{
 					return spell;
+				}
 			}
 			return null;
 		}
@@ -151,13 +179,19 @@ namespace BravelandOnline.Core
 		public void AddUnits(CreatureMetadata creature, int amount)
 		{
 			if (!creature || amount <= 0)
+			{
 				return;
+			}
 
 			var unit = GetAvaliableUnit(creature.className);
 			if (unit == null)
+			{
 				unitsAvailable.Add(new PlayerUnitData(creature.className, amount));
+			}
 			else
+			{
 				unit.amount += amount;
+			}
 			onUnitsPickedChanged.Fire(this);
 		}
 
@@ -165,11 +199,15 @@ namespace BravelandOnline.Core
 		{
 			var preset = _presets[currentPreset];
 			if (!creature || System.Array.IndexOf(preset, creature.className) >= 0)
+			{
 				return;
+			}
 
 			var slot = System.Array.IndexOf(preset, null);
 			if (slot < 0)
+			{
 				return;
+			}
 			preset[slot] = creature.className;
 			onUnitsPickedChanged.Fire(this);
 		}
@@ -177,7 +215,9 @@ namespace BravelandOnline.Core
 		public PlayerUnitData GetPickedUnit(int slot, out int morale, int preset = -1)
 		{
 			if (preset < 0)
+			{
 				preset = currentPreset;
+			}
 
 			var army = new List<CreatureMetadata>(PresetSlots);
 			for (int i = 0; i < PresetSlots; i++)
@@ -205,7 +245,9 @@ namespace BravelandOnline.Core
 				{ "xp", BravelandOnline.BattleResult.xp },
 			});
 			if (BravelandOnline.BattleResult.win)
+			{
 				tasks.Report(TaskKind.WinBattles, 1);
+			}
 			Save(false);
 		}
 	}

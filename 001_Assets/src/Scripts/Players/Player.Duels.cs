@@ -22,7 +22,9 @@ namespace BravelandOnline.Core
 		partial void WriteDuels(JObject data)
 		{
 			if (pendingDuel != null)
+			{
 				data["pendingDuel"] = pendingDuel.WriteJson();
+			}
 			data["isCheatMana"] = isCheatMana;
 			shouldSave = false;
 			duelSettings.WriteJson(data);
@@ -38,7 +40,9 @@ namespace BravelandOnline.Core
 		public static void CalculateAttributesValues(DuelsEnemy player, int[] values)
 		{
 			for (int i = 0; i < Tables.PlayerAttributes.Length && i < values.Length; i++)
+			{
 				values[i] = GetAttributeValue(Tables.PlayerAttributes[i], player.level);
+			}
 		}
 	}
 }

@@ -23,7 +23,9 @@ namespace BravelandOnline.Core
 			{
 				var item = data.equipped ? Item.Find(data.name) : null;
 				if (item)
+				{
 					item.GetEffects(data.level, effects);
+				}
 			}
 		}
 
@@ -36,7 +38,9 @@ namespace BravelandOnline.Core
 		{
 			var array = new JArray(_items.Count);
 			foreach (var item in _items)
+			{
 				array.Add(new JObject { { "name", item.name }, { "level", item.level }, { "equipped", item.equipped } });
+			}
 			data.Add("items", array);
 		}
 
@@ -44,9 +48,13 @@ namespace BravelandOnline.Core
 		{
 			var array = json.Array("items");
 			if (array == null)
+			{
 				return;
+			}
 			foreach (var item in array)
+			{
 				_items.Add(new PlayerItemData { name = item.String("name"), level = item.Int("level", 1), equipped = item.Bool("equipped") });
+			}
 		}
 	}
 }

@@ -23,9 +23,13 @@ namespace BravelandOnline.Core
 			get
 			{
 				if (faction == CreatureFaction.Unknown)
+				{
 					return null;
+				}
 				if (_currentFaction == null || _currentFaction.faction != faction)
+				{
 					_currentFaction = new PlayerFaction(faction);
+				}
 				return _currentFaction;
 			}
 		}
@@ -50,7 +54,9 @@ namespace BravelandOnline.Core
 		{
 			JObject map = json.Object("worldMap");
 			if (map != null)
+			{
 				worldMapData = map;
+			}
 			worldMapData.EnsureObject("nodes");
 			variables = json.Object("variables") ?? variables;
 			totalNodeChecks = json.Int("totalNodeChecks");
@@ -60,14 +66,18 @@ namespace BravelandOnline.Core
 		{
 			int levels = 0;
 			while (level + levels < Tables.Levels.Length && Tables.Levels[level + levels].XP <= xp)
+			{
 				levels++;
+			}
 			return levels;
 		}
 
 		public void LevelUp()
 		{
 			if (ShouldLevelUp() <= 0)
+			{
 				return;
+			}
 			level++;
 			LogAction("level.up", new JObject { { "level", level } });
 		}

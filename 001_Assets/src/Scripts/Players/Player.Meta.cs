@@ -57,7 +57,9 @@ namespace BravelandOnline.Core
 			set
 			{
 				if (value > _allOpenChestFree)
+				{
 					tasks.Report(TaskKind.OpenChests, value - _allOpenChestFree);
+				}
 				_allOpenChestFree = value;
 			}
 		}
@@ -84,7 +86,9 @@ namespace BravelandOnline.Core
 			chestFree = new ChestFree();
 			chestDuels = new ChestDuels();
 			foreach (var chest in chests)
+			{
 				chest.ReadJson(null);
+			}
 			if (hostBehaviour && !_savesWatched)
 			{
 				_savesWatched = true;
@@ -108,11 +112,15 @@ namespace BravelandOnline.Core
 			data["blessing"] = blessing.WriteJson();
 			var random = new JObject();
 			foreach (var pair in _random)
+			{
 				random[pair.Key.ToString()] = (long)pair.Value;
+			}
 			data["random"] = random;
 			var operations = new JArray(_exchangeOperations.Count);
 			foreach (var operation in _exchangeOperations)
+			{
 				operations.Add(operation);
+			}
 			data["exchangeOperations"] = operations;
 			data["consumedParcels"] = ConsumedParcelsJson();
 			data["metaTime"] = DateTime.UtcNow;
@@ -124,32 +132,52 @@ namespace BravelandOnline.Core
 			_allOpenChestFree = json.Int("allOpenChestFree");
 			var chestsJson = json.Object("chests");
 			foreach (var chest in chests)
+			{
 				chest.ReadJson(chestsJson == null ? null : chestsJson.Object(chest.id));
+			}
 			tasks.ReadJson(json.Object("tasks"));
 			blessing.ReadJson(json.Object("blessing"));
 			var random = json.Object("random");
 			if (random != null)
+			{
 				foreach (var pair in random)
+				{
 					_random[int.Parse(pair.Key)] = uint.Parse(pair.Value.String());
+				}
+			}
 			var operations = json.Array("exchangeOperations");
 			if (operations != null)
+			{
 				foreach (var operation in operations)
+				{
 					if (operation is JObject)
+					{
 						_exchangeOperations.Add((JObject)operation);
+					}
+				}
+			}
 			var parcels = json.Array("consumedParcels");
 			if (parcels != null)
+			{
 				foreach (var parcel in parcels)
+				{
 					_consumedParcels.Add(parcel.Int());
+				}
+			}
 			var saved = json.DateTimeUtc("metaTime", DateTime.UtcNow);
 			var passed = (float)(DateTime.UtcNow - saved).TotalSeconds;
 			if (passed > 0f)
+			{
 				Step(passed);
+			}
 		}
 
 		private void Step(float dt)
 		{
 			foreach (var chest in chests)
+			{
 				chest.Step(dt);
+			}
 			tasks.Step(dt);
 			blessing.Step(dt);
 			onStep.Fire(dt);
@@ -170,7 +198,9 @@ namespace BravelandOnline.Core
 		public bool SpendDiamonds(int amount, string category, string item = null)
 		{
 			if (amount < 0 || amount > diamonds)
+			{
 				return false;
+			}
 			diamonds -= amount;
 			LogAction("diamonds", new JObject { { "value", -amount }, { "category", category }, { "item", item } });
 			tasks.Report(TaskKind.SpendDiamonds, amount);
@@ -185,9 +215,13 @@ namespace BravelandOnline.Core
 		public bool Spend(GameCost cost, string category, string item)
 		{
 			if (cost.value < 0 || !Check(cost))
+			{
 				return false;
+			}
 			if (cost.currency == GameCurrency.Diamonds)
+			{
 				return SpendDiamonds(cost.value, category, item);
+			}
 			AddGold(-cost.value);
 			LogAction("gold", new JObject { { "value", -cost.value }, { "category", category }, { "item", item } });
 			return true;
@@ -197,7 +231,9 @@ namespace BravelandOnline.Core
 		{
 			uint x;
 			if (!_random.TryGetValue(purpose, out x) || x == 0)
+			{
 				x = (uint)Environment.TickCount ^ (uint)(purpose + 1) * 2654435761u | 1u;
+			}
 			x ^= x << 13;
 			x ^= x >> 17;
 			x ^= x << 5;
@@ -220,14 +256,18 @@ namespace BravelandOnline.Core
 			operation.Apply();
 			_exchangeOperations.Add(operation.ToJson());
 			if (operation is ChestOperation)
+			{
 				tasks.Report(TaskKind.OpenChests, 1);
+			}
 			onExchangeOperation.Fire(operation);
 		}
 
 		public bool ConsumeParcel(int id)
 		{
 			if (_consumedParcels.Contains(id))
+			{
 				return false;
+			}
 			_consumedParcels.Add(id);
 			return true;
 		}
@@ -236,22 +276,34 @@ namespace BravelandOnline.Core
 		{
 			var array = new JArray(_consumedParcels.Count);
 			foreach (var id in _consumedParcels)
+			{
 				array.Add(id);
+			}
 			return array;
 		}
 
 		private void OnSaveAnswered(RemoteRequestSecure request)
 		{
 			if (request.status != RemoteRequestStatus.Success)
+			{
 				return;
+			}
 			var confirmed = request.result.Array("exchangeOperations");
 			if (confirmed != null)
+			{
 				foreach (var item in confirmed)
+				{
 					_exchangeOperations.RemoveAll(o => o.String("ts") == item.String("ts") && o.Int("id") == item.Int("id"));
+				}
+			}
 			var dropped = request.result.Array("consumedParcels");
 			if (dropped != null)
+			{
 				foreach (var item in dropped)
+				{
 					_consumedParcels.Remove(item.Int());
+				}
+			}
 		}
 	}
 }

@@ -67,7 +67,9 @@ namespace BravelandOnline.Core
 			unitsAvailable = new List<PlayerUnitData>();
 			_presets = new string[PresetCount][];
 			for (int i = 0; i < PresetCount; i++)
+			{
 				_presets[i] = new string[PresetSlots];
+			}
 			currentPreset = 0;
 			duelSettings = new PlayerDuelSettings();
 			ResetBattle(); ResetDuels(); ResetMap(); ResetMeta(); ResetPlatform(); ResetEffects();
@@ -127,7 +129,9 @@ namespace BravelandOnline.Core
 		private IEnumerator LoginSaved(ISaveManagerLoadResult saveData, RemoteRequest request)
 		{
 			while (request.status == RemoteRequestStatus.Working)
+			{
 				yield return null;
+			}
 
 			var data = saveData.Data;
 			if (data.Int("version") > DataVersion)
@@ -150,7 +154,9 @@ namespace BravelandOnline.Core
 		private IEnumerator LoginRemote(RemoteRequestAuth request)
 		{
 			while (request.status == RemoteRequestStatus.Working)
+			{
 				yield return null;
+			}
 
 			if (request.status != RemoteRequestStatus.Success)
 			{
@@ -183,7 +189,9 @@ namespace BravelandOnline.Core
 			Remote.current.ClearRemoteSession();
 			Reset();
 			if (mode == RemoveMode.SaveDelete)
+			{
 				SaveManager.current.Delete();
+			}
 			yield break;
 		}
 
@@ -192,7 +200,9 @@ namespace BravelandOnline.Core
 			isLoaded = false;
 			var logout = Logout(RemoveMode.None);
 			while (logout.MoveNext())
+			{
 				yield return logout.Current;
+			}
 			cache = SaveManager.current.LoadCache();
 			isLoaded = true;
 		}
@@ -207,13 +217,17 @@ namespace BravelandOnline.Core
 		{
 			var units = new JArray(unitsAvailable.Count);
 			foreach (var unit in unitsAvailable)
+			{
 				units.Add(new JObject { { "name", unit.name }, { "amount", unit.amount } });
+			}
 			var presets = new JArray(PresetCount);
 			foreach (var preset in _presets)
 			{
 				var slots = new JArray(PresetSlots);
 				foreach (var name in preset)
+				{
 					slots.Add(name);
+				}
 				presets.Add(slots);
 			}
 			var data = new JObject
@@ -236,14 +250,20 @@ namespace BravelandOnline.Core
 			level = json.Int("level");
 			var units = json.Array("units");
 			if (units != null)
+			{
 				foreach (var unit in units)
+				{
 					unitsAvailable.Add(new PlayerUnitData(unit.String("name"), unit.Int("amount")));
+				}
+			}
 			var presets = json.Array("presets");
 			for (int i = 0; presets != null && i < presets.Count && i < PresetCount; i++)
 			{
 				var slots = presets[i].Array();
 				for (int j = 0; slots != null && j < slots.Count && j < PresetSlots; j++)
+				{
 					_presets[i][j] = slots[j] == null ? null : slots[j].String();
+				}
 			}
 			currentPreset = Mathf.Clamp(json.Int("currentPreset"), 0, PresetCount - 1);
 			ReadBattle(json); ReadDuels(json); ReadMap(json); ReadMeta(json); ReadPlatform(json); ReadEffects(json);
@@ -253,7 +273,9 @@ namespace BravelandOnline.Core
 		{
 			var entry = new JObject { { "a", action }, { "t", DateTime.UtcNow } };
 			if (data != null)
+			{
 				entry.Add("d", data);
+			}
 			_log.Append(entry.ToJson()).Append('\n');
 		}
 
@@ -269,7 +291,9 @@ namespace BravelandOnline.Core
 		public void LogDumpClear(int cookie)
 		{
 			if (cookie != _logCookie)
+			{
 				return;
+			}
 			_log.Remove(0, Math.Min(_dumpedLength, _log.Length));
 			_dumpedLength = 0;
 		}

@@ -20,16 +20,22 @@ namespace BravelandOnline.Core
 			bool had = hasBlessing;
 			secondsLeft += Mathf.Max(0f, seconds);
 			if (had != hasBlessing)
+			{
 				onChangeState.Fire();
+			}
 		}
 
 		public void Step(float dt)
 		{
 			if (!hasBlessing)
+			{
 				return;
+			}
 			secondsLeft = Mathf.Max(0f, secondsLeft - dt);
 			if (!hasBlessing)
+			{
 				onChangeState.Fire();
+			}
 		}
 
 		public JObject WriteJson()
@@ -42,7 +48,9 @@ namespace BravelandOnline.Core
 			bool had = hasBlessing;
 			secondsLeft = json == null ? 0f : Mathf.Max(0f, json.Float("seconds"));
 			if (had != hasBlessing)
+			{
 				onChangeState.Fire();
+			}
 		}
 	}
 }

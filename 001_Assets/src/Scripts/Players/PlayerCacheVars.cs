@@ -43,7 +43,9 @@ namespace BravelandOnline.Core
 		public void ReadJson(JValue json)
 		{
 			if (json == null)
+			{
 				return;
+			}
 			chestNormalCostGoldLimit = json.Int("chestNormalCostGoldLimit", chestNormalCostGoldLimit);
 			chestNormalCostDiamonds = json.Int("chestNormalCostDiamonds", chestNormalCostDiamonds);
 			freeChestResDropStartLevel = json.Int("freeChestResDropStartLevel", freeChestResDropStartLevel);

@@ -23,7 +23,9 @@ namespace BravelandOnline.Core
 			var factors = Tables.DuelWinCountGoldFactors;
 			BattleResult.goldPlus = Mathf.RoundToInt(BattleResult.goldPlus * factors[Mathf.Min(winsToday, factors.Length - 1)]);
 			if (BattleResult.win)
+			{
 				winsToday++;
+			}
 		}
 
 		public void WriteJson(JObject data)

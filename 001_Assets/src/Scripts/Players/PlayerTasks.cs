@@ -37,7 +37,9 @@ namespace BravelandOnline.Core
 		public bool GetTask(int index)
 		{
 			if (index < 0 || index >= Slots || _tasks[index] != null)
+			{
 				return false;
+			}
 			_tasks[index] = MakeTask(null);
 			_secondsToTask[index] = 0f;
 			onChangeTasks.Fire(Player.current);
@@ -48,10 +50,14 @@ namespace BravelandOnline.Core
 		{
 			var task = GetProgress(index);
 			if (task == null || task.isCompleted)
+			{
 				return false;
+			}
 			_tasks[index] = MakeTask(task.kind);
 			if (isAvailableUpdate)
+			{
 				secondsToChange = ChangeSeconds;
+			}
 			onChangeTasks.Fire(Player.current);
 			return true;
 		}
@@ -59,7 +65,9 @@ namespace BravelandOnline.Core
 		public void DeleteTask(int index)
 		{
 			if (GetProgress(index) == null)
+			{
 				return;
+			}
 			_tasks[index] = null;
 			_secondsToTask[index] = NewTaskSeconds;
 			onChangeTasks.Fire(Player.current);
@@ -71,12 +79,16 @@ namespace BravelandOnline.Core
 			foreach (var task in _tasks)
 			{
 				if (task == null || task.kind != kind || task.isCompleted || amount <= 0)
+				{
 					continue;
+				}
 				task.Add(amount);
 				changed = true;
 			}
 			if (changed)
+			{
 				onChangeTasks.Fire(Player.current);
+			}
 		}
 
 		public void Step(float dt)
@@ -85,15 +97,21 @@ namespace BravelandOnline.Core
 			{
 				secondsToChange = Mathf.Max(0f, secondsToChange - dt);
 				if (isAvailableUpdate)
+				{
 					onAvailableUpdateTask.Fire(Player.current);
+				}
 			}
 			for (int i = 0; i < Slots; i++)
 			{
 				if (_tasks[i] != null)
+				{
 					continue;
+				}
 				_secondsToTask[i] -= dt;
 				if (_secondsToTask[i] <= 0f)
+				{
 					GetTask(i);
+				}
 			}
 		}
 
@@ -103,7 +121,9 @@ namespace BravelandOnline.Core
 			int kinds = System.Enum.GetValues(typeof(TaskKind)).Length;
 			int kind = player.GetRandomValue(LibPurpose.Tasks, 0, not.HasValue ? kinds - 1 : kinds);
 			if (not.HasValue && kind >= (int)not.Value)
+			{
 				kind++;
+			}
 			int level = player.GetRandomValue(LibPurpose.Tasks, 1, 4);
 			var currency = level == 3 && player.GetRandomValue(LibPurpose.Tasks, 0, 2) == 0 ? TasksCostCurrency.Diamonds : TasksCostCurrency.Gold;
 			return new TasksProgress((TaskKind)kind, level, currency);
@@ -113,7 +133,9 @@ namespace BravelandOnline.Core
 		{
 			var slots = new JArray(Slots);
 			for (int i = 0; i < Slots; i++)
+			{
 				slots.Add(_tasks[i] != null ? _tasks[i].WriteJson() : new JObject { { "seconds", _secondsToTask[i] } });
+			}
 			return new JObject { { "slots", slots }, { "secondsToChange", secondsToChange } };
 		}
 

@@ -43,7 +43,9 @@ namespace BravelandOnline.Core
 			var result = new LoadResult { IsCompleted = true, IsSuccessful = true };
 			var path = PathOf(SaveFile);
 			if (!File.Exists(path))
+			{
 				return result;
+			}
 			try
 			{
 				var save = (JObject)JValue.FromJson(File.ReadAllText(path, Utilities.UTF8Encoding));
@@ -88,7 +90,9 @@ namespace BravelandOnline.Core
 				result.IsSuccessful = r.status == RemoteRequestStatus.Success;
 				result.IsCompleted = true;
 				if (OnStatusChanged != null)
+				{
 					OnStatusChanged(request);
+				}
 			});
 			if (!wait)
 			{
@@ -114,7 +118,9 @@ namespace BravelandOnline.Core
 		{
 			var path = PathOf(SaveFile);
 			if (File.Exists(path))
+			{
 				File.Delete(path);
+			}
 		}
 
 		public PlayerCache LoadCache()

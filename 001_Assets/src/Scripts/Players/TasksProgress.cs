@@ -90,9 +90,13 @@ namespace BravelandOnline.Core
 		{
 			var player = Player.current;
 			if (currency == TasksCostCurrency.Diamonds)
+			{
 				player.AddDiamonds(reward, "Task", kind.ToString());
+			}
 			else
+			{
 				player.AddGold(reward);
+			}
 			player.LogAction("task.reward", new JObject { { "kind", kind.ToString() }, { "level", level }, { currency == TasksCostCurrency.Diamonds ? "diamonds" : "gold", reward } });
 		}
 
@@ -104,7 +108,9 @@ namespace BravelandOnline.Core
 		public static TasksProgress ReadJson(JValue json)
 		{
 			if (json == null)
+			{
 				return null;
+			}
 			var task = new TasksProgress(
 				(TaskKind)System.Enum.Parse(typeof(TaskKind), json.String("kind", TaskKind.OpenChests.ToString())),
 				json.Int("level", 1),

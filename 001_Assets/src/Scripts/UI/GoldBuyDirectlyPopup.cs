@@ -34,7 +34,7 @@ namespace BravelandOnline
 
 		public static GoldBuyDirectlyPopup Spawn(int notEnoughGold, string itemId)
 		{
-			var popup = (GoldBuyDirectlyPopup)Spawn(Resources.Load<Popup>("Prefabs/GoldBuyDirectlyPopup"));
+			GoldBuyDirectlyPopup popup = (GoldBuyDirectlyPopup)Spawn(Resources.Load<Popup>("Prefabs/GoldBuyDirectlyPopup"));
 			popup.gold = Mathf.Max(0, notEnoughGold);
 			popup.itemId = itemId;
 			return popup;
@@ -47,7 +47,7 @@ namespace BravelandOnline
 			noButton.Tap = CloseHandler;
 			yesButton.Tap = b =>
 			{
-				var player = Player.current;
+				Player player = Player.current;
 				if (!player.SpendDiamonds(diamonds, "GoldDirectly", itemId))
 				{
 					Close();
@@ -63,11 +63,15 @@ namespace BravelandOnline
 		protected override void OnClose()
 		{
 			if (result == GoldBuyDirectlyResult.None)
+			{
 				result = GoldBuyDirectlyResult.No;
-			var callback = OnResult;
+			}
+			Action<GoldBuyDirectlyPopup> callback = OnResult;
 			OnResult = null;
 			if (callback != null)
+			{
 				callback(this);
+			}
 		}
 	}
 }

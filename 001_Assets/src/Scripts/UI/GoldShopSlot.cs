@@ -8,8 +8,10 @@ namespace BravelandOnline
 		public override void OnBuy()
 		{
 			if (lot == null)
+			{
 				return;
-			var player = Player.current;
+			}
+			Player player = Player.current;
 			if (!player.SpendDiamonds(lot.price, "GoldShop", lot.amount.ToString()))
 			{
 				DiamondShopPopup.ShowNotEnough();

@@ -22,20 +22,24 @@ namespace BravelandOnline
 		protected override void OnConfigure()
 		{
 			base.OnConfigure();
-			var data = itemData as PlayerItemData;
+			PlayerItemData data = itemData as PlayerItemData;
 			int level = itemLevel >= 0 ? itemLevel : (data != null ? data.level : 1);
 
 			titleLabel.text = Localization.GetMessage("Items." + item.name);
 			levelLabel.text = string.Format(Localization.GetMessage("ItemInfoPopup.Level"), level);
 			if (item.iconBundle)
+			{
 				icon.ChangeBundle(item.iconBundle);
+			}
 			icon.Play(item.GetIconSprite(data, level));
 
-			var effects = new List<ItemEffect>();
+			List<ItemEffect> effects = new List<ItemEffect>();
 			item.GetEffects(level, effects);
-			var text = new StringBuilder();
+			StringBuilder text = new StringBuilder();
 			for (int i = 0; i < effects.Count && (i == 0 || !onlyBaseEffect); i++)
+			{
 				text.AppendLine(effects[i].GetDescription);
+			}
 			descriptionLabel.text = text.ToString().TrimEnd();
 			okButton.Tap = CloseHandler;
 		}

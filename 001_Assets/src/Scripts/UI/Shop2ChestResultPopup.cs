@@ -21,13 +21,13 @@ namespace BravelandOnline
 		{
 			okButton.Tap = CloseHandler;
 			titleLabel.text = Localization.GetMessage("Shop2ChestResultPopup." + type);
-			var position = new Vector3(0f, 0.5f * rowSpacing * (results.Count - 1), 0f);
-			foreach (var result in results)
+			Vector3 position = new Vector3(0f, 0.5f * rowSpacing * (results.Count - 1), 0f);
+			foreach (ChestResult result in results)
 			{
-				var row = Instantiate(rowPrototype);
+				GameObject row = Instantiate(rowPrototype);
 				row.transform.AttachTo(rows, position);
 				row.SetActive(true);
-				var icon = row.GetComponentInChildren<PPSprite>();
+				PPSprite icon = row.GetComponentInChildren<PPSprite>();
 				icon.ChangeBundle(result.iconBundle);
 				icon.Play(result.iconSprite);
 				row.GetComponentInChildren<PPTextMesh>().text = result.GetText();

@@ -42,38 +42,44 @@ namespace BravelandOnline
 
 		private void Refresh()
 		{
-			var free = player.chestFree;
+			ChestFree free = player.chestFree;
 			freeLabel.text = free.count > 0 ? free.count + "/" + ChestFree.MaxChests : Utilities.MakeTime(free.secondsToChest);
-			var normal = player.chestNormal;
+			ChestNormal normal = player.chestNormal;
 			normalLabel.text = normal.isAvailable ? string.Empty : Utilities.MakeTime(normal.secondsToChest);
 			normalCost.Set(normal.cost);
-			var duels = player.chestDuels;
+			ChestDuels duels = player.chestDuels;
 			duelsLabel.text = duels.medalsTotal + "/" + ChestDuels.MedalsToUnlock + (duels.count > 0 ? string.Empty : " " + Utilities.MakeTime(duels.secondsToChest));
 		}
 
 		private void Open(IEnumerator opening)
 		{
 			if (_opening)
+			{
 				return;
+			}
 			_opening = true;
 			StartCoroutine(Opening(opening));
 		}
 
 		private IEnumerator Opening(IEnumerator opening)
 		{
-			var results = new List<ChestResult>();
+			List<ChestResult> results = new List<ChestResult>();
 			System.Action<ExchangeOperation> taken = op =>
 			{
-				var chest = op as ChestOperation;
+				ChestOperation chest = op as ChestOperation;
 				if (chest != null && chest.results != null)
+				{
 					results.AddRange(chest.results);
+				}
 			};
 			player.onExchangeOperation.AddListener(taken);
 			yield return player.hostBehaviour.StartCoroutine(Collect(opening, results));
 			player.onExchangeOperation.RemoveListener(taken);
 			_opening = false;
 			if (results.Count == 0)
+			{
 				yield break;
+			}
 			player.Save(false);
 			CommonUI.current.MakeChestResultPopup(results, ChestResultType.Chest);
 		}
@@ -82,17 +88,21 @@ namespace BravelandOnline
 		{
 			while (opening.MoveNext())
 			{
-				var done = opening.Current as List<ChestResult>;
+				List<ChestResult> done = opening.Current as List<ChestResult>;
 				if (done != null)
+				{
 					results.AddRange(done);
+				}
 				else
+				{
 					yield return opening.Current;
+				}
 			}
 		}
 
 		private IEnumerator OpenFree()
 		{
-			var chest = player.chestFree;
+			ChestFree chest = player.chestFree;
 			if (chest.count == 0)
 			{
 				AlertPopup.Create(string.Format(Localization.GetMessage("Shop2Popup.FreeNotReady"), Utilities.MakeTime(chest.secondsToChest)));
@@ -100,29 +110,37 @@ namespace BravelandOnline
 			}
 			yield return player.hostBehaviour.StartCoroutine(chest.Consume());
 			if (chest.result != null)
+			{
 				yield return chest.result;
+			}
 		}
 
 		private IEnumerator OpenNormal()
 		{
-			var chest = player.chestNormal;
+			ChestNormal chest = player.chestNormal;
 			if (!chest.isAvailable)
 			{
 				AlertPopup.Create(string.Format(Localization.GetMessage("Shop2Popup.NormalNotReady"), Utilities.MakeTime(chest.secondsToChest)));
 				yield break;
 			}
-			var cost = chest.cost;
+			GameCost cost = chest.cost;
 			if (!chest.CheckCost())
 			{
 				if (cost.currency == GameCurrency.Gold)
+				{
 					CurrencyShopPopup.ShowNotEnoughGold(cost.value - player.gold, "ChestNormal", () => Open(OpenNormal()));
+				}
 				else
+				{
 					DiamondShopPopup.ShowNotEnough();
+				}
 				yield break;
 			}
 			yield return player.hostBehaviour.StartCoroutine(chest.Consume());
 			if (chest.result != null)
+			{
 				yield return chest.result;
+			}
 		}
 
 		private IEnumerator OpenPremium(bool canPay, IEnumerator consume)
@@ -137,7 +155,7 @@ namespace BravelandOnline
 
 		private IEnumerator OpenDuels()
 		{
-			var chest = player.chestDuels;
+			ChestDuels chest = player.chestDuels;
 			if (chest.count == 0 || chest.medalsTotal < ChestDuels.MedalsToUnlock)
 			{
 				AlertPopup.Create(string.Format(Localization.GetMessage("Shop2Popup.DuelsNotReady"), ChestDuels.MedalsToUnlock));

@@ -52,8 +52,9 @@ namespace BravelandOnline {
 		private IEnumerator Request(RemoteRequestSecure request) {
 			_loading = true;
 			using (request) {
-				while (request.status == RemoteRequestStatus.Working)
+				while (request.status == RemoteRequestStatus.Working) {
 					yield return null;
+				}
 				_loading = false;
 				if (request.status != RemoteRequestStatus.Success) {
 					AlertPopup.Create(Localization.GetMessage(request.error.code == "name_taken" ? "ClansPopupClan.NameTaken"
@@ -67,15 +68,17 @@ namespace BravelandOnline {
 				}
 			}
 			using (var list = Remote.current.ListClans(5, null, -1, false)) {
-				while (list.status == RemoteRequestStatus.Working)
+				while (list.status == RemoteRequestStatus.Working) {
 					yield return null;
+				}
 				ShowClans(list.status == RemoteRequestStatus.Success ? list.result.Array("clans") : null);
 			}
 		}
 
 		private void Clear() {
-			foreach (Transform row in rows)
+			foreach (Transform row in rows) {
 				Destroy(row.gameObject);
+			}
 			_members.Clear();
 		}
 
@@ -86,12 +89,13 @@ namespace BravelandOnline {
 			createButton.gameObject.SetActive(true);
 			nameInput.gameObject.SetActive(true);
 			var position = Vector3.zero;
-			if (clans != null)
+			if (clans != null) {
 				foreach (var clan in clans) {
 					var row = AddRow(clanPrototype, ref position, clan.String("name"), clan.Int("members") + "/" + ClansConfiguration.MaxMembers);
 					int id = clan.Int("id");
 					row.GetComponent<PPButtonBase>().Tap = b => StartCoroutine(Request(Remote.current.JoinClan(id)));
 				}
+			}
 		}
 
 		private void ShowClan(JObject clan) {
@@ -104,14 +108,16 @@ namespace BravelandOnline {
 			var position = Vector3.zero;
 			foreach (var json in clan.Array("members")) {
 				var member = new Member { id = json.Int("id"), name = json.String("name"), role = (ClanRole)json.Int("role") };
-				if (member.id == player.userId)
+				if (member.id == player.userId) {
 					_role = member.role;
+				}
 				member.row = AddRow(memberPrototype, ref position, member.name, string.Empty);
 				member.row.GetComponent<PPButtonBase>().Tap = b => OpenSetting(member);
 				_members.Add(member);
 			}
-			foreach (var member in _members)
+			foreach (var member in _members) {
 				ShowRole(member);
+			}
 		}
 
 		private GameObject AddRow(GameObject prototype, ref Vector3 position, string name, string info) {
@@ -132,8 +138,9 @@ namespace BravelandOnline {
 		}
 
 		private void OpenSetting(Member member) {
-			if (member.id == player.userId)
+			if (member.id == player.userId) {
 				return;
+			}
 			var popup = (ClansPopupSetting)Spawn(settingPrototype);
 			popup.popupClan = this;
 			popup.changedPlayerId = member.id;
@@ -145,19 +152,22 @@ namespace BravelandOnline {
 
 		public void KickParticipants(int id) {
 			var member = _members.Find(m => m.id == id);
-			if (member == null)
+			if (member == null) {
 				return;
+			}
 			_members.Remove(member);
 			Destroy(member.row);
 		}
 
 		public void UpdateParticipants(int id, int role) {
 			var member = _members.Find(m => m.id == id);
-			if (member == null)
+			if (member == null) {
 				return;
+			}
 			member.role = (ClanRole)role;
-			if (id == player.userId)
+			if (id == player.userId) {
 				_role = member.role;
+			}
 			ShowRole(member);
 		}
 	}

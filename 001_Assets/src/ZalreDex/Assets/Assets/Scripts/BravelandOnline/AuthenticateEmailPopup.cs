@@ -30,16 +30,22 @@ namespace BravelandOnline
             _closeButton.Tap = b =>
             {
                 if (onCancel != null)
+                {
                     onCancel(this);
+                }
                 Close();
             };
             _signInButton.Tap = b =>
             {
-                var email = _emailInput.text.Trim();
+                string email = _emailInput.text.Trim();
                 if (email.Length == 0)
+                {
                     ShowError("RegisterEmailPopup.EnterEmail");
+                }
                 else if (string.IsNullOrEmpty(_passwordInput.text))
+                {
                     ShowError("RegisterEmailPopup.EnterPassword");
+                }
                 else
                 {
                     _errorText.opacity = 0f;
@@ -49,7 +55,7 @@ namespace BravelandOnline
             };
             _resetButton.Tap = b =>
             {
-                var email = _emailInput.text.Trim();
+                string email = _emailInput.text.Trim();
                 if (email.Length == 0)
                 {
                     ShowError("RegisterEmailPopup.EnterEmail");
@@ -58,9 +64,13 @@ namespace BravelandOnline
                 Remote.current.ResetEmailPassword(email).OnCompleted(r =>
                 {
                     if (r.status == RemoteRequestStatus.Success)
+                    {
                         AlertPopup.Create(Localization.GetMessage("AuthenticateEmailPopup.PasswordSent"));
+                    }
                     else
+                    {
                         ShowError(r.error.code == "not_found" ? "AuthenticateEmailPopup.WrongData" : "RegisterEmailPopup.UnknownError");
+                    }
                 });
             };
         }
@@ -71,15 +81,23 @@ namespace BravelandOnline
             if (r.status == RemoteRequestStatus.Success)
             {
                 if (onAuthenticate != null)
+                {
                     onAuthenticate(this, (RemoteRequestAuth)r);
+                }
                 Close();
             }
             else if (r.error.code == "invalid_credentials")
+            {
                 Spawn(Resources.Load<InvalidCredentialsPopup>("Popups/InvalidCredentialsPopup"));
+            }
             else if (r.error.code == "invalid_input")
+            {
                 ShowError("AuthenticateEmailPopup.WrongData");
+            }
             else
+            {
                 ShowError("RegisterEmailPopup.UnknownError");
+            }
         }
 
         private void ShowError(string message)

@@ -14,11 +14,13 @@ namespace BravelandOnline.Core
 
         public string GetResourcesText()
         {
-            var text = new StringBuilder();
+            StringBuilder text = new StringBuilder();
             for (int i = 0; resources != null && i < resources.Length; i++)
             {
                 if (i > 0)
+                {
                     text.Append(", ");
+                }
                 text.Append(amounts[i]).Append(' ').Append(Localization.GetMessage("ItemResources." + resources[i] + ".Title"));
             }
             return text.ToString();

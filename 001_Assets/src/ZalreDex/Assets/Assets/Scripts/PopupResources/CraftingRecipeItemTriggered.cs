@@ -23,9 +23,11 @@ namespace BravelandOnline.Core
 
         public void ApplyConversion()
         {
-            var player = Player.current;
+            Player player = Player.current;
             for (int i = 0; i < resources.Length; i++)
+            {
                 player.AddItemResource(resources[i], amounts[i]);
+            }
             player.LogAction("item.convert", new JObject { { "item", item.name }, { "resources", GetResourcesText() } });
         }
     }

@@ -27,8 +27,10 @@ namespace BravelandOnline
         private void Update()
         {
             if (!isReady)
+            {
                 return;
-            var position = text.transform.localPosition + new Vector3(0f, speed * Time.deltaTime, 0f);
+            }
+            Vector3 position = text.transform.localPosition + new Vector3(0f, speed * Time.deltaTime, 0f);
             text.transform.localPosition = position.y - _start.y > height ? _start : position;
         }
     }

@@ -10,11 +10,11 @@ namespace CynoBex.UI
 
         private void Start()
         {
-            var configuration = Resources.Load<LocalizationConfiguration>("Configuration/PPLocalizationConfiguration");
-            var position = Vector3.zero;
-            foreach (var locale in configuration.locales)
+            LocalizationConfiguration configuration = Resources.Load<LocalizationConfiguration>("Configuration/PPLocalizationConfiguration");
+            Vector3 position = Vector3.zero;
+            foreach (LocalizationInfo locale in configuration.locales)
             {
-                var slot = Instantiate(slotPrototype);
+                LanguageSlot slot = Instantiate(slotPrototype);
                 slot.transform.AttachTo(transform, position);
                 slot.name = locale.code;
                 slot.gameObject.SetActive(true);

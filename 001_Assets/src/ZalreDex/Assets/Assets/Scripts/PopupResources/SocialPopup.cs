@@ -20,7 +20,7 @@ namespace BravelandOnline
             _groupButton.Tap = b => RegisterProvider.GetRegisterProvider(player.cache.registerType).JoinGameGroup();
             _registerButton.Tap = b =>
             {
-                var popup = (SelectRegTypePopup)Spawn(_selectRegTypePopupPrototype);
+                SelectRegTypePopup popup = (SelectRegTypePopup)Spawn(_selectRegTypePopupPrototype);
                 popup.type = RegType.Register;
                 Close();
             };

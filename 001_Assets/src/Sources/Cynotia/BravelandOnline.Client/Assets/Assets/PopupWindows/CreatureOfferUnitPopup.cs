@@ -17,19 +17,21 @@ public class CreatureOfferUnitPopup : CreatureOfferAnimationPopup {
 	}
 
 	protected override void OnOffer(JObject offer) {
-		var creatureName = offer.String("creature");
-		var meta = CreatureMetadata.Find(creatureName);
+		string creatureName = offer.String("creature");
+		CreatureMetadata meta = CreatureMetadata.Find(creatureName);
 		titleLabel.text = meta ? meta.title : creatureName;
 		amountLabel.text = "x" + offer.Int("amount");
-		if (meta)
+		if (meta) {
 			ShowCreature(creatureName);
+		}
 	}
 
 	private void Show(int step) {
-		if (offer == null || offers.Count < 2)
+		if (offer == null || offers.Count < 2) {
 			return;
+		}
 		int index = (offers.IndexOf(offer.Int("id")) + step + offers.Count) % offers.Count;
-		var popup = (CreatureOfferUnitPopup)Spawn(Resources.Load<Popup>(ViewPath));
+		CreatureOfferUnitPopup popup = (CreatureOfferUnitPopup)Spawn(Resources.Load<Popup>(ViewPath));
 		popup.StartAt(offers, index);
 		Close();
 	}

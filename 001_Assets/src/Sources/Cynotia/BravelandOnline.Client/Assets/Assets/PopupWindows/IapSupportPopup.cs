@@ -41,14 +41,16 @@ public abstract class IapSupportPopup : Popup {
 			yield return StartCoroutine(Describe(offers[_startIndex]));
 			yield break;
 		}
-		var received = new List<ParcelConsumedResult>();
-		var parcels = ParcelConsumedResult.Receive(false, received, offers);
-		while (parcels.MoveNext())
+		List<ParcelConsumedResult> received = new List<ParcelConsumedResult>();
+		IEnumerator parcels = ParcelConsumedResult.Receive(false, received, offers);
+		while (parcels.MoveNext()) {
 			yield return parcels.Current;
-		foreach (var result in received) {
-			var display = result.Display(ParcelConsumedResultDisplayMode.Foreground);
-			while (display.MoveNext())
+		}
+		foreach (ParcelConsumedResult result in received) {
+			IEnumerator display = result.Display(ParcelConsumedResultDisplayMode.Foreground);
+			while (display.MoveNext()) {
 				yield return display.Current;
+			}
 		}
 		_loading = false;
 		if (offers.Count == 0) {
@@ -60,64 +62,76 @@ public abstract class IapSupportPopup : Popup {
 	}
 
 	protected IEnumerator Describe(int id) {
-		using (var r = Remote.current.DescribeOffer(id)) {
-			while (r.status == RemoteRequestStatus.Working)
+		using (RemoteRequestSecure r = Remote.current.DescribeOffer(id)) {
+			while (r.status == RemoteRequestStatus.Working) {
 				yield return null;
+			}
 			if (r.status != RemoteRequestStatus.Success) {
 				AlertPopup.Create(Localization.GetMessage("IapSupportPopup.NetworkNotReachable"));
 				yield break;
 			}
 			offer = r.result.Object("offer");
 		}
-		if (offer.Bool("expired"))
-			using (var r = Remote.current.RefreshOffer(id)) {
-				while (r.status == RemoteRequestStatus.Working)
+		if (offer.Bool("expired")) {
+			using (RemoteRequestSecure r = Remote.current.RefreshOffer(id)) {
+				while (r.status == RemoteRequestStatus.Working) {
 					yield return null;
-				if (r.status == RemoteRequestStatus.Success)
+				}
+				if (r.status == RemoteRequestStatus.Success) {
 					offer = r.result.Object("offer");
+				}
 			}
-		while (!_showcase.IsLoaded)
+		}
+		while (!_showcase.IsLoaded) {
 			yield return null;
+		}
 		int index = _showcase.IndexOf(offer.String("product"));
 		priceLabel.text = index >= 0 && _showcase.Products[index].IsAvailable ? _showcase.Products[index].Product.PriceText : "-";
 		OnOffer(offer);
 	}
 
 	private IEnumerator Buy() {
-		if (offer == null || _buying)
+		if (offer == null || _buying) {
 			yield break;
+		}
 		_buying = true;
-		var loading = LoadingPopup.Create(Localization.GetMessage("DiamondShopPopup.MakePurchase"));
+		LoadingPopup loading = LoadingPopup.Create(Localization.GetMessage("DiamondShopPopup.MakePurchase"));
 		int id = offer.Int("id");
-		using (var r = Remote.current.ArmOffer(id, false, 0)) {
-			while (r.status == RemoteRequestStatus.Working)
+		using (RemoteRequestSecure r = Remote.current.ArmOffer(id, false, 0)) {
+			while (r.status == RemoteRequestStatus.Working) {
 				yield return null;
+			}
 			_armed = r.status == RemoteRequestStatus.Success;
 		}
-		var purchase = _armed ? GlobalSingleton<IapManager>.current.Purchase(_showcase, offer.String("product"), id) : null;
-		while (purchase != null && !purchase.IsCompleted)
+		IapPurchase purchase = _armed ? GlobalSingleton<IapManager>.current.Purchase(_showcase, offer.String("product"), id) : null;
+		while (purchase != null && !purchase.IsCompleted) {
 			yield return null;
+		}
 		if (purchase == null) {
 			loading.Close();
 			AlertPopup.Create(Localization.GetMessage("IapSupportPopup.NetworkNotReachable"));
 		} else {
 			purchase.ConfigureLoadingPopup(loading);
-			foreach (var result in purchase.ParcelResults) {
-				var display = result.Display(ParcelConsumedResultDisplayMode.ForegroundPurchase);
-				while (display.MoveNext())
+			foreach (ParcelConsumedResult result in purchase.ParcelResults) {
+				IEnumerator display = result.Display(ParcelConsumedResultDisplayMode.ForegroundPurchase);
+				while (display.MoveNext()) {
 					yield return display.Current;
+				}
 			}
-			if (purchase.Result == IapPurchaseResult.Completed)
+			if (purchase.Result == IapPurchaseResult.Completed) {
 				_armed = false;
+			}
 		}
 		_buying = false;
 	}
 
 	protected override void OnClose() {
-		if (_armed)
+		if (_armed) {
 			Remote.current.ArmOffer(offer.Int("id"), true, 0);
-		if (_showcase != null)
+		}
+		if (_showcase != null) {
 			_showcase.Release();
+		}
 	}
 }
 }
