@@ -56,7 +56,7 @@ namespace Braveland.Tests
 				army = new[] { ("Swordsman", 10), ("Archer", 10) };
 			TestEngine.ContinueInTheCity(server, server.AddPlayer(), "{\"version\":1,\"faction\":\"Knights\",\"level\":5," + TestEngine.Army(army) + "}");
 			Player.current.seenUnits.AddRange(CreatureMetadata.FindAll().Select(c => c.className));
-			UnityEngine.Random.InitState(1); // the CPU's choices
+			TestEngine.Seed(1); // the CPU's choices
 			BattleConfiguration.StartBattle(configuration());
 			Assert.True(TestEngine.RunUntil(() => BattleScene.current && BattleScene.current.currentRound > 0, 3000));
 			return BattleScene.current;

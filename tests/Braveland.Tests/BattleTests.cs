@@ -98,7 +98,7 @@ namespace Braveland.Tests
 			using (var server = new TestServer())
 			{
 				var saved = ContinueInTheCity(server);
-				UnityEngine.Random.InitState(3);
+				TestEngine.Seed(3);
 				BattleConfiguration.StartBattle(new WorldMapBattleConfiguration("arena", new[] { Slot("Skeleton", 6) }));
 				TestEngine.RunTo("arena");
 				var knight = Stack(Scene.userPlayer, "Knight");

@@ -166,7 +166,7 @@ namespace Braveland.Tests
 				TestEngine.RunTo("n2_battle");
 				Assert.Equal("n2_battle", BattleScene.nodeName);
 				Assert.Equal("battle", BattleScene.eventName);
-				UnityEngine.Random.InitState(1);
+				TestEngine.Seed(1);
 				while (TestEngine.RunUntil(() => Shown("UnitInfoFullPopup(Clone)"), 60))
 					CloseMessage(); // the enemies, seen for the first time
 

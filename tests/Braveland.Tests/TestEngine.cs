@@ -33,6 +33,12 @@ namespace Braveland.Tests
 			return DataPath;
 		}
 
+		/// <summary>Makes the engine's random draws repeatable from here on.</summary>
+		public static void Seed(int seed)
+		{
+			typeof(UnityEngine.Random).GetField("rng", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Random(seed));
+		}
+
 		/// <summary>Runs frames until the condition holds; false if it did not within maxFrames.</summary>
 		public static bool RunUntil(Func<bool> condition, int maxFrames = 3000)
 		{

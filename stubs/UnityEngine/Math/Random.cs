@@ -5,9 +5,6 @@ namespace UnityEngine
     {
         static System.Random rng = new System.Random();
 
-        // Not called by the game; lets a host or test make the draws repeatable.
-        public static void InitState(int seed) { rng = new System.Random(seed); }
-
         // In [0, 1].
         public static float value => (float)(rng.Next(0, 0x1000001) / (double)0x1000000);
 
