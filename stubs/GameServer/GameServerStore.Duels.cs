@@ -41,6 +41,7 @@ public sealed partial class GameServerStore
 		public JsonObject Stats;
 		public bool? Win;
 		public int? SurrenderRound;
+		public int Rating;
 		public bool Joined, Left, Settled;
 	}
 
@@ -104,7 +105,8 @@ public sealed partial class GameServerStore
 					return Error("invalid_input");
 				int.TryParse(Field(form, "kills"), out var kills);
 				var enemy = Players.Find(p => p.UserId == enemyId);
-				var delta = form.ContainsKey("noRating") ? 0 : RatingDelta(record.Rating, enemy == null ? StartRating : RecordOf(enemy).Rating, form.ContainsKey("win"));
+				var enemySide = DuelMatches.LastOrDefault(m => m.Sides.Any(s => s?.Player == player))?.Sides.FirstOrDefault(s => s?.Player == enemy);
+				var delta = form.ContainsKey("noRating") ? 0 : RatingDelta(record.Rating, enemySide?.Rating ?? (enemy == null ? StartRating : RecordOf(enemy).Rating), form.ContainsKey("win"));
 				Settle(record, delta, form.ContainsKey("win"), kills);
 				return new JsonObject { ["ratingDelta"] = delta, ["prestigeDelta"] = kills, ["rating"] = record.Rating };
 			default: // getRaidbossBattle
@@ -182,7 +184,7 @@ public sealed partial class GameServerStore
 			record.RaidbossArmy = null;
 		}
 
-		var side = new DuelSide { Player = player, Army = army };
+		var side = new DuelSide { Player = player, Army = army, Rating = RecordOf(player).Rating };
 		if (match == null)
 		{
 			match = new DuelMatch { Id = DuelMatches.Count == 0 ? 1 : DuelMatches.Max(m => m.Id) + 1, Seed = _duelRandom.Next(), Raidboss = raidboss, ClanDuelId = clanDuelId, BossArmy = bossArmy };
@@ -382,7 +384,7 @@ public sealed partial class GameServerStore
 			var other = Other(match, side);
 			var agreed = other == null || other.Win == null || other.Win != side.Win;
 			return match.Raidboss || match.ClanDuelId != null || !agreed || other?.SurrenderRound < OfflineRound ? 0
-				: RatingDelta(RecordOf(side.Player).Rating, other == null ? StartRating : RecordOf(other.Player).Rating, side.Win.Value);
+				: RatingDelta(side.Rating, other == null ? StartRating : other.Rating, side.Win.Value);
 		}).ToList();
 		for (int i = 0; i < present.Count; i++)
 		{

@@ -83,11 +83,11 @@ namespace Braveland.Tests
 			Assert.Equal(untilScene, TestEngine.Scene);
 		}
 
-		/// <summary>A saved game of the Knights with a knight and archers picked, continued online into the city.</summary>
-		static GameServerPlayer ContinueInTheCity(TestServer server)
+		/// <summary>A saved game of the faction with a knight and archers picked, continued online into the city.</summary>
+		static GameServerPlayer ContinueInTheCity(TestServer server, string faction = "Knights")
 		{
 			var player = server.AddPlayer();
-			TestEngine.ContinueInTheCity(server, player, "{\"version\":1,\"faction\":\"Knights\",\"level\":3,\"gold\":100,"
+			TestEngine.ContinueInTheCity(server, player, "{\"version\":1,\"faction\":\"" + faction + "\",\"level\":3,\"gold\":100,"
 				+ TestEngine.Army(("Knight", 2), ("Archer", 5)) + ",\"seenUnits\":[\"Ghost\",\"Skeleton\"]}");
 			return player;
 		}
@@ -196,8 +196,8 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
-				ContinueInTheCity(server);
-				Player.current.spells.Add(new PlayerSpellData(SpellTutorial.SpellKnights, 0));
+				ContinueInTheCity(server, "Northern");
+				Player.current.spells.Add(new PlayerSpellData(SpellTutorial.SpellWizard, 0));
 				BattleConfiguration.StartBattle(new WorldMapBattleConfiguration("n5_dungeon", new[] { Slot("Skeleton", 6) }));
 				TestEngine.RunTo("n5_dungeon");
 				var user = Scene.userPlayer;
@@ -206,14 +206,17 @@ namespace Braveland.Tests
 
 				TapMessage(RalteNex.Localization.GetMessage("Tutorial.Spells.1"));
 				TapMessage(RalteNex.Localization.GetMessage("Tutorial.Spells.2"));
+				TestEngine.Tap("defenseButton");
+				EngineLoop.Frames(15);
+				Assert.Null(knight.FindEffect("StandardDefense"));
 				TestEngine.Tap("rageButton");
-				TapMessage(RalteNex.Localization.GetMessage("Tutorial.Spells.4Knights"));
-				TestEngine.Tap(TestEngine.Find("slots").transform.Find(SpellTutorial.SpellKnights).gameObject);
+				TapMessage(RalteNex.Localization.GetMessage("Tutorial.Spells.4Northern"));
+				TestEngine.Tap(TestEngine.Find("slots").transform.Find(SpellTutorial.SpellWizard).gameObject);
 				EngineLoop.Frames(10);
 				var runes = user.runes;
 				var skeletonHitPoints = skeleton.totalHitPoints;
 				TapTile(skeleton.tile);
-				Assert.True(TestEngine.RunUntil(() => skeleton.totalHitPoints < skeletonHitPoints, 300), "the cannon hits the skeletons");
+				Assert.True(TestEngine.RunUntil(() => skeleton.totalHitPoints < skeletonHitPoints, 300), "the ice shard hits the skeletons");
 				Assert.Equal(runes - 1, user.runes);
 
 				// once a round: the stacks go on without it; the next round gives a rune back and the spell again

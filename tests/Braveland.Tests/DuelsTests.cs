@@ -128,6 +128,28 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
+		public void SurrenderAfterRoundSixRatesBothSidesFromTheirRatingsBeforeTheDuel()
+		{
+			using (var server = new TestServer())
+			{
+				var user = server.AddPlayer();
+				var other = server.AddPlayer();
+				StartIn(server, user, 5, ("Knight", 4));
+				var socket = StartDuel(server, other, null);
+				Next(socket, "d");
+
+				// the surrendering side settles by endDuel before the winner hears of it
+				using (var http = new HttpClient())
+					http.PostAsync(server.Api + "endDuel", new FormUrlEncodedContent(new Dictionary<string, string> { { "session", other.Session }, { "enemy", user.UserId.ToString() } })).Wait();
+				Send(socket, new JObject { { "c", "d" }, { "r", 7 }, { "t", (int)BattleDecisionType.Exit } });
+				Assert.True(Pump(() => BattleResult.isPvpBattle && TestEngine.Find("BattleEndDuelPopup(Clone)") != null, 150));
+				Assert.Equal(16, BattleResult.ratingDelta);
+				Assert.Equal((1016, 984), (server.Store.DuelRecords[1].Rating, server.Store.DuelRecords[2].Rating));
+				socket.Dispose();
+			}
+		}
+
+		[Fact]
 		public void AutoBattleDuelLetsTheAiDecideForTheUser()
 		{
 			using (var server = new TestServer())
@@ -170,6 +192,7 @@ namespace Braveland.Tests
 				Assert.True(Pump(() => BattleScene.current && BattleScene.current.currentRound == 1));
 				Assert.True(BattleScene.current.isRaidbossBattle);
 				Assert.IsType<BattleCpuPlayer>(BattleScene.current.cpuPlayer);
+				Assert.Equal(7, BattleScene.current.cpuPlayer.totalArmy.Select(s => s.tile).Distinct().Count());
 
 				socket.Disconnect();
 				Assert.True(Pump(() => TestEngine.Find("AlertPopup(Clone)") != null));

@@ -234,6 +234,33 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
+		public void NorthernNewPlayerWinsTheFirstBattleByTappingTheEnemies()
+		{
+			using (var server = new TestServer())
+			{
+				TestEngine.StartGame(server.Api);
+				TestEngine.NewGame("academyButton");
+				BattleConfiguration.StartBattle(new WorldMapBattleConfiguration("n2_battle", new[]
+				{
+					new BattleSlotConfiguration { creature = CreatureMetadata.Find("Skeleton"), count = 6 },
+					new BattleSlotConfiguration { creature = CreatureMetadata.Find("SkeletonArcher"), count = 3 },
+				}));
+				TestEngine.RunTo("n2_battle");
+				TestEngine.Seed(1);
+				var scene = BattleScene.current;
+				for (var i = 0; i < 300 && !Shown("BattleEndPopup(Clone)"); i++)
+				{
+					if (Shown("UnitInfoFullPopup(Clone)"))
+						CloseMessage();
+					else if (scene.currentPlayer == scene.userPlayer && scene.decision.type == BattleDecisionType.None)
+						TestBattle.TapTile(scene.cpuPlayer.aliveArmy[0].tile);
+					EngineLoop.Frames(30);
+				}
+				Assert.True(BattleResult.win);
+			}
+		}
+
+		[Fact]
 		public void LevelUpsShowTheLevelUpPopupOneLevelAtATime()
 		{
 			using (var server = new TestServer())

@@ -73,6 +73,9 @@ namespace BravelandOnline
 
 		public virtual void AwakeBattleScene(BattleScene scene)
 		{
+			var tutorial = UnityEngine.Object.FindObjectOfType<SpellTutorial>();
+			if (tutorial)
+				tutorial.spell = Spell.Find(AdventureMapScript.FactionSpell(Player.current.faction));
 		}
 
 		public virtual void RefreshArmy()

@@ -205,9 +205,9 @@ public class BattlePlayerBase : MonoBehaviour
         else
         {
             var configuration = BattleScene.current.configuration;
-            for (var i = 0; configuration != null && i < SlotCount; i++)
+            BattleSlotConfiguration slot;
+            for (var i = 0; configuration != null && (i < SlotCount || GetSlot(configuration, i, out slot)); i++)
             {
-                BattleSlotConfiguration slot;
                 if (!GetSlot(configuration, i, out slot) || !slot.creature || slot.count <= 0)
                 {
                     continue;
@@ -259,28 +259,23 @@ public class BattlePlayerBase : MonoBehaviour
         var field = BattleScene.current.field;
         var rows = field.tilesHeight;
         var y = rows <= SlotCount ? index % rows : Mathf.RoundToInt(index * (rows - 1) / (float)(SlotCount - 1));
-        var skip = location == PlayerLocation.LeftBottom ? 1 : 0;
+        var skip = (location == PlayerLocation.LeftBottom ? 1 : 0) + index / rows;
 
-        FieldTile result = null;
         for (var x = 0; x < field.tilesWidth; x++)
         {
-            var tile = field.GetTileAtIndex(x, y);
+            var tile = field.GetTileAtIndex(location == PlayerLocation.Right ? field.tilesWidth - 1 - x : x, y);
             if (tile == null)
             {
                 continue;
             }
 
-            if (location == PlayerLocation.Right)
-            {
-                result = tile;
-            }
-            else if (skip-- == 0)
+            if (skip-- == 0)
             {
                 return tile;
             }
         }
 
-        return result;
+        return null;
     }
 
     public void AddCreature(CreatureStack stack)

@@ -82,11 +82,19 @@ namespace BravelandOnline
             return !decision.cancel;
         }
 
+        private static void Decide(BattleScene scene, BattleDecision decision)
+        {
+            if (CheckTutorial(scene, BattleTutorialDecisionPhase.SelectSwitch, decision.type, null))
+            {
+                scene.SetDecision(decision);
+            }
+        }
+
         private void Listen(BattleScene scene)
         {
             var ui = scene.ui;
-            ui.waitButton.Tap = b => scene.SetDecision(BattleDecision.Wait);
-            ui.defenseButton.Tap = b => scene.SetDecision(BattleDecision.Defend);
+            ui.waitButton.Tap = b => Decide(scene, BattleDecision.Wait);
+            ui.defenseButton.Tap = b => Decide(scene, BattleDecision.Defend);
             ui.exitButton.Tap = b => PromptPopup.Create(20, Localization.GetMessage("BattleScene.SurrenderPrompt")).onResult = p =>
             {
                 if (p.result == PromptPopupResult.Yes && scene.currentPlayer == _player && scene.decision.type == BattleDecisionType.None)

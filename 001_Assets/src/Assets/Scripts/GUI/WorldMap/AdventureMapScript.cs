@@ -6,6 +6,12 @@ namespace BravelandOnline
 {
     public class AdventureMapScript : WorldMapScript
     {
+        public static string FactionSpell(CreatureFaction faction)
+        {
+            return faction == CreatureFaction.Northern ? SpellTutorial.SpellWizard
+                : faction == CreatureFaction.Pirates ? SpellTutorial.SpellPirates : SpellTutorial.SpellKnights;
+        }
+
         private IEnumerator OpenMap(string trigger)
         {
             map.UnlockMap();
@@ -15,8 +21,7 @@ namespace BravelandOnline
         private IEnumerator GrantSpell(string trigger)
         {
             Player player = Player.current;
-            string spell = player.faction == CreatureFaction.Northern ? SpellTutorial.SpellWizard
-                : player.faction == CreatureFaction.Pirates ? SpellTutorial.SpellPirates : SpellTutorial.SpellKnights;
+            string spell = FactionSpell(player.faction);
             if (player.GetAvailableSpell(spell) != null)
             {
                 yield break;
