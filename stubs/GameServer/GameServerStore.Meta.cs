@@ -1,6 +1,7 @@
 // Stand-in for the game server: the metagame. Exchange operations (reserved, then confirmed by the save that holds them;
 // chests the device sends without results are drawn here), parcels and offers (a store purchase the server is told of,
-// DeliverPurchase, becomes a parcel), the ping, and clans (members and roles, resource requests).
+// DeliverPurchase, becomes a parcel; the settings' gifts are each player's parcels once), the ping, and clans (members
+// and roles, resource requests).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,6 +55,7 @@ public sealed partial class GameServerStore
 		public readonly List<JsonObject> Parcels = new List<JsonObject>();
 		public readonly Dictionary<int, DateTime> OfferExpires = new Dictionary<int, DateTime>();
 		public int ArmedOffer;
+		public bool Gifted;
 		public DateTime NextResourceRequest;
 	}
 
@@ -113,12 +115,12 @@ public sealed partial class GameServerStore
 			case "checkPing": case "createClan": case "getClan": case "listClans": case "joinClan": case "memberClan":
 			case "getAskResources": case "clanSendResourceRequest":
 				var player = BySession(form);
-				answer = player == null ? Error("not_authenticated") : Meta(action, player, form);
+				answer = player == null ? Error("not_authenticated") : Meta(action, player, settings, form);
 				break;
 		}
 	}
 
-	private JsonObject Meta(string action, GameServerPlayer player, IDictionary<string, string> form)
+	private JsonObject Meta(string action, GameServerPlayer player, GameServerSettings settings, IDictionary<string, string> form)
 	{
 		var meta = MetaOf(player);
 		var clan = ClanOf(player);
@@ -129,6 +131,16 @@ public sealed partial class GameServerStore
 				var operation = ParseObject(GameServerCrypto.DecryptBase64(GameServerCrypto.K(player.Session), field)) ?? ParseObject(field);
 				return operation == null ? Error("invalid_input") : Reserve(player, meta, operation);
 			case "getParcels":
+				if (!meta.Gifted)
+				{
+					foreach (var gift in settings.Gifts)
+					{
+						var parcel = (JsonObject)gift.DeepClone();
+						parcel["id"] = ++_lastParcelId;
+						meta.Parcels.Add(parcel);
+					}
+					meta.Gifted = true;
+				}
 				return new JsonObject
 				{
 					["parcels"] = new JsonArray(meta.Parcels.Select(p => (JsonNode)p.DeepClone()).ToArray()),

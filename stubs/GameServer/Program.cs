@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
@@ -21,6 +22,7 @@ public sealed class GameServerSettings
 	public int MinClientVersion, ServerId = 1, MinNameLength = 3, MinPasswordLength = 6;
 	public string TrackProject = "braveland", TrackSecret = "braveland-track-secret";
 	public bool Maintenance;
+	public JsonObject[] Gifts = { };
 
 	public static GameServerSettings Read(IConfiguration configuration)
 	{
@@ -31,6 +33,8 @@ public sealed class GameServerSettings
 			MinClientVersion = section.GetValue("MinClientVersion", 0),
 			ServerId = section.GetValue("ServerId", 1),
 			Maintenance = section.GetValue("Maintenance", false),
+			Gifts = section.GetSection("Gifts").GetChildren().Select(g => new JsonObject(g.GetChildren().Select(f =>
+				KeyValuePair.Create(f.Key, int.TryParse(f.Value, out int i) ? JsonValue.Create(i) : (JsonNode)JsonValue.Create(f.Value))))).ToArray(),
 			MinNameLength = section.GetValue("MinNameLength", 3),
 			MinPasswordLength = section.GetValue("MinPasswordLength", 6),
 			TrackProject = section.GetValue("TrackProject", "braveland"),

@@ -428,11 +428,10 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
-		public void EquippedItemsChangeTheStacksTheyName()
+		public void HeldItemsChangeTheStacksTheyName()
 		{
-			const string items = ",\"items\":[{\"name\":\"KnightsBanner\",\"level\":3,\"equipped\":true},{\"name\":\"WarHorn\",\"level\":1,\"equipped\":true},"
-				+ "{\"name\":\"PeasantPitchfork\",\"level\":1,\"equipped\":true},{\"name\":\"ArmyStandard\",\"level\":1,\"equipped\":true},"
-				+ "{\"name\":\"SkullOfDread\",\"level\":1,\"equipped\":true},{\"name\":\"ArmyStandard\",\"level\":5,\"equipped\":false}]";
+			const string items = ",\"items\":[{\"name\":\"KnightsBanner\",\"level\":3},{\"name\":\"WarHorn\",\"level\":1},"
+				+ "{\"name\":\"PeasantPitchfork\",\"level\":1},{\"name\":\"ArmyStandard\",\"level\":1},{\"name\":\"SkullOfDread\",\"level\":1}]";
 			using (var server = new TestServer())
 			{
 				var scene = Battle(server, items, new[] { ("Peasant", 10), ("Crossbowman", 5), ("Knight", 2) }, ("Peasant", 10), ("Skeleton", 10));

@@ -261,6 +261,25 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
+		public void AnItemTheServerGiftsActsOnThePlayersStacksInBattle()
+		{
+			using (var server = new TestServer("--GameServer:Gifts:0:type=item", "--GameServer:Gifts:0:name=PeasantPitchfork"))
+			{
+				ContinueInCity(server, TestEngine.Army(("Peasant", 10)));
+				Assert.True(Shown("RewardPopup(Clone)"));
+				CloseMessage();
+				BattleConfiguration.StartBattle(new WorldMapBattleConfiguration("n2_battle", new[]
+				{
+					new BattleSlotConfiguration { creature = CreatureMetadata.Find("Skeleton"), count = 6 },
+				}));
+				TestEngine.RunTo("n2_battle");
+				var peasants = BattleScene.current.userPlayer.totalArmy[0];
+				Assert.Equal(4, peasants.GetEffectiveAttributes().speed);
+				Assert.Equal(9, peasants.hitPoints);
+			}
+		}
+
+		[Fact]
 		public void LevelUpsShowTheLevelUpPopupOneLevelAtATime()
 		{
 			using (var server = new TestServer())

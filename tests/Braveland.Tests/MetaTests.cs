@@ -152,7 +152,7 @@ namespace Braveland.Tests
 				record.Parcels.Add(new JsonObject { ["id"] = 4, ["type"] = "blessing", ["value"] = 3600 });
 				record.Parcels.Add(new JsonObject { ["id"] = 5, ["type"] = "item", ["name"] = "WarHorn", ["level"] = 1 });
 				server.Store.MetaRecords[1] = record;
-				City(server, data);
+				var player = City(server, data);
 				Assert.EndsWith(" 30", Text("RewardPopup(Clone)/text"));
 				Assert.Equal(Player.StartDiamonds + 30, Player.current.diamonds);
 				Tap("RewardPopup(Clone)/okButton");
@@ -167,11 +167,15 @@ namespace Braveland.Tests
 				Assert.True(Player.current.blessing.hasBlessing);
 				Tap("RewardPopup(Clone)/okButton");
 
+				Tap("RewardItemConversionPopup(Clone)/hint");
+				Assert.DoesNotContain("color=red", Text("ItemInfoPopup(Clone)/titleLabel") + Text("ItemInfoPopup(Clone)/descriptionLabel"));
+				Tap("ItemInfoPopup(Clone)/okButton");
 				Tap("RewardItemConversionPopup(Clone)/button");
 				Answer(true);
 				Answer(true);
 				Assert.Equal(3, Player.current.itemResources.Find(r => r.id == "iron").count);
 				Assert.Equal(5, Player.current.itemResources.Find(r => r.id == "wood").count);
+				Assert.True(TestEngine.RunUntil(() => { lock (server.Store.Sync) return (int?)player.Data["itemResources"]?["iron"] == 3; }, 300), "the conversion is saved");
 				Assert.True(TestEngine.RunUntil(() => { lock (server.Store.Sync) return record.Parcels.Count == 0; }, 300), "the consumed parcels leave the server");
 			}
 		}

@@ -198,6 +198,10 @@ namespace BravelandOnline.Core
 			{
 				yield return null;
 			}
+			if (_duplicate)
+			{
+				Player.current.Save(false);
+			}
 		}
 	}
 }

@@ -17,11 +17,11 @@ namespace BravelandOnline.Core
 			return item ? _items.Find(i => i.name == item.name) : null;
 		}
 
-		public void GetEquippedItemEffects(List<ItemEffect> effects)
+		public void GetItemEffects(List<ItemEffect> effects)
 		{
 			foreach (var data in _items)
 			{
-				var item = data.equipped ? Item.Find(data.name) : null;
+				var item = Item.Find(data.name);
 				if (item)
 				{
 					item.GetEffects(data.level, effects);
@@ -39,7 +39,7 @@ namespace BravelandOnline.Core
 			var array = new JArray(_items.Count);
 			foreach (var item in _items)
 			{
-				array.Add(new JObject { { "name", item.name }, { "level", item.level }, { "equipped", item.equipped } });
+				array.Add(new JObject { { "name", item.name }, { "level", item.level } });
 			}
 			data.Add("items", array);
 		}
@@ -53,7 +53,7 @@ namespace BravelandOnline.Core
 			}
 			foreach (var item in array)
 			{
-				_items.Add(new PlayerItemData { name = item.String("name"), level = item.Int("level", 1), equipped = item.Bool("equipped") });
+				_items.Add(new PlayerItemData { name = item.String("name"), level = item.Int("level", 1) });
 			}
 		}
 	}

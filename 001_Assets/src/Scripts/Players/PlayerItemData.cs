@@ -4,6 +4,5 @@ namespace BravelandOnline.Core
 	{
 		public string name;
 		public int level;
-		public bool equipped;
 	}
 }

@@ -25,7 +25,7 @@ namespace BravelandOnline
 			PlayerItemData data = itemData as PlayerItemData;
 			int level = itemLevel >= 0 ? itemLevel : (data != null ? data.level : 1);
 
-			titleLabel.text = Localization.GetMessage("Items." + item.name);
+			titleLabel.text = Localization.GetMessage("Items." + item.name + ".Title");
 			levelLabel.text = string.Format(Localization.GetMessage("ItemInfoPopup.Level"), level);
 			if (item.iconBundle)
 			{

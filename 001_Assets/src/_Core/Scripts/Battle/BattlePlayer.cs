@@ -50,7 +50,7 @@ namespace BravelandOnline
             yield break;
         }
 
-        /// <summary>The effects of the items the player has equipped.</summary>
+        /// <summary>The effects of the items the player holds.</summary>
         protected override IList<ICreatureStackEffectBuilder> GetCreatureEffects()
         {
             var owner = player as Player;
@@ -59,7 +59,7 @@ namespace BravelandOnline
                 return null;
             }
             var effects = new List<ItemEffect>();
-            owner.GetEquippedItemEffects(effects);
+            owner.GetItemEffects(effects);
             return effects.ConvertAll<ICreatureStackEffectBuilder>(e => e);
         }
 
