@@ -8,10 +8,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.WebSockets;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
@@ -213,7 +215,7 @@ public sealed partial class GameServerStore
 	}
 
 	/// <summary>The start of the battle for one side: both players (and the boss), which is this one, the seed.</summary>
-	private JsonObject StartMessage(DuelMatch match, int index)
+	private JsonObject StartMessage(DuelMatch match, int index, GameServerSettings settings)
 	{
 		var players = new JsonArray(PlayerEntry(match.Sides[0]), PlayerEntry(match.Sides[1]));
 		var message = new JsonObject
@@ -221,6 +223,8 @@ public sealed partial class GameServerStore
 			["c"] = "start", ["index"] = index, ["random"] = match.Seed, ["arenaObstacles"] = match.Seed / 2,
 			["logBattle"] = true, ["logId"] = "duel-" + match.Id, ["cooldown"] = 300, ["clanDuel"] = match.ClanDuelId != null,
 		};
+		if (settings.Armageddon)
+			message["armageddon"] = JsonSerializer.SerializeToNode(settings.ArmageddonRules);
 		if (match.Raidboss)
 		{
 			var level = match.Sides.Max(s => s.Army["level"] is JsonValue l && l.TryGetValue(out int v) ? v : 1);
@@ -254,6 +258,7 @@ public sealed partial class GameServerStore
 			context.Response.StatusCode = 403;
 			return;
 		}
+		var settings = GameServerSettings.Read(context.RequestServices.GetRequiredService<IConfiguration>());
 		var socket = await context.WebSockets.AcceptWebSocketAsync();
 		lock (Sync)
 			side.Socket = socket;
@@ -275,7 +280,7 @@ public sealed partial class GameServerStore
 					continue;
 				var message = text.ToString();
 				text.Clear();
-				foreach (var (to, reply) in OnDuelMessage(match, side, message))
+				foreach (var (to, reply) in OnDuelMessage(match, side, message, settings))
 					await SendAsync(to, reply);
 			}
 			if (socket.State == WebSocketState.CloseReceived)
@@ -310,7 +315,7 @@ public sealed partial class GameServerStore
 	private static DuelSide Other(DuelMatch match, DuelSide side) => match.Sides[0] == side ? match.Sides[1] : match.Sides[0];
 
 	/// <summary>One message from a side: the log and stats are kept, "check" reports the end, the rest goes to the other side.</summary>
-	private List<(DuelSide, string)> OnDuelMessage(DuelMatch match, DuelSide side, string message)
+	private List<(DuelSide, string)> OnDuelMessage(DuelMatch match, DuelSide side, string message, GameServerSettings settings)
 	{
 		var replies = new List<(DuelSide, string)>();
 		var json = ParseObject(message);
@@ -324,8 +329,8 @@ public sealed partial class GameServerStore
 					if (!match.Started && match.Sides.All(s => s != null && s.Joined))
 					{
 						match.Started = true;
-						replies.Add((match.Sides[0], StartMessage(match, 0).ToJsonString()));
-						replies.Add((match.Sides[1], StartMessage(match, 1).ToJsonString()));
+						replies.Add((match.Sides[0], StartMessage(match, 0, settings).ToJsonString()));
+						replies.Add((match.Sides[1], StartMessage(match, 1, settings).ToJsonString()));
 					}
 					break;
 				case "log":

@@ -18,6 +18,8 @@ internal static class Program
 public sealed class GameServerSettings
 {
 	public int[] ApiVersions = { 7 };
+	public bool Armageddon;
+	public Dictionary<string, int> ArmageddonRules;
 	public int MinClientVersion, ServerId = 1, MinNameLength = 3, MinPasswordLength = 6;
 	public string TrackProject = "braveland", TrackSecret = "braveland-track-secret";
 	public bool Maintenance;
@@ -35,6 +37,8 @@ public sealed class GameServerSettings
 			MinPasswordLength = section.GetValue("MinPasswordLength", 6),
 			TrackProject = section.GetValue("TrackProject", "braveland"),
 			TrackSecret = section.GetValue("TrackSecret", "braveland-track-secret"),
+			Armageddon = section.GetValue("Armageddon", false),
+			ArmageddonRules = section.GetSection("ArmageddonRules").Get<Dictionary<string, int>>(),
 		};
 	}
 }

@@ -150,6 +150,25 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
+		public void ArmageddonFromTheServersSettingsComesWhenNoCreatureIsLost()
+		{
+			using (var server = new TestServer("--GameServer:Armageddon=true", "--GameServer:ArmageddonRules:roundsBeforeCheck=1", "--GameServer:ArmageddonRules:roundsWithoutDecrease=1"))
+			{
+				StartIn(server, server.AddPlayer(), 5, ("Knight", 4));
+				var socket = StartDuel(server, server.AddPlayer(), null);
+				var scene = BattleScene.current;
+				while (scene.currentRound < 3)
+				{
+					Next(socket, "d");
+					Send(socket, new JObject { { "c", "d" }, { "r", scene.currentRound }, { "t", (int)BattleDecisionType.Defend } });
+				}
+				Assert.True(scene.battleSceneTimer.armageddonMode);
+				Assert.True(scene.cpuPlayer.totalArmy[0].count < 10, "the peasants lose creatures to it");
+				socket.Dispose();
+			}
+		}
+
+		[Fact]
 		public void AutoBattleDuelLetsTheAiDecideForTheUser()
 		{
 			using (var server = new TestServer())
