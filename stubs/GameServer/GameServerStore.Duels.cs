@@ -231,7 +231,7 @@ public sealed partial class GameServerStore
 			var boss = new JsonArray(match.BossArmy.Select((name, i) => (JsonNode)new JsonObject { ["type"] = name, ["count"] = i == 0 ? 1 + level / 5 : 2 + level }).ToArray());
 			players.Add(new JsonObject { ["id"] = 0, ["name"] = "Raidboss", ["level"] = level, ["army"] = boss, ["extra"] = new JsonObject() });
 			message["raidboss"] = true;
-			message["reward"] = new JsonObject { ["params"] = new JsonObject { ["raidbossBattleGoldFactor"] = 2.5 }, ["resources"] = new JsonObject() };
+			message["reward"] = new JsonObject { ["params"] = new JsonObject { ["raidbossBattleGoldFactor"] = 2.5 }, ["resources"] = JsonSerializer.SerializeToNode(settings.RaidbossResources) };
 		}
 		message["players"] = players;
 		return message;

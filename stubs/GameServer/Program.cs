@@ -20,6 +20,7 @@ public sealed class GameServerSettings
 	public int[] ApiVersions = { 7 };
 	public bool Armageddon;
 	public Dictionary<string, int> ArmageddonRules;
+	public Dictionary<string, Dictionary<string, int>> RaidbossResources;
 	public int MinClientVersion, ServerId = 1, MinNameLength = 3, MinPasswordLength = 6;
 	public string TrackProject = "braveland", TrackSecret = "braveland-track-secret";
 	public bool Maintenance;
@@ -39,6 +40,7 @@ public sealed class GameServerSettings
 			TrackSecret = section.GetValue("TrackSecret", "braveland-track-secret"),
 			Armageddon = section.GetValue("Armageddon", false),
 			ArmageddonRules = section.GetSection("ArmageddonRules").Get<Dictionary<string, int>>(),
+			RaidbossResources = section.GetSection("RaidbossResources").Get<Dictionary<string, Dictionary<string, int>>>(),
 		};
 	}
 }

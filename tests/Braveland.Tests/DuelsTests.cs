@@ -220,6 +220,34 @@ namespace Braveland.Tests
 			}
 		}
 
+		[Fact]
+		public void RaidbossVictoryDrawsResourcesFromTheServersTable()
+		{
+			using (var server = new TestServer())
+			{
+				StartIn(server, server.AddPlayer(), 5, ("Knight", 30), ("Archer", 40));
+				DuelBattleConfiguration.OpenRaidbossStartPopup();
+				Assert.True(Pump(() => TestEngine.Find("enemyUnits") is GameObject units && units.GetComponentsInChildren<BattleStartUnit>().Length == 7));
+				EngineLoop.Frames(30);
+				TestEngine.Tap("startButton");
+				Assert.True(Pump(() => server.Store.DuelMatches.Count == 1));
+				var socket = Join(server, server.AddPlayer(), PeasantArmy, true);
+				Assert.True(Pump(() => TestEngine.Scene == "arena_raidboss"));
+				Next(socket, "ready");
+				Send(socket, new JObject { { "c", "ready" } });
+				for (int i = 0; i < 50; i++)
+					Send(socket, new JObject { { "c", "d" }, { "t", (int)BattleDecisionType.Defend } });
+				Assert.True(Pump(() => BattleScene.current && BattleScene.current.currentRound == 1));
+				BattleScene.current.SetAiBattle(true);
+
+				Assert.True(Pump(() => TestEngine.Find("BattleEndPopup(Clone)") != null, 20000));
+				Assert.True(BattleResult.win);
+				Assert.Equal(3, Player.current.itemResources.Sum(r => r.count));
+				Assert.Contains(" x1", TestEngine.Text("resources"));
+				socket.Dispose();
+			}
+		}
+
 		static readonly (string, int)[] Units = { ("Archer", 10), ("Crossbowman", 6), ("Peasant", 20), ("Swordsman", 8), ("Knight", 3), ("Priest", 3) };
 
 		/// <summary>The world map with the player's units; the node event of the type fired, its start popup shown.</summary>

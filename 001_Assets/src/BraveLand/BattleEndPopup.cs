@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using BravelandOnline;
 using RalteNex;
 using UnityEngine;
@@ -9,6 +10,7 @@ public class BattleEndPopup : Popup
     public PPTextMesh goldLabel;
     public PPTextMesh xpLabel;
     public PPTextMesh ratingLabel;
+    public PPTextMesh resourcesLabel;
     public GameObject healing;
     public PPButtonBase okButton;
 
@@ -33,6 +35,9 @@ public class BattleEndPopup : Popup
             if (isPvpBattle && BattleResult.ratingDelta != null)
                 ratingLabel.text = BattleResult.ratingDelta.Value.ToString("+0;-0;0");
         }
+
+        if (resourcesLabel && BattleResult.itemResources != null)
+            resourcesLabel.text = string.Join(", ", BattleResult.itemResources.Select(r => Localization.GetMessage("ItemResources." + r.id + ".Title") + " x" + r.count));
 
         if (healing)
             healing.SetActive(!noHealing);
