@@ -222,6 +222,8 @@ public sealed partial class GameServerStore
 		{
 			["c"] = "start", ["index"] = index, ["random"] = match.Seed, ["arenaObstacles"] = match.Seed / 2,
 			["logBattle"] = true, ["logId"] = "duel-" + match.Id, ["cooldown"] = 300, ["clanDuel"] = match.ClanDuelId != null,
+			["defeatOnDisconnect"] = settings.DefeatOnDisconnect, ["defeatBeforeSeconds"] = settings.DefeatBeforeSeconds,
+			["defeatNoGold"] = settings.DefeatNoGold, ["defeatNoGoldBeforeSeconds"] = settings.DefeatNoGoldBeforeSeconds,
 		};
 		if (settings.Armageddon)
 			message["armageddon"] = JsonSerializer.SerializeToNode(settings.ArmageddonRules);

@@ -18,7 +18,8 @@ internal static class Program
 public sealed class GameServerSettings
 {
 	public int[] ApiVersions = { 7 };
-	public bool Armageddon;
+	public bool Armageddon, DefeatOnDisconnect, DefeatNoGold;
+	public float DefeatBeforeSeconds = 60, DefeatNoGoldBeforeSeconds = 30;
 	public Dictionary<string, int> ArmageddonRules;
 	public Dictionary<string, Dictionary<string, int>> RaidbossResources;
 	public int MinClientVersion, ServerId = 1, MinNameLength = 3, MinPasswordLength = 6;
@@ -41,6 +42,10 @@ public sealed class GameServerSettings
 			Armageddon = section.GetValue("Armageddon", false),
 			ArmageddonRules = section.GetSection("ArmageddonRules").Get<Dictionary<string, int>>(),
 			RaidbossResources = section.GetSection("RaidbossResources").Get<Dictionary<string, Dictionary<string, int>>>(),
+			DefeatOnDisconnect = section.GetValue("DefeatOnDisconnect", false),
+			DefeatBeforeSeconds = section.GetValue("DefeatBeforeSeconds", 60f),
+			DefeatNoGold = section.GetValue("DefeatNoGold", false),
+			DefeatNoGoldBeforeSeconds = section.GetValue("DefeatNoGoldBeforeSeconds", 30f),
 		};
 	}
 }

@@ -169,6 +169,23 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
+		public void ServerLostEarlyInTheDuelSurrendersItWhenTheSettingsSaySo()
+		{
+			using (var server = new TestServer("--GameServer:DefeatOnDisconnect=true"))
+			{
+				StartIn(server, server.AddPlayer(), 5, ("Knight", 4));
+				StartDuel(server, server.AddPlayer(), null);
+				server.Dispose();
+				Assert.True(Pump(() => TestEngine.Find("AlertPopup(Clone)") != null));
+				Assert.Equal(Localization("PvpRemoteBattlePlayer.LostConnectionOffline"), TestEngine.Text("message"));
+				EngineLoop.Frames(15);
+				TestEngine.Tap("okButton");
+				Assert.True(Pump(() => TestEngine.Find("BattleEndPopup(Clone)") != null));
+				Assert.False(BattleResult.win);
+			}
+		}
+
+		[Fact]
 		public void AutoBattleDuelLetsTheAiDecideForTheUser()
 		{
 			using (var server = new TestServer())
