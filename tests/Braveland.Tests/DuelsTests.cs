@@ -186,6 +186,33 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
+		public void WonRatedDuelKeepsTheNewRatingThatTheClansResourceRequestsAsk()
+		{
+			using (var server = new TestServer())
+			{
+				var user = server.AddPlayer();
+				server.Store.DuelRecords[user.UserId] = new GameServerStore.DuelRecord { Rating = 1040 };
+				server.Store.Clans.Add(new GameServerStore.ClanRecord { Id = 1, Name = "Lions", Roles = { [user.UserId] = (int)ClanRole.Leader } });
+				StartIn(server, user, 5, ("Knight", 4));
+				var socket = StartDuel(server, server.AddPlayer(), null);
+				Next(socket, "d");
+				Send(socket, new JObject { { "c", "d" }, { "r", 7 }, { "t", (int)BattleDecisionType.Exit } });
+				Assert.True(Pump(() => TestEngine.Find("BattleEndDuelPopup(Clone)") != null, 150));
+				Assert.Equal(1054, Player.current.cache.rating);
+				socket.Dispose();
+
+				EngineLoop.Frames(15);
+				TestEngine.Tap("okButton");
+				TestEngine.RunTo("main");
+				TestEngine.Tap("clansButton");
+				EngineLoop.Frames(30);
+				TestEngine.Tap(TestEngine.Find("askButton"), 40);
+				var refused = UnityEngine.Object.FindObjectsOfType<ClansAskResourcesItem>().Select(i => i.transform.Find("rating")).Where(r => r.gameObject.activeSelf);
+				Assert.Equal(new[] { "1150", "1300" }, refused.Select(r => r.Find("value").GetComponent<TextMesh>().text).OrderBy(t => t));
+			}
+		}
+
+		[Fact]
 		public void AutoBattleDuelLetsTheAiDecideForTheUser()
 		{
 			using (var server = new TestServer())

@@ -37,6 +37,8 @@ namespace BravelandOnline
 				var p = Player.current;
 				if (p.pendingDuel != null && p.pendingDuel.enemyId == enemyId && p.pendingDuel.randomId == randomId)
 					p.pendingDuel = null;
+				p.cache.rating = r.result.Int("rating", p.cache.rating);
+				SaveManager.current.SaveCache(p);
 
 				if (r.result.Value("ratingDelta") != null)
 				{

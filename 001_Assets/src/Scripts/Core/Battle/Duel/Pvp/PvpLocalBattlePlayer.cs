@@ -1,4 +1,5 @@
 using System.Collections;
+using BravelandOnline.Core;
 using LitJson;
 using RalteNex;
 using UnityEngine;
@@ -129,6 +130,8 @@ namespace BravelandOnline
 				return false;
 
 			_hasResult = true;
+			Player.current.cache.rating = e.jsonValue.Int("rating", Player.current.cache.rating);
+			SaveManager.current.SaveCache(Player.current);
 			if (config.script)
 			{
 				config.script.rankDelta = e.jsonValue.Int("rankDelta");
