@@ -209,6 +209,8 @@ namespace Braveland.Tests
 				TestEngine.Tap(TestEngine.Find("askButton"), 40);
 				var refused = UnityEngine.Object.FindObjectsOfType<ClansAskResourcesItem>().Select(i => i.transform.Find("rating")).Where(r => r.gameObject.activeSelf);
 				Assert.Equal(new[] { "1150", "1300" }, refused.Select(r => r.Find("value").GetComponent<TextMesh>().text).OrderBy(t => t));
+				TestEngine.Tap(UnityEngine.Object.FindObjectsOfType<ClansAskResourcesItem>().Single(i => i.GetComponentInChildren<TextMesh>().text.EndsWith(" 5")).gameObject, 40);
+				Assert.StartsWith(Localization("ClansAskResourcesItem.YouAsk"), TestEngine.Text("message"));
 			}
 		}
 
