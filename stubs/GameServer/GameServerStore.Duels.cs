@@ -8,10 +8,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.WebSockets;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
@@ -213,21 +215,25 @@ public sealed partial class GameServerStore
 	}
 
 	/// <summary>The start of the battle for one side: both players (and the boss), which is this one, the seed.</summary>
-	private JsonObject StartMessage(DuelMatch match, int index)
+	private JsonObject StartMessage(DuelMatch match, int index, GameServerSettings settings)
 	{
 		var players = new JsonArray(PlayerEntry(match.Sides[0]), PlayerEntry(match.Sides[1]));
 		var message = new JsonObject
 		{
 			["c"] = "start", ["index"] = index, ["random"] = match.Seed, ["arenaObstacles"] = match.Seed / 2,
 			["logBattle"] = true, ["logId"] = "duel-" + match.Id, ["cooldown"] = 300, ["clanDuel"] = match.ClanDuelId != null,
+			["defeatOnDisconnect"] = settings.DefeatOnDisconnect, ["defeatBeforeSeconds"] = settings.DefeatBeforeSeconds,
+			["defeatNoGold"] = settings.DefeatNoGold, ["defeatNoGoldBeforeSeconds"] = settings.DefeatNoGoldBeforeSeconds,
 		};
+		if (settings.Armageddon)
+			message["armageddon"] = JsonSerializer.SerializeToNode(settings.ArmageddonRules);
 		if (match.Raidboss)
 		{
 			var level = match.Sides.Max(s => s.Army["level"] is JsonValue l && l.TryGetValue(out int v) ? v : 1);
 			var boss = new JsonArray(match.BossArmy.Select((name, i) => (JsonNode)new JsonObject { ["type"] = name, ["count"] = i == 0 ? 1 + level / 5 : 2 + level }).ToArray());
 			players.Add(new JsonObject { ["id"] = 0, ["name"] = "Raidboss", ["level"] = level, ["army"] = boss, ["extra"] = new JsonObject() });
 			message["raidboss"] = true;
-			message["reward"] = new JsonObject { ["params"] = new JsonObject { ["raidbossBattleGoldFactor"] = 2.5 }, ["resources"] = new JsonObject() };
+			message["reward"] = new JsonObject { ["params"] = new JsonObject { ["raidbossBattleGoldFactor"] = 2.5 }, ["resources"] = JsonSerializer.SerializeToNode(settings.RaidbossResources) };
 		}
 		message["players"] = players;
 		return message;
@@ -254,6 +260,7 @@ public sealed partial class GameServerStore
 			context.Response.StatusCode = 403;
 			return;
 		}
+		var settings = GameServerSettings.Read(context.RequestServices.GetRequiredService<IConfiguration>());
 		var socket = await context.WebSockets.AcceptWebSocketAsync();
 		lock (Sync)
 			side.Socket = socket;
@@ -275,7 +282,7 @@ public sealed partial class GameServerStore
 					continue;
 				var message = text.ToString();
 				text.Clear();
-				foreach (var (to, reply) in OnDuelMessage(match, side, message))
+				foreach (var (to, reply) in OnDuelMessage(match, side, message, settings))
 					await SendAsync(to, reply);
 			}
 			if (socket.State == WebSocketState.CloseReceived)
@@ -310,7 +317,7 @@ public sealed partial class GameServerStore
 	private static DuelSide Other(DuelMatch match, DuelSide side) => match.Sides[0] == side ? match.Sides[1] : match.Sides[0];
 
 	/// <summary>One message from a side: the log and stats are kept, "check" reports the end, the rest goes to the other side.</summary>
-	private List<(DuelSide, string)> OnDuelMessage(DuelMatch match, DuelSide side, string message)
+	private List<(DuelSide, string)> OnDuelMessage(DuelMatch match, DuelSide side, string message, GameServerSettings settings)
 	{
 		var replies = new List<(DuelSide, string)>();
 		var json = ParseObject(message);
@@ -324,8 +331,8 @@ public sealed partial class GameServerStore
 					if (!match.Started && match.Sides.All(s => s != null && s.Joined))
 					{
 						match.Started = true;
-						replies.Add((match.Sides[0], StartMessage(match, 0).ToJsonString()));
-						replies.Add((match.Sides[1], StartMessage(match, 1).ToJsonString()));
+						replies.Add((match.Sides[0], StartMessage(match, 0, settings).ToJsonString()));
+						replies.Add((match.Sides[1], StartMessage(match, 1, settings).ToJsonString()));
 					}
 					break;
 				case "log":

@@ -150,6 +150,71 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
+		public void ArmageddonFromTheServersSettingsComesWhenNoCreatureIsLost()
+		{
+			using (var server = new TestServer("--GameServer:Armageddon=true", "--GameServer:ArmageddonRules:roundsBeforeCheck=1", "--GameServer:ArmageddonRules:roundsWithoutDecrease=1"))
+			{
+				StartIn(server, server.AddPlayer(), 5, ("Knight", 4));
+				var socket = StartDuel(server, server.AddPlayer(), null);
+				var scene = BattleScene.current;
+				while (scene.currentRound < 3)
+				{
+					Next(socket, "d");
+					Send(socket, new JObject { { "c", "d" }, { "r", scene.currentRound }, { "t", (int)BattleDecisionType.Defend } });
+				}
+				Assert.True(scene.battleSceneTimer.armageddonMode);
+				Assert.True(scene.cpuPlayer.totalArmy[0].count < 10, "the peasants lose creatures to it");
+				socket.Dispose();
+			}
+		}
+
+		[Fact]
+		public void ServerLostEarlyInTheDuelSurrendersItWhenTheSettingsSaySo()
+		{
+			using (var server = new TestServer("--GameServer:DefeatOnDisconnect=true"))
+			{
+				StartIn(server, server.AddPlayer(), 5, ("Knight", 4));
+				StartDuel(server, server.AddPlayer(), null);
+				server.Dispose();
+				Assert.True(Pump(() => TestEngine.Find("AlertPopup(Clone)") != null));
+				Assert.Equal(Localization("PvpRemoteBattlePlayer.LostConnectionOffline"), TestEngine.Text("message"));
+				EngineLoop.Frames(15);
+				TestEngine.Tap("okButton");
+				Assert.True(Pump(() => TestEngine.Find("BattleEndPopup(Clone)") != null));
+				Assert.False(BattleResult.win);
+			}
+		}
+
+		[Fact]
+		public void WonRatedDuelKeepsTheNewRatingThatTheClansResourceRequestsAsk()
+		{
+			using (var server = new TestServer())
+			{
+				var user = server.AddPlayer();
+				server.Store.DuelRecords[user.UserId] = new GameServerStore.DuelRecord { Rating = 1040 };
+				server.Store.Clans.Add(new GameServerStore.ClanRecord { Id = 1, Name = "Lions", Roles = { [user.UserId] = (int)ClanRole.Leader } });
+				StartIn(server, user, 5, ("Knight", 4));
+				var socket = StartDuel(server, server.AddPlayer(), null);
+				Next(socket, "d");
+				Send(socket, new JObject { { "c", "d" }, { "r", 7 }, { "t", (int)BattleDecisionType.Exit } });
+				Assert.True(Pump(() => TestEngine.Find("BattleEndDuelPopup(Clone)") != null, 150));
+				Assert.Equal(1054, Player.current.cache.rating);
+				socket.Dispose();
+
+				EngineLoop.Frames(15);
+				TestEngine.Tap("okButton");
+				TestEngine.RunTo("main");
+				TestEngine.Tap("clansButton");
+				EngineLoop.Frames(30);
+				TestEngine.Tap(TestEngine.Find("askButton"), 40);
+				var refused = UnityEngine.Object.FindObjectsOfType<ClansAskResourcesItem>().Select(i => i.transform.Find("rating")).Where(r => r.gameObject.activeSelf);
+				Assert.Equal(new[] { "1150", "1300" }, refused.Select(r => r.Find("value").GetComponent<TextMesh>().text).OrderBy(t => t));
+				TestEngine.Tap(UnityEngine.Object.FindObjectsOfType<ClansAskResourcesItem>().Single(i => i.GetComponentInChildren<TextMesh>().text.EndsWith(" 5")).gameObject, 40);
+				Assert.StartsWith(Localization("ClansAskResourcesItem.YouAsk"), TestEngine.Text("message"));
+			}
+		}
+
+		[Fact]
 		public void AutoBattleDuelLetsTheAiDecideForTheUser()
 		{
 			using (var server = new TestServer())
@@ -198,6 +263,34 @@ namespace Braveland.Tests
 				Assert.True(Pump(() => TestEngine.Find("AlertPopup(Clone)") != null));
 				Assert.Equal(Localization("RaidbossBattleConfiguration.RetreatReward"), TestEngine.Text("message"));
 				Assert.True(server.Store.DuelRecords[1].RaidbossAvailable > DateTime.UtcNow, "the raid boss cools down");
+			}
+		}
+
+		[Fact]
+		public void RaidbossVictoryDrawsResourcesFromTheServersTable()
+		{
+			using (var server = new TestServer())
+			{
+				StartIn(server, server.AddPlayer(), 5, ("Knight", 30), ("Archer", 40));
+				DuelBattleConfiguration.OpenRaidbossStartPopup();
+				Assert.True(Pump(() => TestEngine.Find("enemyUnits") is GameObject units && units.GetComponentsInChildren<BattleStartUnit>().Length == 7));
+				EngineLoop.Frames(30);
+				TestEngine.Tap("startButton");
+				Assert.True(Pump(() => server.Store.DuelMatches.Count == 1));
+				var socket = Join(server, server.AddPlayer(), PeasantArmy, true);
+				Assert.True(Pump(() => TestEngine.Scene == "arena_raidboss"));
+				Next(socket, "ready");
+				Send(socket, new JObject { { "c", "ready" } });
+				for (int i = 0; i < 50; i++)
+					Send(socket, new JObject { { "c", "d" }, { "t", (int)BattleDecisionType.Defend } });
+				Assert.True(Pump(() => BattleScene.current && BattleScene.current.currentRound == 1));
+				BattleScene.current.SetAiBattle(true);
+
+				Assert.True(Pump(() => TestEngine.Find("BattleEndPopup(Clone)") != null, 20000));
+				Assert.True(BattleResult.win);
+				Assert.Equal(3, Player.current.itemResources.Sum(r => r.count));
+				Assert.Contains(" x1", TestEngine.Text("resources"));
+				socket.Dispose();
 			}
 		}
 
