@@ -878,6 +878,7 @@ namespace BravelandOnline
                 {
                     IsCompleted = true;
                     IsSuccessful = false;
+                    return;
                 }
 
                 if (result.Response.Count() <= 0)
@@ -921,6 +922,11 @@ namespace BravelandOnline
             public void Request()
             {
                 if(Check()) GlobalSingleton<VKManager>.current.Request(OnRequestJoinGroup,"groups.join", "group_id", "78616012");
+                else
+                {
+                    IsCompleted = true;
+                    IsSuccessful = false;
+                }
             }
 
             private void OnRequestJoinGroup(VKRequestResult r)
@@ -930,6 +936,7 @@ namespace BravelandOnline
                     IsCompleted = true;
                     IsSuccessful = false;
                     AlertPopup.Create("Не удалось вступить в группу 'Игры в Контакте'!");
+                    return;
                 }
                 if (r.Response.Int() == 1) {
                     IsCompleted = true;
