@@ -120,6 +120,7 @@ public class CreatureMoveAnimationSpeed : AnimationBase
 			p.y = end.y;
 			tr.position = p;
 			c.SetZ(f.GetZForY(p.y), false);
+			break;
 			
 		}
 		_coroutine = null;
