@@ -95,7 +95,7 @@ public class CreatureStackConfigureAnimation : AnimationBase
 
 	public override void SetTarget(FieldTile tile)
 	{
-		if (targetSource == CreatureStackAnimationConfigureSource.Owner)
+		if (targetSource == CreatureStackAnimationConfigureSource.Target)
 		{
 			SetTargetInternal(tile);
 		}
@@ -135,6 +135,10 @@ public class CreatureStackConfigureAnimation : AnimationBase
 	private void SetTargetInternal(FieldTile tile)
 	{
 		loadedAnimation.SetTarget(tile);
+		if (!tile)
+		{
+			return;
+		}
 		Transform transform = loadedAnimation.transform;
 		Vector3 position = (tile.creature != null) ? tile.creature.creature.transform.position : ((Component)tile).transform.position;
 		if (!tile.creature)
