@@ -33,17 +33,18 @@ public abstract class ActionTargeting : MonoBehaviour
 
 	public virtual IEnumerable<ActionTarget> EnumerateCreatureTargets()
 	{
-		var stack = owner;
 		var creatures = SingletonBehaviour<BattleScene>.current.aliveCreatures;
 		for (var i = 0; i < creatures.Count; i++)
 		{
 			if (creatures[i].isDead || CheckTarget(creatures[i].tile) == ActionTargetCheckInfo.None)
 				continue;
+			FieldTile from;
+			var distance = GetDistanceToAct(creatures[i].tile, out from);
 			yield return new ActionTarget
 			{
 				stack = creatures[i],
-				distanceToAct = 0,
-				positionToAct = stack ? stack.tile : null
+				distanceToAct = distance,
+				positionToAct = from
 			};
 		}
 	}
