@@ -72,7 +72,7 @@ public class AttackProximityEffect : CreatureStackEffectBuilder
 			if(action && (action == this.target.creature.defaultAction) && (action == SingletonBehaviour< BattleScene >.current.retaliation) && ((action as ActionRanged) != null))
 			{
 				var factor = ((action as ActionRanged).proximityDamageFactor > 0f) ? (action as ActionRanged).proximityDamageFactor : 1f;
-				value = Convert.ToInt32(value / factor * builder.bonus);
+				value = Convert.ToInt32(value / factor * (1f + builder.bonus));
 			}
 		}
 	}
