@@ -413,7 +413,9 @@ namespace BravelandOnline.Core
 
             List<CreatureMetadata> availableCreatures = CreatureMetadata.FindFilterSortUnlocked(c => (c.minLevel <= Player.current.level) && (Player.current.GetFaction(c.faction) != null) && ((int)c.rareness <= 3), (a, b) => ((int)a.rareness).CompareTo((int)b.rareness));
 
-            result.Add(GenerateCreatureResultOld(availableCreatures, 3, 3));
+            ChestResult legendResult = GenerateCreatureResultOld(availableCreatures, 3, 3);
+            if (legendResult != null)
+                result.Add(legendResult);
 
             for (int i = 0; i < result.Count; i++)
                 result[i].Apply();
