@@ -466,7 +466,7 @@ namespace BravelandOnline
             controlsLocked = true;
             topBars.SetControlsEnabled(false);
 
-            if (!player.isLoaded)
+            while (!player.isLoaded)
             {
                 yield return null;
             }
