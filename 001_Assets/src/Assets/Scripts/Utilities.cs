@@ -119,7 +119,7 @@ public static class Utilities {
   }
 
   public static int IfNotPositive(this int comparand, int result) {
-    return comparand <= 0 ? comparand : result;
+    return comparand > 0 ? comparand : result;
   }
 
   public static int BinarySearchFirst<T1, T2>(this IList<T1> list, T2 value, BinarySearchComparer<T1, T2> comparer) {
