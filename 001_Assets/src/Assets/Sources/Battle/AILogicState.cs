@@ -426,7 +426,7 @@ public class AILogicState: BattleStateBase
             {
                 foreach (var target in action.EnumerateCreatureTargets())
                 {
-                    if (IsAlly(target.stack))
+                    if (allyCheck(target.stack))
                     {
                         allyPower += enemy.count * enemy.creature.metadata.leadership;
                     }
