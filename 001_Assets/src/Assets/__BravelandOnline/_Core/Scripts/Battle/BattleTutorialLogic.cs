@@ -133,7 +133,7 @@ namespace BravelandOnline
 
                     if (s != null && s.name == spell.name)
                     {
-                        pos = slots[i].transform.localPosition;
+                        pos = slots[i].transform.position;
                         return true;
                     }
                 }
