@@ -3084,7 +3084,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         if (this.hideWinPopup)
         {
             sceneScriptEnumerator = new ScriptRunner(this.scripts, (x => x.DoReturnToWorldMap()));
-            if (sceneScriptEnumerator.MoveNext())
+            while (sceneScriptEnumerator.MoveNext())
                 yield return sceneScriptEnumerator.Current;
 
             LoadPreviousScene();
@@ -3184,7 +3184,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
 
                 do
                 {
-                    yield return wait[i];
+                    yield return wait[i].Current;
                 }
                 while (wait[i].MoveNext());
             }
