@@ -46,6 +46,8 @@ namespace UnityEngine
 
 		public static int targetFrameRate { get; set; } = -1;
 
+		public static bool CanStreamedLevelBeLoaded(string levelName) { return EngineLoop.Settings.Scenes.Contains(levelName); }
+
 		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
 
 		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }

@@ -37,8 +37,6 @@ namespace UnityEngine.SceneManagement
 
 		public static Scene GetActiveScene() { return s_Active == null ? new Scene() : Make(s_Active); }
 
-		public static Scene GetSceneByName(string name) { return name == s_Active ? Make(name) : new Scene(); }
-
 		public static void LoadScene(string sceneName)
 		{
 			if (!EngineLoop.Settings.Scenes.Contains(sceneName))

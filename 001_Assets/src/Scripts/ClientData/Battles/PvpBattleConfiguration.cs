@@ -182,7 +182,7 @@ namespace BravelandOnline
 			arenaLeague = Tables.GetPlayerLeague(rating);
 
 			var arena = message.String("arena");
-			if (!string.IsNullOrEmpty(arena) && SceneManager.GetSceneByName(arena).IsValid())
+			if (!string.IsNullOrEmpty(arena) && Application.CanStreamedLevelBeLoaded(arena))
 				this.scene = arena;
 			else
 				this.scene = Tables.Leagues[arenaLeague].Arena;
@@ -992,6 +992,8 @@ namespace BravelandOnline
 		JArray GetArmyLog(int index)
 		{
 			var army = _players[index].army;
+			if (army == null)
+				return new JArray(0);
 
 			int cretCount = 0;
 			for (int j = 0; j < army.Length; j++)
