@@ -57,6 +57,7 @@ public class FBRegisterProvider : RegisterProvider
 
     void Connect(bool nitify)
     {
+        isLoginFinished = false;
         var uiScope = new List<string>();
         uiScope.Add("user_friends");
         FB.LogInWithReadPermissions(uiScope, OnFBLogin);
@@ -357,7 +358,7 @@ public class FBRegisterProvider : RegisterProvider
                 }
 
                 IsSuccessful = true;
-                IsCompleted = false;
+                IsCompleted = true;
                 Loader.LoadLevel("main");
             }
         }
@@ -853,6 +854,7 @@ public class FBRegisterProvider : RegisterProvider
             {
                 IsCompleted = true;
                 IsSuccessful = false;
+                return;
             }
 
             if (result.ResultDictionary.Count <= 0)
