@@ -399,6 +399,12 @@ namespace Braveland.Tests
 				TestEngine.Tap("trimLeadership");
 				Assert.True(Player.current.duelSettings.pvpTrimLeadership);
 
+				// a closed popup no longer lays out the units that the player picks
+				popup.Close();
+				EngineLoop.Frames(30);
+				Player.current.AddUnitToSquad(CreatureMetadata.Find("Knight"));
+				Assert.Empty(UnityEngine.Object.FindObjectsOfType<BravelandOnline.GUI.ArmySelectUnit>());
+
 				// the world map's battle start popup stops at the same last preset
 				var battlePopup = Popup.Spawn(Resources.Load<BattleStartPopup>("Prefabs/BattleStartPopup"));
 				EngineLoop.Frames(30);

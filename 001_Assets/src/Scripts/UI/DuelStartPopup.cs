@@ -95,6 +95,12 @@ namespace BravelandOnline
 			player.onUnitsPickedChanged.AddListener(OnUnitsPickedChanged);
 		}
 
+		protected override void OnDestroy ()
+		{
+			base.OnDestroy ();
+			player.onUnitsPickedChanged.RemoveListener(OnUnitsPickedChanged);
+		}
+
 		private void OnTrimLeadershipTap (PPButtonBase obj)
 		{
 			PPSprite	sprite = obj.GetComponent <PPSprite>();
