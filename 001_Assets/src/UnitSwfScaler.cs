@@ -10,6 +10,7 @@ public class UnitSwfScaler : MonoBehaviour
     private SwfClip _clip;
 
     float offsetX = 0;
+    float offsetY = 0;
 
     public bool offsetImage = true;
 
@@ -36,7 +37,9 @@ public class UnitSwfScaler : MonoBehaviour
             return;
 
         _mesh.transform.localScale = new Vector3(1f, 1f, 1f);
-        _mesh.transform.position -= new Vector3(offsetX, 0, 0);
+        _mesh.transform.position -= new Vector3(offsetX, offsetY, 0);
+        offsetX = 0;
+        offsetY = 0;
         Rect rect = new Rect(_mesh.bounds.min, _mesh.bounds.size);
         var tl = _mesh.transform.TransformPoint(bounds.min);
         var br = _mesh.transform.TransformVector(bounds.size);
@@ -82,6 +85,7 @@ public class UnitSwfScaler : MonoBehaviour
         {
             _mesh.transform.position += new Vector3(metaData.offset.x, metaData.offset.y, 0);
             offsetX = metaData.offset.x;
+            offsetY = metaData.offset.y;
         }
     }
 
