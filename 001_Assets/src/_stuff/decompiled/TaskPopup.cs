@@ -103,6 +103,7 @@ public class TaskPopup : Popup
 			if (containerIndex >= 0 && containerIndex < taskContainers.Length)
 			{
 				Utilities.AttachTo(_slotTask[i].transform, taskContainers[containerIndex], Vector3.zero);
+				_slotTask[i].opacityController.opacity = 1f;
 				times[containerIndex].opacity = ((progress != null) ? 0f : 1f);
 				needTimer |= progress == null;
 			}
