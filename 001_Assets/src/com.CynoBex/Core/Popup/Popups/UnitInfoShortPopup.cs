@@ -247,7 +247,7 @@ public class UnitInfoShortPopup : Popup {
             abilityButton.Tap = OnHintUnlockedTap;
             abilityButton.Index = index;
         } else {
-            _abilityButton.Tap = OnHintLockedTap;
+            abilityButton.Tap = OnHintLockedTap;
         }
     }
 }
