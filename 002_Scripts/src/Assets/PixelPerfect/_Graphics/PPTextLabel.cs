@@ -73,6 +73,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque {
 			_color = value;
 			if(!_started)
 				return;
+			RebuildText();
 		}
 	}
 
@@ -80,7 +81,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque {
 	{
 		get { return _opacityChanged ? _opacity : startOpacity; }
 		set {
-			if(_opacity == value)
+			if(_opacityChanged && _opacity == value)
 				return;
 			_opacityChanged = true;
 			_opacity = value;
@@ -100,6 +101,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque {
 			_scale = value;
 			if(!_started)
 				return;
+			RebuildText();
 		}
 	}
 
@@ -113,6 +115,7 @@ public class PPTextLabel : MonoBehaviour, IPPOpacityControllable, IPPOpaque {
 			_offset = value;
 			if(!_started)
 				return;
+			RebuildText();
 		}
 	}
 		
