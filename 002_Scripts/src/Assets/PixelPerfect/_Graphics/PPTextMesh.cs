@@ -192,8 +192,8 @@ public class PPTextMesh : MonoBehaviour, IPPOpacityControllable, IPPOpaque {
 
 		float characterSizeMultiplier;
 		_textMesh.characterSize = Localization.TryGetFloat(key + ".Size", out characterSizeMultiplier) && characterSizeMultiplier > 0.0f
-			? characterSizeMultiplier * _textMeshSize
-				: _textMeshSize;
+			? characterSizeMultiplier * _textMeshSize * (isConfiguredForRetina ? 0.5f : 1.0f)
+				: _textMeshSize * (isConfiguredForRetina ? 0.5f : 1.0f);
 
 		int localizationWrap;
 		if(Localization.TryGetInt(key + ".Wrap", out localizationWrap))
