@@ -79,6 +79,24 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
+		public void LayerReleasedUnderAFingerLeavesTheLayerThatReusesItUncanceled()
+		{
+			TestEngine.Start();
+			TestScene.Camera();
+			var popup = PPTouchManager.current.CreateLayer(10);
+			popup.CancelCheckDelegate = p => true;
+			Input.FeedTouch(1, TestScene.Screen(0, 0), TouchPhase.Began);
+			EngineLoop.Frame();
+			PPTouchManager.ReleaseLayer(popup);
+			var next = PPTouchManager.current.CreateLayer(10);
+			next.CancelCheckDelegate = p => true;
+
+			Input.FeedTouch(1, TestScene.Screen(0, 0), TouchPhase.Ended);
+			EngineLoop.Frames(2);
+			Assert.False(next.Canceled);
+		}
+
+		[Fact]
 		public void ExclusiveRetainCancelsTheTouchForEveryoneElse()
 		{
 			TestEngine.Start();

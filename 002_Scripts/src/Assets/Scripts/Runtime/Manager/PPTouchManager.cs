@@ -62,6 +62,22 @@ public class PPTouchManager : GlobalSingletonBehaviour<PPTouchManager>, ICompare
             return;
 
         touchManager._layers.RemoveAt(index);
+
+        var layerTouches = new List<PPTouchInfo>();
+        foreach (var touch in touchManager.touches.Values)
+        {
+            if (touch.Data.Layer == layer)
+                layerTouches.Add(touch);
+        }
+        foreach (var touch in layerTouches)
+        {
+            touchManager.touches.Remove(touch.Data.FingerId);
+            if (touchManager.removeTouchQueue.Contains(touch))
+                continue;
+            touch.Data.State = PPTouchState.Canceled;
+            touchManager.removeTouchQueue.Enqueue(touch);
+        }
+
         layer.Clear();
         TouchLayerPool.Push(layer);
     }
