@@ -471,6 +471,9 @@ public class PPSprite : MonoBehaviour, IPPOpacityControllable, IPPOpaque {
         if (fps <= 0) {
             fps = Application.targetFrameRate;
         }
+        if (fps <= 0) {
+            fps = Screen.currentResolution.refreshRate;
+        }
 
         var state = new PPSpritePlayState {
             Bundle = spriteBundle,
@@ -510,6 +513,9 @@ public class PPSprite : MonoBehaviour, IPPOpacityControllable, IPPOpaque {
 
     private void OnEnable() {
         this.Init();
+        if (_material == null) {
+            this.UpdateMaterial(true);
+        }
     }
 
     private void OnDisable() {

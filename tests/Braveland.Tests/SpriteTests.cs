@@ -57,6 +57,20 @@ namespace Braveland.Tests
 		}
 
 		[Fact]
+		public void SpriteHiddenAndShownAgainPlaysOnToItsNextFrame()
+		{
+			TestEngine.Start();
+			var sprite = TestScene.Sprite("Parts", "parts");
+			EngineLoop.Frame();
+			sprite.gameObject.SetActive(false);
+			sprite.gameObject.SetActive(true);
+
+			EngineLoop.Frames(3);
+			Assert.Equal(new Vector3(-8, -8, 0), sprite.GetComponent<MeshFilter>().sharedMesh.vertices[0]);
+			Assert.Empty(EngineLoop.Errors);
+		}
+
+		[Fact]
 		public void NineSliceSpriteStretchesOnlyItsMiddle()
 		{
 			TestEngine.Start();

@@ -9,8 +9,15 @@ namespace UnityEngine
 		public const int SystemSetting = -2;
 	}
 
+	public struct Resolution
+	{
+		public int refreshRate;
+	}
+
 	public static class Screen
 	{
+		public static Resolution currentResolution { get { return new Resolution { refreshRate = 60 }; } }
+
 		public static int width { get { return EngineLoop.Settings.ScreenWidth; } }
 
 		public static int height { get { return EngineLoop.Settings.ScreenHeight; } }
