@@ -378,7 +378,7 @@ public sealed class PPTextureManager : GlobalSingletonWithBehaviour<PPTextureMan
 	public bool EnsureTexture(String path, PPTextureStorage storage, PPTextureLoadingMode loadingMode = PPTextureLoadingMode.Default)
 	{
         TextureResource tr = LoadTextureInternal(path, storage, false, null, loadingMode);
-        return tr != null && tr.loader == null;
+        return tr != null && tr.loader == null && tr.resourceRequest == null;
 	}
 
 	public Texture RequestTexture(String path, PPTextureStorage storage, IPPTextureEventListener listener, PPTextureLoadingMode loadingMode = PPTextureLoadingMode.Default)
@@ -706,6 +706,12 @@ public sealed class PPTextureManager : GlobalSingletonWithBehaviour<PPTextureMan
             {
                 tr.texture = Resources.Load<Texture>(tr.path);
                 tr.state = PPTextureState.Loaded;
+
+                if (tr.texture == null)
+                {
+                    tr.state = PPTextureState.Error;
+                    tr.texture = dummyErrorTexture;
+                }
             }
         }
     }
