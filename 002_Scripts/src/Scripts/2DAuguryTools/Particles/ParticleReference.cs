@@ -41,6 +41,9 @@ public class ParticleReference : MonoBehaviour, IPPOpacityControllable
 
     public void Clear() {
         for (int i = particles.Length - 1; i >= 0; i--) {
+            if (!particles[i])
+                continue;
+            particles[i].Stop();
             particles[i].Clear();
         }
         _playing = false;
