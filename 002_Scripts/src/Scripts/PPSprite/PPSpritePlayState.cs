@@ -56,15 +56,15 @@ public struct PPSpritePlayState
 			for(; frames > 1; --frames) {
 				var data = (byte)slotData[++dataIndex];
 				if((data & SlotOffsetX) != 0)
-					++floatAt;
+					offset.x = floats[floatAt++];
 				if((data & SlotOffsetY) != 0)
-					++floatAt;
+					offset.y = floats[floatAt++];
 				if((data & SlotScaleX) != 0)
-					++floatAt;
+					scale.x = floats[floatAt++];
 				if((data & SlotScaleY) != 0)
-					++floatAt;
+					scale.y = floats[floatAt++];
 				if((data & SlotRotation) != 0)
-					++floatAt;
+					rotation = floats[floatAt++];
 				++frame;
 			}
 			var data_ = (byte)slotData[++dataIndex];
@@ -161,6 +161,7 @@ public struct PPSpritePlayState
 			events.Clear();
 		if(slotHandlers != null)
 			slotHandlers.Clear();
+		slotStates = null;
 		Animation = null;
 		Bundle = null;
 		IsReady = false;
