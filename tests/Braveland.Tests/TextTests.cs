@@ -140,6 +140,7 @@ namespace Braveland.Tests
 		public void WrapRichLeavesTagsOutOfTheLineLength()
 		{
 			Assert.Equal("<color=#ff0000>one two</color>" + Environment.NewLine + "three", "<color=#ff0000>one two</color> three".WrapRich(10));
+			Assert.Equal(string.Join(Environment.NewLine, "<b>one</b>", "three four", "five"), "<b>one</b>\nthree four five".WrapRich(10));
 		}
 
 		[Fact]

@@ -97,6 +97,7 @@ public static class PPText
 					sb.Append(Environment.NewLine);
 					beginSpace = readPos;
 					lineBreakPos = readPos;
+					overlap = 0;
 				}
 			}
 			if (readPos == strLength)
