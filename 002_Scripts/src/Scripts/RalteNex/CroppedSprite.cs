@@ -362,6 +362,13 @@ namespace RalteNex
 			vertices[0].y = vertices[1].y = vertices[19].y = vertices[4].y = vertices[5].y = vertices[12].y = Mathf.Lerp(area.yMin, area.yMax, _cropFactors.bottom);
 			vertices[3].y = vertices[2].y = vertices[18].y = vertices[7].y = vertices[6].y = vertices[13].y = Mathf.Lerp(area.yMax, area.yMin, _cropFactors.top);
 			vertices[17].y = vertices[16].y = vertices[15].y = vertices[14].y = area.yMax;
+
+			Vector2 scale = this.scale;
+			for (int i = vertices.Length - 1; i >= 0; --i)
+			{
+				vertices[i].x *= scale.x;
+				vertices[i].y *= scale.y;
+			}
 		}
 
 		void IPPOpacityControllable.ControllerOpacityChanged(float value)
