@@ -56,6 +56,10 @@ namespace Braveland.Tests
 			Assert.Equal(PPButtonState.Pressed, button.state);
 			Assert.Same(Animation("button_tap"), sprite.currentAnimation);
 
+			Input.FeedTouch(1, TestScene.Screen(80, 20), TouchPhase.Moved);
+			EngineLoop.Frames(2);
+			Assert.Equal(PPButtonState.Pressed, button.state);
+
 			Input.FeedTouch(1, TestScene.Screen(90, 30), TouchPhase.Ended);
 			EngineLoop.Frames(2);
 			Assert.Same(button, tapped);

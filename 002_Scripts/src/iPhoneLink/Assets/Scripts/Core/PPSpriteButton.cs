@@ -154,7 +154,7 @@ public class PPSpriteButton : PPButtonBase, IPPOpacityControllable
                 case PPTouchState.Moved:
                     {
                         var isHover = CheckPosition(currentTouch.Position);
-                        newState = isHover ? PPButtonState.Hover : PPButtonState.Pressed;
+                        newState = isHover ? PPButtonState.Pressed : PPButtonState.Hover;
                     }
                     break;
             }
