@@ -86,8 +86,8 @@ public class PPStateButton : PPButtonBase, IPPOpacityControllable
                     break;
                 case PPTouchState.Moved:
                     {
-                        var isHover = CheckPosition(currentTouch.Position);
-                        ChangeState(isHover ? PPButtonState.Hover : PPButtonState.Pressed);
+                        var isInside = CheckPosition(currentTouch.Position);
+                        ChangeState(isInside ? PPButtonState.Pressed : (SupportsHover ? PPButtonState.Hover : PPButtonState.Normal));
                     }
                     break;
             }
