@@ -110,7 +110,13 @@ namespace Braveland.Host
 					Console.Write(ScreenDump.Dump());
 					break;
 				case "wait":
-					for (int i = (int)(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture) * FrameRate()); i > 0 && !EngineLoop.QuitRequested; i--)
+					float seconds;
+					if (parts.Length < 2 || !float.TryParse(parts[1], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out seconds))
+					{
+						Console.WriteLine("usage: wait SECONDS");
+						break;
+					}
+					for (int i = (int)(seconds * FrameRate()); i > 0 && !EngineLoop.QuitRequested; i--)
 						Step();
 					break;
 				case "tap":
@@ -133,7 +139,12 @@ namespace Braveland.Host
 					}
 					break;
 				case "key":
-					var key = (KeyCode)Enum.Parse(typeof(KeyCode), parts[1], true);
+					KeyCode key;
+					if (parts.Length < 2 || !Enum.TryParse(parts[1], true, out key))
+					{
+						Console.WriteLine("usage: key KEYCODE");
+						break;
+					}
 					Input.FeedKey(key, true);
 					Step();
 					Input.FeedKey(key, false);
