@@ -80,7 +80,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
       this._musicVolumePersistent = value;
       PlayerPrefs.SetFloat(this.configuration.musicVolumeKey, value);
       PlayerPrefs.Save();
-      if (!((UnityEngine.Object) this._music != (UnityEngine.Object) null) || !((UnityEngine.Object) this._currentFadeIn == (UnityEngine.Object) null))
+      if (this._music == null || this._currentFadeIn != null)
         return;
       this._music.volume = this.effectiveMusicVolume;
     }
@@ -98,7 +98,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
       if ((double) this._musicVolumeLocal == (double) value)
         return;
       this._musicVolumeLocal = value;
-      if (!((UnityEngine.Object) this._music != (UnityEngine.Object) null) || !((UnityEngine.Object) this._currentFadeIn == (UnityEngine.Object) null))
+      if (this._music == null || this._currentFadeIn != null)
         return;
       this._music.volume = this.effectiveMusicVolume;
     }
@@ -152,15 +152,15 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
   protected override void DoAwake()
   {
     this.listener = this._helper.GetComponent<AudioListener>();
-    if ((UnityEngine.Object) this.listener == (UnityEngine.Object) null)
+    if (this.listener == null)
       this.listener = this._helper.gameObject.AddComponent<AudioListener>();
     this._audioSources = new List<AudioSource>(5);
     for (int index = 0; index < 5; ++index)
       this._audioSources.Add(this._helper.gameObject.AddComponent<AudioSource>());
     PPSoundConfiguration soundConfiguration = this.customConfiguration;
-    if ((UnityEngine.Object) soundConfiguration == (UnityEngine.Object) null)
+    if (soundConfiguration == null)
       soundConfiguration = Resources.Load("Configuration/PPSoundConfiguration", typeof (PPSoundConfiguration)) as PPSoundConfiguration;
-    if ((UnityEngine.Object) soundConfiguration == (UnityEngine.Object) null)
+    if (soundConfiguration == null)
     {
       soundConfiguration = ScriptableObject.CreateInstance<PPSoundConfiguration>();
       soundConfiguration.hideFlags = HideFlags.HideAndDontSave;
@@ -178,8 +178,8 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
     for (int index = 0; index < configurationFiles.Length; ++index)
     {
       TextAsset textAsset = Resources.Load("Sounds/" + configurationFiles[index], typeof (TextAsset)) as TextAsset;
-      this.ParseConfig(!(bool) ((UnityEngine.Object) textAsset) ? string.Empty : textAsset.text, this._aliases);
-      Resources.UnloadAsset((UnityEngine.Object) textAsset);
+      this.ParseConfig(!textAsset ? string.Empty : textAsset.text, this._aliases);
+      Resources.UnloadAsset(textAsset);
     }
     if (this._preloading != null)
     {
@@ -214,7 +214,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
       return;
     PPSoundClip ppSoundClip = this._loading[0];
     ppSoundClip.audio = Resources.Load("Sounds/" + ppSoundClip.path) as AudioClip;
-    if ((bool) ((UnityEngine.Object) ppSoundClip.audio))
+    if (ppSoundClip.audio)
     {
       ppSoundClip.audio.name = ppSoundClip.path;
       this._unloadClips.Remove(ppSoundClip.audio);
@@ -300,32 +300,32 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
     if (!this._ownConfiguration)
       return;
     if (Application.isPlaying)
-      UnityEngine.Object.Destroy((UnityEngine.Object) this.configuration);
+      UnityEngine.Object.Destroy(this.configuration);
     else
-      UnityEngine.Object.DestroyImmediate((UnityEngine.Object) this.configuration);
+      UnityEngine.Object.DestroyImmediate(this.configuration);
     this.configuration = (PPSoundConfiguration) null;
   }
 
   public void PlaySound(AudioClip clip)
   {
-    if ((UnityEngine.Object) clip == (UnityEngine.Object) null)
+    if (clip == null)
       return;
     this.PlayClip(clip, this.effectiveSoundVolume);
   }
 
   public void PlaySound(PPAudioClipAlias alias)
   {
-    if ((UnityEngine.Object) alias == (UnityEngine.Object) null)
+    if (alias == null)
       return;
     AudioClip sound = alias.GetSound();
-    if ((UnityEngine.Object) sound == (UnityEngine.Object) null)
+    if (sound == null)
       return;
     this.PlayClip(sound, alias.Volume * this.effectiveSoundVolume);
   }
 
   public void PlaySound(PPSound sound)
   {
-    if (sound == null || sound.clip == null || (UnityEngine.Object) sound.clip.audio == (UnityEngine.Object) null)
+    if (sound == null || sound.clip == null || sound.clip.audio == null)
       return;
     this.PlayClip(sound.clip.audio, this.effectiveSoundVolume);
   }
@@ -337,9 +337,9 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
 
   public void PlayMusic(AudioClip clip, bool loop)
   {
-    if ((UnityEngine.Object) this._music != (UnityEngine.Object) null)
+    if (this._music != null)
     {
-      if ((UnityEngine.Object) this._music.clip == (UnityEngine.Object) clip)
+      if (this._music.clip == clip)
         return;
       this._helper.StartCoroutine(this.FadeOut(this._music));
     }
@@ -353,7 +353,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
         break;
       }
     }
-    if ((UnityEngine.Object) source == (UnityEngine.Object) null)
+    if (source == null)
       this._audioSources.Add(source = this._helper.gameObject.AddComponent<AudioSource>());
     this._music = source;
     this._music.pitch = 1f;
@@ -361,8 +361,8 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
     this._music.loop = loop;
     this._music.volume = 0.0f;
     this._music.Play();
-    if ((UnityEngine.Object) this._currentFadeIn != (UnityEngine.Object) null)
-      UnityEngine.Object.Destroy((UnityEngine.Object) this._currentFadeIn);
+    if (this._currentFadeIn != null)
+      UnityEngine.Object.Destroy(this._currentFadeIn);
     this._currentFadeIn = this._helper.Animate(0.0f, 1f, 2f, (System.Action<ValueAnimation>) (fade =>
     {
       this._music.volume = fade.CurrentValue * this.effectiveMusicVolume;
@@ -374,12 +374,12 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
 
   public void StopMusic()
   {
-    if ((UnityEngine.Object) this._currentFadeIn != (UnityEngine.Object) null)
+    if (this._currentFadeIn != null)
     {
-      UnityEngine.Object.Destroy((UnityEngine.Object) this._currentFadeIn);
+      UnityEngine.Object.Destroy(this._currentFadeIn);
       this._currentFadeIn = (ValueAnimation) null;
     }
-    if ((UnityEngine.Object) this._music != (UnityEngine.Object) null)
+    if (this._music != null)
       this._helper.StartCoroutine(this.FadeOut(this._music));
     this._music = (AudioSource) null;
   }
@@ -402,7 +402,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
     --clip.refCount;
     if (clip.refCount <= 0)
     {
-      if ((UnityEngine.Object) clip.audio != (UnityEngine.Object) null)
+      if (clip.audio != null)
       {
         if (this.IsPlayingClip(clip.audio))
         {
@@ -411,7 +411,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
             this._helper.StartCoroutine(this._unloadClipsCoroutine = this.UnloadClipsCoroutine());
         }
         else
-          Resources.UnloadAsset((UnityEngine.Object) clip.audio);
+          Resources.UnloadAsset(clip.audio);
         clip.audio = (AudioClip) null;
       }
       if (clip.loader != null)
@@ -438,10 +438,10 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
       for (int i = this._unloadClips.Count - 1; i >= 0; --i)
       {
         AudioClip unloadClip = this._unloadClips[i];
-        if (!(bool) ((UnityEngine.Object) unloadClip) || !this.IsPlayingClip(unloadClip))
+        if (!unloadClip || !this.IsPlayingClip(unloadClip))
         {
-          if ((bool) ((UnityEngine.Object) unloadClip))
-            Resources.UnloadAsset((UnityEngine.Object) unloadClip);
+          if (unloadClip)
+            Resources.UnloadAsset(unloadClip);
           this._unloadClips.RemoveAt(i);
         }
       }
@@ -510,7 +510,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
 
   private void PlayClip(AudioClip clip, float volume)
   {
-    if (!(bool) ((UnityEngine.Object) clip))
+    if (!clip)
       return;
     AudioSource audioSource = (AudioSource) null;
     for (int index = 0; index < this._audioSources.Count; ++index)
@@ -522,7 +522,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
         break;
       }
     }
-    if ((UnityEngine.Object) audioSource == (UnityEngine.Object) null)
+    if (audioSource == null)
       this._audioSources.Add(audioSource = this._helper.gameObject.AddComponent<AudioSource>());
     audioSource.volume = volume;
     audioSource.clip = clip;
@@ -532,12 +532,12 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
 
   private bool IsPlayingClip(AudioClip clip)
   {
-    if (!(bool) ((UnityEngine.Object) clip))
+    if (!clip)
       return false;
     for (int index = 0; index < this._audioSources.Count; ++index)
     {
       AudioSource audioSource = this._audioSources[index];
-      if ((bool) ((UnityEngine.Object) audioSource) && audioSource.isPlaying && (UnityEngine.Object) audioSource.clip == (UnityEngine.Object) clip)
+      if (audioSource && audioSource.isPlaying && audioSource.clip == clip)
         return true;
     }
     return false;

@@ -40,7 +40,7 @@ public class FXReference : ParticleReference
     else
     {
       TrailRenderer trailRenderer = obj as TrailRenderer;
-      this._trails = !((UnityEngine.Object) trailRenderer == (UnityEngine.Object) null) ? new TrailRenderer[1]
+      this._trails = trailRenderer != null ? new TrailRenderer[1]
       {
         trailRenderer
       } : FXReference.zero;
@@ -55,7 +55,7 @@ public class FXReference : ParticleReference
     int index = this.trails.Length - 1;
     while (index >= 0)
     {
-      if ((bool) ((UnityEngine.Object) this.trails[index]))
+      if (this.trails[index])
         this.trails[index].enabled = true;
       --index;
     }
@@ -67,7 +67,7 @@ public class FXReference : ParticleReference
     int index = this.trails.Length - 1;
     while (index >= 0)
     {
-      if ((bool) ((UnityEngine.Object) this.trails[index]))
+      if (this.trails[index])
         this.trails[index].enabled = false;
       --index;
     }

@@ -26,7 +26,7 @@ public abstract class RemotePopup : Popup
 
     protected override void OnConfigure()
     {
-        if ((bool) ((Object) this.closeButton))
+        if (this.closeButton)
             this.closeButton.Tap = new System.Action<PPButtonBase>(this.OnCloseTap);
         this.StartCoroutine(this.Load());
     }

@@ -19,7 +19,7 @@ namespace BravelandOnline
         {
             RewardItemConversionPopup rewardItemConversionPopup = (RewardItemConversionPopup)Spawn(Resources.Load<Popup>("Prefabs/RewardItemConversionPopup"));
             rewardItemConversionPopup.SetText(message ?? string.Empty);
-            if ((UnityEngine.Object)recipe.item != (UnityEngine.Object)null)
+            if (recipe.item != null)
             {
                 PlayerItemData itemData = GlobalSingleton<Player>.current.GetItem(recipe.item);
                 rewardItemConversionPopup.SetImage(recipe.item.iconBundle, recipe.item.GetIconSprite(itemData, -1));
@@ -46,7 +46,7 @@ namespace BravelandOnline
             });
             this.button.Tap = (Action<PPButtonBase>)(b =>
             {
-                if (!((UnityEngine.Object)this.recipe != (UnityEngine.Object)null))
+                if (this.recipe == null)
                     return;
                 PromptPopup.Create(this.recipe.MessageConversion1(), 1f, 1f).onResult = (Action<PromptPopup>)(p =>
                 {
