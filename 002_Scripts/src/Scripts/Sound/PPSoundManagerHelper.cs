@@ -5,7 +5,7 @@ public sealed class PPSoundManagerHelper : GlobalSingletonHelper<PPSoundManager,
   private IEnumerator Start()
   {
     if (this._singleton == null)
-      return (IEnumerator) null;
+      return null;
     return this._singleton.StartInternal();
   }
 

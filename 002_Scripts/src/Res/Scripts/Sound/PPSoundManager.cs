@@ -202,7 +202,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
         }
       }
       this._preloading.Clear();
-      this._preloading = (Dictionary<string, PPSound>) null;
+      this._preloading = null;
     }
     this._isInitialized = true;
     yield break;
@@ -225,7 +225,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
   private void ParseConfig(string text, Dictionary<string, PPSoundManager.Alias> aliases)
   {
     int lineStart = 0;
-    string prefix = (string) null;
+    string prefix = null;
     while (lineStart < text.Length)
     {
       int lineEnd = text.IndexOf('\n', lineStart);
@@ -303,7 +303,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
       UnityEngine.Object.Destroy(this.configuration);
     else
       UnityEngine.Object.DestroyImmediate(this.configuration);
-    this.configuration = (PPSoundConfiguration) null;
+    this.configuration = null;
   }
 
   public void PlaySound(AudioClip clip)
@@ -343,7 +343,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
         return;
       this._helper.StartCoroutine(this.FadeOut(this._music));
     }
-    AudioSource source = (AudioSource) null;
+    AudioSource source = null;
     for (int index = 0; index < this._audioSources.Count; ++index)
     {
       AudioSource audioSource = this._audioSources[index];
@@ -363,13 +363,13 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
     this._music.Play();
     if (this._currentFadeIn != null)
       UnityEngine.Object.Destroy(this._currentFadeIn);
-    this._currentFadeIn = this._helper.Animate(0.0f, 1f, 2f, (System.Action<ValueAnimation>) (fade =>
+    this._currentFadeIn = this._helper.Animate(0.0f, 1f, 2f, fade =>
     {
       this._music.volume = fade.CurrentValue * this.effectiveMusicVolume;
-    }), (System.Action<ValueAnimation>) (fade =>
+    }, fade =>
     {
-      this._currentFadeIn = (ValueAnimation) null;
-    }), AutoSingletonBehaviour<TimeManager>.current.GetController(TimeGroup.Master));
+      this._currentFadeIn = null;
+    }, AutoSingletonBehaviour<TimeManager>.current.GetController(TimeGroup.Master));
   }
 
   public void StopMusic()
@@ -377,11 +377,11 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
     if (this._currentFadeIn != null)
     {
       UnityEngine.Object.Destroy(this._currentFadeIn);
-      this._currentFadeIn = (ValueAnimation) null;
+      this._currentFadeIn = null;
     }
     if (this._music != null)
       this._helper.StartCoroutine(this.FadeOut(this._music));
-    this._music = (AudioSource) null;
+    this._music = null;
   }
 
   public PPSound RequestSound(string alias)
@@ -412,21 +412,21 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
         }
         else
           Resources.UnloadAsset(clip.audio);
-        clip.audio = (AudioClip) null;
+        clip.audio = null;
       }
       if (clip.loader != null)
       {
         clip.loader.Dispose();
-        clip.loader = (WWW) null;
+        clip.loader = null;
       }
       this._loading.Remove(clip);
       this._clips.Remove(clip.path);
     }
-    sound.clip = (PPSoundClip) null;
+    sound.clip = null;
     PPSoundManager.Alias Alias;
     if (!this._aliases.TryGetValue(sound.id, out Alias))
       return;
-    Alias.sound = (PPSound) null;
+    Alias.sound = null;
     this._aliases[sound.id] = Alias;
   }
 
@@ -434,7 +434,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
   {
     while (this._unloadClips.Count > 0)
     {
-      yield return (object) null;
+      yield return null;
       for (int i = this._unloadClips.Count - 1; i >= 0; --i)
       {
         AudioClip unloadClip = this._unloadClips[i];
@@ -446,7 +446,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
         }
       }
     }
-    this._unloadClipsCoroutine = (IEnumerator) null;
+    this._unloadClipsCoroutine = null;
   }
 
   public void PreloadSound(string alias)
@@ -457,7 +457,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
   private PPSound RequestSound(string alias, bool incrementAliasRef)
   {
     if (string.IsNullOrEmpty(alias))
-      return (PPSound) null;
+      return null;
     if (!this._isInitialized)
     {
       if (this._preloading == null)
@@ -470,7 +470,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
     }
     PPSoundManager.Alias Alias;
     if (!this._aliases.TryGetValue(alias, out Alias))
-      return (PPSound) null;
+      return null;
     if (Alias.sound == null)
     {
       PPSoundClip ppSoundClip;
@@ -497,13 +497,13 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
       if ((double) vol <= 0.0)
       {
         source.Stop();
-        source.clip = (AudioClip) null;
+        source.clip = null;
         yield break;
       }
       else
       {
         source.volume = vol;
-        yield return (object) null;
+        yield return null;
       }
     }
   }
@@ -512,7 +512,7 @@ public class PPSoundManager : GlobalSingletonWithBehaviour<PPSoundManager, PPSou
   {
     if (!clip)
       return;
-    AudioSource audioSource = (AudioSource) null;
+    AudioSource audioSource = null;
     for (int index = 0; index < this._audioSources.Count; ++index)
     {
       AudioSource source = this._audioSources[index];

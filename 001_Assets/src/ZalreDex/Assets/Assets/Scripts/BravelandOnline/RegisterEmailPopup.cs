@@ -64,15 +64,15 @@ namespace BravelandOnline
 
         protected override void OnConfigure()
         {
-            this._closeButton.Tap = (Action<PPButtonBase>)(b =>
+            this._closeButton.Tap = b =>
             {
                 if (this.onCancel != null)
                     this.onCancel((Popup)this);
                 this.Close();
-            });
-            this._registerButton.Tap = (Action<PPButtonBase>)(b =>
+            };
+            this._registerButton.Tap = b =>
             {
-                string str = (string)null;
+                string str = null;
                 str = this._nameInput.text;
                 if (PPText.IsNullOrWhiteSpace(str))
                 {
@@ -134,7 +134,7 @@ namespace BravelandOnline
                         }
                     }
                 }
-            });
+            };
         }
 
         private IEnumerator CheckMail()
@@ -142,7 +142,7 @@ namespace BravelandOnline
             using (RemoteRequestUnsecure r = GlobalSingleton<Remote>.current.CheckEmail(this._emailInput.text, this._nameInput.text, this._passwordInput.text))
             {
                 while (r.status == RemoteRequestStatus.Working)
-                    yield return (object)null;
+                    yield return null;
                 if (r.error != null)
                 {
                     this.ShowError(r.error.code, r.error.extra);
@@ -164,17 +164,17 @@ namespace BravelandOnline
         {
             if (r.status == RemoteRequestStatus.Success && r.result.Bool("success"))
             {
-                AlertPopup.Create(Localization.GetMessage("RegisterEmailPopup.RecoverConfirmationCode")).onClose = (Action<AlertPopup>)(p =>
+                AlertPopup.Create(Localization.GetMessage("RegisterEmailPopup.RecoverConfirmationCode")).onClose = p =>
                 {
                     if (this.onRegister != null)
                         this.onRegister(this, r);
                     this.Close();
-                });
+                };
             }
             else if (r.error != null)
             {
                 if (r.error.code == "not_authenticated")
-                    AlertPopup.Create(Localization.GetMessage("RegisterEmailPopup.NewGame")).onClose = (Action<AlertPopup>)(p => this.Close());
+                    AlertPopup.Create(Localization.GetMessage("RegisterEmailPopup.NewGame")).onClose = p => this.Close();
                 else
                     this.ShowError(r.error.code, r.error.extra);
             }

@@ -55,20 +55,20 @@ public abstract class RemotePopup : Popup
             {
                 this.contentOpacityController.opacity = 1f;
                 this.waitingOpacityController.opacity = 0.0f;
-                yield return (object)null;
+                yield return null;
                 this._appear = true;
             }
             else
             {
                 this.contentOpacityController.opacity = Mathf.Epsilon;
-                yield return (object)null;
+                yield return null;
                 while (GlobalSingleton<PPTextureManager>.current.isLoading || GlobalSingleton<PPSoundManager>.current.isLoading)
-                    yield return (object)null;
+                    yield return null;
                 for (float t = 0.3f; (double) t > 0.0; t -= Time.unscaledDeltaTime)
                 {
                     this.contentOpacityController.opacity = Mathf.Max(1f - t / 0.3f, Mathf.Epsilon);
                     this.waitingOpacityController.opacity = t / 0.3f;
-                    yield return (object)null;
+                    yield return null;
                 }
                 this.contentOpacityController.opacity = 1f;
                 this.waitingOpacityController.opacity = 0.0f;

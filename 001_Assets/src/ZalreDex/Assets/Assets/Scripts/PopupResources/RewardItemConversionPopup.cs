@@ -24,7 +24,7 @@ namespace BravelandOnline
                 PlayerItemData itemData = GlobalSingleton<Player>.current.GetItem(recipe.item);
                 rewardItemConversionPopup.SetImage(recipe.item.iconBundle, recipe.item.GetIconSprite(itemData, -1));
                 rewardItemConversionPopup.OffsetImageToCenter();
-                rewardItemConversionPopup.SetHint((Action<RewardPopup>)(p => CommonUI.current.MakeItemInfoPopup((DraggingObject)null, recipe.item, itemLevel, true)));
+                rewardItemConversionPopup.SetHint(p => CommonUI.current.MakeItemInfoPopup((DraggingObject)null, recipe.item, itemLevel, true));
             }
             rewardItemConversionPopup.gameObject.SetActive(true);
             rewardItemConversionPopup.recipe = recipe;
@@ -34,17 +34,17 @@ namespace BravelandOnline
         protected override void OnConfigure()
         {
             this.result = false;
-            this.okButton.Tap = (Action<PPButtonBase>)(b =>
+            this.okButton.Tap = b =>
             {
                 this.result = false;
                 if (this.onResult != null)
                 {
                     Action<RewardItemConversionPopup> onResult = this.onResult;
-                    this.onResult = (Action<RewardItemConversionPopup>)null;
+                    this.onResult = null;
                     onResult(this);
                 }
-            });
-            this.button.Tap = (Action<PPButtonBase>)(b =>
+            };
+            this.button.Tap = b =>
             {
                 if (this.recipe == null)
                     return;
@@ -61,13 +61,13 @@ namespace BravelandOnline
                         if (this.onResult != null)
                         {
                             Action<RewardItemConversionPopup> onResult = this.onResult;
-                            this.onResult = (Action<RewardItemConversionPopup>)null;
+                            this.onResult = null;
                             onResult(this);
                         }
                         this.Close();
                     });
                 });
-            });
+            };
             base.OnConfigure();
         }
     }

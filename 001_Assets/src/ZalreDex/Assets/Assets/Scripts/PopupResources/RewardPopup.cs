@@ -81,10 +81,10 @@ namespace BravelandOnline
             }
             else
             {
-                this._onHint = (Action<RewardPopup>) null;
+                this._onHint = null;
                 this.hintSprite.opacity = 0.0f;
                 this.hintButton.IsEnabled = false;
-                this.hintButton.Tap = (Action<PPButtonBase>) null;
+                this.hintButton.Tap = null;
             }
         }
 
@@ -124,8 +124,8 @@ namespace BravelandOnline
         {
             base.OnDestroy();
             GlobalSingleton<PPSoundManager>.current.ReleaseSound(this._sound);
-            this._sound = (PPSound) null;
-            this._onHint = (Action<RewardPopup>) null;
+            this._sound = null;
+            this._onHint = null;
         }
 
         private void OnHintTap(PPButtonBase button)

@@ -39,8 +39,8 @@ namespace BravelandOnline
 
         private IEnumerator WaitForResultCoroutine()
         {
-            while (!((Object)this == (Object)null) && (int)this.result == 0)
-                yield return (object)null;
+            while (this != null && (int)this.result == 0)
+                yield return null;
         }
 
         protected override void OnConfigure()
@@ -62,15 +62,15 @@ namespace BravelandOnline
                 this.button[index1].gameObject.SetActive(true);
                 Utilities.AttachTo(this.button[index1].transform, this.center, (Vector3)inPos);
                 this.button[index1].Index = idAvailableProvider;
-                this.button[index1].Tap = (System.Action<PPButtonBase>)(b =>
+                this.button[index1].Tap = b =>
                 {
                     this.provider = RegisterProvider.GetRegisterProvider(b.Index);
                     System.Action<SelectRegTypePopup> onResult = this.onResult;
-                    this.onResult = (System.Action<SelectRegTypePopup>)null;
+                    this.onResult = null;
                     if (onResult != null)
                         onResult(this);
                     this.Close();
-                });
+                };
                 inPos.y -= 100f;
             }
         }

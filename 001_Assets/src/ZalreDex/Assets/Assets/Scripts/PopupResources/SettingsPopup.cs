@@ -37,12 +37,12 @@ namespace BravelandOnline
 
         protected override void OnConfigure()
         {
-            this._creditsPopup.Tap = (System.Action<PPButtonBase>)(b => CreditsPopupBase.Create());
+            this._creditsPopup.Tap = b => CreditsPopupBase.Create();
             this._closeButton.Tap = new System.Action<PPButtonBase>(this.CloseHandler);
             RegisterProvider registerProvider = RegisterProvider.GetRegisterProvider(GlobalSingleton<Player>.current.cache.registerType);
             registerProvider.ConfigureButton(this._profileButton, this._registerText, this._profileText, this._icon, this);
-            this._volumeButton.Tap = (System.Action<PPButtonBase>)(b => Popup.Spawn((Popup)this._volumePopupPrototype));
-            this._exitButton.Tap = (System.Action<PPButtonBase>)(b =>
+            this._volumeButton.Tap = b => Popup.Spawn((Popup)this._volumePopupPrototype);
+            this._exitButton.Tap = b =>
             {
                 PromptPopup.Create(Localization.GetMessage("SettingsPopup.SaveAndCloseApp"), 1f, 1f).onResult = (System.Action<PromptPopup>)(popup =>
                 {
@@ -50,19 +50,19 @@ namespace BravelandOnline
                         return;
                     this.StartCoroutine(this._saveProgressCoroutine = this.SaveProgress());
                 });
-            });
-            this._socialButton.Tap = (System.Action<PPButtonBase>)(b =>
+            };
+            this._socialButton.Tap = b =>
             {
                 this.Close();
                 Popup.Spawn((Popup)this._socialPopupPrototype);
-            });
-            this._supportButton.Tap = (System.Action<PPButtonBase>)(b =>
+            };
+            this._supportButton.Tap = b =>
             {
                 if (SettingsPopup.OpenSupport())
                     return;
                 AlertPopup.Create(Localization.GetMessage("Common.CantSendMessage"));
-            });
-            this._restoreButton.Tap = (System.Action<PPButtonBase>)(b => GlobalSingleton<IapManager>.current.RestorePurchases());
+            };
+            this._restoreButton.Tap = b => GlobalSingleton<IapManager>.current.RestorePurchases();
         }
 
         public static bool OpenSupport()
@@ -89,38 +89,38 @@ namespace BravelandOnline
             if (this._saveProgressCoroutine == null)
                 return;
             this.StopCoroutine(this._saveProgressCoroutine);
-            this._saveProgressCoroutine = (IEnumerator)null;
+            this._saveProgressCoroutine = null;
         }
 
         private IEnumerator SaveProgress()
         {
             GlobalSingleton<Player>.current.Save(false);
             MetagameScreen current = MetagameScreen.current;
-            if ((Object)current != (Object)null)
+            if (current != null)
             {
                 ISaveManagerSaveResult saveResult;
                 current.Save(out saveResult, true);
                 if (saveResult != null)
                 {
                     while (!saveResult.IsCompleted)
-                        yield return (object)null;
+                        yield return null;
                     if (!saveResult.IsSuccessful)
                     {
                         PromptPopup popup = PromptPopup.Create(Localization.GetMessage("SettingsPopup.NetworkNotReachable"), 1f, 1f);
                         yield return popup.WaitForResult();
                         if (popup.result == PromptPopupResult.Yes)
                             Application.Quit();
-                        this._saveProgressCoroutine = (IEnumerator)null;
+                        this._saveProgressCoroutine = null;
                     }
                     else
                     {
                         Application.Quit();
-                        this._saveProgressCoroutine = (IEnumerator)null;
+                        this._saveProgressCoroutine = null;
                     }
                     yield break;
                 }
             }
-            this._saveProgressCoroutine = (IEnumerator)null;
+            this._saveProgressCoroutine = null;
             AlertPopup.Create(Localization.GetMessage("SettingsPopup.SaveNotAvailable"));
         }
     }

@@ -27,9 +27,9 @@ namespace BravelandOnline
 
         protected override void OnClose()
         {
-            this._closeButton.Tap = (System.Action<PPButtonBase>)null;
-            this._musicControl.onChanged = (System.Action)null;
-            this._soundControl.onChanged = (System.Action)null;
+            this._closeButton.Tap = null;
+            this._musicControl.onChanged = null;
+            this._soundControl.onChanged = null;
         }
 
         private void MusicChanged()
