@@ -276,7 +276,7 @@ public class TaskPopup : Popup
 				yield return null;
 			}
 			loading.Close();
-			while ((bool)loading)
+			while (loading)
 			{
 				yield return null;
 			}

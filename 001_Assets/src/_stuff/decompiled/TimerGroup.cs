@@ -22,7 +22,7 @@ namespace BravelandOnline
 			if (seconds != _currentTime)
 			{
 				string text = Utilities.MakeTime(seconds);
-				bool relayout = (bool)_layout && (_currentTime == int.MinValue || Mathf.Abs(text.Length - _currentLength) > 2);
+				bool relayout = _layout && (_currentTime == int.MinValue || Mathf.Abs(text.Length - _currentLength) > 2);
 				_currentTime = seconds;
 				label.text = text;
 				if (relayout)

@@ -116,7 +116,7 @@ public class CreatureStackConfigureAnimation : AnimationBase
 	private void SetOwnerInternal(CreatureStack stack)
 	{
 		loadedAnimation.SetOwner(stack);
-		if ((bool)stack && orientation == CreatureStackAnimationOrientation.AsOwner)
+		if (stack && orientation == CreatureStackAnimationOrientation.AsOwner)
 		{
 			Transform transform = loadedAnimation.transform;
 			if (_loadedAnimationScale == Vector3.zero)
@@ -140,7 +140,7 @@ public class CreatureStackConfigureAnimation : AnimationBase
 			return;
 		}
 		Transform transform = loadedAnimation.transform;
-		Vector3 position = (tile.creature != null) ? tile.creature.creature.transform.position : ((Component)tile).transform.position;
+		Vector3 position = (tile.creature != null) ? tile.creature.creature.transform.position : tile.transform.position;
 		if (!tile.creature)
 		{
 			position.z = tile.field.GetZForY(position.y);
@@ -158,7 +158,7 @@ public class CreatureStackConfigureAnimation : AnimationBase
 			position.z += zOffset;
 		}
 		transform.position = position;
-		if (orientation == CreatureStackAnimationOrientation.AsTarget && (bool)tile && (bool)tile.creature)
+		if (orientation == CreatureStackAnimationOrientation.AsTarget && tile && tile.creature)
 		{
 			if (_loadedAnimationScale == Vector3.zero)
 			{

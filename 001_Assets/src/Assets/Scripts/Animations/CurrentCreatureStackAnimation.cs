@@ -56,7 +56,7 @@ public class CurrentCreatureStackAnimation : AnimationBase
     {
         stack = SingletonBehaviour<BattleScene>.current.currentStack;
         loadedAnimation.SetOwner(stack);
-        if (orientation == CreatureStackAnimationOrientation.AsOwner && (bool)stack)
+        if (orientation == CreatureStackAnimationOrientation.AsOwner && stack)
         {
             Transform transform = loadedAnimation.transform;
             if (_loadedAnimationScale == Vector3.zero)
@@ -77,7 +77,7 @@ public class CurrentCreatureStackAnimation : AnimationBase
         tile = SingletonBehaviour<BattleScene>.current.currentStack.tile;
         loadedAnimation.SetTarget(tile);
         Transform transform = loadedAnimation.transform;
-        Vector3 position = (tile.creature != null) ? tile.creature.creature.transform.position : ((Component)tile).transform.position;
+        Vector3 position = (tile.creature != null) ? tile.creature.creature.transform.position : tile.transform.position;
         if (!tile.creature)
         {
             position.z = tile.field.GetZForY(position.y);
@@ -95,7 +95,7 @@ public class CurrentCreatureStackAnimation : AnimationBase
             position.z += zOffset;
         }
         transform.position = position;
-        if (orientation == CreatureStackAnimationOrientation.AsTarget && (bool)tile && (bool)tile.creature)
+        if (orientation == CreatureStackAnimationOrientation.AsTarget && tile && tile.creature)
         {
             if (_loadedAnimationScale == Vector3.zero)
             {

@@ -6,6 +6,6 @@ public class EffectConditionalAnimation : ConditionalAnimation
 
     protected override bool ResolveCondition()
     {
-        return invertCondition ^ ((bool)target.creature && !target.creature.isDead && effect.CanAffect(target.creature));
+        return invertCondition ^ (target.creature && !target.creature.isDead && effect.CanAffect(target.creature));
     }
 }

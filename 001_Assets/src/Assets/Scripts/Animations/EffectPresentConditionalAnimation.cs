@@ -6,6 +6,6 @@ public class EffectPresentConditionalAnimation : ConditionalAnimation
 
     protected override bool ResolveCondition()
     {
-        return invertCondition ^ ((bool)target.creature && !target.creature.isDead && target.creature.FindEffect(effect.className) != null);
+        return invertCondition ^ (target.creature && !target.creature.isDead && target.creature.FindEffect(effect.className) != null);
     }
 }

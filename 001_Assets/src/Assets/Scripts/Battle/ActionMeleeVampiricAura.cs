@@ -36,7 +36,7 @@ public class ActionMeleeVampiricAura : ActionMelee
 			ActionEffect[] array = effects;
 			foreach (ActionEffect actionEffect in array)
 			{
-				if ((bool)creature && !creature.isDead)
+				if (creature && !creature.isDead)
 				{
 					actionEffect.Apply(player, creature, (!(owner != null)) ? 1 : owner.count, animationSequence);
 				}

@@ -94,7 +94,7 @@ public class ActionRangedCharged : ActionRanged
 			actionDamage.maxValue *= chargedApplyCount;
 		}
 		float num2 = 1f;
-		if (actionDamage.maxValue > 0 && (bool)target && (bool)target.creature)
+		if (actionDamage.maxValue > 0 && target && target.creature)
 		{
 			if (owner != null && rangeAccurate > 0)
 			{

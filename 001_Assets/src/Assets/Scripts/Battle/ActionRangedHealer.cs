@@ -17,7 +17,7 @@ public class ActionRangedHealer : ActionRanged
 		if (flag)
 		{
 			AnimationBase animation = AnimationBase.GetAnimation(dispelAnimation);
-			if ((bool)animation)
+			if (animation)
 			{
 				animationSequence.Play(animation, owner, target);
 			}

@@ -5,7 +5,7 @@ public class ActionRangedMultiply : ActionRanged
 	public override DamageInput GetDamageInput(FieldTile target)
 	{
 		float num = 1f;
-		if (damage.maxValue > 0 && (bool)target && (bool)target.creature)
+		if (damage.maxValue > 0 && target && target.creature)
 		{
 			if (owner != null && rangeAccurate > 0)
 			{

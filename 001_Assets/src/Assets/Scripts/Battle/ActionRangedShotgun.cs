@@ -12,7 +12,7 @@ public class ActionRangedShotgun : ActionRanged
 		{
 			num2 = SingletonBehaviour<BattleScene>.current.GetDistance(target.creature.tile.index, owner.tile.index);
 		}
-		if (damage.maxValue > 0 && (bool)target && (bool)target.creature)
+		if (damage.maxValue > 0 && target && target.creature)
 		{
 			if (owner != null && num2 >= rangeReduce)
 			{
