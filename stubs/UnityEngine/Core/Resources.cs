@@ -112,24 +112,24 @@ namespace UnityEngine
 				return AudioClip.Create(name, 44100, 1, 44100, false);
 			if (type == typeof(Font))
 				return new Font(name);
-			var size = file != null && Path.GetExtension(file).ToLowerInvariant() == ".png" ? PngSize(file) : new Vector2Int32(64, 64);
+			var size = file != null && Path.GetExtension(file).ToLowerInvariant() == ".png" ? PngSize(file) : new PixelSize(64, 64);
 			var tex = new Texture2D(size.w, size.h) { name = name };
 			if (type == typeof(Sprite))
 				return Sprite.Create(tex, new Rect(0, 0, size.w, size.h), new Vector2(0.5f, 0.5f));
 			return tex;
 		}
 
-		struct Vector2Int32
+		struct PixelSize
 		{
 			public int w, h;
-			public Vector2Int32(int w, int h) { this.w = w; this.h = h; }
+			public PixelSize(int w, int h) { this.w = w; this.h = h; }
 		}
 
-		static Vector2Int32 PngSize(string file)
+		static PixelSize PngSize(string file)
 		{
 			var b = File.ReadAllBytes(file);
-			if (b.Length < 24) return new Vector2Int32(64, 64);
-			return new Vector2Int32((b[16] << 24) | (b[17] << 16) | (b[18] << 8) | b[19], (b[20] << 24) | (b[21] << 16) | (b[22] << 8) | b[23]);
+			if (b.Length < 24) return new PixelSize(64, 64);
+			return new PixelSize((b[16] << 24) | (b[17] << 16) | (b[18] << 8) | b[19], (b[20] << 24) | (b[21] << 16) | (b[22] << 8) | b[23]);
 		}
 
 		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
