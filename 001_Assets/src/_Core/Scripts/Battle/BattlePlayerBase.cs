@@ -337,7 +337,7 @@ public class BattlePlayerBase : MonoBehaviour
         return AILogicState.instance;
     }
 
-    public virtual IEnumerator OnPlayerChange(BattlePlayerBase previousPlayer)
+    public virtual IEnumerator OnPlayerChange(BattlePlayerBase currentPlayerSide)
     {
         return null;
     }
