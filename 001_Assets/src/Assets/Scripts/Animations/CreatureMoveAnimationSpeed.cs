@@ -153,7 +153,7 @@ public class CreatureMoveAnimationSpeed : AnimationBase
 		int dx = target.tileX - owner.tile.tileX;
 		int dy = target.tileY - owner.tile.tileY;
 		int direction = -1;
-		for (int i = 0; i < 6; i++)
+		for (int i = 0; i < Utilities.DirectionCount; i++)
 		{
 			int stepX = Utilities.Directions[i].x;
 			int stepY = Utilities.Directions[i].y;

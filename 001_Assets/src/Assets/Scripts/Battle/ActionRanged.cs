@@ -161,7 +161,7 @@ public class ActionRanged : LegacyCreatureAction
 		{
 			IntVector2 intVector = new IntVector2(target.tileX - owner.tile.tileX, target.tileY - owner.tile.tileY);
 			bool flag = false;
-			for (int i = 0; i < 6; i++)
+			for (int i = 0; i < Utilities.DirectionCount; i++)
 			{
 				if (intVector == Utilities.Directions[i])
 				{
@@ -265,7 +265,7 @@ public class ActionRanged : LegacyCreatureAction
 		while (utilityMap.queue.Count > 0)
 		{
 			IntVector2 intVector = utilityMap.queue.Dequeue();
-			for (int i = 0; i < 6; i++)
+			for (int i = 0; i < Utilities.DirectionCount; i++)
 			{
 				IntVector2 intVector2 = intVector + Utilities.Directions[i];
 				FieldTile tileAtIndex = current.field.GetTileAtIndex(intVector2);
@@ -304,7 +304,7 @@ public class ActionRanged : LegacyCreatureAction
 			{
 				IntVector2 intVector = utilityMap.queue.Dequeue();
 				int num = (0 - utilityMap.map[intVector.x, intVector.y].value - 2) + 1;
-				for (int i = 0; i < 6; i++)
+				for (int i = 0; i < Utilities.DirectionCount; i++)
 				{
 					IntVector2 item = intVector + Utilities.Directions[i];
 					FieldTile tileAtIndex = current.field.GetTileAtIndex(item);
@@ -328,7 +328,7 @@ public class ActionRanged : LegacyCreatureAction
 					continue;
 				}
 				IntVector2 creaturePosition = new IntVector2(totalCreature.tile.tileX, totalCreature.tile.tileY);
-				for (int j = 0; j < 6; j++)
+				for (int j = 0; j < Utilities.DirectionCount; j++)
 				{
 					IntVector2 item2 = creaturePosition + Utilities.Directions[j];
 					FieldTile tileAtIndex2 = current.field.GetTileAtIndex(item2);
@@ -361,7 +361,7 @@ public class ActionRanged : LegacyCreatureAction
 			while (result == -1 && utilityMap.queue.Count > 0)
 			{
 				IntVector2 intVector2 = utilityMap.queue.Dequeue();
-				for (int k = 0; k < 6; k++)
+				for (int k = 0; k < Utilities.DirectionCount; k++)
 				{
 					IntVector2 item3 = intVector2 + Utilities.Directions[k];
 					FieldTile tileAtIndex3 = current.field.GetTileAtIndex(item3);

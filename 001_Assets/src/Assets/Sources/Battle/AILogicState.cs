@@ -1948,7 +1948,7 @@ public class AILogicState: BattleStateBase
                     index = map.queue.Dequeue();
                     var nextValue = map.map[index.x, index.y].value + 1;
                     var exp = 0f;
-                    for (var i = 0; i < 6; i++)
+                    for (var i = 0; i < Utilities.DirectionCount; i++)
                     {
                         var next = index + Utilities.Directions[i];
                         var nextTile = field.GetTileAtIndex(next);
@@ -3491,7 +3491,7 @@ public class AILogicState: BattleStateBase
         {
             index = map.queue.Dequeue();
             var value = map.map[index.x, index.y].value + 1;
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < Utilities.DirectionCount; i++)
             {
                 var next = index + Utilities.Directions[i];
                 var nextTile = field.GetTileAtIndex(next);
@@ -3660,7 +3660,7 @@ public class AILogicState: BattleStateBase
         {
             index = map.queue.Dequeue();
             var num = map.map[index.x, index.y].value + 1;
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < Utilities.DirectionCount; i++)
             {
                 var next = index + Utilities.Directions[i];
                 var nextTile = field.GetTileAtIndex(next);
@@ -3698,7 +3698,7 @@ public class AILogicState: BattleStateBase
             {
                 index = map.queue.Dequeue();
                 var num2 = map.map[index.x, index.y].value + 1;
-                for (var i = 0; i < 6; i++)
+                for (var i = 0; i < Utilities.DirectionCount; i++)
                 {
                     var next2 = index + Utilities.Directions[i];
                     var nextTile2 = field.GetTileAtIndex(next2);
@@ -4476,7 +4476,7 @@ public class AILogicState: BattleStateBase
                 break;
 
             var fromTile = scene.field.GetTileAtIndex(v);
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < Utilities.DirectionCount; i++)
             {
                 var next = v + Utilities.Directions[i];
                 var nextTile = scene.field.GetTileAtIndex(next);

@@ -397,7 +397,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         {
             var tmp = tileMap.queue.Dequeue();
             var val = map[tmp.x, tmp.y].value + 1;
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < Utilities.DirectionCount; i++)
             {
                 var pos = tmp + Utilities.Directions[i];
 
@@ -436,7 +436,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
             {
                 path.Add(curPos);
                 --mm;
-                for (var i = 0; i < 6; i++)
+                for (var i = 0; i < Utilities.DirectionCount; i++)
                 {
                     var pos = curPos + Utilities.Directions[i];
 
@@ -476,7 +476,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
         {
             var tmp = tileMap.queue.Dequeue();
             var val = map[tmp.x, tmp.y].value + 1;
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < Utilities.DirectionCount; i++)
             {
                 var pos = tmp + Utilities.Directions[i];
 
@@ -514,7 +514,7 @@ public class BattleScene : SingletonBehaviour<BattleScene>
                 while (mm > trimDistance)
                 {
                     --mm;
-                    for (var i = 0; i < 6; i++)
+                    for (var i = 0; i < Utilities.DirectionCount; i++)
                     {
                         var pos = curPos + Utilities.Directions[i];
 
