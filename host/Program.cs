@@ -111,7 +111,7 @@ namespace Braveland.Host
 					break;
 				case "wait":
 					float seconds;
-					if (parts.Length < 2 || !float.TryParse(parts[1], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out seconds))
+					if (parts.Length < 2 || !float.TryParse(parts[1], System.Globalization.CultureInfo.InvariantCulture, out seconds))
 					{
 						Console.WriteLine("usage: wait SECONDS");
 						break;

@@ -63,17 +63,11 @@ public class PPTouchManager : GlobalSingletonBehaviour<PPTouchManager>, ICompare
 
         touchManager._layers.RemoveAt(index);
 
-        var layerTouches = new List<PPTouchInfo>();
-        foreach (var touch in touchManager.touches.Values)
+        foreach (var touch in layer.touches)
         {
-            if (touch.Data.Layer == layer)
-                layerTouches.Add(touch);
-        }
-        foreach (var touch in layerTouches)
-        {
-            touchManager.touches.Remove(touch.Data.FingerId);
             if (touchManager.removeTouchQueue.Contains(touch))
                 continue;
+            touchManager.touches.Remove(touch.Data.FingerId);
             touch.Data.State = PPTouchState.Canceled;
             touchManager.removeTouchQueue.Enqueue(touch);
         }
