@@ -200,6 +200,11 @@ namespace Braveland.Tests
 				Assert.Null(Shows("Anna Lake"));
 				Tap(Shows("Oleg Wood").transform.parent.Find("inviteButton").gameObject);
 				Assert.Equal(new[] { "1007" }, AndroidPlugins.VkAppRequests);
+
+				File.Delete(Path.Combine(EngineLoop.Settings.DataPath, "vk.session"));
+				Tap("upButton");
+				EngineLoop.Frames(30);
+				Assert.Null(Shows(Message("VkInvitePopup.LoadingFriends")));
 			}
 		}
 

@@ -45,10 +45,10 @@ public class VkInvitePopup : Popup
             yield return null;   
         }
 
+        loader.Close();
+
         if (!fromIndex.IsSuccessful)
             yield break;
-
-        loader.Close();
 
         _friendsData = fromIndex.data;
         SetSlots();
