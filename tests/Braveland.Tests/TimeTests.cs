@@ -34,6 +34,15 @@ namespace Braveland.Tests
 			EngineLoop.Frames(20);
 			Assert.Equal(new[] { "waited" }, log);
 			Assert.Equal(10, value);
+
+			host.StartCoroutine(game.Animate(0, 10, 0.5f, v =>
+			{
+				value = v;
+				if (v == 10)
+					host.StartCoroutine(game.Animate(10, 20, 0.5f, w => value = w));
+			}));
+			EngineLoop.Frames(70);
+			Assert.Equal(20, value);
 		}
 
 		[Fact]

@@ -164,9 +164,9 @@ public class TimeController
 			time += Controller.dt;
 			if (time >= AnimationTime)
 			{
-				animateCache.Push(this);
 				if (Animation != null) Animation(To);
 				Animation = null;
+				animateCache.Push(this);
 				return false;
 			}
 			else
