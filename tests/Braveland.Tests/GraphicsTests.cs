@@ -100,6 +100,13 @@ namespace Braveland.Tests
 			Assert.Equal("RalteNex/Sprite Maskable Alpha R", material.shader.name);
 			Assert.Equal("SpriteBundles/Atlases/TestAtlas", material.mainTexture.name);
 			Assert.Equal(new Vector3(-8, -8, 0), go.GetComponent<MeshFilter>().sharedMesh.vertices[0]);
+
+			var blank = new GameObject("Blank");
+			blank.SetActive(false);
+			var none = blank.AddComponent<PPMaskableSprite>();
+			none.spriteBundle = sprite.spriteBundle;
+			none.SetSprite("missing");
+			Assert.Null(blank.GetComponent<MeshFilter>().sharedMesh);
 		}
 	}
 }

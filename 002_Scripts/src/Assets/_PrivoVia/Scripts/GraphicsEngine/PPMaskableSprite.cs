@@ -61,10 +61,10 @@ public class PPMaskableSprite : MonoBehaviour
         {
             _mesh = new PPSpriteMesh(_sprite, _atlas, startScale, startOffset, Color.white);
             _meshFilter.mesh = _mesh.mesh;
+            _material = new Material(_atlas.AcquireMaterial().material);
+            _material.shader = Shader.Find("RalteNex/Sprite Maskable Alpha R");
+            _meshRenderer.material = _material;
         }
-        _material = new Material(_atlas.AcquireMaterial().material);
-        _material.shader = Shader.Find("RalteNex/Sprite Maskable Alpha R");
-        _meshRenderer.material = _material;
     }
 
     void OnDisable()
