@@ -438,6 +438,21 @@ namespace Braveland.Tests
 		{
 			using (var server = new TestServer())
 			{
+				List<CreatureMetadata> Squad(int shooters)
+				{
+					var ev = new GameObject("dungeon").AddComponent<RandomDungeonEvent>();
+					ev.randomData = new RandomDungeonData { amountPlayerShooter = shooters };
+					var configuration = new RandomDungeonBattleConfiguration(new DungeonData(), ev, null);
+					var squad = new List<CreatureMetadata>();
+					for (int i = 0; i < Player.PresetSlots; i++)
+					{
+						BattleSlotConfiguration slot;
+						if (configuration.GetPlayerSlot(i, out slot))
+							squad.Add(slot.creature);
+					}
+					return squad;
+				}
+
 				var kinds = new[] { "Knight", "Priest", "Crossbowman", "Archer", "Swordsman", "Peasant", "SkeletonArcher" };
 				StartIn(server, server.AddPlayer(), 10, kinds.Select(k => (k, 100)).ToArray());
 				var shooterKinds = kinds.Count(k => CreatureMetadata.Find(k).creature.isShooter);
@@ -445,22 +460,18 @@ namespace Braveland.Tests
 				{
 					for (int n = 0; n < 10; n++)
 					{
-						var ev = new GameObject("dungeon").AddComponent<RandomDungeonEvent>();
-						ev.randomData = new RandomDungeonData { amountPlayerShooter = shooters };
-						var configuration = new RandomDungeonBattleConfiguration(new DungeonData(), ev, null);
-						var squad = new List<CreatureMetadata>();
-						for (int i = 0; i < Player.PresetSlots; i++)
-						{
-							BattleSlotConfiguration slot;
-							if (configuration.GetPlayerSlot(i, out slot))
-								squad.Add(slot.creature);
-						}
+						var squad = Squad(shooters);
 						Assert.Equal(5, squad.Count);
 						Assert.Equal(Math.Max(Math.Min(shooters, shooterKinds), 5 - (kinds.Length - shooterKinds)), squad.Count(c => c.creature.isShooter));
 						Assert.True(squad.Sum(c => c.level) <= 15);
 						Assert.Equal(5, squad.Distinct().Count());
 					}
 				}
+
+				// Many peasants, sorted first, weigh nothing in the draw of the one shooter.
+				StartIn(server, server.AddPlayer(), 10, ("Peasant", 5000), ("Skeleton", 100), ("Crossbowman", 100), ("Swordsman", 100), ("Knight", 100), ("Priest", 100));
+				var drawn = Enumerable.Range(0, 40).Select(n => Squad(1).Single(c => c.creature.isShooter).className).Distinct();
+				Assert.Equal(new[] { "Crossbowman", "Priest" }, drawn.OrderBy(c => c));
 			}
 		}
 

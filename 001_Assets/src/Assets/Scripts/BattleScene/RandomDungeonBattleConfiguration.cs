@@ -245,10 +245,10 @@ namespace BravelandOnline
 
                             return true;
                         }
+
+                        randomNumber -= units[i].weight;
                     }
                 }
-
-                randomNumber -= units[i].weight;
             }
 
             slot = new BattleSlotConfiguration();
